@@ -1,0 +1,9 @@
+using Plugins.PelvaNix.Utilities.UI;
+using PelvaNix.Utilities;
+
+/// <summary>
+/// Adds nothing beyond the SingletonComponent base.
+/// </summary>
+public class GrayOverlay : SingletonComponent<GrayOverlay>
+{
+}

@@ -1,0 +1,29 @@
+using System;
+using UnityEngine;
+using PelvaNix.Bloxels.DataStructures;
+
+namespace PelvaNix.Bloxels.EditorTools.CharacterTools 
+{
+    public class TestRoomSelect : MonoBehaviour
+    {
+        [SerializeField]
+        private RectTransform _contentContainer;
+        [SerializeField]
+        private UITestRoomOption _prefab;
+        public Action<GameMetaData> OnSelect;
+
+        /// <summary>
+        /// Each call adds one option per test game, so calling twice lists every game twice. The
+        /// callback is replaced each time.
+        /// </summary>
+        public void Initialize(Action<GameMetaData> onSelect)
+        {
+            OnSelect = onSelect;
+            var dat = DefaultAssets.Instance.TestGameInfos;
+            foreach(var i in dat)
+            {
+                GameObject.Instantiate(_prefab, _contentContainer).Init(i, this);
+            }
+        }
+    }
+}

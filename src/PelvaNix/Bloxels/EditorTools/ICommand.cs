@@ -1,0 +1,9 @@
+namespace PelvaNix.Bloxels.EditorTools
+{
+    /* the command interface */
+    public interface ICommand
+    {
+        void Execute();
+        void UnExecute();
+    }
+}

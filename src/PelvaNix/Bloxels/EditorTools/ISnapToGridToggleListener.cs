@@ -1,0 +1,10 @@
+namespace PelvaNix.Bloxels.EditorTools
+{
+    /// <summary>
+    /// Receives the snap to grid toggle state.
+    /// </summary>
+    public interface ISnapToGridToggleListener
+    {
+        void SetIsGridSnapped(bool isSnapped);
+    }
+}

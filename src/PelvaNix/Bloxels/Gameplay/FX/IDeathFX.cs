@@ -1,0 +1,15 @@
+using UnityEngine;
+
+using PelvaNix.Bloxels.DataStructures;
+using PelvaNix.Bloxels.Gameplay.Rendering;
+
+namespace PelvaNix.Bloxels.Gameplay.FX
+{
+    /// <summary>
+    /// Plays a death effect on the renderer using the character's config.
+    /// </summary>
+    public interface IDeathFX
+    {
+        void Play(EntityMeshRenderer renderer, CharacterConfig config);
+    }
+}

@@ -1,0 +1,104 @@
+using PelvaNix.Utilities;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PelvaNix.Bloxels
+{
+    /// <summary>
+    /// One track cell. It forwards select and preview clicks to the listener, and the library calls
+    /// back to set the icon state.
+    /// </summary>
+    public class MusicLibraryItem : MonoBehaviour
+    {
+        [Space]
+        [Header("Cover")]
+        [SerializeField] private UIInteractable _selectButton;
+        [SerializeField] private Image _image;
+        [SerializeField] private TextMeshProUGUI _title;
+
+        [Space]
+        [Header("Preview")]
+        [SerializeField] private UIInteractable _previewTrackButton;
+        [SerializeField] private Image _previewIcon;
+        [SerializeField] private Color _inActiveColor;
+        [SerializeField] private Color _activeColor;
+
+        private Sprite _playIcon;
+        private Sprite _stopIcon;
+        private RectTransform _previewIconRect;
+
+        private Vector2 _initialPreviewIconXPosition;
+        private Vector2 _stopIconXPosition;
+
+        private TrackInfo _trackInfo;
+        private IMusicLibraryListener _controller;
+
+        private bool _isPreviewing;
+        
+        public TrackInfo TrackInfo => _trackInfo;
+
+        void OnEnable()
+        {
+            _selectButton.OnClick += HandleTrackSelected;
+            _previewTrackButton.OnClick += HandlePreview;
+        }
+
+        void OnDisable()
+        {
+            _selectButton.OnClick -= HandleTrackSelected;
+            _previewTrackButton.OnClick -= HandlePreview;
+        }
+
+        public void Init(IMusicLibraryListener listener, TrackInfo trackInfo, Sprite playIcon, Sprite stopIcon)
+        {
+            _playIcon = playIcon;
+            _stopIcon = stopIcon;
+            _controller = listener;
+            _trackInfo = trackInfo;
+
+            _image.sprite = _trackInfo.sprite;
+            _title.SetText(_trackInfo.title);
+
+            _previewIconRect = _previewIcon.GetComponent<RectTransform>();
+            _initialPreviewIconXPosition = new Vector2(_previewIconRect.anchoredPosition.x, _previewIconRect.anchoredPosition.y);
+            // The stop icon sits 2 units to the left of where the play icon rests.
+            _stopIconXPosition = new Vector2(_previewIconRect.anchoredPosition.x - 2, _previewIconRect.anchoredPosition.y);
+        }
+
+        public void EnablePreview()
+        {
+            SwapPreviewIcons(_stopIcon, _activeColor);
+            _previewIconRect.anchoredPosition = _stopIconXPosition;
+        }
+
+        public void DisablePreview()
+        {
+            SwapPreviewIcons(_playIcon, _inActiveColor);
+            _previewIconRect.anchoredPosition = _initialPreviewIconXPosition;
+        }
+
+        private void SwapPreviewIcons(Sprite sprite, Color color)
+        {
+            _previewIcon.sprite = sprite;
+            _previewIcon.color = color;
+        }
+
+        private void HandleTrackSelected()
+        {
+            _controller.OnTrackSelected(_trackInfo);
+        }
+
+        private void HandlePreview()
+        {
+            // _isPreviewing is only changed here, so it can fall out of step with the icon when
+            // another item's preview replaces this one or the library closes.
+            if (_isPreviewing)
+                _controller.OnStopPreview();
+            else
+                _controller.OnTrackPreview(this);
+
+            _isPreviewing = !_isPreviewing;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using DG.Tweening;
+using UnityEngine;
+
+namespace PelvaNix.Utilities.Tweening
+{
+    /// <summary>
+    /// Punch-scales one transform by animating a hidden dummy that starts at the target's current
+    /// scale and copying the dummy's scale back each update. Input is always blocked while it
+    /// plays.
+    /// </summary>
+    public sealed class PunchScaleSingle : RecyclableTween
+    {
+        Transform _transform;
+        TweenCallback _handleUpdate;
+
+        Transform _dummy;
+
+        public PunchScaleSingle(Transform tweenTransform, Vector3 punch, float duration = 1, int vibrato = 5, float elasticity = 0) : base(true)
+        {
+            // The dummy is a new scene GameObject created for each instance.
+            _dummy = new GameObject().transform;
+            _dummy.localScale = tweenTransform.localScale;
+
+            _transform = tweenTransform;
+
+            _handleUpdate = UpdateTransform;
+
+            tween = _dummy
+                .DOPunchScale(punch, duration, vibrato, elasticity)
+                .OnUpdate(_handleUpdate)
+                .Pause();
+
+            FinishTweenInitialization();
+        }
+
+        void UpdateTransform()
+        {
+            _transform.localScale = _dummy.localScale;
+        }
+    }
+}

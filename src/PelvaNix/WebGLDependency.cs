@@ -1,0 +1,11 @@
+namespace PelvaNix
+{
+    using UnityEngine;
+
+    /// <summary>
+    /// Empty marker component with no behaviour of its own.
+    /// </summary>
+    public sealed class WebGLDependency : MonoBehaviour
+    {
+    }
+}

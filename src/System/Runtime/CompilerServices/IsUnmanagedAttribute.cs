@@ -1,0 +1,9 @@
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// Declared locally in this namespace so code can refer to the attribute by this name.
+    /// </summary>
+    internal sealed class IsUnmanagedAttribute : Attribute
+    {
+    }
+}
