@@ -1,4 +1,3 @@
-using Plugins.PelvaNix.Utilities.UI;
 using PelvaNix.Utilities;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Plugins.PelvaNix.Utilities.UI;
 using System. Collections;
 using System. Collections.Generic;
 using UnityEngine;

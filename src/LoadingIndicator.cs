@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Plugins.PelvaNix.Utilities.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

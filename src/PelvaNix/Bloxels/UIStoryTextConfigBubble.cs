@@ -30,7 +30,7 @@ namespace PelvaNix.Bloxels
 
     [SerializeField] private CanvasGroup _canvasGroup;
 
-    private RectTransformSizeTween _deleteTween;
+    private RectSizeTween _deleteTween;
 
     [SerializeField] private Image _deleteBubbleTransitionImage;
 
@@ -72,7 +72,7 @@ namespace PelvaNix.Bloxels
 
       // The sizes here are placeholders; Delete replaces them with the real current size before
       // playing.
-      _deleteTween = new RectTransformSizeTween(rectTransform, Vector2.one, Vector2.one, true);
+      _deleteTween = new RectSizeTween(rectTransform, Vector2.one, Vector2.one, true);
       _deleteTween.OnComplete += HandleDeleteComplete;
       
       // Checked before adding so that re-initializing never adds the same cover to the

@@ -26,7 +26,7 @@ namespace PelvaNix.UI
         [SerializeField] private FloatReference _transitionDuration;
 
         private BetterGraphicColorTween _graphicColorTween;
-        private TextColorTween _textColorTween;
+        private GraphicColorTween _textColorTween;
 
         private bool _isSelected;
         private bool _isDisabled;
@@ -39,7 +39,7 @@ namespace PelvaNix.UI
             _activeTextColor = _inactiveFillColor;
             _inactiveTextColor = _activeFillColor;
 
-            _textColorTween = new TextColorTween(_text, _inactiveTextColor, _activeTextColor, false);
+            _textColorTween = new GraphicColorTween(_text, _inactiveTextColor, _activeTextColor, false);
             _graphicColorTween = new BetterGraphicColorTween(_fillGrpahic, _inactiveFillColor, _activeFillColor, false);
         }
 

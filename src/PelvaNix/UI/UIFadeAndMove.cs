@@ -54,7 +54,7 @@ namespace PelvaNix.UI
         /// </summary>
         private void Reset()
         {
-            _move.ToStartPosition();
+            _move.ToStartPosition(0);
             gameObject.SetActive(false);
         }
 

@@ -1,6 +1,4 @@
-using pelvanix.rest;
 using pelvanix.snackbar;
-using pelvanix.stylesheet;
 using pelvanix.ublox;
 using PelvaNix;
 using PelvaNix.Bloxels;

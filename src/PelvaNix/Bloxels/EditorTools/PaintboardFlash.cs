@@ -1,5 +1,4 @@
 using UnityEngine;
-using pelvanix.stylesheet;
 using DG.Tweening;
 using PelvaNix.UI;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using PelvaNix.Bloxels.DataStructures.Examples;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using PelvaNix.Bloxels.DataStructures;

@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using PelvaNix.Bloxels.Library;
 using TMPro;
 using ModestTree.Util;
-using pelvanix.rest;
 
 namespace PelvaNix.Bloxels.EditorTools
 {
