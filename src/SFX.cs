@@ -1,0 +1,6 @@
+/// <summary>
+/// Keys of SoundManager's sfx lookup.
+/// </summary>
+public enum SFX
+{
+}
