@@ -35,7 +35,8 @@ namespace PelvaNix.Bloxels.DataStructures
         }
 
         public KeyedDoorTriggerData
-            (string itemID, bool consumesKey, int internalId) : base(TriggerType.None, "") {
+            (string itemID, bool consumesKey, int internalId) : base(TriggerType.KeyedDoor, "") {
+            // Mended: the type was None, so JsonGame skipped a door made here and it was lost on save.
             Params = new Parameters {
                 keyItemID = itemID,
                 consumesKey = consumesKey,

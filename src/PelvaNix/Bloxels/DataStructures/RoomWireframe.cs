@@ -1,4 +1,3 @@
-using PelvaNix.GameData;
 using System.Text;
 
 using UnityEngine;

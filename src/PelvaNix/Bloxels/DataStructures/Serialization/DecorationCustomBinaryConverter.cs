@@ -73,12 +73,12 @@ namespace PelvaNix.Bloxels.DataStructures.Serialization
         public Decoration Deserialize(byte[] data)
         {
             Decoration decoration = new Decoration();
-            DecorationSerializer.Deserialize(data, ref decoration);
-            return decoration;
+            // Mended: the serializer's refusal was ignored and a decoration without frames came back.
+            return DecorationSerializer.Deserialize(data, ref decoration) ? decoration : null;
         }
         
         /// <summary>
-        /// Returns null when no file exists, so callers must check before use.
+        /// Returns null when no file exists or its data is refused, so callers must check before use.
         /// </summary>
         public Decoration DeserializeFromFileSystem(string fileName)
         {

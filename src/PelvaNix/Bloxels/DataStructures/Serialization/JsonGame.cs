@@ -142,7 +142,7 @@ namespace PelvaNix.Bloxels.DataStructures.Serialization
             var point2D = kvp.Key;
             var block = kvp.Value;
             var trigger = block.triggerData;
-            if (trigger != null && trigger.triggerType != TriggerData.Type.NONE)
+            if (trigger != null && trigger.triggerType != TriggerData.TriggerType.None)
             {
                 // Must run before triggerMeta is read, so that the stored metadata reflects the
                 // current parameters.
@@ -291,15 +291,15 @@ namespace PelvaNix.Bloxels.DataStructures.Serialization
         {
             switch (triggerRef.triggerType)
             {
-                case (byte)TriggerData.Type.CHANGE_MUSIC:
+                case (byte)TriggerData.TriggerType.ChangeMusic:
                     block.triggerData = new ChangeMusicTriggerData(triggerRef.triggerMeta);
                     break;
 
-                case (byte)TriggerData.Type.WEATHER_FX:
+                case (byte)TriggerData.TriggerType.WeatherFx:
                     block.triggerData = new WeatherFxTriggerData(triggerRef.triggerMeta);
                     break;
 
-                case (byte)TriggerData.Type.KEYED_DOOR:
+                case (byte)TriggerData.TriggerType.KeyedDoor:
                     block.triggerData = new KeyedDoorTriggerData(triggerRef.triggerMeta);
                     break;
 
