@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace PelvaNix.Utilities
 {
-    public class ImageUtilities
+    public static class ImageUtilities
     {
         public static Texture2D UpscaleTexture;
 
@@ -15,7 +15,7 @@ namespace PelvaNix.Utilities
         /// pixel edges hard; 16x16 at factor 3 becomes 48x48. A factor of 1 or less leaves it
         /// unchanged.
         /// </summary>
-        public static void Upscale(Texture2D textureBuffer, int scaleFactor)
+        public static void Upscale(this Texture2D textureBuffer, int scaleFactor)
         {
             if (scaleFactor <= 1) return;
 

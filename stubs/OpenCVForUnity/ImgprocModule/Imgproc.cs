@@ -16,6 +16,7 @@ namespace OpenCVForUnity.ImgprocModule
     {
         public const int COLOR_RGB2GRAY = (int)ColorConversionCodes.RGB2GRAY;
         public const int COLOR_RGB2Lab = (int)ColorConversionCodes.RGB2Lab;
+        public const int COLOR_RGBA2RGB = (int)ColorConversionCodes.RGBA2RGB;
         public const int INTER_NEAREST = (int)InterpolationFlags.Nearest;
         public const int INTER_LINEAR = (int)InterpolationFlags.Linear;
         public const int THRESH_BINARY = (int)ThresholdTypes.Binary;

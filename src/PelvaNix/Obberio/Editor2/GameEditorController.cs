@@ -15,7 +15,7 @@ using PelvaNix.Utilities.Variables;
 using PelvaNix.Obberio.DataStructures.Animations;
 using PelvaNix.Utilities.UI;
 using PelvaNix.Obberio.Library;
-using PelvaNix.Obberio.Capture.Obberio2;
+using PelvaNix.Bloxels.Capture.Bloxels2;
 using PelvaNix.Obberio.Gameplay;
 using PelvaNix.Obberio.Gameplay.HUD;
 using PelvaNix.Obberio.Gameplay.Rendering;
@@ -327,9 +327,9 @@ namespace PelvaNix.Obberio.Editor2
 
 		public RectTransform RootContainer { private set; get; }
 
-		public Func<Obberio2CaptureManager> OnCaptureClicked { get; private set; }
+		public Func<Bloxels2CaptureManager> OnCaptureClicked { get; private set; }
 
-		public Obberio2CaptureManager CaptureManager { get; private set; }
+		public Bloxels2CaptureManager CaptureManager { get; private set; }
 
 		public void Initialize(IGameEditorListener listener)
 		{
@@ -354,7 +354,7 @@ namespace PelvaNix.Obberio.Editor2
 			IsInitialized = true;
 		}
 
-		public void Initialize(IGameEditorListener listener, Camera camera, RectTransform rootContainer, Func<Obberio2CaptureManager> onCaptureClicked)
+		public void Initialize(IGameEditorListener listener, Camera camera, RectTransform rootContainer, Func<Bloxels2CaptureManager> onCaptureClicked)
 		{
 			// The editor canvas must render through the supplied camera before the rest of
 			// initialisation runs.

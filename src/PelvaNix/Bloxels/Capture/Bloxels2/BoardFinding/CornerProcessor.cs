@@ -3,6 +3,7 @@ using OpenCVForUnity.ImgprocModule;
 using OpenCVForUnity.UnityUtils;
 using System.Collections.Generic;
 using UnityEngine;
+using Rect = OpenCVForUnity.CoreModule.Rect;
 
 namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
 {

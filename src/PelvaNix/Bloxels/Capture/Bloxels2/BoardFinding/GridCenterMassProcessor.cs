@@ -1,6 +1,7 @@
 using OpenCVForUnity.CoreModule;
 using OpenCVForUnity.ImgprocModule;
 using UnityEngine;
+using Rect = OpenCVForUnity.CoreModule.Rect;
 
 namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Rect = OpenCVForUnity.CoreModule.Rect;
 using OpenCVForUnity.CoreModule;
 using OpenCVForUnity.ImgprocModule;
 using OpenCVForUnity.UnityUtils;
