@@ -1,0 +1,70 @@
+// Stands in for Unity's UnityEngine.AudioClip, AudioSource, AudioListener and UnityEngine.Audio.AudioMixerGroup:
+// plain, they keep the clip and the playing state; no sound is made.
+using System;
+
+namespace UnityEngine
+{
+    public sealed partial class AudioClip : Object
+    {
+        public float length { get; private set; }
+        public int samples { get; private set; }
+        public int channels { get; private set; } = 1;
+        public int frequency { get; private set; } = 44100;
+        public bool LoadAudioData() => true;
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
+    }
+
+    /// <summary>Keeps clip, volume and state; a played clip counts as playing for its length in game time.</summary>
+    public partial class AudioSource : Behaviour
+    {
+        float m_StartedAt = -1f;
+        bool m_Paused;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float spatialBlend { get; set; }
+        public int priority { get; set; } = 128;
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public float time { get; set; }
+        public bool isPlaying =>
+            !m_Paused && m_StartedAt >= 0f && clip != null && (loop || Time.time - m_StartedAt < clip.length / Math.Max(0.01f, Math.Abs(pitch)));
+
+        public void Play() { m_StartedAt = Time.time; m_Paused = false; }
+        public void Play(ulong delay) => Play();
+        public void PlayDelayed(float delay) => Play();
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public void Stop() { m_StartedAt = -1f; m_Paused = false; }
+        public void Pause() => m_Paused = true;
+        public void UnPause() => m_Paused = false;
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
+    }
+
+    public sealed partial class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public partial class AudioMixerGroup : Object
+    {
+        public AudioMixer audioMixer { get; set; }
+    }
+
+    public partial class AudioMixer : Object
+    {
+        readonly System.Collections.Generic.Dictionary<string, float> m_Floats = new System.Collections.Generic.Dictionary<string, float>();
+        public bool SetFloat(string name, float value) { m_Floats[name] = value; return true; }
+        public bool GetFloat(string name, out float value) => m_Floats.TryGetValue(name, out value);
+    }
+}

@@ -1,0 +1,587 @@
+// Stands in for Unity's 2D physics: Collider2D, BoxCollider2D, CircleCollider2D, PolygonCollider2D, Rigidbody2D,
+// Collision2D, ContactPoint2D, ContactFilter2D, RaycastHit2D and Physics2D. Plain: queries (ray, line and box casts,
+// overlaps) test enabled colliders' world axis-aligned bounds with layer masks; at each fixed step bodies move by their
+// velocity (no gravity or other forces) and trigger/collision enter/stay/exit messages follow the overlap changes.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public partial class Collider2D : Behaviour
+    {
+        public bool isTrigger { get; set; }
+        public Vector2 offset { get; set; }
+        public bool usedByEffector { get; set; }
+        public float density { get; set; } = 1f;
+        public PhysicsMaterial2D sharedMaterial { get; set; }
+
+        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>(true);
+
+        /// <summary>World axis-aligned bounds (z extent 0).</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                Rect r = LocalRect();
+                Transform t = transform;
+                var b = new Bounds(t.TransformPoint(r.min), Vector3.zero);
+                b.Encapsulate(t.TransformPoint(new Vector2(r.xMin, r.yMax)));
+                b.Encapsulate(t.TransformPoint(r.max));
+                b.Encapsulate(t.TransformPoint(new Vector2(r.xMax, r.yMin)));
+                Vector3 c = b.center, s = b.size;
+                return new Bounds(new Vector3(c.x, c.y, t.position.z), new Vector3(s.x, s.y, 0f));
+            }
+        }
+
+        /// <summary>The shape's bounding rect in the collider's local space.</summary>
+        internal virtual Rect LocalRect() => new Rect(offset, Vector2.zero);
+
+        internal bool IsLive => !m_Destroyed && m_Enabled && gameObject.activeInHierarchy;
+
+        public bool OverlapPoint(Vector2 point)
+        {
+            Bounds b = bounds;
+            return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y;
+        }
+        public int OverlapCollider(ContactFilter2D contactFilter, Collider2D[] results) => Physics2D.OverlapCollider(this, contactFilter, results);
+        public int OverlapCollider(ContactFilter2D contactFilter, List<Collider2D> results) => Physics2D.OverlapCollider(this, contactFilter, results);
+        public bool IsTouching(Collider2D collider) => collider != null && Physics2D.Touching(this, collider, 0f);
+        public bool IsTouchingLayers(int layerMask = -1)
+        {
+            foreach (Collider2D other in Physics2D.LiveColliders())
+                if (other != this && (layerMask & (1 << other.gameObject.layer)) != 0 && Physics2D.Touching(this, other, 0f)) return true;
+            return false;
+        }
+        public float Distance(Collider2D collider) => Vector2.Distance(bounds.ClosestPoint(collider.bounds.center), collider.bounds.ClosestPoint(bounds.center));
+    }
+
+    public partial class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+        public float edgeRadius { get; set; }
+        public bool autoTiling { get; set; }
+        internal override Rect LocalRect() =>
+            new Rect(offset - size * 0.5f - Vector2.one * edgeRadius, size + Vector2.one * (2f * edgeRadius));
+    }
+
+    public partial class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; } = 0.5f;
+        internal override Rect LocalRect() => new Rect(offset - Vector2.one * radius, Vector2.one * (2f * radius));
+    }
+
+    public partial class PolygonCollider2D : Collider2D
+    {
+        List<Vector2[]> m_Paths = new List<Vector2[]> { new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
+
+        public int pathCount
+        {
+            get => m_Paths.Count;
+            set
+            {
+                while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]);
+                if (m_Paths.Count > value) m_Paths.RemoveRange(value, m_Paths.Count - value);
+            }
+        }
+        public Vector2[] points { get => pathCount > 0 ? (Vector2[])m_Paths[0].Clone() : new Vector2[0]; set => SetPath(0, value); }
+        public Vector2[] GetPath(int index) => (Vector2[])m_Paths[index].Clone();
+        public void SetPath(int index, Vector2[] points)
+        {
+            if (index >= m_Paths.Count) pathCount = index + 1;
+            m_Paths[index] = (Vector2[])points.Clone();
+        }
+        public void SetPath(int index, List<Vector2> points) => SetPath(index, points.ToArray());
+        public int GetTotalPointCount()
+        {
+            int n = 0;
+            foreach (Vector2[] p in m_Paths) n += p.Length;
+            return n;
+        }
+        internal override Rect LocalRect()
+        {
+            bool any = false;
+            Vector2 min = Vector2.zero, max = Vector2.zero;
+            foreach (Vector2[] path in m_Paths)
+                foreach (Vector2 p in path)
+                {
+                    if (!any) { min = max = p; any = true; }
+                    min = Vector2.Min(min, p);
+                    max = Vector2.Max(max, p);
+                }
+            return new Rect(min + offset, max - min);
+        }
+    }
+
+    public partial class EdgeCollider2D : Collider2D
+    {
+        public Vector2[] points { get; set; } = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+        internal override Rect LocalRect()
+        {
+            Vector2 min = points[0], max = points[0];
+            foreach (Vector2 p in points) { min = Vector2.Min(min, p); max = Vector2.Max(max, p); }
+            return new Rect(min + offset, max - min);
+        }
+    }
+
+    public sealed partial class PhysicsMaterial2D : Object
+    {
+        public float friction { get; set; } = 0.4f;
+        public float bounciness { get; set; }
+    }
+
+    public sealed partial class Rigidbody2D : Component
+    {
+        Vector2? m_MoveTo;
+
+        public Vector2 velocity { get; set; }
+        public float angularVelocity { get; set; }
+        public float gravityScale { get; set; } = 1f;
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool simulated { get; set; } = true;
+        public RigidbodyType2D bodyType { get; set; } = RigidbodyType2D.Dynamic;
+        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
+        public bool useFullKinematicContacts { get; set; }
+        public bool freezeRotation { get; set; }
+        public RigidbodyConstraints2D constraints { get; set; }
+        public CollisionDetectionMode2D collisionDetectionMode { get; set; }
+        public RigidbodyInterpolation2D interpolation { get; set; }
+        public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
+        public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
+        public float rotation { get => transform.eulerAngles.z; set => transform.rotation = Quaternion.Euler(0f, 0f, value); }
+
+        public void MovePosition(Vector2 position) => m_MoveTo = position;
+        public void MoveRotation(float angle) => rotation = angle;
+        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
+        {
+            if (bodyType != RigidbodyType2D.Dynamic || mass <= 0f) return;
+            velocity += mode == ForceMode2D.Impulse ? force / mass : force / mass * Time.fixedDeltaTime;
+        }
+        public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force) { }
+        public void Sleep() { }
+        public void WakeUp() { }
+        public bool IsAwake() => true;
+        public bool IsSleeping() => false;
+
+        /// <summary>One fixed step: a pending MovePosition, else velocity, moves the body (constraints honoured).</summary>
+        internal void Integrate(float dt)
+        {
+            if (!simulated || (constraints & RigidbodyConstraints2D.FreezePosition) == RigidbodyConstraints2D.FreezePosition && m_MoveTo == null) return;
+            if (m_MoveTo.HasValue)
+            {
+                position = m_MoveTo.Value;
+                m_MoveTo = null;
+                return;
+            }
+            if (bodyType == RigidbodyType2D.Static || velocity == Vector2.zero) return;
+            Vector2 v = velocity;
+            if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) v.x = 0f;
+            if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) v.y = 0f;
+            position += v * dt;
+        }
+    }
+
+    public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
+    public enum ForceMode2D { Force = 0, Impulse = 1 }
+    public enum CollisionDetectionMode2D { None = 0, Discrete = 0, Continuous = 1 }
+    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
+    public enum RigidbodySleepMode2D { NeverSleep = 0, StartAwake = 1, StartAsleep = 2 }
+
+    [Flags]
+    public enum RigidbodyConstraints2D
+    {
+        None = 0,
+        FreezePositionX = 1,
+        FreezePositionY = 2,
+        FreezeRotation = 4,
+        FreezePosition = 3,
+        FreezeAll = 7,
+    }
+
+    public partial struct ContactPoint2D
+    {
+        public Vector2 point { get; internal set; }
+        public Vector2 normal { get; internal set; }
+        public float separation { get; internal set; }
+        public Collider2D collider { get; internal set; }
+        public Collider2D otherCollider { get; internal set; }
+        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
+    }
+
+    public partial class Collision2D
+    {
+        internal ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
+
+        public Collider2D collider { get; internal set; }
+        public Collider2D otherCollider { get; internal set; }
+        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Rigidbody2D otherRigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+        public Vector2 relativeVelocity { get; internal set; }
+        public bool enabled => true;
+        public ContactPoint2D[] contacts => m_Contacts;
+        public int contactCount => m_Contacts.Length;
+        public ContactPoint2D GetContact(int index) => m_Contacts[index];
+        public int GetContacts(ContactPoint2D[] contacts)
+        {
+            int n = Math.Min(contacts.Length, m_Contacts.Length);
+            Array.Copy(m_Contacts, contacts, n);
+            return n;
+        }
+    }
+
+    [Serializable]
+    public partial struct ContactFilter2D
+    {
+        public bool useTriggers;
+        public bool useLayerMask;
+        public bool useDepth;
+        public bool useOutsideDepth;
+        public bool useNormalAngle;
+        public bool useOutsideNormalAngle;
+        public LayerMask layerMask;
+        public float minDepth;
+        public float maxDepth;
+        public float minNormalAngle;
+        public float maxNormalAngle;
+
+        public bool isFiltering => !useTriggers || useLayerMask || useDepth || useNormalAngle;
+
+        public ContactFilter2D NoFilter()
+        {
+            useTriggers = true;
+            useLayerMask = false;
+            useDepth = false;
+            useNormalAngle = false;
+            layerMask = -1;
+            return this;
+        }
+        public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
+        public void ClearLayerMask() => useLayerMask = false;
+        public void SetDepth(float minDepth, float maxDepth) { this.minDepth = minDepth; this.maxDepth = maxDepth; useDepth = true; }
+        public void ClearDepth() => useDepth = false;
+        public bool IsFilteringTrigger(Collider2D collider) => !useTriggers && collider.isTrigger;
+        public bool IsFilteringLayerMask(GameObject obj) => useLayerMask && (layerMask.value & (1 << obj.layer)) == 0;
+        public bool IsFilteringDepth(GameObject obj)
+        {
+            if (!useDepth) return false;
+            float z = obj.transform.position.z;
+            float min = minDepth, max = maxDepth;
+            if (min > max) (min, max) = (max, min);
+            bool inside = z >= min && z <= max;
+            return useOutsideDepth ? inside : !inside;
+        }
+    }
+
+    public partial struct RaycastHit2D
+    {
+        public Vector2 centroid { get; set; }
+        public Vector2 point { get; set; }
+        public Vector2 normal { get; set; }
+        public float distance { get; set; }
+        public float fraction { get; set; }
+        public Collider2D collider { get; set; }
+        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Transform transform => collider != null ? collider.transform : null;
+        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
+    }
+
+    public static partial class Physics2D
+    {
+        public const int IgnoreRaycastLayer = 1 << 2;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = ~0;
+
+        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool queriesStartInColliders { get; set; } = true;
+        public static bool callbacksOnDisable { get; set; } = true;
+        public static bool autoSimulation { get; set; } = true;
+        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
+        public static float defaultContactOffset { get; set; } = 0.01f;
+
+        static readonly HashSet<(int, int)> s_Ignored = new HashSet<(int, int)>();
+        static Dictionary<(Collider2D, Collider2D), bool> s_Contacts = new Dictionary<(Collider2D, Collider2D), bool>();
+
+        internal static void ResetState()
+        {
+            s_Ignored.Clear();
+            s_Contacts.Clear();
+        }
+
+        static (int, int) Key(Collider2D a, Collider2D b)
+        {
+            int x = a.GetInstanceID(), y = b.GetInstanceID();
+            return x < y ? (x, y) : (y, x);
+        }
+
+        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2) => IgnoreCollision(collider1, collider2, true);
+        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore)
+        {
+            if (collider1 == null || collider2 == null) return;
+            if (ignore) s_Ignored.Add(Key(collider1, collider2));
+            else s_Ignored.Remove(Key(collider1, collider2));
+        }
+        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) => s_Ignored.Contains(Key(collider1, collider2));
+
+        internal static List<Collider2D> LiveColliders()
+        {
+            var list = new List<Collider2D>();
+            foreach (GameObject go in Engine.LiveGameObjects())
+            {
+                if (!go.activeInHierarchy) continue;
+                foreach (Component c in go.m_Components)
+                    if (c is Collider2D col && col.IsLive) list.Add(col);
+            }
+            return list;
+        }
+
+        static bool Passes(Collider2D c, int layerMask, float minDepth, float maxDepth)
+        {
+            if ((layerMask & (1 << c.gameObject.layer)) == 0) return false;
+            if (c.isTrigger && !queriesHitTriggers) return false;
+            float z = c.transform.position.z;
+            return z >= minDepth && z <= maxDepth;
+        }
+
+        static bool Passes(Collider2D c, ContactFilter2D filter) =>
+            !filter.IsFilteringTrigger(c) && !filter.IsFilteringLayerMask(c.gameObject) && !filter.IsFilteringDepth(c.gameObject);
+
+        internal static bool Touching(Collider2D a, Collider2D b, float tolerance)
+        {
+            Bounds x = a.bounds, y = b.bounds;
+            return x.min.x <= y.max.x + tolerance && x.max.x + tolerance >= y.min.x && x.min.y <= y.max.y + tolerance && x.max.y + tolerance >= y.min.y;
+        }
+
+        /// <summary>Ray against an axis-aligned box grown by half a box size (zero for a ray): entry distance and normal.</summary>
+        static bool CastAgainst(Bounds b, Vector2 halfSize, Vector2 origin, Vector2 dir, float maxDistance, out float distance, out Vector2 normal)
+        {
+            Vector2 min = (Vector2)b.min - halfSize, max = (Vector2)b.max + halfSize;
+            distance = 0f;
+            normal = -dir;
+            if (origin.x >= min.x && origin.x <= max.x && origin.y >= min.y && origin.y <= max.y) return queriesStartInColliders;
+            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+            Vector2 n = Vector2.zero;
+            for (int axis = 0; axis < 2; axis++)
+            {
+                float o = origin[axis], d = dir[axis], lo = min[axis], hi = max[axis];
+                if (Math.Abs(d) < 1e-12f)
+                {
+                    if (o < lo || o > hi) return false;
+                    continue;
+                }
+                float t1 = (lo - o) / d, t2 = (hi - o) / d;
+                float sign = -1f;
+                if (t1 > t2) { (t1, t2) = (t2, t1); sign = 1f; }
+                if (t1 > tMin)
+                {
+                    tMin = t1;
+                    n = Vector2.zero;
+                    n[axis] = sign;
+                }
+                tMax = Math.Min(tMax, t2);
+                if (tMin > tMax) return false;
+            }
+            if (tMin < 0f || tMin > maxDistance) return false;
+            distance = tMin;
+            normal = n;
+            return true;
+        }
+
+        static List<RaycastHit2D> CastAll(Vector2 origin, Vector2 halfSize, Vector2 direction, float distance, int layerMask, float minDepth, float maxDepth)
+        {
+            var hits = new List<RaycastHit2D>();
+            Vector2 dir = direction.normalized;
+            if (float.IsInfinity(distance) || distance > 1e7f) distance = 1e7f;
+            foreach (Collider2D c in LiveColliders())
+            {
+                if (!Passes(c, layerMask, minDepth, maxDepth)) continue;
+                if (!CastAgainst(c.bounds, halfSize, origin, dir, distance, out float d, out Vector2 n)) continue;
+                Vector2 centroid = origin + dir * d;
+                Vector2 point = halfSize == Vector2.zero ? centroid : (Vector2)c.bounds.ClosestPoint(centroid);
+                hits.Add(new RaycastHit2D { collider = c, distance = d, fraction = distance > 0f ? d / distance : 0f, normal = n, point = point, centroid = centroid });
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits;
+        }
+
+        static int Fill<T>(List<T> items, T[] results)
+        {
+            int n = Math.Min(items.Count, results.Length);
+            for (int i = 0; i < n; i++) results[i] = items[i];
+            return n;
+        }
+
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        {
+            var hits = CastAll(origin, Vector2.zero, direction, distance, layerMask, minDepth, maxDepth);
+            return hits.Count > 0 ? hits[0] : new RaycastHit2D();
+        }
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            CastAll(origin, Vector2.zero, direction, distance, layerMask, minDepth, maxDepth).ToArray();
+        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Fill(CastAll(origin, Vector2.zero, direction, distance, layerMask, minDepth, maxDepth), results);
+
+        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Raycast(start, end - start, (end - start).magnitude, layerMask, minDepth, maxDepth);
+        public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            RaycastAll(start, end - start, (end - start).magnitude, layerMask, minDepth, maxDepth);
+        public static int LinecastNonAlloc(Vector2 start, Vector2 end, RaycastHit2D[] results, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            RaycastNonAlloc(start, end - start, results, (end - start).magnitude, layerMask, minDepth, maxDepth);
+
+        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        {
+            var hits = CastAll(origin, size * 0.5f, direction, distance, layerMask, minDepth, maxDepth);
+            return hits.Count > 0 ? hits[0] : new RaycastHit2D();
+        }
+        public static int BoxCastNonAlloc(Vector2 origin, Vector2 size, float angle, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Fill(CastAll(origin, size * 0.5f, direction, distance, layerMask, minDepth, maxDepth), results);
+        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            BoxCast(origin, Vector2.one * (2f * radius), 0f, direction, distance, layerMask, minDepth, maxDepth);
+
+        static List<Collider2D> OverlapArea(Vector2 min, Vector2 max, int layerMask, float minDepth, float maxDepth)
+        {
+            var list = new List<Collider2D>();
+            foreach (Collider2D c in LiveColliders())
+            {
+                if (!Passes(c, layerMask, minDepth, maxDepth)) continue;
+                Bounds b = c.bounds;
+                if (b.min.x <= max.x && b.max.x >= min.x && b.min.y <= max.y && b.max.y >= min.y) list.Add(c);
+            }
+            return list;
+        }
+
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        {
+            var list = OverlapArea(point, point, layerMask, minDepth, maxDepth);
+            return list.Count > 0 ? list[0] : null;
+        }
+        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            OverlapArea(point, point, layerMask, minDepth, maxDepth).ToArray();
+        public static int OverlapPointNonAlloc(Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Fill(OverlapArea(point, point, layerMask, minDepth, maxDepth), results);
+        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        {
+            var list = OverlapArea(point - size * 0.5f, point + size * 0.5f, layerMask, minDepth, maxDepth);
+            return list.Count > 0 ? list[0] : null;
+        }
+        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            OverlapArea(point - size * 0.5f, point + size * 0.5f, layerMask, minDepth, maxDepth).ToArray();
+        public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Fill(OverlapArea(point - size * 0.5f, point + size * 0.5f, layerMask, minDepth, maxDepth), results);
+        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            OverlapBox(point, Vector2.one * (2f * radius), 0f, layerMask, minDepth, maxDepth);
+        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            OverlapBoxNonAlloc(point, Vector2.one * (2f * radius), 0f, results, layerMask, minDepth, maxDepth);
+        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers)
+        {
+            var list = OverlapArea(Vector2.Min(pointA, pointB), Vector2.Max(pointA, pointB), layerMask, float.NegativeInfinity, float.PositiveInfinity);
+            return list.Count > 0 ? list[0] : null;
+        }
+
+        static List<Collider2D> Overlapping(Collider2D collider, ContactFilter2D contactFilter)
+        {
+            var list = new List<Collider2D>();
+            if (collider == null || !collider.IsLive) return list;
+            foreach (Collider2D c in LiveColliders())
+                if (c != collider && Passes(c, contactFilter) && !GetIgnoreCollision(collider, c) && Touching(collider, c, 0f)) list.Add(c);
+            return list;
+        }
+        public static int OverlapCollider(Collider2D collider, ContactFilter2D contactFilter, Collider2D[] results) => Fill(Overlapping(collider, contactFilter), results);
+        public static int OverlapCollider(Collider2D collider, ContactFilter2D contactFilter, List<Collider2D> results)
+        {
+            results.Clear();
+            results.AddRange(Overlapping(collider, contactFilter));
+            return results.Count;
+        }
+
+        /// <summary>One fixed step: bodies move by velocity, then enter/stay/exit messages follow the overlap changes.</summary>
+        internal static void Simulate()
+        {
+            if (!autoSimulation) return;
+            List<Collider2D> colliders = LiveColliders();
+            foreach (GameObject go in Engine.LiveGameObjects())
+            {
+                if (!go.activeInHierarchy) continue;
+                foreach (Component c in go.m_Components)
+                    if (c is Rigidbody2D rb && !rb.m_Destroyed) rb.Integrate(Time.fixedDeltaTime);
+            }
+            var now = new Dictionary<(Collider2D, Collider2D), bool>();
+            var bodies = colliders.FindAll(c => c.attachedRigidbody != null);
+            foreach (Collider2D a in bodies)
+            {
+                Rigidbody2D ra = a.attachedRigidbody;
+                foreach (Collider2D b in colliders)
+                {
+                    if (b == a) continue;
+                    Rigidbody2D rb = b.attachedRigidbody;
+                    if (rb == ra) continue;
+                    var key = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
+                    if (now.ContainsKey(key)) continue;
+                    if (!ra.simulated || (rb != null && !rb.simulated)) continue;
+                    if (GetIgnoreCollision(a, b)) continue;
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    if (!trigger && !Dynamic(ra) && !Dynamic(rb) && !ra.useFullKinematicContacts && !(rb != null && rb.useFullKinematicContacts)) continue;
+                    if (!Touching(a, b, trigger ? -1e-5f : defaultContactOffset)) continue;
+                    now[key] = trigger;
+                }
+            }
+            var previous = s_Contacts;
+            s_Contacts = now;
+            foreach (var kv in now)
+                Notify(kv.Key.Item1, kv.Key.Item2, kv.Value, previous.ContainsKey(kv.Key) ? "Stay2D" : "Enter2D");
+            foreach (var kv in previous)
+            {
+                if (now.ContainsKey(kv.Key)) continue;
+                Collider2D a = kv.Key.Item1, b = kv.Key.Item2;
+                if (a.m_Destroyed || b.m_Destroyed) continue;
+                if (!callbacksOnDisable && (!a.IsLive || !b.IsLive)) continue;
+                Notify(a, b, kv.Value, "Exit2D");
+            }
+        }
+
+        static bool Dynamic(Rigidbody2D rb) => rb != null && rb.bodyType == RigidbodyType2D.Dynamic;
+
+        static void Notify(Collider2D a, Collider2D b, bool trigger, string phase)
+        {
+            Send(a, b, trigger, phase);
+            Send(b, a, trigger, phase);
+        }
+
+        static void Send(Collider2D self, Collider2D other, bool trigger, string phase)
+        {
+            if (self.m_Destroyed || self.gameObject == null) return;
+            object arg = other;
+            if (!trigger)
+            {
+                Bounds sb = self.bounds, ob = other.bounds;
+                Vector2 point = ob.ClosestPoint(sb.center);
+                Vector2 delta = (Vector2)(sb.center - ob.center);
+                Vector2 normal = Math.Abs(delta.x) * ob.size.y > Math.Abs(delta.y) * ob.size.x
+                    ? new Vector2(Math.Sign(delta.x), 0f) : new Vector2(0f, Math.Sign(delta.y));
+                Rigidbody2D rs = self.attachedRigidbody, ro = other.attachedRigidbody;
+                arg = new Collision2D
+                {
+                    collider = other,
+                    otherCollider = self,
+                    relativeVelocity = (ro != null ? ro.velocity : Vector2.zero) - (rs != null ? rs.velocity : Vector2.zero),
+                    m_Contacts = new[] { new ContactPoint2D { point = point, normal = normal, collider = other, otherCollider = self } },
+                };
+            }
+            string message = (trigger ? "OnTrigger" : "OnCollision") + phase;
+            Engine.SendToBehaviours(self.gameObject, message, arg);
+            Rigidbody2D body = self.attachedRigidbody;
+            if (body != null && body.gameObject != self.gameObject) Engine.SendToBehaviours(body.gameObject, message, arg);
+        }
+    }
+}

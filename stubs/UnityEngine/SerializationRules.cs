@@ -1,0 +1,104 @@
+// Part of the Unity stand-in: Unity's serialization rules (which fields are serialized), shared by Instantiate's
+// field copy and JsonUtility.
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class SerializationRules
+    {
+        static readonly ConcurrentDictionary<Type, FieldInfo[]> s_Fields = new ConcurrentDictionary<Type, FieldInfo[]>();
+        static readonly Assembly s_StubsAssembly = typeof(SerializationRules).Assembly;
+
+        internal static bool IsStandIn(Type t) => t.Assembly == s_StubsAssembly;
+
+        /// <summary>The fields Unity serializes on a type: public or [SerializeField], not static, const, readonly or
+        /// [NonSerialized], of a serializable type; inherited private ones included (base classes first).</summary>
+        internal static FieldInfo[] SerializedFields(Type type) => s_Fields.GetOrAdd(type, t =>
+        {
+            var chain = new List<Type>();
+            for (Type c = t; c != null && c != typeof(object) && c != typeof(ValueType); c = c.BaseType)
+            {
+                if (c == typeof(MonoBehaviour) || c == typeof(Behaviour) || c == typeof(Component) || c == typeof(Object) || c == typeof(ScriptableObject)) break;
+                chain.Insert(0, c);
+            }
+            var result = new List<FieldInfo>();
+            foreach (Type c in chain)
+            {
+                foreach (FieldInfo f in c.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (!IsSerializableType(f.FieldType, true)) continue;
+                    result.Add(f);
+                }
+            }
+            return result.ToArray();
+        });
+
+        internal static bool IsListType(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+
+        internal static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : IsListType(t) ? t.GetGenericArguments()[0] : null;
+
+        internal static bool IsSerializableType(Type t, bool allowCollection)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
+            if (typeof(Object).IsAssignableFrom(t)) return true;
+            if ((t.IsArray && t.GetArrayRank() == 1) || IsListType(t))
+                return allowCollection && IsSerializableType(ElementType(t), false);
+            if (t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t) || t.IsPointer) return false;
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
+            if (IsStandIn(t) && t.IsValueType) return true;
+            return t.IsSerializable || t.GetCustomAttribute<SerializableAttribute>() != null;
+        }
+
+        /// <summary>Creates an instance the way Unity's serializer does: through the parameterless constructor if there is one.</summary>
+        internal static object CreateInstance(Type t)
+        {
+            if (t.IsValueType) return Activator.CreateInstance(t);
+            ConstructorInfo ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            return ctor != null ? ctor.Invoke(null) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+        }
+
+        /// <summary>Copies a value as Instantiate does: Objects through the clone map, serializable classes, arrays and lists deeply.</summary>
+        internal static object CloneValue(object value, IDictionary<Object, Object> map, int depth)
+        {
+            switch (value)
+            {
+                case null: return null;
+                case Object o: return map != null && map.TryGetValue(o, out Object mapped) ? mapped : o;
+                case string _: return value;
+            }
+            Type t = value.GetType();
+            if (t.IsPrimitive || t.IsEnum) return value;
+            if (depth > 10) return null;
+            if (t.IsArray)
+            {
+                var src = (Array)value;
+                Array dst = Array.CreateInstance(t.GetElementType(), src.Length);
+                for (int i = 0; i < src.Length; i++) dst.SetValue(CloneValue(src.GetValue(i), map, depth + 1), i);
+                return dst;
+            }
+            if (IsListType(t))
+            {
+                var dst = (IList)Activator.CreateInstance(t);
+                foreach (object item in (IList)value) dst.Add(CloneValue(item, map, depth + 1));
+                return dst;
+            }
+            if (t.IsValueType && IsStandIn(t)) return value;
+            if (!IsSerializableType(t, false)) return value;
+            object copy = CreateInstance(t);
+            CopySerializedFields(value, copy, map, depth + 1);
+            return copy;
+        }
+
+        internal static void CopySerializedFields(object src, object dst, IDictionary<Object, Object> map, int depth)
+        {
+            foreach (FieldInfo f in SerializedFields(src.GetType()))
+                f.SetValue(dst, CloneValue(f.GetValue(src), map, depth));
+        }
+    }
+}
