@@ -1,0 +1,33 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace PelvaNix.Utilities.Variables
+{
+    /// <summary>
+    /// A float kept in an asset; listeners hear each change.
+    /// </summary>
+    [CreateAssetMenu(menuName = "PelvaNix/Variables/Float")]
+    public sealed class FloatVariable : ScriptableObject
+    {
+        [SerializeField] private float _value;
+
+        public readonly UnityEvent<float> OnValueChanged = new UnityEvent<float>();
+
+        public float Value
+        {
+            get { return _value; }
+            set { SetValue(value); }
+        }
+
+        public void SetValue(float value)
+        {
+            _value = value;
+            OnValueChanged.Invoke(value);
+        }
+
+        public static implicit operator float(FloatVariable variable)
+        {
+            return variable.Value;
+        }
+    }
+}
