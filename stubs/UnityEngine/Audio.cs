@@ -10,11 +10,14 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
+        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
         public bool LoadAudioData() => true;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
     }
+
+    public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
 
     /// <summary>Keeps clip, volume and state; a played clip counts as playing for its length in game time.</summary>
     public partial class AudioSource : Behaviour

@@ -28,6 +28,32 @@ namespace UnityEngine
             min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
 
+        /// <summary>Slab test: true when the ray meets the box; distance is where it enters (0 from inside).</summary>
+        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
+        public bool IntersectRay(Ray ray, out float distance)
+        {
+            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+            Vector3 lo = min, hi = max;
+            distance = 0f;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                float o = ray.origin[axis], d = ray.direction[axis];
+                if (Math.Abs(d) < 1e-12f)
+                {
+                    if (o < lo[axis] || o > hi[axis]) return false;
+                    continue;
+                }
+                float t1 = (lo[axis] - o) / d, t2 = (hi[axis] - o) / d;
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                tMin = Math.Max(tMin, t1);
+                tMax = Math.Min(tMax, t2);
+                if (tMin > tMax) return false;
+            }
+            if (tMax < 0f) return false;
+            distance = Math.Max(0f, tMin);
+            return true;
+        }
+
         public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
         public static bool operator !=(Bounds a, Bounds b) => !(a == b);
         public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);

@@ -658,7 +658,7 @@ namespace UnityEngine
                     return copy;
                 }
                 default:
-                    return original.CloneAsset();
+                    return original.CloneForInstantiate();
             }
         }
 

@@ -44,7 +44,7 @@ namespace UnityEngine
         internal virtual void OnDestroyedByEngine() { }
 
         /// <summary>Instantiate of an asset (texture, material, ...): a copy with its own identity; stand-ins deepen it where they hold buffers.</summary>
-        internal virtual Object CloneAsset()
+        internal virtual Object CloneForInstantiate()
         {
             var copy = (Object)MemberwiseClone();
             copy.m_InstanceId = NextInstanceId();

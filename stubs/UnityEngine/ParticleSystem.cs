@@ -24,7 +24,10 @@ namespace UnityEngine
         public int particleCount => m_Particles.Count;
         public float time { get; set; }
 
+        internal Vector3 m_ShapeScale = Vector3.one;
+
         public MainModule main => new MainModule(this);
+        public ShapeModule shape => new ShapeModule(this);
         public EmissionModule emission => new EmissionModule(this);
 
         public void Play() => Play(true);
@@ -62,6 +65,7 @@ namespace UnityEngine
                     startLifetime = emitParams.startLifetime,
                     remainingLifetime = emitParams.startLifetime,
                     rotation = emitParams.rotation,
+                    rotation3D = emitParams.rotation3D,
                 };
                 m_Particles.Add(p);
             }
@@ -113,6 +117,7 @@ namespace UnityEngine
             public Vector3 startSize3D { get; set; }
             public Color32 startColor { get; set; }
             public float rotation { get; set; }
+            public Vector3 rotation3D { get; set; }
             public uint randomSeed { get; set; }
             public void ResetPosition() => m_PositionSet = false;
         }
@@ -131,6 +136,13 @@ namespace UnityEngine
             public float simulationSpeed { get; set; }
             public ParticleSystemSimulationSpace simulationSpace { get; set; }
             public bool playOnAwake { get; set; }
+        }
+
+        public partial struct ShapeModule
+        {
+            readonly ParticleSystem m_System;
+            internal ShapeModule(ParticleSystem system) { m_System = system; }
+            public Vector3 scale { get => m_System.m_ShapeScale; set => m_System.m_ShapeScale = value; }
         }
 
         public partial struct EmissionModule

@@ -178,7 +178,7 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => m_Properties.Get(Shader.PropertyToID("keyword:" + keyword)) is bool b && b;
         public void CopyPropertiesFromMaterial(Material mat) => m_Properties.CopyFrom(mat.m_Properties);
 
-        internal override Object CloneAsset() => new Material(this) { name = name + "(Clone)" };
+        internal override Object CloneForInstantiate() => new Material(this) { name = name + "(Clone)" };
     }
 
     public sealed partial class MaterialPropertyBlock

@@ -24,7 +24,7 @@ namespace UnityEngine
 
     public sealed partial class Texture2D : Texture
     {
-        byte[] m_Data;
+        internal byte[] m_Data;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
@@ -186,6 +186,10 @@ namespace UnityEngine
         }
         public byte[] GetRawTextureData() => (byte[])m_Data.Clone();
 
+        /// <summary>Would copy rendered pixels from RenderTexture.active; nothing is rendered here, so the pixels stay as they are.</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { }
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -196,9 +200,9 @@ namespace UnityEngine
         public bool Reinitialize(int width, int height) => Resize(width, height);
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) => Resize(width, height, format, hasMipMap);
 
-        internal override Object CloneAsset()
+        internal override Object CloneForInstantiate()
         {
-            var copy = (Texture2D)base.CloneAsset();
+            var copy = (Texture2D)base.CloneForInstantiate();
             copy.m_Data = (byte[])m_Data.Clone();
             return copy;
         }
