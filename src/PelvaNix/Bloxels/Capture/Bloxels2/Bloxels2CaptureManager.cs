@@ -1,0 +1,171 @@
+using System;
+using OpenCVForUnity.CoreModule;
+using OpenCVForUnity.ImgprocModule;
+using OpenCVForUnity.UnityUtils;
+using PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding;
+using PelvaNix.Bloxels.Capture.Bloxels2.Classification;
+using PelvaNix.Bloxels.Capture.Bloxels2.Classification.Algorithms;
+using PelvaNix.Bloxels.Capture.Bloxels2.Environment;
+using PelvaNix.Bloxels.Capture.Events;
+using UnityEngine;
+
+namespace PelvaNix.Bloxels.Capture.Bloxels2
+{
+    /// <summary>
+    /// Runs the capture: each frame it takes the camera picture, lets the board finder look for the
+    /// board and, while the board is found, lets the colour classifier read the straightened grid into
+    /// latest. The finder and the classifier are components on the same object. The capture events
+    /// queued by the classifier run at the start of the next frame, before that frame's work.
+    /// </summary>
+    public class Bloxels2CaptureManager : Bloxels2DoOnMainThread
+    {
+        private const int SQ_NUM_CELLS = 13;
+
+        public static Bloxels2CaptureManager instance;
+
+        /// <summary>
+        /// The last classified board, indexed [col, row] with row 0 at the bottom of the board.
+        /// </summary>
+        public static BlockColor[,] latest = new BlockColor[SQ_NUM_CELLS, SQ_NUM_CELLS];
+
+        public Texture2D displayTexture;
+
+        private Bloxels2BoardFinder _boardFinder;
+        private Bloxels2ColorClassifierV2 _classifier;
+
+        private WebCamTexture _webCamTexture;
+        private Color32[] _cameraColors;
+        private Mat _cameraRgbaMat;
+        private Mat _cameraMat;
+        private double[,][] _colorResults = new double[SQ_NUM_CELLS, SQ_NUM_CELLS][];
+
+        private bool _boardFindingPaused;
+        private bool _boardFound;
+
+        private void Awake()
+        {
+            instance = this;
+            _boardFinder = GetComponent<Bloxels2BoardFinder>();
+            _classifier = GetComponent<Bloxels2ColorClassifierV2>();
+        }
+
+        private void OnDestroy()
+        {
+            StopCamera();
+            if (instance == this)
+            {
+                instance = null;
+            }
+        }
+
+        /// <summary>
+        /// Starts the camera.
+        /// </summary>
+        public void Show()
+        {
+            _boardFound = false;
+            _boardFindingPaused = false;
+            _webCamTexture = new WebCamTexture();
+            _webCamTexture.Play();
+        }
+
+        public override void Update()
+        {
+            base.Update();
+
+            if (_webCamTexture == null || !_webCamTexture.isPlaying || _boardFindingPaused || !_webCamTexture.didUpdateThisFrame)
+            {
+                return;
+            }
+
+            if (_cameraMat == null)
+            {
+                InitCameraMats();
+            }
+
+            // The texture's rows run bottom-up; the Mat keeps that order, so after the finder's flip
+            // and the classifier's row inversion latest has row 0 at the bottom of the board.
+            Utils.webCamTextureToMat(_webCamTexture, _cameraRgbaMat, _cameraColors, false);
+            Imgproc.cvtColor(_cameraRgbaMat, _cameraMat, Imgproc.COLOR_RGBA2RGB);
+
+            if (_boardFinder.FindBoard(_cameraMat))
+            {
+                if (!_boardFound)
+                {
+                    _boardFound = true;
+                    UnityCaptureEventManager.instance.TriggerEvent(CaptureEvent.BoardFound);
+                    _classifier.InitAll(_boardFinder.WarpedMat);
+                    UnityCaptureEventManager.instance.TriggerEvent(CaptureEvent.ClassificationStart);
+                }
+
+                // The board's own border, outside the grid, tells the lighting.
+                _classifier.ColorBalanceValue = ColorCorrection.CalculateLabColorBalanceSingleValue(_boardFinder.WarpedMatWithGutters, _boardFinder.warpedMatMask);
+                _classifier.ClassifyAllBlocks(latest, _colorResults, false);
+                DiscoUI.DrawGridCorners(ref _cameraRgbaMat, ref _boardFinder.gridCorners, new Scalar(255, 255, 255, 255), 0.075f, 3);
+            }
+            else if (_boardFound)
+            {
+                _boardFound = false;
+                UnityCaptureEventManager.instance.TriggerEvent(CaptureEvent.BoardLost);
+            }
+
+            Utils.matToTexture2D(_cameraRgbaMat, displayTexture, false);
+        }
+
+        private void InitCameraMats()
+        {
+            int width = _webCamTexture.width;
+            int height = _webCamTexture.height;
+            _cameraColors = new Color32[width * height];
+            _cameraRgbaMat = new Mat(height, width, CvType.CV_8UC4);
+            _cameraMat = new Mat(height, width, CvType.CV_8UC3);
+            _boardFinder.Initialize(new Size(width, height));
+            displayTexture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+        }
+
+        public void PauseBoardFinding()
+        {
+            _boardFindingPaused = true;
+        }
+
+        public void ResumeBoardFinding()
+        {
+            _boardFindingPaused = false;
+        }
+
+        /// <summary>
+        /// Holds latest as classified until the user retakes (CaptureRepeat resumes board finding);
+        /// the next find starts a fresh classification.
+        /// </summary>
+        public void ResetOnProcessComplete()
+        {
+            _boardFindingPaused = true;
+            _boardFound = false;
+        }
+
+        public void ToggleCaptureFlip(bool flip)
+        {
+            ProcessorEnvironment.FlipCamera = flip;
+        }
+
+        public void ToggleBoardFindingMode(bool isGrid)
+        {
+            ProcessorEnvironment.DetectionType = isGrid ? ProcessorEnvironment.Type.Grid : ProcessorEnvironment.Type.Edge;
+        }
+
+        public void DismissPopup()
+        {
+            StopCamera();
+            UnityCaptureEventManager.instance.TriggerEvent(CaptureEvent.CaptureDismiss);
+        }
+
+        private void StopCamera()
+        {
+            if (_webCamTexture != null)
+            {
+                _webCamTexture.Stop();
+                _webCamTexture = null;
+            }
+        }
+    }
+}
