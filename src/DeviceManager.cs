@@ -1,4 +1,3 @@
-using Plugins.PelvaNix.Utilities.UI;
 using System;
 using PelvaNix.Utilities;
 using UnityEngine;

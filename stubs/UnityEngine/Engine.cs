@@ -128,6 +128,7 @@ namespace UnityEngine
             try
             {
                 Time.BeginFrame(FrameDeltaTime);
+                SceneManagement.SceneManager.LoadNextPending();
                 RunStarts();
                 while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
                 {
