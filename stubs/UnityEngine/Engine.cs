@@ -60,7 +60,7 @@ namespace UnityEngine
         }
 
         /// <summary>Destroys every object (DontDestroyOnLoad ones too), calling only OnDisable/OnDestroy, and resets
-        /// Time, Random, Resources registrations and the in-memory PlayerPrefs, for test isolation.</summary>
+        /// Time, Random (seed 0), Resources registrations and the in-memory PlayerPrefs, for test isolation.</summary>
         public static void Reset()
         {
             InstallContext();
@@ -79,7 +79,7 @@ namespace UnityEngine
             Physics2D.ResetState();
             Input.ResetAll();
             Time.ResetClock();
-            Random.InitState(Environment.TickCount);
+            Random.InitState(0);
             Resources.Clear();
             PlayerPrefs.ClearCache();
             FrameDeltaTime = 1f / 60f;

@@ -48,7 +48,11 @@ namespace UnityEngine
             get => m_Layer;
             set
             {
-                if (value < 0 || value > 31) throw new ArgumentException("A game object can only be in one layer. The layer needs to be in the range [0...31]");
+                if (value < 0 || value > 31)
+                {
+                    Debug.LogError("A game object can only be in one layer. The layer needs to be in the range [0...31]");
+                    return;
+                }
                 m_Layer = value;
             }
         }

@@ -1,6 +1,5 @@
-// Stands in for Unity's UnityEngine.LayerMask (a bit mask of the 32 layers; layer names settable by the host).
+// Stands in for Unity's UnityEngine.LayerMask (a bit mask of the 32 layers; layer names settable by the host or named on first use).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -27,7 +26,24 @@ namespace UnityEngine
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
         public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? LayerNames[layer] ?? "" : "";
-        public static int NameToLayer(string layerName) => Array.IndexOf(LayerNames, layerName);
+        /// <summary>The layer of that name. There are no project settings here, so a user layer name not yet known
+        /// takes the next free user layer (8 to 31), as if the project had defined it; -1 when none is free.</summary>
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName)) return -1;
+            lock (LayerNames)
+            {
+                int layer = Array.IndexOf(LayerNames, layerName);
+                if (layer >= 0) return layer;
+                for (int i = 8; i < 32; i++)
+                {
+                    if (LayerNames[i] != null) continue;
+                    LayerNames[i] = layerName;
+                    return i;
+                }
+                return -1;
+            }
+        }
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

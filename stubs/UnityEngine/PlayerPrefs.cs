@@ -37,7 +37,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void ClearCache() { s_Values = null; s_Folder = null; }
+        internal static void ClearCache() => s_Values = null;
 
         static void Set(string key, JValue value)
         {
