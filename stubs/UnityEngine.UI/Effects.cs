@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.UI mesh effects (BaseMeshEffect, Shadow, Outline) and
-// VertexHelper: the effects keep their settings, the helper keeps vertices and indices as data;
-// nothing is drawn.
+// VertexHelper: the effects keep their settings, the helper keeps the triangles as data; nothing is
+// drawn.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -8,19 +8,11 @@ namespace UnityEngine.UI
 {
     public partial class VertexHelper : System.IDisposable
     {
-        private readonly List<UIVertex> _vertices = new List<UIVertex>();
         private readonly List<int> _indices = new List<int>();
 
-        public int currentVertCount => _vertices.Count;
         public int currentIndexCount => _indices.Count;
 
-        public void Clear()
-        {
-            _vertices.Clear();
-            _indices.Clear();
-        }
-
-        public void AddVert(UIVertex v) => _vertices.Add(v);
+        public void Clear() => _indices.Clear();
 
         public void AddTriangle(int idx0, int idx1, int idx2)
         {

@@ -1,6 +1,4 @@
 using PelvaNix.Utilities;
-using PelvaNix.Utilities.Analytics;
-using PelvaNix.Utilities.AssetRegistry;
 using PelvaNix.Utilities.Variables;
 using UnityEngine;
 using UnityEngine.Audio;

@@ -1,3 +1,4 @@
+using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Utilities.Variables;
 using UnityEngine;

@@ -16,7 +16,7 @@ namespace PelvaNix.Utilities
         {
             if (_action == null) return;
 
-            if (Input.GetKeyDown(_key))
+            if (UnityEngine.Input.GetKeyDown(_key))
             {
                 _action.Invoke();
             }
