@@ -32,6 +32,14 @@ namespace PelvaNix.Utilities
             return new IntPoint2D(a.x - b.x, a.y - b.y);
         }
 
+        /// <summary>
+        /// Scales both coordinates: (1, -1) times 13 gives (13, -13).
+        /// </summary>
+        public static IntPoint2D operator *(IntPoint2D a, int factor)
+        {
+            return new IntPoint2D(a.x * factor, a.y * factor);
+        }
+
         public static bool operator ==(IntPoint2D a, IntPoint2D b)
         {
             return a.x == b.x && a.y == b.y;

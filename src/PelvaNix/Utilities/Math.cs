@@ -9,6 +9,19 @@ namespace PelvaNix.Utilities
     {
         public const float DEFAULT_PRECISION = 0.0001f;
 
+        /// <summary>
+        /// System.Math's Abs and Sign, for the files where this class hides System.Math.
+        /// </summary>
+        public static float Abs(float value)
+        {
+            return System.Math.Abs(value);
+        }
+
+        public static int Sign(float value)
+        {
+            return System.Math.Sign(value);
+        }
+
         public static bool ApproximatelyEqual(this float a, float b, float precision = DEFAULT_PRECISION)
         {
             return Mathf.Abs(a - b) <= precision;

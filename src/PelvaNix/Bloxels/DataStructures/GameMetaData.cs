@@ -7,6 +7,12 @@ namespace PelvaNix.Bloxels.DataStructures
     {
         public GameSettings settings;
 
+        /// <summary>
+        /// The game's hero, kept beside the game for its cartridge; it starts as the hero of the
+        /// game's asset data.
+        /// </summary>
+        public Character character;
+
         public GameMetaData(string owner, Game game)
             : this(owner, new GameSettings(), game) { }
 
@@ -17,12 +23,14 @@ namespace PelvaNix.Bloxels.DataStructures
             : base(title, owner, serverId, syncVersion, status, game)
         {
             this.settings = settings;
+            this.character = game.AssetData != null ? game.AssetData.character : null;
         }
 
         public GameMetaData(string title, string owner, string serverId, int syncVersion, string status, GameSettings settings, AssetMetaPackTag packTag, Game game)
             : base(title, owner, serverId, syncVersion, status, packTag, game)
         {
             this.settings = settings;
+            this.character = game.AssetData != null ? game.AssetData.character : null;
         }
 
         /// <summary>

@@ -31,6 +31,20 @@ namespace PelvaNix.Utilities.Variables
             get { return UseConstant ? ConstantValue : Variable.Value; }
         }
 
+        /// <summary>
+        /// Writes where the value is read from: the constant, or the shared variable.
+        /// </summary>
+        public void SetValue(int value)
+        {
+            if (UseConstant) { ConstantValue = value; }
+            else { Variable.Value = value; }
+        }
+
+        public void ApplyChange(int amount)
+        {
+            SetValue(Value + amount);
+        }
+
         public static implicit operator int(IntReference reference)
         {
             return reference.Value;

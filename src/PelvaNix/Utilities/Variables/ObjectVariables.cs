@@ -37,6 +37,14 @@ namespace PelvaNix.Utilities.Variables
     {
         public AnimationCurve Value;
 
+        /// <summary>
+        /// The time of the curve's last key, 0 for a curve without keys.
+        /// </summary>
+        public float TimeSpan
+        {
+            get { return Value.length == 0 ? 0f : Value[Value.length - 1].time; }
+        }
+
         public static implicit operator AnimationCurve(AnimationCurveVariable variable)
         {
             return variable.Value;

@@ -1,7 +1,7 @@
-using System.Collections.Generic;
+using PelvaNix.Bloxels.DataStructures;
 using UnityEngine;
 
-namespace PelvaNix.Bloxels.DataStructures
+namespace PelvaNix.Bloxels
 {
     /// <summary>
     /// The art every game starts from: one default decoration per block colour (indexed by the
@@ -46,7 +46,7 @@ namespace PelvaNix.Bloxels.DataStructures
         /// </summary>
         public Game DefaultTopDown
         {
-            get { return Utilities.CreateDefaultGame(); }
+            get { return DataStructures.Utilities.CreateDefaultGame(); }
         }
 
         private DefaultAssets()
@@ -54,12 +54,12 @@ namespace PelvaNix.Bloxels.DataStructures
             Decorations = new Decoration[9];
             for (byte color = 0; color < Decorations.Length; color++)
             {
-                var decoration = Utilities.CreateSolidDecoration(color);
+                var decoration = DataStructures.Utilities.CreateSolidDecoration(color);
                 decoration.InternalId = color + 1;
                 Decorations[color] = decoration;
             }
 
-            DefaultCharacter = new Character(Utilities.CreateSolidDecoration((byte)BlockColor.Blue));
+            DefaultCharacter = new Character(DataStructures.Utilities.CreateSolidDecoration((byte)BlockColor.Blue));
 
             TestGameInfos = new TestGameInfo[]
             {
@@ -90,7 +90,7 @@ namespace PelvaNix.Bloxels.DataStructures
         public static GameMetaData GetSpecificTestGame(int testGameReference)
         {
             var info = Instance.TestGameInfos[testGameReference];
-            var game = Utilities.CreateDefaultGame();
+            var game = DataStructures.Utilities.CreateDefaultGame();
             return new GameMetaData(info.title, string.Empty, string.Empty, 0, GameMetaData.DEFAULT_STATUS, new GameSettings(type: info.type), game);
         }
     }
