@@ -131,7 +131,7 @@ namespace ServerStandIn
                 {
                     return Error(404, "NotFoundError", "No such user");
                 }
-                foreach (var field in c.Body.Where(p => p.Value != null).ToList())
+                foreach (var field in c.Body.Where(p => p.Value != null && (string)(p.Value as JsonValue)?.ToString() != "").ToList())
                 {
                     user[field.Key] = field.Value.DeepClone();
                 }

@@ -2,7 +2,6 @@ using System;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.DataStructures;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.UI;
 
 namespace PelvaNix.Bloxels.PlayAndShare {
