@@ -1,4 +1,3 @@
-using PelvaNix.Attributes;
 using PelvaNix;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.EduWebservice;
@@ -8,7 +7,6 @@ using UnityEngine.Networking;
 using TMPro;
 using DG.Tweening;
 using UnityEngine.UI;
-using PelvaNix.Collider2DExtension;
 
 /// <summary>
 /// Drives the login flow by switching between the class PIN, user select, password, teacher login

@@ -5,7 +5,6 @@ using DG.Tweening;
 using TMPro;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Utilities;
-using PelvaNix.Attributes;
 
 /// <summary>
 /// Collects a four-digit student password and either sets it or logs in with it. The next button

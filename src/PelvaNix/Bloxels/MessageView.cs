@@ -1,5 +1,4 @@
 using PelvaNix.Utilities;
-using PelvaNix.Utilities.Http;
 using PelvaNix.Bloxels.EduWebservice;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -13,6 +13,7 @@ using PelvaNix.Bloxels.ErrorReporting;
 using PelvaNix.Bloxels.EduWebservice;
 using ServerData = PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.PlayAndShare;
+using PelvaNix.Bloxels.FeaturedGameplay;
 
 using Frame = PelvaNix.Bloxels.DataStructures.Frame;
 

@@ -78,7 +78,7 @@ namespace PelvaNix.Bloxels.Login
                     throw new Exception();
                 }
 
-                var product = _iapManager.StoreController.products.WithID(IAPManager.LIFETIME_PRODUCT_KEY);
+                var product = _iapManager.StoreController.products.WithID(IAPManager.PRODUCT_ID_LIFETIME_HOME_ACCOUNT);
 
                 if (null != product && null != product.metadata)
                 {

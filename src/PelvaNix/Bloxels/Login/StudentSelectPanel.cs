@@ -1,5 +1,4 @@
 using PelvaNix.Bloxels.EduWebservice;
-using PelvaNix.Bloxels.Storage;
 using PelvaNix.Utilities;
 using DG.Tweening;
 using UnityEngine;
