@@ -1,4 +1,5 @@
 using System.IO;
+using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.DataStructures.Serialization;
 using PelvaNix.Utilities;
