@@ -155,15 +155,12 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- registry
 
+        /// <summary>Creating objects happens on the frame loop's thread, so the main-thread context is installed there
+        /// at once: awaits in Awake or Start then come back to the frame loop.</summary>
         internal static void Register(GameObject go)
         {
-            InstallContextIfNone();
+            InstallContext();
             s_GameObjects.Add(go);
-        }
-
-        static void InstallContextIfNone()
-        {
-            if (SynchronizationContext.Current == null) InstallContext();
         }
 
         internal static IEnumerable<GameObject> LiveGameObjects()
@@ -267,6 +264,7 @@ namespace UnityEngine
 
         internal static ScriptableObject CreateScriptableObject(Type type)
         {
+            InstallContext();
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             s_ScriptableObjects.Add(so);
             CallMessage(so, "Awake");
