@@ -60,6 +60,9 @@ namespace PelvaNix.Tests.Data
             Assert.Equal(2, buffer[12 * 13 + 6]);
             Assert.Equal(0, buffer[12 * 13 + 7]);
 
+            Assert.False(background.StampBrushAtLocation(new[] { new IntPoint2D(-1, 0), new IntPoint2D(13, 0) }, 3, 0, 0));
+            Assert.Throws<System.ArgumentException>(() => background.StampBrushAtLocation(new[] { new IntPoint2D(0, 0) }, 9, 0, 0));
+
             var stamp = FrameWithBlocks((0, 0, 5), (2, 2, 7));
             Assert.True(background.StampFrameAtLocation(stamp, 12, 12));
             background.GetRawTextureData(buffer);

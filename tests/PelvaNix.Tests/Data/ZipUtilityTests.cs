@@ -35,7 +35,7 @@ namespace PelvaNix.Tests.Data
             var evil = new MemoryStream();
             using (var zipStream = new ZipOutputStream(evil) { IsStreamOwner = false })
             {
-                foreach (var name in new[] { "../escaped.txt", "inside.txt" })
+                foreach (var name in new[] { "../escaped.txt", "../out-side/sibling.txt", "inside.txt" })
                 {
                     zipStream.PutNextEntry(new ZipEntry(name));
                     zipStream.Write(new byte[] { 42 }, 0, 1);
@@ -46,6 +46,7 @@ namespace PelvaNix.Tests.Data
 
             Assert.True(File.Exists(Path.Combine(output, "inside.txt")));
             Assert.False(File.Exists(Path.Combine(folder.Path, "escaped.txt")));
+            Assert.False(Directory.Exists(Path.Combine(folder.Path, "out-side")));
         }
     }
 }
