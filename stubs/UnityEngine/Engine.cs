@@ -92,7 +92,7 @@ namespace UnityEngine
         public static void UnloadSceneObjects()
         {
             foreach (GameObject go in s_GameObjects.ToArray())
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad) DestroyNow(go);
+                if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad && !go.m_IsPrefabAsset) DestroyNow(go);
         }
 
         public static bool IsDontDestroyOnLoad(GameObject go) => go != null && go.transform.root.gameObject.m_DontDestroyOnLoad;
@@ -102,7 +102,7 @@ namespace UnityEngine
         {
             var roots = new List<GameObject>();
             foreach (GameObject go in s_GameObjects)
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null) roots.Add(go);
+                if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_IsPrefabAsset) roots.Add(go);
             return roots.ToArray();
         }
 
@@ -164,10 +164,11 @@ namespace UnityEngine
             s_GameObjects.Add(go);
         }
 
+        /// <summary>The scene's objects (prefab assets and their children left out).</summary>
         internal static IEnumerable<GameObject> LiveGameObjects()
         {
             foreach (GameObject go in s_GameObjects.ToArray())
-                if (!go.m_Destroyed) yield return go;
+                if (!go.m_Destroyed && !go.m_Transform.root.m_GameObject.m_IsPrefabAsset) yield return go;
         }
 
         internal static int RootSiblingIndex(GameObject go) => Array.IndexOf(RootGameObjects(), go);

@@ -10,6 +10,7 @@ namespace UnityEngine
         internal Transform m_Transform;
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
+        internal bool m_IsPrefabAsset;
         string m_Tag = "Untagged";
         int m_Layer;
 
@@ -37,7 +38,7 @@ namespace UnityEngine
             {
                 if (m_Destroyed) return false;
                 for (Transform t = m_Transform; t != null; t = t.m_Parent)
-                    if (!t.m_GameObject.m_ActiveSelf) return false;
+                    if (!t.m_GameObject.m_ActiveSelf || t.m_GameObject.m_IsPrefabAsset) return false;
                 return true;
             }
         }
