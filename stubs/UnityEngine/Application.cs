@@ -49,10 +49,11 @@ namespace UnityEngine
             quitting?.Invoke();
         }
 
+        /// <summary>logMessageReceivedThreaded at once; logMessageReceived on the frame loop's thread, as Unity does.</summary>
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
         {
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            if (logMessageReceived != null) Engine.RunOnMainThread(() => logMessageReceived?.Invoke(condition, stackTrace, type));
         }
 
         internal static void RaiseFocusChanged(bool focus) => focusChanged?.Invoke(focus);

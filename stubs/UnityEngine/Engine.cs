@@ -115,10 +115,11 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs the action on the frame loop's thread: at once if called there, else at the next frame.</summary>
+        /// <summary>Runs the action on the frame loop's thread: at once if called there (or before there is a frame
+        /// loop), else at the next frame.</summary>
         internal static void RunOnMainThread(Action action)
         {
-            if (Environment.CurrentManagedThreadId == s_Context.MainThreadId) action();
+            if (s_Context.MainThreadId == -1 || Environment.CurrentManagedThreadId == s_Context.MainThreadId) action();
             else s_Context.Post(_ => action(), null);
         }
 

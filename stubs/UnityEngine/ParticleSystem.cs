@@ -156,12 +156,15 @@ namespace UnityEngine
 
         public partial struct MinMaxCurve
         {
-            public MinMaxCurve(float constant) { this.constant = constant; constantMin = constant; constantMax = constant; }
-            public MinMaxCurve(float min, float max) { constant = max; constantMin = min; constantMax = max; }
-            public float constant { get; set; }
+            public MinMaxCurve(float constant) { constantMin = constant; constantMax = constant; }
+            public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; }
+            public float constant { get => constantMax; set { constantMin = value; constantMax = value; } }
             public float constantMin { get; set; }
             public float constantMax { get; set; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+            /// <summary>The value at a normalized time: the constant, or for two constants the max (the lerp's default of 1).</summary>
+            public float Evaluate(float time) => Evaluate(time, 1f);
+            public float Evaluate(float time, float lerpFactor) => Mathf.Lerp(constantMin, constantMax, lerpFactor);
         }
 
         public partial struct MinMaxGradient
