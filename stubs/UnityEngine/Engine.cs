@@ -60,7 +60,7 @@ namespace UnityEngine
         }
 
         /// <summary>Destroys every object (DontDestroyOnLoad ones too), calling only OnDisable/OnDestroy, and resets
-        /// Time, Random, Resources registrations and the in-memory PlayerPrefs, for test isolation.</summary>
+        /// Time, Random (seed 0), Resources registrations and the in-memory PlayerPrefs, for test isolation.</summary>
         public static void Reset()
         {
             InstallContext();
@@ -79,7 +79,7 @@ namespace UnityEngine
             Physics2D.ResetState();
             Input.ResetAll();
             Time.ResetClock();
-            Random.InitState(Environment.TickCount);
+            Random.InitState(0);
             Resources.Clear();
             PlayerPrefs.ClearCache();
             FrameDeltaTime = 1f / 60f;
@@ -128,6 +128,7 @@ namespace UnityEngine
             try
             {
                 Time.BeginFrame(FrameDeltaTime);
+                SceneManagement.SceneManager.LoadNextPending();
                 RunStarts();
                 while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
                 {
@@ -155,15 +156,12 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- registry
 
+        /// <summary>Creating objects happens on the frame loop's thread, so the main-thread context is installed there
+        /// at once: awaits in Awake or Start then come back to the frame loop.</summary>
         internal static void Register(GameObject go)
         {
-            InstallContextIfNone();
+            InstallContext();
             s_GameObjects.Add(go);
-        }
-
-        static void InstallContextIfNone()
-        {
-            if (SynchronizationContext.Current == null) InstallContext();
         }
 
         internal static IEnumerable<GameObject> LiveGameObjects()
@@ -267,6 +265,7 @@ namespace UnityEngine
 
         internal static ScriptableObject CreateScriptableObject(Type type)
         {
+            InstallContext();
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             s_ScriptableObjects.Add(so);
             CallMessage(so, "Awake");
@@ -658,7 +657,7 @@ namespace UnityEngine
                     return copy;
                 }
                 default:
-                    return original.CloneAsset();
+                    return original.CloneForInstantiate();
             }
         }
 
