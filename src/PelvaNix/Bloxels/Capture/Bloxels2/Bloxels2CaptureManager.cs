@@ -123,6 +123,15 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
             displayTexture = new Texture2D(width, height, TextureFormat.RGBA32, false);
         }
 
+        /// <summary>
+        /// Copies latest as the editors store a frame's block colours.
+        /// </summary>
+        public void CopyLatestColors(byte[] blockColors)
+        {
+            byte[] flat = ArrayUtilities.CreateFlatArrayFromBlockColors(latest);
+            Array.Copy(flat, blockColors, flat.Length);
+        }
+
         public void PauseBoardFinding()
         {
             _boardFindingPaused = true;
