@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-namespace PelvaNix.Tests.Engine
+namespace PelvaNix.Tests.FrameLoop
 {
     /// <summary>
     /// The frame loop the game's scripts run on: coroutines resume frame by frame on the game clock.
@@ -12,28 +12,28 @@ namespace PelvaNix.Tests.Engine
         [Fact]
         public void FlashCoroutineShowsNextFrameFadesAndCanRunAgain()
         {
-            UnityEngine.Engine.Reset();
+            Engine.Reset();
             var flash = new GameObject("Flash").AddComponent<UIImageFlash>();
             var image = flash.GetComponent<Image>();
-            UnityEngine.Engine.SetField(flash, "_image", image);
+            Engine.SetField(flash, "_image", image);
             image.enabled = false;
-            UnityEngine.Engine.Step();
+            Engine.Step();
 
             flash.Flash(0.1f, 0.25f);
             Assert.False(image.enabled);
-            UnityEngine.Engine.Step();
+            Engine.Step();
             Assert.True(image.enabled);
 
             // Half-way through the fade-in the image is partly visible; after in and out time it is hidden again.
-            UnityEngine.Engine.Step(3);
+            Engine.Step(3);
             Assert.InRange(image.color.a, 0.01f, 0.99f);
-            Assert.True(UnityEngine.Engine.RunUntil(() => !image.enabled, 60));
+            Assert.True(Engine.RunUntil(() => !image.enabled, 60));
             Assert.Equal(0f, image.color.a);
             Assert.InRange(Time.time, 0.35f + 1f / 60f, 0.5f);
 
             // The finished routine cleared its handle, so the next Flash starts a new one.
             flash.Flash();
-            UnityEngine.Engine.Step();
+            Engine.Step();
             Assert.True(image.enabled);
         }
     }
