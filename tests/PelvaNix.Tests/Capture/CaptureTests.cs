@@ -24,7 +24,7 @@ namespace PelvaNix.Tests.Capture
 
         public CaptureTests()
         {
-            Engine.Reset();
+            UnityEngine.Engine.Reset();
             DoOnMainThread.ExecuteOnMainThread.Clear();
             ProcessorEnvironment.FlipCamera = false;
             // Built as the capture prefab is: board finder, colour classifier and the manager.
@@ -44,7 +44,7 @@ namespace PelvaNix.Tests.Capture
             UnityCaptureEventManager.instance.StopListening(CaptureEvent.ClassificationComplete, OnComplete);
             ProcessorEnvironment.FlipCamera = false;
             WebCamTexture.devicePicture = null;
-            Engine.Reset();
+            UnityEngine.Engine.Reset();
         }
 
         private void OnFound() => _found++;
@@ -61,7 +61,7 @@ namespace PelvaNix.Tests.Capture
         {
             WebCamTexture.devicePicture = BoardPhoto.Make(board, degrees);
             _capture.Show();
-            Engine.RunUntil(() => _complete > 0, 20);
+            UnityEngine.Engine.RunUntil(() => _complete > 0, 20);
             Assert.Equal(1, _complete);
         }
 
@@ -71,7 +71,7 @@ namespace PelvaNix.Tests.Capture
             BlockColor[,] board = BoardPhoto.RandomBoard(1);
             WebCamTexture.devicePicture = BoardPhoto.Make(board, 4);
             _capture.Show();
-            Engine.Step(1);
+            UnityEngine.Engine.Step(1);
 
             Assert.Equal(1, _found);
             // Top left, top right, bottom right, bottom left in the camera image's own rows.
@@ -99,7 +99,7 @@ namespace PelvaNix.Tests.Capture
             }
 
             WebCamTexture.devicePicture = BoardPhoto.Make(null, 0);
-            Engine.Step(2);
+            UnityEngine.Engine.Step(2);
             Assert.Equal(1, _lost);
             Assert.Equal(1, _found);
         }
@@ -122,7 +122,7 @@ namespace PelvaNix.Tests.Capture
         {
             WebCamTexture.devicePicture = BoardPhoto.Make(BoardPhoto.RandomBoard(3), 12);
             _capture.Show();
-            Engine.Step(3);
+            UnityEngine.Engine.Step(3);
             Assert.Equal(0, _found);
         }
 
@@ -147,9 +147,9 @@ namespace PelvaNix.Tests.Capture
             BlockColor[,] board = BoardPhoto.RandomBoard(5);
             WebCamTexture.devicePicture = BoardPhoto.Make(board, 1);
             _capture.Show();
-            Engine.Step(7);
+            UnityEngine.Engine.Step(7);
             WebCamTexture.devicePicture = BoardPhoto.Make(BoardPhoto.RandomBoard(6), 1);
-            Engine.RunUntil(() => _complete > 0, 5);
+            UnityEngine.Engine.RunUntil(() => _complete > 0, 5);
 
             Assert.Equal(board, Bloxels2CaptureManager.latest);
         }
@@ -161,11 +161,11 @@ namespace PelvaNix.Tests.Capture
             Capture(first, 0);
             BlockColor[,] second = BoardPhoto.RandomBoard(8);
             WebCamTexture.devicePicture = BoardPhoto.Make(second, 0);
-            Engine.Step(10);
+            UnityEngine.Engine.Step(10);
             Assert.Equal(first, Bloxels2CaptureManager.latest);
 
             _capture.ResumeBoardFinding();
-            Engine.RunUntil(() => _complete > 1, 20);
+            UnityEngine.Engine.RunUntil(() => _complete > 1, 20);
             Assert.Equal(second, Bloxels2CaptureManager.latest);
         }
     }
