@@ -1,4 +1,3 @@
-using Doozy.Engine.UI;
 using PelvaNix.Bloxels.DataStructures;
 using System.Collections.Generic;
 using TMPro;

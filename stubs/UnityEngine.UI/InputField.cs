@@ -1,0 +1,43 @@
+// Stand-in for Unity's legacy UnityEngine.UI.InputField: the text with onValueChanged, and focus
+// by ActivateInputField/DeactivateInputField (which raises onEndEdit). No keyboard is read.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public partial class InputField : Selectable
+    {
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+
+        [SerializeField] protected string m_Text = string.Empty;
+
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+        public SubmitEvent onEndEdit = new SubmitEvent();
+
+        public bool isFocused { get; private set; }
+
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                value = value ?? string.Empty;
+                if (m_Text == value)
+                    return;
+                m_Text = value;
+                onValueChanged.Invoke(m_Text);
+            }
+        }
+
+        public void ActivateInputField() => isFocused = true;
+
+        public void DeactivateInputField()
+        {
+            if (!isFocused)
+                return;
+            isFocused = false;
+            onEndEdit.Invoke(m_Text);
+        }
+    }
+}
