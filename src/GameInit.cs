@@ -39,7 +39,7 @@ public class GameInit : SceneController
         }
 
         SoundManager.Instance.PlayMusic(SoundManager.Instance.editorMusic);
-        BlockColorTintShifter.Instance.ActivateNormal();
+        BlockColorTintShifter.Instance.ActivateNormal(0f);
 
         var loadName = SceneName.Home;
 

@@ -2,6 +2,7 @@ using System;
 using UnityEngine.UI;
 using UnityEngine;
 using PelvaNix.Utilities;
+using PelvaNix.Bloxels;
 
 public class HomeMenu : MonoBehaviour
 {

@@ -5,6 +5,7 @@ using DG.Tweening;
 
 using PelvaNix.Utilities.Tweening;
 using PelvaNix.Utilities;
+using PelvaNix.Bloxels;
 using UnityEngine.Serialization;
 
 /// <summary>
