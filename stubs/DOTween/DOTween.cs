@@ -1,5 +1,5 @@
 // Stand-in for DOTween's DOTween class (namespace DG.Tweening) and its tween manager: To and
-// Sequence create tweens, Kill/Play act on tweens by target or id, and a hidden component on a
+// Sequence create tweens, Kill/Play act on tweens by target, and a hidden component on a
 // DontDestroyOnLoad object advances every playing tween from the engine's frame loop (Update,
 // by Time.deltaTime, or by Time.unscaledDeltaTime for independent tweens). A tween whose callback throws is logged and killed, as DOTween's safe mode does.
 using System;
@@ -11,9 +11,7 @@ namespace DG.Tweening
 {
     public static class DOTween
     {
-        public static float timeScale = 1f;
-        public static Ease defaultEaseType = Ease.OutQuad;
-        public static bool defaultAutoKill = true;
+        internal const Ease DefaultEaseType = Ease.OutQuad;
 
         public static TweenerCore<float> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
             TweenManager.Add(new TweenerCore<float>(getter, setter, endValue, duration, Mathf.LerpUnclamped, (a, b) => a + b));
@@ -36,7 +34,7 @@ namespace DG.Tweening
 
         public static Sequence Sequence() => TweenManager.Add(new Sequence());
 
-        /// <summary>Kills the tweens whose target or id is targetOrId (or targetOrId itself, when it is a tween).</summary>
+        /// <summary>Kills the tweens whose target is targetOrId (or targetOrId itself, when it is a tween).</summary>
         public static int Kill(object targetOrId, bool complete = false) => targetOrId == null ? 0 : KillMatching(targetOrId, complete);
 
         private static int KillMatching(object targetOrId, bool complete)
@@ -75,8 +73,7 @@ namespace DG.Tweening
 
         internal static T Add<T>(T tween) where T : Tween
         {
-            tween.easeType = tween is Sequence ? Ease.Linear : DOTween.defaultEaseType;
-            tween.autoKill = DOTween.defaultAutoKill;
+            tween.easeType = tween is Sequence ? Ease.Linear : DOTween.DefaultEaseType;
             EnsureDriver();
             _tweens.Add(tween);
             return tween;
@@ -90,7 +87,7 @@ namespace DG.Tweening
             var found = new List<Tween>();
             foreach (Tween tween in _tweens)
             {
-                if (targetOrId == null || ReferenceEquals(tween, targetOrId) || Equals(tween.target, targetOrId) || Equals(tween.id, targetOrId))
+                if (targetOrId == null || ReferenceEquals(tween, targetOrId) || Equals(tween.target, targetOrId))
                     found.Add(tween);
             }
             return found;
@@ -124,7 +121,7 @@ namespace DG.Tweening
                     continue;
                 try
                 {
-                    tween.Advance((tween.isIndependentUpdate ? unscaledDeltaTime : deltaTime) * DOTween.timeScale);
+                    tween.Advance(tween.isIndependentUpdate ? unscaledDeltaTime : deltaTime);
                 }
                 catch (Exception exception)
                 {

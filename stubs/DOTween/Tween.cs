@@ -1,8 +1,8 @@
 // Stand-in for DOTween's Tween, Tweener and Sequence (namespace DG.Tweening): tweens that really
 // run on the engine's frame loop. A tween waits its delay, captures its start value when it
 // starts, moves its value from start to end over its duration with its ease, loops (restart, yoyo,
-// incremental), and raises OnStart, OnPlay, OnUpdate, OnStepComplete, OnComplete, OnPause,
-// OnRewind and OnKill. A sequence drives the tweens appended to it on its own time line.
+// incremental), and raises OnStart, OnPlay, OnUpdate, OnComplete and OnKill. A sequence drives
+// the tweens appended to it on its own time line.
 using System;
 using System.Collections.Generic;
 using DG.Tweening.Core;
@@ -18,16 +18,12 @@ namespace DG.Tweening
     public abstract class Tween
     {
         public float timeScale = 1f;
-        public object id;
-        public object target;
+        internal object target;
 
-        public TweenCallback onPlay;
-        public TweenCallback onPause;
-        public TweenCallback onRewind;
-        public TweenCallback onUpdate;
-        public TweenCallback onStepComplete;
         public TweenCallback onComplete;
-        public TweenCallback onKill;
+        internal TweenCallback onPlay;
+        internal TweenCallback onUpdate;
+        internal TweenCallback onKill;
         internal TweenCallback onStart;
 
         internal float duration;
@@ -112,13 +108,9 @@ namespace DG.Tweening
                 newPosition = full;
             if (newPosition < 0f)
                 newPosition = 0f;
-            int loopsBefore = CompletedLoopsAt(position);
             position = newPosition;
             ApplyPosition();
             onUpdate?.Invoke();
-            int loopsAfter = CompletedLoopsAt(position);
-            for (int i = loopsBefore; i < loopsAfter && active; i++)
-                onStepComplete?.Invoke();
             if (reachedEnd && active && !isComplete)
             {
                 isComplete = true;
@@ -127,14 +119,6 @@ namespace DG.Tweening
                 if (autoKill && sequenceParent == null && active && isComplete)
                     Kill();
             }
-        }
-
-        private int CompletedLoopsAt(float at)
-        {
-            if (duration <= 0f)
-                return at >= FullDuration ? Math.Max(loops, 1) : 0;
-            int done = (int)(at / duration);
-            return loops > 0 ? Math.Min(done, loops) : done;
         }
 
         internal void ApplyPosition()
@@ -174,10 +158,7 @@ namespace DG.Tweening
         internal void Pause()
         {
             _playPending = false;
-            if (!active || !isPlaying)
-                return;
             isPlaying = false;
-            onPause?.Invoke();
         }
 
         internal void Rewind(bool includeDelay)
@@ -196,7 +177,6 @@ namespace DG.Tweening
             }
             position = 0f;
             OnRewound();
-            onRewind?.Invoke();
         }
 
         protected virtual void OnRewound() { }

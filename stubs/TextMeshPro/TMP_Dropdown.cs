@@ -14,9 +14,6 @@ namespace TMPro
         [Serializable]
         public class OptionData
         {
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
             public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
 
             public string text { get; set; }
@@ -47,31 +44,23 @@ namespace TMPro
 
         private GameObject m_Dropdown;
 
-        public RectTransform template { get => m_Template; set => m_Template = value; }
-        public TMP_Text captionText { get => m_CaptionText; set => m_CaptionText = value; }
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public bool IsExpanded => m_Dropdown != null;
 
         public int value
         {
             get => m_Value;
-            set => SetValue(value, true);
-        }
-
-        public void SetValueWithoutNotify(int input) => SetValue(input, false);
-
-        private void SetValue(int input, bool sendCallback)
-        {
-            if (m_Options.Count == 0)
-                return;
-            int newValue = Mathf.Clamp(input, 0, m_Options.Count - 1);
-            if (newValue == m_Value)
-                return;
-            m_Value = newValue;
-            RefreshShownValue();
-            if (sendCallback)
+            set
+            {
+                if (m_Options.Count == 0)
+                    return;
+                int newValue = Mathf.Clamp(value, 0, m_Options.Count - 1);
+                if (newValue == m_Value)
+                    return;
+                m_Value = newValue;
+                RefreshShownValue();
                 m_OnValueChanged.Invoke(m_Value);
+            }
         }
 
         public void RefreshShownValue()
@@ -86,13 +75,6 @@ namespace TMPro
         public void AddOptions(List<OptionData> options)
         {
             m_Options.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (string option in options)
-                m_Options.Add(new OptionData(option));
             RefreshShownValue();
         }
 

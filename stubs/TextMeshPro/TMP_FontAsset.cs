@@ -7,7 +7,6 @@ namespace TMPro
 {
     public partial class TMP_Character
     {
-        public uint unicode;
     }
 
     public partial class TMP_FontAsset : ScriptableObject
@@ -22,14 +21,12 @@ namespace TMPro
                 {
                     _characterLookupTable = new Dictionary<uint, TMP_Character>();
                     for (uint c = 32; c < 127; c++)
-                        _characterLookupTable[c] = new TMP_Character { unicode = c };
+                        _characterLookupTable[c] = new TMP_Character();
                 }
                 return _characterLookupTable;
             }
         }
 
         public bool HasCharacter(char character) => characterLookupTable.ContainsKey(character);
-
-        public bool HasCharacter(int character) => characterLookupTable.ContainsKey((uint)character);
     }
 }

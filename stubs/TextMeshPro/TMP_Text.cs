@@ -1,5 +1,4 @@
-// Stand-in for TextMesh Pro's TMP_Text, TextMeshProUGUI and TextMeshPro (namespace TMPro): the
-// string and its settings are kept, SetText formats as TextMesh Pro does ({0}, {0:2} for digits),
+// Stand-in for TextMesh Pro's TMP_Text and TextMeshProUGUI (namespace TMPro): the string is kept, SetText formats as TextMesh Pro does ({0}, {0:2} for digits),
 // and the text info and preferred sizes come from a plain layout: every character advances half
 // the font size, lines break at '\n' and, with word wrapping on, at the rect's width.
 using System.Collections.Generic;
@@ -10,17 +9,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, Midline = 8194, Capline = 16386
-    }
-
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-
-    [System.Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
-
     public abstract partial class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = string.Empty;
@@ -31,18 +19,10 @@ namespace TMPro
             set => m_text = value ?? string.Empty;
         }
 
-        public TMP_FontAsset font { get; set; }
+        [SerializeField] protected float m_fontSize = 36f;
+        [SerializeField] protected bool m_enableWordWrapping = true;
+
         public virtual Material fontSharedMaterial { get; set; }
-        public virtual Material fontMaterial { get; set; }
-        public float fontSize { get; set; } = 36f;
-        public FontStyles fontStyle { get; set; }
-        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public bool enableWordWrapping { get; set; } = true;
-        public bool richText { get; set; } = true;
-        public TextOverflowModes overflowMode { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public float characterSpacing { get; set; }
-        public float lineSpacing { get; set; }
 
         public float alpha
         {
@@ -86,20 +66,15 @@ namespace TMPro
             text = builder.ToString();
         }
 
-        public TMP_TextInfo textInfo => GetTextInfo(m_text);
-
-        public float preferredWidth => GetPreferredValues(m_text).x;
-        public float preferredHeight => GetPreferredValues(m_text).y;
-
-        private float CharacterAdvance => fontSize * 0.5f + characterSpacing;
-        private float LineHeight => fontSize * 1.2f + lineSpacing;
+        private float CharacterAdvance => m_fontSize * 0.5f;
+        private float LineHeight => m_fontSize * 1.2f;
 
         /// <summary>Lays the text out on the plain grid without changing this component's text.</summary>
         public TMP_TextInfo GetTextInfo(string text)
         {
             text = text ?? string.Empty;
             float width = rectTransform != null ? rectTransform.rect.width : 0f;
-            bool wrap = enableWordWrapping && width > 0f;
+            bool wrap = m_enableWordWrapping && width > 0f;
             var info = new TMP_TextInfo();
             var characters = new List<TMP_CharacterInfo>(text.Length);
             int line = 0;
@@ -132,15 +107,16 @@ namespace TMPro
                 }
                 if (c == ' ')
                     lastSpace = i;
-                characters.Add(new TMP_CharacterInfo { character = c, index = i, lineNumber = line, isVisible = !char.IsWhiteSpace(c) });
+                characters.Add(new TMP_CharacterInfo { character = c, index = i, lineNumber = line });
             }
             info.characterCount = characters.Count;
             info.characterInfo = characters.ToArray();
             info.lineCount = text.Length == 0 ? 0 : line + 1;
+            info.lineInfo = new TMP_LineInfo[info.lineCount];
+            for (int i = 0; i < info.lineCount; i++)
+                info.lineInfo[i].lineHeight = LineHeight;
             return info;
         }
-
-        public Vector2 GetPreferredValues() => GetPreferredValues(m_text);
 
         public Vector2 GetPreferredValues(string text)
         {
@@ -151,19 +127,21 @@ namespace TMPro
             int lines = text.Split('\n').Length;
             return new Vector2(longest * CharacterAdvance, lines * LineHeight);
         }
-
-        public void ForceMeshUpdate() { }
     }
 
     public partial class TextMeshProUGUI : TMP_Text { }
-
-    public partial class TextMeshPro : TMP_Text { }
 
     public partial class TMP_TextInfo
     {
         public int characterCount;
         public int lineCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
+        public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
+    }
+
+    public partial struct TMP_LineInfo
+    {
+        public float lineHeight;
     }
 
     public partial struct TMP_CharacterInfo
@@ -171,6 +149,5 @@ namespace TMPro
         public char character;
         public int index;
         public int lineNumber;
-        public bool isVisible;
     }
 }

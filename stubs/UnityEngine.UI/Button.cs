@@ -1,12 +1,12 @@
-// Stand-in for Unity's UnityEngine.UI.Button: a click on an active, interactable button raises
-// onClick.
+// Stand-in for Unity's UnityEngine.UI.Button: a left click on an active, interactable button
+// raises onClick.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -19,20 +19,11 @@ namespace UnityEngine.UI
             set => m_OnClick = value;
         }
 
-        private void Press()
+        public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (!IsActive() || !IsInteractable())
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable())
                 return;
             m_OnClick.Invoke();
         }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-                return;
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 }

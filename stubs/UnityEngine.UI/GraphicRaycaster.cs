@@ -5,6 +5,5 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public partial class GraphicRaycaster : EventSystems.UIBehaviour
     {
-        public bool ignoreReversedGraphics { get; set; } = true;
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for Unity's legacy UnityEngine.UI.Text: keeps the string and its settings; no glyphs
-// are laid out, so the preferred sizes are estimates from the character count and font size.
+// Stand-in for Unity's legacy UnityEngine.UI.Text: keeps the string; no glyphs are laid out.
 namespace UnityEngine.UI
 {
     public partial class Text : MaskableGraphic
@@ -9,16 +8,7 @@ namespace UnityEngine.UI
         public virtual string text
         {
             get => m_Text;
-            set
-            {
-                m_Text = value ?? string.Empty;
-                SetVerticesDirty();
-            }
+            set => m_Text = value ?? string.Empty;
         }
-
-        public int fontSize { get; set; } = 14;
-
-        public virtual float preferredWidth => m_Text.Length * fontSize * 0.5f;
-        public virtual float preferredHeight => fontSize;
     }
 }

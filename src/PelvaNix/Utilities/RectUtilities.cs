@@ -6,13 +6,23 @@ namespace PelvaNix.Utilities
     public static class RectUtilities
     {
         /// <summary>
-        /// Sets the grid's height to hold itemCount cells: the rows its column count gives (the
-        /// fixed column count, else as many cells as fit the width), with spacing between rows and
-        /// the vertical padding.
+        /// Sets the grid's height to hold itemCount cells (by default its active children): the
+        /// rows its column count gives (the fixed column count, else as many cells as fit the
+        /// width), with spacing between rows and the vertical padding.
         /// </summary>
-        public static void AdjustHeight(GridLayoutGroup grid, int itemCount)
+        public static void AdjustHeight(this GridLayoutGroup grid, int itemCount = -1)
         {
             var rect = (RectTransform)grid.transform;
+
+            if (itemCount < 0)
+            {
+                itemCount = 0;
+                foreach (Transform child in rect)
+                {
+                    if (child.gameObject.activeSelf)
+                        itemCount++;
+                }
+            }
 
             int columns;
             if (grid.constraint == GridLayoutGroup.Constraint.FixedColumnCount)
