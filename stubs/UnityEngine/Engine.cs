@@ -24,6 +24,10 @@ namespace UnityEngine
         static readonly object s_FrameWait = new object();
         static bool s_InFrame;
 
+        /// <summary>Bumped whenever objects or components appear, go, move in the hierarchy or change activation,
+        /// so that stand-ins may cache what they gather from the scene (the physics stand-in's colliders).</summary>
+        internal static int s_StructureVersion;
+
         sealed class InvokeEntry
         {
             public MonoBehaviour target;
@@ -161,6 +165,7 @@ namespace UnityEngine
         /// at once: awaits in Awake or Start then come back to the frame loop.</summary>
         internal static void Register(GameObject go)
         {
+            s_StructureVersion++;
             InstallContext();
             s_GameObjects.Add(go);
         }
@@ -241,6 +246,7 @@ namespace UnityEngine
                     if (t != null && !t.IsAbstract && go.GetComponent(t) == null) AddComponent(go, t);
             Component c = CreateComponent(go, type);
             go.m_Components.Add(c);
+            s_StructureVersion++;
             if (c is MonoBehaviour mb)
             {
                 s_Behaviours.Add(mb);
@@ -255,6 +261,7 @@ namespace UnityEngine
             rt.m_LocalPosition = old.m_LocalPosition;
             rt.m_LocalRotation = old.m_LocalRotation;
             rt.m_LocalScale = old.m_LocalScale;
+            rt.m_HasCollider = old.m_HasCollider;
             rt.m_Parent = old.m_Parent;
             if (old.m_Parent != null) old.m_Parent.m_Children[old.m_Parent.m_Children.IndexOf(old)] = rt;
             rt.m_Children.AddRange(old.m_Children);
@@ -263,6 +270,7 @@ namespace UnityEngine
             old.m_Destroyed = true;
             go.m_Components[go.m_Components.IndexOf(old)] = rt;
             go.m_Transform = rt;
+            rt.MarkDirty(true);
         }
 
         internal static ScriptableObject CreateScriptableObject(Type type)
@@ -316,6 +324,7 @@ namespace UnityEngine
 
         internal static void HierarchyActiveChanged(GameObject go, bool active)
         {
+            s_StructureVersion++;
             if (active) Activate(go);
             else Deactivate(go, true);
         }
@@ -345,6 +354,7 @@ namespace UnityEngine
 
         internal static void BehaviourEnabledChanged(Behaviour b, bool enabled)
         {
+            s_StructureVersion++;
             if (!(b is MonoBehaviour mb) || !mb.m_Awoken || mb.m_Destroyed || !mb.m_GameObject.activeInHierarchy) return;
             if (enabled)
             {
@@ -572,6 +582,7 @@ namespace UnityEngine
         internal static void DestroyNow(Object obj)
         {
             if (obj is null || obj.m_Destroyed) return;
+            s_StructureVersion++;
             switch (obj)
             {
                 case GameObject go:
@@ -684,6 +695,7 @@ namespace UnityEngine
                 rt.m_Parent = parent;
                 parent.m_Children.Add(rt);
             }
+            rt.MarkDirty(true);
             if (pose.HasValue)
             {
                 rt.position = pose.Value.position;
@@ -694,6 +706,7 @@ namespace UnityEngine
                 rt.position = original.m_Transform.position;
                 rt.rotation = original.m_Transform.rotation;
             }
+            s_StructureVersion++;
             if (root.activeInHierarchy) Activate(root);
             return root;
         }
@@ -710,6 +723,7 @@ namespace UnityEngine
             map[original] = go;
             if (original.m_Transform is RectTransform) ReplaceTransform(go, (RectTransform)CreateComponent(go, typeof(RectTransform)));
             CopyStandInFields(original.m_Transform, go.m_Transform, map);
+            go.m_Transform.MarkDirty(true);
             map[original.m_Transform] = go.m_Transform;
             foreach (Component c in original.m_Components)
             {

@@ -9,27 +9,53 @@ namespace UnityEngine
 {
     public partial class Collider2D : Behaviour
     {
+        Vector2 m_Offset;
+
+        public Collider2D()
+        {
+            if (m_GameObject != null) m_GameObject.m_Transform.m_HasCollider = true;
+        }
+
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
+        public Vector2 offset { get => m_Offset; set { m_Offset = value; ShapeChanged(); } }
+
+        /// <summary>Tells the physics stand-in's grid that this collider's shape changed.</summary>
+        internal void ShapeChanged()
+        {
+            if (m_GameObject != null) Physics2D.s_Moved.Add(m_GameObject.m_Transform);
+        }
+
+        /// <summary>The grid cells this collider was filed under (min and max cell), or none.</summary>
+        internal (int x0, int y0, int x1, int y1)? m_Cells;
+        internal int m_QueryStamp;
         public bool usedByEffector { get; set; }
         public float density { get; set; } = 1f;
         public PhysicsMaterial2D sharedMaterial { get; set; }
 
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>(true);
 
-        /// <summary>World axis-aligned bounds (z extent 0).</summary>
+        Bounds m_Bounds;
+        Rect m_BoundsRect;
+        int m_BoundsVersion = -1;
+        Transform m_BoundsTransform;
+
+        /// <summary>World axis-aligned bounds (z extent 0), kept until the transform or the shape changes.</summary>
         public Bounds bounds
         {
             get
             {
-                Rect r = LocalRect();
                 Transform t = transform;
-                var b = new Bounds(t.TransformPoint(r.min), Vector3.zero);
-                b.Encapsulate(t.TransformPoint(new Vector2(r.xMin, r.yMax)));
-                b.Encapsulate(t.TransformPoint(r.max));
-                b.Encapsulate(t.TransformPoint(new Vector2(r.xMax, r.yMin)));
-                Vector3 c = b.center, s = b.size;
-                return new Bounds(new Vector3(c.x, c.y, t.position.z), new Vector3(s.x, s.y, 0f));
+                Matrix4x4 m = t.localToWorldMatrix;
+                Rect r = LocalRect();
+                if (m_BoundsVersion == t.m_WorldVersion && ReferenceEquals(m_BoundsTransform, t) && m_BoundsRect == r) return m_Bounds;
+                Vector3 a = m.MultiplyPoint3x4(r.min), b = m.MultiplyPoint3x4(new Vector2(r.xMin, r.yMax));
+                Vector3 c = m.MultiplyPoint3x4(r.max), d = m.MultiplyPoint3x4(new Vector2(r.xMax, r.yMin));
+                Vector3 min = Vector3.Min(Vector3.Min(a, b), Vector3.Min(c, d)), max = Vector3.Max(Vector3.Max(a, b), Vector3.Max(c, d));
+                m_Bounds = new Bounds(new Vector3((min.x + max.x) * 0.5f, (min.y + max.y) * 0.5f, m.m23), new Vector3(max.x - min.x, max.y - min.y, 0f));
+                m_BoundsRect = r;
+                m_BoundsVersion = t.m_WorldVersion;
+                m_BoundsTransform = t;
+                return m_Bounds;
             }
         }
 
@@ -57,8 +83,10 @@ namespace UnityEngine
 
     public partial class BoxCollider2D : Collider2D
     {
-        public Vector2 size { get; set; } = Vector2.one;
-        public float edgeRadius { get; set; }
+        Vector2 m_Size = Vector2.one;
+        float m_EdgeRadius;
+        public Vector2 size { get => m_Size; set { m_Size = value; ShapeChanged(); } }
+        public float edgeRadius { get => m_EdgeRadius; set { m_EdgeRadius = value; ShapeChanged(); } }
         public bool autoTiling { get; set; }
         internal override Rect LocalRect() =>
             new Rect(offset - size * 0.5f - Vector2.one * edgeRadius, size + Vector2.one * (2f * edgeRadius));
@@ -66,7 +94,8 @@ namespace UnityEngine
 
     public partial class CircleCollider2D : Collider2D
     {
-        public float radius { get; set; } = 0.5f;
+        float m_Radius = 0.5f;
+        public float radius { get => m_Radius; set { m_Radius = value; ShapeChanged(); } }
         internal override Rect LocalRect() => new Rect(offset - Vector2.one * radius, Vector2.one * (2f * radius));
     }
 
@@ -89,6 +118,7 @@ namespace UnityEngine
         {
             if (index >= m_Paths.Count) pathCount = index + 1;
             m_Paths[index] = (Vector2[])points.Clone();
+            ShapeChanged();
         }
         public void SetPath(int index, List<Vector2> points) => SetPath(index, points.ToArray());
         public int GetTotalPointCount()
@@ -114,7 +144,8 @@ namespace UnityEngine
 
     public partial class EdgeCollider2D : Collider2D
     {
-        public Vector2[] points { get; set; } = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+        Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+        public Vector2[] points { get => m_Points; set { m_Points = value; ShapeChanged(); } }
         internal override Rect LocalRect()
         {
             Vector2 min = points[0], max = points[0];
@@ -306,6 +337,10 @@ namespace UnityEngine
 
         internal static void ResetState()
         {
+            s_Colliders = null;
+            s_Grid.Clear();
+            s_Large.Clear();
+            s_Moved.Clear();
             s_Ignored.Clear();
             s_Contacts.Clear();
         }
@@ -325,14 +360,138 @@ namespace UnityEngine
         }
         public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) => s_Ignored.Contains(Key(collider1, collider2));
 
+        static List<Collider2D> s_Colliders;
+        static int s_CollidersVersion = -1;
+
+        /// <summary>The enabled colliders on active objects (gathered again only when the scene's structure changed).</summary>
         internal static List<Collider2D> LiveColliders()
         {
+            if (s_Colliders != null && s_CollidersVersion == Engine.s_StructureVersion) return s_Colliders;
+            s_CollidersVersion = Engine.s_StructureVersion;
+            s_Colliders = GatherColliders();
+            RebuildGrid();
+            return s_Colliders;
+        }
+
+        // A uniform grid over the colliders' bounds keeps queries from testing every collider. Transforms that move
+        // (or colliders whose shape changes) are noted in s_Moved and refiled before the next query.
+        const float CellSize = 2f;
+        const int MaxCellsPerCollider = 64;
+        const int MaxCellsPerQuery = 256;
+        static readonly Dictionary<(int, int), List<Collider2D>> s_Grid = new Dictionary<(int, int), List<Collider2D>>();
+        static readonly List<Collider2D> s_Large = new List<Collider2D>();
+        internal static readonly HashSet<Transform> s_Moved = new HashSet<Transform>();
+        static int s_Stamp;
+
+        static int Cell(float v) => (int)Math.Floor(v / CellSize);
+
+        static void RebuildGrid()
+        {
+            s_Grid.Clear();
+            s_Large.Clear();
+            s_Moved.Clear();
+            foreach (Collider2D c in s_Colliders) File(c);
+        }
+
+        static void File(Collider2D c)
+        {
+            Bounds b = c.bounds;
+            int x0 = Cell(b.min.x), y0 = Cell(b.min.y), x1 = Cell(b.max.x), y1 = Cell(b.max.y);
+            if ((long)(x1 - x0 + 1) * (y1 - y0 + 1) > MaxCellsPerCollider || float.IsNaN(b.center.x))
+            {
+                s_Large.Add(c);
+                c.m_Cells = null;
+                return;
+            }
+            c.m_Cells = (x0, y0, x1, y1);
+            for (int x = x0; x <= x1; x++)
+                for (int y = y0; y <= y1; y++)
+                {
+                    if (!s_Grid.TryGetValue((x, y), out var list)) s_Grid[(x, y)] = list = new List<Collider2D>();
+                    list.Add(c);
+                }
+        }
+
+        static void Unfile(Collider2D c)
+        {
+            if (c.m_Cells is (int x0, int y0, int x1, int y1))
+            {
+                for (int x = x0; x <= x1; x++)
+                    for (int y = y0; y <= y1; y++)
+                        if (s_Grid.TryGetValue((x, y), out var list)) list.Remove(c);
+            }
+            else s_Large.Remove(c);
+        }
+
+        /// <summary>Refiles the colliders of moved transforms (and their descendants') in the grid.</summary>
+        static void SyncGrid()
+        {
+            LiveColliders();
+            if (s_Moved.Count == 0) return;
+            var moved = new List<Transform>(s_Moved);
+            s_Moved.Clear();
+            foreach (Transform t in moved)
+            {
+                if (t.m_Destroyed || t.m_GameObject == null) continue;
+                foreach (Component comp in t.m_GameObject.m_Components)
+                {
+                    if (!(comp is Collider2D c) || !c.IsLive) continue;
+                    Unfile(c);
+                    File(c);
+                }
+            }
+        }
+
+        /// <summary>The colliders whose filed cells meet the area (each once), or all of them for a wide area.</summary>
+        static List<Collider2D> Candidates(Vector2 min, Vector2 max)
+        {
+            SyncGrid();
+            int x0 = Cell(min.x), y0 = Cell(min.y), x1 = Cell(max.x), y1 = Cell(max.y);
+            if (float.IsInfinity(min.x) || float.IsInfinity(max.x) || float.IsInfinity(min.y) || float.IsInfinity(max.y)
+                || (long)(x1 - x0 + 1) * (y1 - y0 + 1) > MaxCellsPerQuery)
+                return s_Colliders;
+            int stamp = ++s_Stamp;
+            var result = new List<Collider2D>();
+            foreach (Collider2D c in s_Large)
+            {
+                c.m_QueryStamp = stamp;
+                result.Add(c);
+            }
+            for (int x = x0; x <= x1; x++)
+                for (int y = y0; y <= y1; y++)
+                {
+                    if (!s_Grid.TryGetValue((x, y), out var list)) continue;
+                    foreach (Collider2D c in list)
+                    {
+                        if (c.m_QueryStamp == stamp) continue;
+                        c.m_QueryStamp = stamp;
+                        result.Add(c);
+                    }
+                }
+            return result;
+        }
+
+        static readonly List<Rigidbody2D> s_Rigidbodies = new List<Rigidbody2D>();
+        static readonly List<Collider2D> s_BodyColliders = new List<Collider2D>();
+
+        /// <summary>Gathers the live colliders, and with them the rigidbodies and the colliders attached to one.</summary>
+        static List<Collider2D> GatherColliders()
+        {
             var list = new List<Collider2D>();
+            s_Rigidbodies.Clear();
+            s_BodyColliders.Clear();
             foreach (GameObject go in Engine.LiveGameObjects())
             {
                 if (!go.activeInHierarchy) continue;
                 foreach (Component c in go.m_Components)
-                    if (c is Collider2D col && col.IsLive) list.Add(col);
+                {
+                    if (c is Collider2D col && col.IsLive)
+                    {
+                        list.Add(col);
+                        if (col.attachedRigidbody != null) s_BodyColliders.Add(col);
+                    }
+                    else if (c is Rigidbody2D rb && !rb.m_Destroyed) s_Rigidbodies.Add(rb);
+                }
             }
             return list;
         }
@@ -341,7 +500,8 @@ namespace UnityEngine
         {
             if ((layerMask & (1 << c.gameObject.layer)) == 0) return false;
             if (c.isTrigger && !queriesHitTriggers) return false;
-            float z = c.transform.position.z;
+            if (float.IsNegativeInfinity(minDepth) && float.IsPositiveInfinity(maxDepth)) return true;
+            float z = c.bounds.center.z;
             return z >= minDepth && z <= maxDepth;
         }
 
@@ -394,7 +554,8 @@ namespace UnityEngine
             var hits = new List<RaycastHit2D>();
             Vector2 dir = direction.normalized;
             if (float.IsInfinity(distance) || distance > 1e7f) distance = 1e7f;
-            foreach (Collider2D c in LiveColliders())
+            Vector2 end = origin + dir * distance;
+            foreach (Collider2D c in Candidates(Vector2.Min(origin, end) - halfSize, Vector2.Max(origin, end) + halfSize))
             {
                 if (!Passes(c, layerMask, minDepth, maxDepth)) continue;
                 if (!CastAgainst(c.bounds, halfSize, origin, dir, distance, out float d, out Vector2 n)) continue;
@@ -452,7 +613,7 @@ namespace UnityEngine
         static List<Collider2D> OverlapArea(Vector2 min, Vector2 max, int layerMask, float minDepth, float maxDepth)
         {
             var list = new List<Collider2D>();
-            foreach (Collider2D c in LiveColliders())
+            foreach (Collider2D c in Candidates(min, max))
             {
                 if (!Passes(c, layerMask, minDepth, maxDepth)) continue;
                 Bounds b = c.bounds;
@@ -493,7 +654,8 @@ namespace UnityEngine
         {
             var list = new List<Collider2D>();
             if (collider == null || !collider.IsLive) return list;
-            foreach (Collider2D c in LiveColliders())
+            Bounds own = collider.bounds;
+            foreach (Collider2D c in Candidates(own.min, own.max))
                 if (c != collider && Passes(c, contactFilter) && !GetIgnoreCollision(collider, c) && Touching(collider, c, 0f)) list.Add(c);
             return list;
         }
@@ -509,19 +671,17 @@ namespace UnityEngine
         internal static void Simulate()
         {
             if (!autoSimulation) return;
-            List<Collider2D> colliders = LiveColliders();
-            foreach (GameObject go in Engine.LiveGameObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                foreach (Component c in go.m_Components)
-                    if (c is Rigidbody2D rb && !rb.m_Destroyed) rb.Integrate(Time.fixedDeltaTime);
-            }
+            LiveColliders();
+            foreach (Rigidbody2D rb in s_Rigidbodies.ToArray())
+                if (!rb.m_Destroyed) rb.Integrate(Time.fixedDeltaTime);
+            LiveColliders();
             var now = new Dictionary<(Collider2D, Collider2D), bool>();
-            var bodies = colliders.FindAll(c => c.attachedRigidbody != null);
-            foreach (Collider2D a in bodies)
+            foreach (Collider2D a in s_BodyColliders.ToArray())
             {
                 Rigidbody2D ra = a.attachedRigidbody;
-                foreach (Collider2D b in colliders)
+                Bounds ab = a.bounds;
+                Vector2 margin = Vector2.one * defaultContactOffset;
+                foreach (Collider2D b in Candidates((Vector2)ab.min - margin, (Vector2)ab.max + margin))
                 {
                     if (b == a) continue;
                     Rigidbody2D rb = b.attachedRigidbody;

@@ -18,16 +18,16 @@ namespace UnityEngine
 
         Rect ParentRect => m_Parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
 
-        public Vector2 anchoredPosition { get => m_AnchoredPosition; set { m_AnchoredPosition = value; hasChanged = true; } }
+        public Vector2 anchoredPosition { get => m_AnchoredPosition; set { m_AnchoredPosition = value; hasChanged = true; MarkDirty(); } }
         public Vector3 anchoredPosition3D
         {
             get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z);
-            set { m_AnchoredPosition = value; m_LocalPosition.z = value.z; hasChanged = true; }
+            set { m_AnchoredPosition = value; m_LocalPosition.z = value.z; hasChanged = true; MarkDirty(); }
         }
-        public Vector2 sizeDelta { get => m_SizeDelta; set { m_SizeDelta = value; hasChanged = true; } }
-        public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; hasChanged = true; } }
-        public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; hasChanged = true; } }
-        public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; hasChanged = true; } }
+        public Vector2 sizeDelta { get => m_SizeDelta; set { m_SizeDelta = value; hasChanged = true; MarkDirty(); } }
+        public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; hasChanged = true; MarkDirty(); } }
+        public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; hasChanged = true; MarkDirty(); } }
+        public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; hasChanged = true; MarkDirty(); } }
 
         /// <summary>The rect in local space: its size from the parent's rect, the anchors and sizeDelta; its origin from the pivot.</summary>
         public Rect rect
@@ -49,6 +49,7 @@ namespace UnityEngine
                 Vector2 offset = value - offsetMin;
                 m_SizeDelta -= offset;
                 m_AnchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
+                MarkDirty();
             }
         }
         public Vector2 offsetMax
@@ -59,6 +60,7 @@ namespace UnityEngine
                 Vector2 offset = value - offsetMax;
                 m_SizeDelta += offset;
                 m_AnchoredPosition += Vector2.Scale(offset, m_Pivot);
+                MarkDirty();
             }
         }
 
@@ -97,6 +99,7 @@ namespace UnityEngine
             sd[axis] = size;
             ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
             m_AnchorMin = amin; m_AnchorMax = amax; m_SizeDelta = sd; m_AnchoredPosition = ap;
+            MarkDirty();
         }
         public void ForceUpdateRectTransforms() { }
 

@@ -12,8 +12,24 @@ namespace UnityEngine
         internal Vector3 m_LocalPosition;
         internal Quaternion m_LocalRotation = Quaternion.identity;
         internal Vector3 m_LocalScale = Vector3.one;
+        Matrix4x4 m_WorldMatrix;
+        bool m_WorldDirty = true;
+        /// <summary>Counts the recomputations of the world matrix, so that others may cache what they derive from it.</summary>
+        internal int m_WorldVersion;
+        /// <summary>Set when a Collider2D is added here: moving this transform then tells the physics stand-in.</summary>
+        internal bool m_HasCollider;
 
         protected Transform() { }
+
+        /// <summary>Drops the cached local-to-world matrix of this transform and its descendants (force: walk them even
+        /// if this one is already dirty, after a change of the tree itself).</summary>
+        internal void MarkDirty(bool force = false)
+        {
+            if (m_WorldDirty && !force) return;
+            m_WorldDirty = true;
+            if (m_HasCollider) Physics2D.s_Moved.Add(this);
+            foreach (Transform child in m_Children) child.MarkDirty(force);
+        }
 
         public bool hasChanged { get; set; }
 
@@ -42,18 +58,18 @@ namespace UnityEngine
         public Vector3 localPosition
         {
             get => GetLocalPosition();
-            set { SetLocalPosition(value); hasChanged = true; }
+            set { SetLocalPosition(value); hasChanged = true; MarkDirty(); }
         }
         internal virtual Vector3 GetLocalPosition() => m_LocalPosition;
         internal virtual void SetLocalPosition(Vector3 value) => m_LocalPosition = value;
 
-        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
+        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value; hasChanged = true; MarkDirty(); } }
+        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; MarkDirty(); } }
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
-            get => m_Parent != null ? m_Parent.TransformPoint(localPosition) : localPosition;
+            get => m_Parent != null ? m_Parent.localToWorldMatrix.MultiplyPoint3x4(localPosition) : localPosition;
             set => localPosition = m_Parent != null ? m_Parent.InverseTransformPoint(value) : value;
         }
         public Quaternion rotation
@@ -69,21 +85,22 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
+        /// <summary>Cached until this transform or an ancestor changes.</summary>
         public Matrix4x4 localToWorldMatrix
         {
             get
             {
+                if (!m_WorldDirty) return m_WorldMatrix;
                 var local = Matrix4x4.TRS(localPosition, m_LocalRotation, m_LocalScale);
-                return m_Parent != null ? m_Parent.localToWorldMatrix * local : local;
+                m_WorldMatrix = m_Parent != null ? m_Parent.localToWorldMatrix * local : local;
+                m_WorldDirty = false;
+                m_WorldVersion++;
+                return m_WorldMatrix;
             }
         }
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
-        public Vector3 TransformPoint(Vector3 p)
-        {
-            Vector3 q = m_LocalRotation * Vector3.Scale(m_LocalScale, p) + localPosition;
-            return m_Parent != null ? m_Parent.TransformPoint(q) : q;
-        }
+        public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -159,8 +176,10 @@ namespace UnityEngine
                 rotation = worldRot;
                 position = worldPos;
                 Vector3 ps = m_Parent != null ? m_Parent.lossyScale : Vector3.one;
-                m_LocalScale = new Vector3(Div(worldScale.x, ps.x), Div(worldScale.y, ps.y), Div(worldScale.z, ps.z));
+                localScale = new Vector3(Div(worldScale.x, ps.x), Div(worldScale.y, ps.y), Div(worldScale.z, ps.z));
             }
+            Engine.s_StructureVersion++;
+            MarkDirty(true);
             OnParentChanged(worldPositionStays);
             Engine.SendToBehaviours(go, "OnTransformParentChanged");
             bool nowActive = go.activeInHierarchy;
