@@ -50,7 +50,7 @@ namespace UnityEngine
             if ((t.IsArray && t.GetArrayRank() == 1) || IsListType(t))
                 return allowCollection && IsSerializableType(ElementType(t), false);
             if (t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t) || t.IsPointer) return false;
-            if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
+            if (t.Namespace != null && (t.Namespace == "System" || t.Namespace.StartsWith("System."))) return false;
             if (IsStandIn(t) && t.IsValueType) return true;
             return t.IsSerializable || t.GetCustomAttribute<SerializableAttribute>() != null;
         }
