@@ -1,7 +1,6 @@
 #define SPRITE_CACHE_SAFE_MODE
 
 using PelvaNix.Utilities;
-using PelvaNix.Utilities.Debugging;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
