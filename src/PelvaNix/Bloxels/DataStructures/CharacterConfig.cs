@@ -15,15 +15,16 @@ namespace PelvaNix.Bloxels.DataStructures
 
 		/// <summary>
 		/// Each NumOptions entry is the count of real choices and serves as the exclusive upper
-		/// bound for random picks.
+		/// bound for random picks. The names after it are other names the editors and the runtime
+		/// use for a choice (Fast is the last speed, None the stomp, and so on).
 		/// </summary>
-		public enum Speed : byte { Speed1, Speed2, Speed3, NumOptions }
-		public enum Size : byte { Normal, Double, Triple, NumOptions }
-		public enum JumpPower : byte { Double, Single, JetPack, NumOptions }
-		public enum JumpFX : byte { Flip, Dust, Trail, NumOptions }
-		public enum AttackStyle : byte { Stomp, Projectile, NumOptions }
-		public enum AttackFX : byte { Fire, Magic, Lightning, NumOptions }
-		public enum DeathFX : byte { PurpleCloud, Magic, Bye, NumOptions }
+		public enum Speed : byte { Speed1, Speed2, Speed3, NumOptions, Fast = Speed3 }
+		public enum Size : byte { Normal, Double, Triple, NumOptions, Huge = Triple }
+		public enum JumpPower : byte { Double, Single, JetPack, NumOptions, Normal = Double, Multi = Double, Flight = JetPack }
+		public enum JumpFX : byte { Flip, Dust, Trail, NumOptions, Roll = Trail }
+		public enum AttackStyle : byte { Stomp, Projectile, NumOptions, None = Stomp, Active = Projectile }
+		public enum AttackFX : byte { Fire, Magic, Lightning, NumOptions, ShootLine = Lightning }
+		public enum DeathFX : byte { PurpleCloud, Magic, Bye, NumOptions, Bounce = Bye }
 
 		public byte health = 6;
 		public Speed speed;
