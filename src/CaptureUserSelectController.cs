@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
+using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.EduWebservice;
 using Capture.Bloxels2;
 

@@ -1,6 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Utilities;
 

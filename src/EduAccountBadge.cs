@@ -1,4 +1,5 @@
 using PelvaNix.Utilities;
+using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.DataStructures;
 using System;

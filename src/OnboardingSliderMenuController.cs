@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using PelvaNix.Utilities;
+using PelvaNix.Bloxels;
 
 /// <summary>
 /// Drives the five onboarding pages. Index 0 to 4 selects title, body and extras, so the carousel

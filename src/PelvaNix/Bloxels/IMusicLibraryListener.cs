@@ -1,5 +1,4 @@
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.Editor2;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
