@@ -397,7 +397,7 @@ namespace PelvaNix.Bloxels.DataStructures
         }
 
         /// <summary>
-        /// Same id; blocks and midground tiles are copied, the art and asset data are shared.
+        /// Same id; blocks, midground tiles and the asset bundle are copied, the art is shared.
         /// </summary>
         public Game Clone()
         {
@@ -406,7 +406,7 @@ namespace PelvaNix.Bloxels.DataStructures
                 internalId = this.internalId,
                 playerStartCoordinate = this.playerStartCoordinate,
                 builtWithVersion = this.builtWithVersion,
-                _assetData = this._assetData
+                _assetData = this._assetData?.Clone()
             };
             clone.TimeLastModified = this.TimeLastModified;
 

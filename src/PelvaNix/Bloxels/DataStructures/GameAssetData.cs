@@ -58,6 +58,25 @@ namespace PelvaNix.Bloxels.DataStructures
         }
 
         /// <summary>
+        /// A bundle of its own (palettes and lookup copied) holding the same art.
+        /// </summary>
+        public GameAssetData Clone()
+        {
+            var clone = new GameAssetData(character, background)
+            {
+                quickArt = quickArt.Clone(),
+                mgQuickArt = mgQuickArt.Clone(),
+                InternalId = InternalId,
+                TimeLastModified = TimeLastModified
+            };
+            foreach (var asset in DecorationLookup.Assets.Values)
+            {
+                clone.DecorationLookup.Add(asset);
+            }
+            return clone;
+        }
+
+        /// <summary>
         /// Keeps the art so that it is saved with the game; the default decorations are not
         /// kept, since every game has them.
         /// </summary>
