@@ -56,12 +56,21 @@ namespace UnityEngine.Purchasing
     {
         public ProductDefinition definition { get; }
         public bool availableToPurchase { get; }
+        public ProductMetadata metadata { get; } = new ProductMetadata();
 
         internal Product(ProductDefinition definition)
         {
             this.definition = definition;
             availableToPurchase = true;
         }
+    }
+
+    /// <summary>
+    /// The store's listing of a product; there is no store here, so no localized price.
+    /// </summary>
+    public class ProductMetadata
+    {
+        public string localizedPriceString { get; }
     }
 
     public class ProductCollection

@@ -18,11 +18,13 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_Vertical = true;
         [SerializeField] private bool m_Inertia = true;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+        [SerializeField] private Scrollbar m_VerticalScrollbar;
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
         public bool inertia { get => m_Inertia; set => m_Inertia = value; }
         public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => m_VerticalScrollbar = value; }
 
         private RectTransform ViewRect => m_Viewport != null ? m_Viewport : (RectTransform)transform;
 

@@ -1,6 +1,5 @@
 using PelvaNix.Bloxels.EduWebservice;
 using UnityEngine;
-using UnityEngine.Rendering;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Utilities;
 

@@ -2,6 +2,7 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using PelvaNix.Bloxels.EduWebservice;
 
 namespace PelvaNix.Bloxels
 {

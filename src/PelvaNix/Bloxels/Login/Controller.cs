@@ -1043,7 +1043,7 @@ namespace PelvaNix.Bloxels.Login
 					                          {
 						                          if(success)
 						                          {
-							                          Notifications.HandleInternetHealthCheck(true);
+							                          Notifications.HandleInternetHealthCheck(true, null);
 						                          }
 						                          else
 						                          {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using PelvaNix.Bloxels.Gameplay;
-using PelvaNix.Bloxels.Gameplay.HUD;
+using static PelvaNix.Bloxels.Gameplay.HUD;
 using PelvaNix.Bloxels.DataStructures;
 using Game = PelvaNix.Bloxels.DataStructures.Game;
 using PelvaNix.Bloxels.Progression;

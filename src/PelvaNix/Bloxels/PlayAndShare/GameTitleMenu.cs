@@ -1,4 +1,5 @@
 using PelvaNix.Bloxels.Editor2;
+using PelvaNix.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

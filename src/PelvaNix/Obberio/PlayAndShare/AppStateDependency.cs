@@ -1,4 +1,4 @@
-namespace PelvaNix.Obberio.PlayAndShare
+namespace PelvaNix.Bloxels.PlayAndShare
 {
     using System;
     using UI;
