@@ -380,20 +380,6 @@ namespace UnityEngine
                     CallMessage(mb, message, arg, arg != null);
         }
 
-        internal static void SendMessage(GameObject go, string methodName, object value, SendMessageOptions options, bool broadcast)
-        {
-            bool received = false;
-            var targets = broadcast ? go.GetComponentsInChildren<MonoBehaviour>() : go.GetComponents<MonoBehaviour>();
-            foreach (MonoBehaviour mb in targets)
-            {
-                if (FindMessage(mb.GetType(), methodName, 1) == null && FindMessage(mb.GetType(), methodName, 0) == null) continue;
-                received = true;
-                InvokeByName(mb, methodName, value, false);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
         static MethodInfo FindMessage(Type type, string name, int parameterCount) => s_Messages.GetOrAdd((type, name, parameterCount), key =>
         {
             for (Type t = key.Item1; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
