@@ -88,9 +88,10 @@ namespace OpenCVForUnity.CoreModule
         {
             int depth = m.Depth();
             int elemSize1 = (int)m.ElemSize1();
+            int rows = m.Rows;
             int rowLength = m.Cols * m.Channels();
             int k = 0;
-            for (int r = row, start = col * m.Channels(); r < m.Rows && k < data.Length; r++, start = 0)
+            for (int r = row, start = col * m.Channels(); r < rows && k < data.Length; r++, start = 0)
             {
                 byte* rowPtr = (byte*)m.Ptr(r).ToPointer();
                 for (int i = start; i < rowLength && k < data.Length; i++, k++)
