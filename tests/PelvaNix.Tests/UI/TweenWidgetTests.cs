@@ -141,6 +141,31 @@ namespace PelvaNix.Tests.UI
         }
 
         [Fact]
+        public void MenuTitle_ScalesIn_ThenFadesEachTextInTurn_ThenTilts()
+        {
+            GameObject go = UiObject("title");
+            UIMenuTitle title = go.AddComponent<UIMenuTitle>();
+            title.uiTextEyebrow = UiObject("eyebrow", go.transform).AddComponent<TMPro.TextMeshProUGUI>();
+            title.uiTextPrimary = UiObject("primary", go.transform).AddComponent<TMPro.TextMeshProUGUI>();
+            title.shouldRotate = true;
+
+            title.ResetUI();
+            title.Init();
+            Step(UIAnimationManager.speedMedium);
+            Assert.Equal(Vector3.one, go.transform.localScale);
+            Assert.InRange(title.uiTextEyebrow.color.a, 0.01f, 0.99f);
+            Assert.Equal(0f, title.uiTextPrimary.color.a);
+
+            Step(UIAnimationManager.speedMedium);
+            Assert.Equal(1f, title.uiTextEyebrow.color.a);
+            Assert.InRange(title.uiTextPrimary.color.a, 0.01f, 0.99f);
+
+            Step(UIAnimationManager.speedMedium + UIAnimationManager.speedFast);
+            Assert.Equal(1f, title.uiTextPrimary.color.a);
+            Assert.Equal(2f, go.transform.localEulerAngles.z, 3);
+        }
+
+        [Fact]
         public void CapsulePunch_SettlesBackOnItsScale_EvenWhenReselectedMidPunch()
         {
             GameObject go = UiObject("capsule", active: false);
