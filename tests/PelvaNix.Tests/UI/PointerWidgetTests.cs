@@ -92,6 +92,39 @@ namespace PelvaNix.Tests.UI
             Assert.Equal(5, holds.Count);
         }
 
+        [Fact]
+        public void DragOnAListCell_ScrollsTheEnclosingList_UnlessScrollInputIsBlocked()
+        {
+            GameObject canvas = UiObject("canvas");
+            canvas.AddComponent<Canvas>();
+            GameObject list = UiObject("list", canvas.transform);
+            ScrollRect scroll = list.AddComponent<ScrollRect>();
+            GameObject content = UiObject("content", list.transform);
+            scroll.content = (RectTransform)content.transform;
+            GameObject cell = UiObject("cell", content.transform, active: false);
+            InputReceiver receiver = cell.AddComponent<InputReceiver>();
+            cell.GetComponent<LongPressTimer>().enabled = false;
+            cell.GetComponent<HoldDetector>().enabled = false;
+            cell.SetActive(true);
+            int drags = 0;
+            receiver.OnDragEvent += data => drags++;
+            PointerEventData pointer = Pointer();
+            pointer.delta = new Vector2(0f, 30f);
+
+            receiver.OnPointerDown(pointer);
+            receiver.OnBeginDrag(pointer);
+            receiver.OnDrag(pointer);
+            receiver.OnEndDrag(pointer);
+            Assert.Equal(new Vector2(0f, 30f), scroll.content.anchoredPosition);
+
+            receiver.blockScrollRectInput = true;
+            receiver.OnPointerDown(pointer);
+            receiver.OnBeginDrag(pointer);
+            receiver.OnDrag(pointer);
+            Assert.Equal(new Vector2(0f, 30f), scroll.content.anchoredPosition);
+            Assert.Equal(2, drags);
+        }
+
         private static ToggleButton Toggle(ToggleButtonGroup group, List<string> log, string name)
         {
             GameObject go = UiObject(name, active: false);
