@@ -142,7 +142,14 @@ namespace UnityEngine
                         foreach (var former in f.GetCustomAttributes<UnityEngine.Serialization.FormerlySerializedAsAttribute>())
                             if ((token = json[former.oldName]) != null) break;
                     }
-                    if (token == null) continue;
+                    if (token == null)
+                    {
+                        // Unity's serializer keeps no null for a serializable class: one the JSON leaves out is made empty.
+                        Type ft = f.FieldType;
+                        if (!ft.IsValueType && ft != typeof(string) && !typeof(Object).IsAssignableFrom(ft) && SerializationRules.ElementType(ft) == null && f.GetValue(target) == null)
+                            f.SetValue(target, SerializationRules.CreateInstance(ft));
+                        continue;
+                    }
                     f.SetValue(target, ReadValue(token, f.FieldType, f.GetValue(target)));
                 }
             }
