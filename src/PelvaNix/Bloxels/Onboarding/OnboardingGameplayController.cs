@@ -4,10 +4,8 @@ using PelvaNix.Bloxels.Gameplay;
 using static PelvaNix.Bloxels.Gameplay.HUD;
 using PelvaNix.Bloxels.DataStructures;
 using Game = PelvaNix.Bloxels.DataStructures.Game;
-using PelvaNix.Bloxels.Progression;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.Library;
-using PelvaNix.Bloxels.UI;
 using PelvaNix.Utilities;
 using DG.Tweening;
 
