@@ -63,8 +63,16 @@ namespace ServerStandIn
             _app.WaitForShutdownAsync().GetAwaiter().GetResult();
         }
 
+        private bool _disposed;
+
+        /// <summary>Stops the server; a second call does nothing.</summary>
         public void Dispose()
         {
+            if (_disposed)
+            {
+                return;
+            }
+            _disposed = true;
             _app.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)_app).Dispose();
         }
