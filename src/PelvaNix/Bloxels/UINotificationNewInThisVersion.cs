@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Rendering;
 using PelvaNix.Bloxels.DataStructures;
 using System;
 using PelvaNix.Bloxels.EduWebservice;

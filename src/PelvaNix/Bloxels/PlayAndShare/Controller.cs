@@ -2,14 +2,12 @@ using System;
 using System.Threading.Tasks;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.EditorControllers;
 using PelvaNix.Bloxels.Library;
 using PelvaNix.Bloxels.Login;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.UI;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using VortexStudios.Managers;
 
 namespace PelvaNix.Bloxels.PlayAndShare {
 /// <summary>

@@ -42,13 +42,13 @@ namespace PelvaNix.Bloxels.PlayAndShare
       this.data = data;
       this.responseHeaders = responseHeaders;
 
-      // A missing or unparsable header leaves the paging flag false.
-      if (this.responseHeaders.TryGetValue(PREVIOUS_PAGE_HEADER, out _tmpPreviousResultString))
+      // Missing headers (error responses carry none), or an unparsable one, leave the paging flag false.
+      if (this.responseHeaders != null && this.responseHeaders.TryGetValue(PREVIOUS_PAGE_HEADER, out _tmpPreviousResultString))
       {
         bool.TryParse(_tmpPreviousResultString, out _hasPreviousPageResults);
       }
 
-      if (this.responseHeaders.TryGetValue(NEXT_PAGE_HEADER, out _tmpNextResultString))
+      if (this.responseHeaders != null && this.responseHeaders.TryGetValue(NEXT_PAGE_HEADER, out _tmpNextResultString))
       {
         bool.TryParse(_tmpNextResultString, out _hasNextPageResults);
       }

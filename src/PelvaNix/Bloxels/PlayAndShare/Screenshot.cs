@@ -3,11 +3,6 @@ using DG.Tweening;
 
 namespace PelvaNix.Bloxels.PlayAndShare
 {
-    public interface IScreenshotListener
-    {
-        void OnScreenshotSelected(int screenshotIndex);
-    }
-
     public class Screenshot : MonoBehaviour
     {
         [SerializeField]

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using VortexStudios.PostProcessing;
 
 namespace PelvaNix.Bloxels.PlayAndShare {
 /// <summary>
