@@ -17,11 +17,22 @@ public partial class OLDTVFilter3 : MonoBehaviour
 public partial class OLDTVPreset : ScriptableObject
 {
     public TubeFilter tubeFilter = new TubeFilter();
+    public StaticFilter staticFilter = new StaticFilter();
 
     [Serializable]
     public partial class TubeFilter
     {
         /// <summary>The pattern reflected on the tube's glass.</summary>
         public Texture reflexPattern;
+    }
+
+    /// <summary>The static noise and dirt drawn over the picture.</summary>
+    [Serializable]
+    public partial class StaticFilter
+    {
+        public float staticMagnitude;
+        public float staticScale;
+        public float staticOffset;
+        public float dirtMagnitude;
     }
 }

@@ -432,7 +432,7 @@ public sealed class Controller : SceneController
             return;
         }
 
-        LibraryOverlay.Show(AssetType.Game, Controller_OnGameSelected, category: LibraryController.Category.MyStuff, effect: TapOverlayEffect.DarkenedGrayscale);
+        LibraryOverlay.Show(AssetType.Game, Controller_OnGameSelected, category: LibraryController.Category.MyStuff, overlayEffect: TapOverlayEffect.DarkenedGrayscale);
         Notifications.SetActivePopup(SingletonComponent<LibraryOverlay>.Instance.gameObject);
     }
 

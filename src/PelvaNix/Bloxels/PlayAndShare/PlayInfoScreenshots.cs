@@ -103,7 +103,7 @@ namespace PelvaNix.Bloxels.PlayAndShare
 
                     // A text box is a black block whose config is StoryText; other blocks are
                     // skipped.
-                    var isTextBox = (block.blockColor == Block.PrimaryColor.Black) && block.configData is StoryText;
+                    var isTextBox = (block.blockColor == (byte)BlockColor.Black) && block.configData is StoryText;
                     if (isTextBox)
                     {
                         _coordinateList.Add(coordinate);

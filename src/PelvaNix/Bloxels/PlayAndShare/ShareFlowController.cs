@@ -88,7 +88,7 @@ namespace PelvaNix.Bloxels.PlayAndShare
 
                             foreach (var choice in gameMeta.asset.MusicTriggerTrackList)
                             {
-                                ServicesManager.S3DataService.TryFetchMusicBundle(choice);
+                                ServicesManager.S3DataService.TryFetchMusicBundle(choice, null);
                             }
 
                             _currentGameMetaData = gameMeta;
