@@ -229,4 +229,12 @@ public static class ColorUtilities
         return result;
     }
     #endregion
+
+    /// <summary>
+    /// The same colour with the given alpha.
+    /// </summary>
+    public static Color AlphaOverride(this Color color, float alpha)
+    {
+        return new Color(color.r, color.g, color.b, alpha);
+    }
 }

@@ -148,7 +148,7 @@ namespace PelvaNix.Platformer2D
             var recoilForce = normalizedDamageForce * -1;
 
             var entity = attachedEntity as DynamicEntity;
-            entity.ApplyForce(recoilForce * _knockBackMagnitude * _recoilDampeningFactor, applyForce: true);
+            entity.ApplyForce(recoilForce * _knockBackMagnitude * _recoilDampeningFactor, true);
 
             entity.RendererComponent.PlayAnimation("Bounce", EntityRenderer.EFFECTS_LAYER);
         }

@@ -50,7 +50,7 @@ namespace PelvaNix.Platformer2D
             _damageEvents.Clear();
         }
 
-        public void AddDamageEvent( TakeDamageController target, int HP, Vector3 contactPoint, GameObject vfxPrefab, float xForce, float yForce )
+        public void AddDamageEvent( TakeDamageController target, int HP, Vector3 contactPoint, GameObject vfxPrefab = null, float xForce = 0f, float yForce = 0f )
         {
             // Events are keyed by instance ID, so all hits on one target within a step merge into
             // one entry. The first hit's contact point, VFX and callback are kept.

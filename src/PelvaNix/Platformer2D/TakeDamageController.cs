@@ -63,6 +63,14 @@ namespace PelvaNix.Platformer2D
         }
 
         /// <summary>
+        /// Adds HP up to the Entity's maximum HP.
+        /// </summary>
+        public void RecoverHP(int hp)
+        {
+            currentHP.SetValue(Mathf.Min(currentHP.Value + hp, startingHP.Value));
+        }
+
+        /// <summary>
         /// Sets the Entity's maximum HP and refills their current HP. 
         /// </summary>
         public void SetStartingHP(int hp)

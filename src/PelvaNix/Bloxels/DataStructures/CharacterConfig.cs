@@ -25,6 +25,8 @@ namespace PelvaNix.Bloxels.DataStructures
 		public enum AttackStyle : byte { Stomp, Projectile, NumOptions, None = Stomp, Active = Projectile }
 		public enum AttackFX : byte { Fire, Magic, Lightning, NumOptions, ShootLine = Lightning }
 		public enum DeathFX : byte { PurpleCloud, Magic, Bye, NumOptions, Bounce = Bye }
+		/// <summary>A character's state slot by the action it shows: the double jump shows the fall state.</summary>
+		public enum ActionState : byte { DOUBLE_JUMP = Character.AnimationStates.Fall }
 
 		public byte health = 6;
 		public Speed speed;

@@ -57,7 +57,7 @@ namespace PelvaNix.Bloxels.Gameplay
 		private void ApplyYForce(float correctionForce)
 		{
 			// Gravity is still applied along with the correction, and friction is skipped.
-			entity.ApplyForce(new Vector2(0f, correctionForce), ignoreGravity: false, ignoreFriction: true);
+			entity.ApplyForce(new Vector2(0f, correctionForce), false, true);
 		}
 	}
 }

@@ -5,7 +5,6 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.ErrorReporting;
 using PelvaNix.Bloxels.Gameplay.Rendering;
-using PelvaNix.Bloxels.Platformer;
 using PelvaNix.Platformer2D;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Time;

@@ -57,10 +57,10 @@ namespace PelvaNix.Bloxels.Gameplay
         {
             this.block = block;
             // Player-coloured blocks animate off the shared phase; others stay in sync.
-            entityMeshRenderer.SetAsset(block.Asset, block.blockColor == BlockColor.Player
+            entityMeshRenderer.SetAsset(block.Asset, (BlockColor)block.blockColor == BlockColor.Player
                 ? Rendering.SyncAnimationPhase.OFF : Rendering.SyncAnimationPhase.ON);
             attachedEntity = entity;
-            if (block.Asset is Character && block.blockColor == BlockColor.Player)
+            if (block.Asset is Character && (BlockColor)block.blockColor == BlockColor.Player)
             {
                 Character character = block.Asset as Character;
                 (attachedEntity.RendererComponent as DynamicEntityRenderer).Initialize(!character.States[(int)CharacterConfig.ActionState.DOUBLE_JUMP].IsEmpty());

@@ -1,6 +1,5 @@
 using System;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.Utilities;
 using PelvaNix.Platformer2D;
 using PelvaNix.Utilities;
 using UnityEngine;

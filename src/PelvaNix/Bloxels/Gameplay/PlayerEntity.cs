@@ -1,5 +1,4 @@
 using DG.Tweening;
-using PelvaNix.Bloxels.BloxelsEditor;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.ErrorReporting;
 using PelvaNix.Bloxels.Gameplay.Rendering;

@@ -8,7 +8,7 @@ namespace PelvaNix.Bloxels.Gameplay
     /// Water block; in top-down levels its mesh is pushed back on z so other things draw in front
     /// of it.
     /// </summary>
-    public sealed class WaterEntity : StaticEntity, IBlockEntity
+    public sealed class WaterEntity : StaticEntity, IBlockEntity, IBloxelsEntity
     {
         [SerializeField] private BlockEntityData _data;
 

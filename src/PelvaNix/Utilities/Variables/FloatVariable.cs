@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace PelvaNix.Utilities.Variables
 {
@@ -11,7 +10,7 @@ namespace PelvaNix.Utilities.Variables
     {
         [SerializeField] private float _value;
 
-        public readonly UnityEvent<float> OnValueChanged = new UnityEvent<float>();
+        public event System.Action<float> OnValueChanged;
 
         public float Value
         {
@@ -22,7 +21,7 @@ namespace PelvaNix.Utilities.Variables
         public void SetValue(float value)
         {
             _value = value;
-            OnValueChanged.Invoke(value);
+            OnValueChanged?.Invoke(value);
         }
 
         public static implicit operator float(FloatVariable variable)

@@ -34,7 +34,7 @@ namespace PelvaNix.Bloxels.Gameplay.Rendering
 			currentFrame.GetRawTextureData(frameByteBuffer);
 
 			//Spawn.
-			_particleSystem.Play(frameByteBuffer, currentFrame.width, currentFrame.height);
+			_particleSystem.Play(frameByteBuffer, currentFrame.width, currentFrame.height, false);
 
 			//Get the color data of the target frame.
 			targetFrame.GetRawTextureData(frameByteBuffer);

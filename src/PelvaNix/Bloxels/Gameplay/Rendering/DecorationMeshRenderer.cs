@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.DataStructures.Character;
+using static PelvaNix.Bloxels.DataStructures.Character;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Time;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.DataStructures.Character;
+using static PelvaNix.Bloxels.DataStructures.Character;
 using UnityEngine;
 
 namespace PelvaNix.Bloxels.Gameplay.Rendering

@@ -83,7 +83,7 @@ namespace PelvaNix.Bloxels.Gameplay.Rendering
                     currentParticleIndex--;
 
                     // -- while loop will stop if the current particle does not belong to the same column
-                } while(currentParticleIndex >= 0 && ApproximatelyEqual(columnMax, nextPosY, floatTolerance: 0.0000001f));
+                } while(currentParticleIndex >= 0 && Math.ApproximatelyEqual(columnMax, nextPosY, 0.0000001f));
 
                 // -- keep the remaining particles alive for the full duration
                 for(int i = 0; i <= currentParticleIndex; i++)

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.DataStructures.Character;
+using static PelvaNix.Bloxels.DataStructures.Character;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Time;
 using PelvaNix.Utilities.Variables;

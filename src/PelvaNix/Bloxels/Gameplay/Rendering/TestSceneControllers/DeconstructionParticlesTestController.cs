@@ -43,10 +43,10 @@ namespace PelvaNix.Bloxels.Gameplay.Rendering.TestSceneControllers
 
                 renderer.SetDecoration(
                         decoration: decoration,
-                        decorationId: decoration.InternalId,
-                        animationState: Character.AnimationStates.Idle,
-                        syncAPhase: SyncAnimationPhase.ON,
-                        letThingsLive: true);
+                        rootAssetId: decoration.InternalId,
+                        stateType: Character.AnimationStates.Idle,
+                        sync: SyncAnimationPhase.ON,
+                        play: true);
 
                 yield return new WaitForSeconds(1);
                 var particleEffect = Instantiate(particlePrefab, position, Quaternion.identity);

@@ -37,10 +37,10 @@ namespace PelvaNix.Bloxels.Gameplay.Rendering.TestSceneControllers
 
                 dummyMeshRenderer.SetDecoration(
                         decoration: decoration,
-                        decorationId: decoration.InternalId,
-                        animationState: Character.AnimationStates.Idle,
-                        syncAPhase: SyncAnimationPhase.ON,
-                        letThingsLive: true);
+                        rootAssetId: decoration.InternalId,
+                        stateType: Character.AnimationStates.Idle,
+                        sync: SyncAnimationPhase.ON,
+                        play: true);
 
 
                 // Shows the sample art for _delay seconds before it is swapped for the dissolve.
