@@ -15,7 +15,6 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
         public bool isInitialized => runtimeAnimatorController != null;
         public bool hasBoundPlayables => false;
 
@@ -74,8 +73,6 @@ namespace UnityEngine
         public float GetLayerWeight(int layerIndex) => m_LayerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f;
     }
 
-    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
-
     public partial struct AnimatorStateInfo
     {
         internal int m_Name;
@@ -97,18 +94,6 @@ namespace UnityEngine
 
     public partial class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
-    }
-
-    public partial class AnimatorOverrideController : RuntimeAnimatorController
-    {
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-    }
-
-    public partial class AnimationClip : Object
-    {
-        public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
     }
 
     public abstract partial class StateMachineBehaviour : ScriptableObject

@@ -1,14 +1,12 @@
-// Stands in for Unity's script attributes (UnityEngine.SerializeField, Header, Space, Tooltip, Range, TextArea, Multiline,
-// HideInInspector, RequireComponent, DisallowMultipleComponent, CreateAssetMenu, ContextMenu, ExecuteInEditMode,
-// ExecuteAlways, AddComponentMenu, SelectionBase, RuntimeInitializeOnLoadMethod, ...) and UnityEngine.Serialization.FormerlySerializedAs.
+// Stands in for Unity's script attributes (UnityEngine.SerializeField, Header, Space, Tooltip, Range, HideInInspector,
+// RequireComponent, DisallowMultipleComponent, CreateAssetMenu, ContextMenu, ExecuteInEditMode, AddComponentMenu,
+// PropertyAttribute) and UnityEngine.Serialization.FormerlySerializedAs.
 // They carry their arguments only; SerializeField and RequireComponent are read by the stand-in.
 using System;
 
 namespace UnityEngine
 {
     public sealed partial class SerializeField : Attribute { }
-
-    public sealed partial class SerializeReference : Attribute { }
 
     public sealed partial class HideInInspector : Attribute { }
 
@@ -47,30 +45,6 @@ namespace UnityEngine
         public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
     }
 
-    [AttributeUsage(AttributeTargets.All, Inherited = true, AllowMultiple = false)]
-    public sealed partial class MinAttribute : PropertyAttribute
-    {
-        public readonly float min;
-        public MinAttribute(float min) { this.min = min; }
-    }
-
-    [AttributeUsage(AttributeTargets.All, Inherited = true, AllowMultiple = false)]
-    public sealed partial class TextAreaAttribute : PropertyAttribute
-    {
-        public readonly int minLines;
-        public readonly int maxLines;
-        public TextAreaAttribute() { minLines = 3; maxLines = 3; }
-        public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
-    }
-
-    [AttributeUsage(AttributeTargets.All, Inherited = true, AllowMultiple = false)]
-    public sealed partial class MultilineAttribute : PropertyAttribute
-    {
-        public readonly int lines;
-        public MultilineAttribute() { lines = 3; }
-        public MultilineAttribute(int lines) { this.lines = lines; }
-    }
-
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public sealed partial class RequireComponent : Attribute
     {
@@ -107,16 +81,7 @@ namespace UnityEngine
         public ContextMenu(string itemName, bool isValidateFunction, int priority) { menuItem = itemName; validate = isValidateFunction; this.priority = priority; }
     }
 
-    public sealed partial class ContextMenuItemAttribute : PropertyAttribute
-    {
-        public readonly string name;
-        public readonly string function;
-        public ContextMenuItemAttribute(string name, string function) { this.name = name; this.function = function; }
-    }
-
     public sealed partial class ExecuteInEditMode : Attribute { }
-
-    public sealed partial class ExecuteAlways : Attribute { }
 
     public sealed partial class AddComponentMenu : Attribute
     {
@@ -126,40 +91,6 @@ namespace UnityEngine
         public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; }
     }
 
-    public sealed partial class SelectionBaseAttribute : Attribute { }
-
-    public sealed partial class HelpURLAttribute : Attribute
-    {
-        public string URL { get; }
-        public HelpURLAttribute(string url) { URL = url; }
-    }
-
-    public sealed partial class ColorUsageAttribute : PropertyAttribute
-    {
-        public readonly bool showAlpha;
-        public readonly bool hdr;
-        public ColorUsageAttribute(bool showAlpha) { this.showAlpha = showAlpha; }
-        public ColorUsageAttribute(bool showAlpha, bool hdr) { this.showAlpha = showAlpha; this.hdr = hdr; }
-    }
-
-    public sealed partial class DelayedAttribute : PropertyAttribute { }
-
-    public enum RuntimeInitializeLoadType
-    {
-        AfterSceneLoad = 0,
-        BeforeSceneLoad = 1,
-        AfterAssembliesLoaded = 2,
-        BeforeSplashScreen = 3,
-        SubsystemRegistration = 4,
-    }
-
-    [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
-    public partial class RuntimeInitializeOnLoadMethodAttribute : Attribute
-    {
-        public RuntimeInitializeLoadType loadType { get; set; }
-        public RuntimeInitializeOnLoadMethodAttribute() { loadType = RuntimeInitializeLoadType.AfterSceneLoad; }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
-    }
 }
 
 namespace UnityEngine.Serialization

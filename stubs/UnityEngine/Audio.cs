@@ -1,4 +1,4 @@
-// Stands in for Unity's UnityEngine.AudioClip, AudioSource, AudioListener and UnityEngine.Audio.AudioMixerGroup:
+// Stands in for Unity's UnityEngine.AudioClip, AudioSource and UnityEngine.Audio.AudioMixerGroup:
 // plain, they keep the clip and the playing state; no sound is made.
 using System;
 
@@ -49,25 +49,11 @@ namespace UnityEngine
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }
-
-    public sealed partial class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-    }
 }
 
 namespace UnityEngine.Audio
 {
     public partial class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; set; }
-    }
-
-    public partial class AudioMixer : Object
-    {
-        readonly System.Collections.Generic.Dictionary<string, float> m_Floats = new System.Collections.Generic.Dictionary<string, float>();
-        public bool SetFloat(string name, float value) { m_Floats[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => m_Floats.TryGetValue(name, out value);
     }
 }

@@ -134,7 +134,6 @@ namespace UnityEngine
             public MinMaxCurve startSize { get; set; }
             public MinMaxCurve startSpeed { get; set; }
             public float simulationSpeed { get; set; }
-            public ParticleSystemSimulationSpace simulationSpace { get; set; }
             public bool playOnAwake { get; set; }
         }
 
@@ -176,13 +175,10 @@ namespace UnityEngine
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
 
     public partial class ParticleSystemRenderer : Renderer
     {
         public Mesh mesh { get; set; }
-        public ParticleSystemRenderMode renderMode { get; set; }
     }
 
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
 }

@@ -30,7 +30,6 @@ namespace UnityEngine
         internal int m_QueryStamp;
         public bool usedByEffector { get; set; }
         public float density { get; set; } = 1f;
-        public PhysicsMaterial2D sharedMaterial { get; set; }
 
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>(true);
 
@@ -154,12 +153,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed partial class PhysicsMaterial2D : Object
-    {
-        public float friction { get; set; } = 0.4f;
-        public float bounciness { get; set; }
-    }
-
     public sealed partial class Rigidbody2D : Component
     {
         Vector2? m_MoveTo;
@@ -177,8 +170,6 @@ namespace UnityEngine
         public bool freezeRotation { get; set; }
         public RigidbodyConstraints2D constraints { get; set; }
         public CollisionDetectionMode2D collisionDetectionMode { get; set; }
-        public RigidbodyInterpolation2D interpolation { get; set; }
-        public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
         public float rotation { get => transform.eulerAngles.z; set => transform.rotation = Quaternion.Euler(0f, 0f, value); }
 
@@ -216,8 +207,6 @@ namespace UnityEngine
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
     public enum ForceMode2D { Force = 0, Impulse = 1 }
     public enum CollisionDetectionMode2D { None = 0, Discrete = 0, Continuous = 1 }
-    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
-    public enum RigidbodySleepMode2D { NeverSleep = 0, StartAwake = 1, StartAsleep = 2 }
 
     [Flags]
     public enum RigidbodyConstraints2D
