@@ -11,7 +11,6 @@ using UnityEngine;
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public delegate void TweenCallback<in T>(T value);
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
@@ -286,8 +285,8 @@ namespace DG.Tweening.Core
         private readonly DOSetter<T> _setter;
         private readonly Func<T, T, float, T> _interpolate;
         private readonly Func<T, T, T> _add;
-        public T startValue;
-        public T endValue;
+        internal T startValue;
+        internal T endValue;
         private T _endSetting;
 
         /// <param name="interpolate">The value at an eased progress between start and end (unclamped).</param>
