@@ -11,7 +11,8 @@ public class IAPManager : MonoBehaviour, IStoreListener, IRegisterPanelListener
 {
     public enum BloxelsProduct
     {
-        LIFETIME_HOME_ACCOUNT
+        LIFETIME_HOME_ACCOUNT,
+        BloxelsEduEducator
     }
     public IStoreController StoreController { get { return _storeController; } }
 

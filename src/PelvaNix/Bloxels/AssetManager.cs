@@ -217,7 +217,7 @@ namespace PelvaNix.Bloxels
 				ServicesManager.Instance.DataService.SimplePutDecoration
 				(
 					decoration: decoration,
-					callback: (result) =>
+					onSuccess: (result) =>
 					{
 						_queueBusy = false;
 						// An empty server id means this upload created the asset, so the server
@@ -238,7 +238,7 @@ namespace PelvaNix.Bloxels
 							callback?.Invoke(metaData);
 						}
 					},
-					errorCallback: (error) =>
+					onError: (error) =>
 					{
 						// Clearing busy on failure keeps later queued saves from being blocked
 						// forever.
@@ -259,7 +259,7 @@ namespace PelvaNix.Bloxels
 				ServicesManager.Instance.DataService.SimplePutCharacter
 				(
 					character: character,
-					callback: (result) =>
+					onSuccess: (result) =>
 					{
 						_queueBusy = false;
 						if (string.IsNullOrEmpty(castMeta.serverId))
@@ -276,7 +276,7 @@ namespace PelvaNix.Bloxels
 							callback?.Invoke(metaData);
 						}
 					},
-					errorCallback: (error) =>
+					onError: (error) =>
 					{
 						_queueBusy = false;
 						HandleServerErrorWithMessage(error, SaveProblemMessage("Character") + " \nError : " + error.message);
@@ -295,7 +295,7 @@ namespace PelvaNix.Bloxels
 				ServicesManager.Instance.DataService.SimplePutBackground
 				(
 					background: background,
-					callback: (result) =>
+					onSuccess: (result) =>
 					{
 						_queueBusy = false;
 						if(string.IsNullOrEmpty(castMeta.serverId))
@@ -312,7 +312,7 @@ namespace PelvaNix.Bloxels
 							callback?.Invoke(metaData);
 						}
 					},
-					errorCallback: (error) =>
+					onError: (error) =>
 					{
 						_queueBusy = false;
 						HandleServerErrorWithMessage(error, SaveProblemMessage("Background") + " \nError : " + error.message);
@@ -331,7 +331,7 @@ namespace PelvaNix.Bloxels
 				ServicesManager.Instance.DataService.SimplePutGame
 				(
 					game: game,
-					callback: (result) =>
+					onSuccess: (result) =>
 					{
 						_queueBusy = false;
 						if(string.IsNullOrEmpty(castMeta.serverId))
@@ -348,7 +348,7 @@ namespace PelvaNix.Bloxels
 							callback?.Invoke(metaData);
 						}
 					},
-					errorCallback: (error) =>
+					onError: (error) =>
 					{
 						_queueBusy = false;
 						HandleServerErrorWithMessage(error, SaveProblemMessage("Game") + " \nError : " + error.message);
@@ -425,8 +425,8 @@ namespace PelvaNix.Bloxels
 		{
 			ServicesManager.Instance.DataService.GetGameById
 			(
-				gameId: id,
-				callback: (game) =>
+				id: id,
+				onSuccess: (game) =>
 				{
 					// Any exception while splitting the game is logged and the callback is
 					// skipped, so the caller gets no reply.
@@ -443,7 +443,7 @@ namespace PelvaNix.Bloxels
 						Debug.LogError(ex.Message);
 					}
 				},
-				errorCallback: (error) =>
+				onError: (error) =>
 				{
 					HandleServerErrorWithMessage(error, FetchProblemMessage("Game", id) + " \nError : " + error.message);
 				}
@@ -454,8 +454,8 @@ namespace PelvaNix.Bloxels
 		{
 			ServicesManager.Instance.DataService.GetDecorationById
 			(
-				artId: id,
-				callback: (decoration) =>
+				id: id,
+				onSuccess: (decoration) =>
 				{
 					AssetMetaData<Decoration> meta;
 					Decoration result;
@@ -464,7 +464,7 @@ namespace PelvaNix.Bloxels
 
 					downloadCallback?.Invoke(meta as DecorationMetaData);
 				},
-				errorCallback: (error) =>
+				onError: (error) =>
 				{
 					HandleServerErrorWithMessage(error, FetchProblemMessage("Decoration", id) + " \nError : " + error.message);
 				}
@@ -475,8 +475,8 @@ namespace PelvaNix.Bloxels
 		{
 			ServicesManager.Instance.DataService.GetCharacterById
 			(
-				characterId: id,
-				callback: (character) =>
+				id: id,
+				onSuccess: (character) =>
 				{
 					AssetMetaData<Character> meta;
 					Character result;
@@ -485,7 +485,7 @@ namespace PelvaNix.Bloxels
 
 					downloadCallback?.Invoke(meta as CharacterMetaData);
 				},
-				errorCallback: (error) =>
+				onError: (error) =>
 				{
 					HandleServerErrorWithMessage(error, FetchProblemMessage("Character", id) + " \nError : " + error.message);
 				}
@@ -496,8 +496,8 @@ namespace PelvaNix.Bloxels
 		{
 			ServicesManager.Instance.DataService.GetBackgroundById
 			(
-				backgroundId: id,
-				callback: (background) =>
+				id: id,
+				onSuccess: (background) =>
 				{
 					AssetMetaData<Background> meta;
 					Background result;
@@ -506,7 +506,7 @@ namespace PelvaNix.Bloxels
 
 					downloadCallback?.Invoke(meta as BackgroundMetaData);
 				},
-				errorCallback: (error) =>
+				onError: (error) =>
 				{
 					HandleServerErrorWithMessage(error, FetchProblemMessage("Background", id) + " \nError : " + error.message);
 				}

@@ -139,7 +139,7 @@ public class HttpRequestQueue : MonoBehaviour {
 						NotificationCenter.Instance.HandleInternetHealthCheck(false, job.Error.message); //Kickstart a global "offline" notification alert
 					}
 					else {
-						NotificationCenter.Instance.HandleInternetHealthCheck(true);
+						NotificationCenter.Instance.HandleInternetHealthCheck(true, null);
 					}
 				}
 			}

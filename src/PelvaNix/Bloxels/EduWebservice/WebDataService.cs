@@ -154,7 +154,7 @@ namespace PelvaNix.Bloxels.EduWebservice
             Action<HealthResponse> onSuccess,
             Action<ServerError> onError)
         {
-            return _httpRequestQueue.Enqueue(
+            return _httpRequestQueue.Enqueue<HealthResponse>(
                 _handler.Post("user/verifySession"),
                 healthResponse =>
                 {
