@@ -46,24 +46,28 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
+        /// <summary>Angles (x, y, z) with q = Euler's Y * X * Z, read off the rotation matrix; at x = +-90 z is 0.</summary>
         static Vector3 ToEuler(Quaternion q)
         {
-            // Inverse of Euler's Y * X * Z composition.
-            float sinX = 2f * (q.w * q.x - q.y * q.z);
-            float ex, ey, ez;
-            if (Math.Abs(sinX) >= 0.99999f)
+            double n = Math.Sqrt((double)q.x * q.x + (double)q.y * q.y + (double)q.z * q.z + (double)q.w * q.w);
+            if (n < 1e-12) return Vector3.zero;
+            double x = q.x / n, y = q.y / n, z = q.z / n, w = q.w / n;
+            double m00 = 1 - 2 * (y * y + z * z), m01 = 2 * (x * y - w * z), m02 = 2 * (x * z + w * y);
+            double m10 = 2 * (x * y + w * z), m11 = 1 - 2 * (x * x + z * z), m12 = 2 * (y * z - w * x);
+            double m22 = 1 - 2 * (x * x + y * y);
+            double sinX = Math.Max(-1.0, Math.Min(1.0, -m12));
+            double ex = Math.Asin(sinX), ey, ez;
+            if (Math.Abs(sinX) < 1 - 1e-9)
             {
-                ex = (float)(Math.PI / 2 * Math.Sign(sinX));
-                ey = (float)Math.Atan2(2f * (q.w * q.y - q.x * q.z), 1f - 2f * (q.y * q.y + q.z * q.z));
-                ez = 0f;
+                ey = Math.Atan2(m02, m22);
+                ez = Math.Atan2(m10, m11);
             }
             else
             {
-                ex = (float)Math.Asin(sinX);
-                ey = (float)Math.Atan2(2f * (q.w * q.y + q.x * q.z), 1f - 2f * (q.x * q.x + q.y * q.y));
-                ez = (float)Math.Atan2(2f * (q.w * q.z + q.x * q.y), 1f - 2f * (q.x * q.x + q.z * q.z));
+                ey = sinX > 0 ? Math.Atan2(m01, m00) : Math.Atan2(-m01, m00);
+                ez = 0.0;
             }
-            return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
+            return new Vector3(Wrap((float)(ex * Mathf.Rad2Deg)), Wrap((float)(ey * Mathf.Rad2Deg)), Wrap((float)(ez * Mathf.Rad2Deg)));
         }
 
         static float Wrap(float angle)
