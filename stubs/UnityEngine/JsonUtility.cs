@@ -187,7 +187,7 @@ namespace UnityEngine
                     }
                     return list;
                 }
-                if (!(token is JObject obj)) return current;
+                if (!(token is JObject obj)) return current ?? SerializationRules.CreateInstance(type);
                 return ReadObject(obj, current ?? SerializationRules.CreateInstance(type));
             }
             catch (Exception e) when (e is FormatException || e is OverflowException || e is InvalidCastException)
