@@ -101,9 +101,9 @@ namespace PelvaNix.Bloxels.PlayAndShare
                     var coordinate = enumerator.Current.Key;
                     var block = enumerator.Current.Value;
 
-                    // A text box is a black block whose config is StoryText; other blocks are
-                    // skipped.
-                    var isTextBox = (block.blockColor == (byte)BlockColor.Black) && block.configData is StoryText;
+                    // A text box is a story block (white, 8) whose config is StoryText; other
+                    // blocks are skipped.
+                    var isTextBox = (block.blockColor == (byte)BlockColor.White) && block.configData is StoryText;
                     if (isTextBox)
                     {
                         _coordinateList.Add(coordinate);
