@@ -135,7 +135,7 @@ namespace UnityEngine
                 Time.BeginFrame(FrameDeltaTime);
                 SceneManagement.SceneManager.LoadNextPending();
                 RunStarts();
-                while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
+                while (Time.fixedDeltaTime > 0f && Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
                 {
                     Time.BeginFixedStep();
                     try
