@@ -30,7 +30,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in c.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsLiteral || f.GetCustomAttribute<NonSerializedAttribute>() != null) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!IsSerializableType(f.FieldType, true)) continue;
                     result.Add(f);
@@ -52,7 +52,7 @@ namespace UnityEngine
             if (t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t) || t.IsPointer) return false;
             if (t.Namespace != null && (t.Namespace == "System" || t.Namespace.StartsWith("System."))) return false;
             if (IsStandIn(t) && t.IsValueType) return true;
-            return t.IsSerializable || t.GetCustomAttribute<SerializableAttribute>() != null;
+            return t.GetCustomAttribute<SerializableAttribute>(false) != null;
         }
 
         /// <summary>Creates an instance the way Unity's serializer does: through the parameterless constructor if there is one.</summary>
