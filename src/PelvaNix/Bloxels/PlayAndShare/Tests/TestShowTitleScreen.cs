@@ -1,4 +1,5 @@
 using UnityEngine;
+using PelvaNix.Utilities;
 
 namespace PelvaNix.Bloxels.PlayAndShare.Tests
 {
