@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -51,7 +52,9 @@ namespace ServerStandIn
             var app = builder.Build();
             var store = new Store();
             Routes.Map(app, store);
-            app.StartAsync().GetAwaiter().GetResult();
+            // Started and stopped off the caller's thread: a test's thread may carry a frame-loop
+            // SynchronizationContext that would hold the continuations.
+            Task.Run(() => app.StartAsync()).GetAwaiter().GetResult();
             var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             int boundPort = new Uri(address.Replace("[::1]", "127.0.0.1").Replace("localhost", "127.0.0.1")).Port;
             return new WebServer(app, "http://127.0.0.1:" + boundPort, store);
@@ -60,7 +63,7 @@ namespace ServerStandIn
         /// <summary>Blocks until the process is asked to stop (Ctrl+C or SIGTERM).</summary>
         public void WaitForShutdown()
         {
-            _app.WaitForShutdownAsync().GetAwaiter().GetResult();
+            Task.Run(() => _app.WaitForShutdownAsync()).GetAwaiter().GetResult();
         }
 
         private bool _disposed;
@@ -73,7 +76,7 @@ namespace ServerStandIn
                 return;
             }
             _disposed = true;
-            _app.StopAsync().GetAwaiter().GetResult();
+            Task.Run(() => _app.StopAsync()).GetAwaiter().GetResult();
             ((IDisposable)_app).Dispose();
         }
 
