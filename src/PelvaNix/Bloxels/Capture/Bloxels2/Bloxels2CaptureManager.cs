@@ -7,6 +7,7 @@ using PelvaNix.Bloxels.Capture.Bloxels2.Classification;
 using PelvaNix.Bloxels.Capture.Bloxels2.Classification.Algorithms;
 using PelvaNix.Bloxels.Capture.Bloxels2.Environment;
 using PelvaNix.Bloxels.Capture.Events;
+using PelvaNix.Bloxels.EditorTools;
 using UnityEngine;
 
 namespace PelvaNix.Bloxels.Capture.Bloxels2
@@ -32,6 +33,8 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
 
         private Bloxels2BoardFinder _boardFinder;
         private Bloxels2ColorClassifierV2 _classifier;
+        private ICaptureModeListener _captureModeListener;
+        private IHandleCaptureStation _captureStation;
 
         private WebCamTexture _webCamTexture;
         private Color32[] _cameraColors;
@@ -42,15 +45,19 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         private bool _boardFindingPaused;
         private bool _boardFound;
 
+        public IHandleCaptureStation CaptureStation { get { return _captureStation; } }
+
         private void Awake()
         {
             instance = this;
             _boardFinder = GetComponent<Bloxels2BoardFinder>();
             _classifier = GetComponent<Bloxels2ColorClassifierV2>();
+            UnityCaptureEventManager.instance.StartListening(CaptureEvent.CaptureConfirm, HandleCaptureConfirm);
         }
 
         private void OnDestroy()
         {
+            UnityCaptureEventManager.instance.StopListening(CaptureEvent.CaptureConfirm, HandleCaptureConfirm);
             StopCamera();
             if (instance == this)
             {
@@ -59,14 +66,31 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         }
 
         /// <summary>
-        /// Starts the camera.
+        /// The listener is told when the user confirms a capture.
         /// </summary>
+        public void Init(ICaptureModeListener listener)
+        {
+            _captureModeListener = listener;
+        }
+
         public void Show()
         {
+            Show(null, null, null);
+        }
+
+        /// <summary>
+        /// Starts the camera; onShown runs once it is under way. The capture station handler is the
+        /// one an educator's share goes to.
+        /// </summary>
+        public void Show(RectTransform parent, Action onShown, IHandleCaptureStation captureStation)
+        {
+            _captureStation = captureStation;
             _boardFound = false;
             _boardFindingPaused = false;
             _webCamTexture = new WebCamTexture();
             _webCamTexture.Play();
+
+            onShown?.Invoke();
         }
 
         public override void Update()
@@ -166,6 +190,11 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         {
             StopCamera();
             UnityCaptureEventManager.instance.TriggerEvent(CaptureEvent.CaptureDismiss);
+        }
+
+        private void HandleCaptureConfirm()
+        {
+            _captureModeListener?.OnCaptureComplete();
         }
 
         private void StopCamera()
