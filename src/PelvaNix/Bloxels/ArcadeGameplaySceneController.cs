@@ -4,6 +4,7 @@ using DG.Tweening;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Bloxels.EduWebservice;
+using PelvaNix.Bloxels.PlayAndShare;
 using Random = UnityEngine.Random;
 
 namespace PelvaNix.Bloxels

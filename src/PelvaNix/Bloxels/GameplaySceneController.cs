@@ -5,6 +5,7 @@ using PelvaNix.Utilities;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.DataStructures;
+using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Platformer2D;
 
 namespace PelvaNix.Bloxels

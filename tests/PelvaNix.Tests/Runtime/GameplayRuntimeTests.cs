@@ -1,0 +1,255 @@
+using System;
+using Com.LuisPedroFonseca.ProCamera2D;
+using PelvaNix.Bloxels;
+using PelvaNix.Bloxels.DataStructures;
+using PelvaNix.Bloxels.EduWebservice;
+using PelvaNix.Bloxels.Gameplay;
+using PelvaNix.Bloxels.Gameplay.FX;
+using PelvaNix.Bloxels.Gameplay.Rendering;
+using PelvaNix.Platformer2D;
+using PelvaNix.Utilities;
+using PelvaNix.Utilities.Input;
+using PelvaNix.Utilities.Time;
+using PelvaNix.Utilities.Variables;
+using UnityEngine;
+using Xunit;
+using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
+
+namespace PelvaNix.Tests.Runtime
+{
+    /// <summary>
+    /// The gameplay scene as its prefabs would hold it, built in code: GameplayController with its
+    /// tile loader, camera, HUD and story bubble, a player prefab and a terrain tile prefab.
+    /// </summary>
+    public sealed class GameplayRuntimeTests : IDisposable
+    {
+        private readonly HashSetIUpdate _updateGroup;
+        private readonly HashSetIFixedUpdate _fixedGroup;
+        private readonly int _terrainLayer;
+
+        public GameplayRuntimeTests()
+        {
+            Engine.Reset();
+            _updateGroup = ScriptableObject.CreateInstance<HashSetIUpdate>();
+            _fixedGroup = ScriptableObject.CreateInstance<HashSetIFixedUpdate>();
+            _terrainLayer = LayerMask.NameToLayer("Terrain");
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+        }
+
+        private static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+        {
+            T component = go.AddComponent<T>();
+            foreach (var (field, value) in fields) Engine.SetField(component, field, value);
+            return component;
+        }
+
+        /// <summary>
+        /// A byte buffer asset of the size its users expect (one byte a block).
+        /// </summary>
+        private static ByteArray Bytes(int length)
+        {
+            var bytes = ScriptableObject.CreateInstance<ByteArray>();
+            bytes.Value = new byte[length];
+            return bytes;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        private EntityMeshRenderer MeshRenderer(GameObject parent)
+        {
+            GameObject mesh = Child(parent, "Mesh");
+            mesh.AddComponent<UnityEngine.MeshRenderer>();
+            var states = new DecorationMeshRenderer[4];
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject state = Child(mesh, "State" + i);
+                state.AddComponent<MeshFilter>();
+                state.AddComponent<UnityEngine.MeshRenderer>();
+                states[i] = Add<DecorationMeshRenderer>(state, ("_fixedUpdateGroup", _fixedGroup), ("_meshFilter", state.GetComponent<MeshFilter>()));
+                states[i].enabled = false;
+            }
+            return Add<EntityMeshRenderer>(mesh, ("_stateRenderers", states));
+        }
+
+        private GameObject TerrainPrefab()
+        {
+            GameObject prefab = Engine.CreatePrefab("Terrain");
+            prefab.layer = _terrainLayer;
+            GameObject collision = Child(prefab, "Collision");
+            collision.layer = _terrainLayer;
+            collision.AddComponent<BoxCollider2D>();
+            GameObject renderer = Child(prefab, "Renderer");
+            renderer.AddComponent<Animator>();
+            Add<EntityRenderer>(renderer);
+            var data = new BlockEntityData { entityMeshRenderer = MeshRenderer(renderer) };
+            Add<TerrainEntity>(prefab, ("_data", data));
+            Engine.RunEditorValidation(prefab);
+            return prefab;
+        }
+
+        private GameObject PlayerPrefab(CharacterConfigAssets configAssets, AssetBoundsCache boundsCache)
+        {
+            GameObject prefab = Engine.CreatePrefab("Player");
+            prefab.layer = LayerMask.NameToLayer("Player");
+            prefab.tag = "Player";
+            var controller = Add<Controller2D>(prefab);
+            controller.collisionMask = 1 << _terrainLayer;
+
+            GameObject collision = Child(prefab, "Collision");
+            collision.layer = prefab.layer;
+            collision.tag = "Player";
+            collision.AddComponent<BoxCollider2D>();
+            collision.AddComponent<Rigidbody2D>();
+            collision.AddComponent<EntityCollisionEventDispatcher>();
+            var timer = Add<FixedUpdateTimer>(collision, ("_duration", new FloatReference(1f)));
+            timer.enabled = false;
+            var takeDamage = Add<TakeDamageController>(collision, ("startingHP", new IntReference(3)), ("currentHP", new IntReference(3)), ("_invincibilityTimer", timer));
+            var giveDamage = Add<GiveDamageController>(collision);
+
+            GameObject renderer = Child(prefab, "Renderer");
+            renderer.AddComponent<Animator>();
+            Add<DynamicEntityRenderer>(renderer, ("_animatorComponent", renderer.GetComponent<Animator>()));
+            renderer.AddComponent<InterpolatedTransform2D>();
+            renderer.AddComponent<InterpolatedTransformUpdater2D>();
+            MeshRenderer(renderer);
+
+            var clips = new AudioClip[3];
+            var movement = ScriptableObject.CreateInstance<MovementConfig>();
+            movement.terminalFallingVelocity = -20f;
+            var trail = new MeshTrail();
+            Engine.SetField(trail, "_updateGroup", _updateGroup);
+            var launcher = Add<ProjectileLaunchController>(prefab, ("_fixedUpdateGroup", _fixedGroup));
+            launcher.enabled = false;
+            Add<PlayerEntity>(prefab,
+                ("updateGroup", _updateGroup), ("fixedUpdateGroup", _fixedGroup),
+                ("movement", movement),
+                ("_configAssets", configAssets), ("_giveDamageController", giveDamage), ("_takeDamageController", takeDamage),
+                ("_projectileLaunchController", launcher), ("_meshTrail", trail), ("_renderer", renderer.transform),
+                ("_boundsCache", boundsCache), ("_heroJumpSfx", clips), ("_enemyJumpSfx", clips), ("_heroLandSfx", clips), ("_enemyLandSfx", clips),
+                ("_weather", Weather(prefab)));
+            Engine.RunEditorValidation(prefab);
+            return prefab;
+        }
+
+        private static WeatherFX Weather(GameObject parent)
+        {
+            GameObject weather = Child(parent, "Weather");
+            GameObject rain = Child(weather, "Rain"), snow = Child(weather, "Snow");
+            return Add<WeatherFX>(weather,
+                ("_rainParticles", rain.AddComponent<ParticleSystem>()), ("_rainRenderer", rain.AddComponent<ParticleSystemRenderer>()),
+                ("_snowParticles", snow.AddComponent<ParticleSystem>()), ("_snowRenderer", snow.AddComponent<ParticleSystemRenderer>()));
+        }
+
+        /// <summary>
+        /// The character settings asset with a scale of 1 for every speed and 1 damage for every
+        /// attack style, its dictionaries set before it loads as Unity deserializes them.
+        /// </summary>
+        private static CharacterConfigAssets ConfigAssets()
+        {
+            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var configAssets = ScriptableObject.CreateInstance<CharacterConfigAssets>();
+            var speeds = new CharacterConfigAssets.SpeedToScalarDictionary();
+            for (var speed = CharacterConfig.Speed.Speed1; speed < CharacterConfig.Speed.NumOptions; speed++)
+                speeds[speed] = new CharacterConfigAssets.SpeedScalarGroup { runSpeedScale = 1f, groundDampingScale = 1f, airDampingScale = 1f };
+            var damage = new CharacterConfigAssets.AttackDamageConfigDictionary();
+            for (var style = CharacterConfig.AttackStyle.Stomp; style < CharacterConfig.AttackStyle.NumOptions; style++)
+                damage[style] = new CharacterConfigAssets.AttackDamageConfigGroup { damage = 1 };
+            Engine.SetField(configAssets, "_speedScalars", speeds);
+            Engine.SetField(configAssets, "_attackDamageConfigs", damage);
+            foreach (string name in new[] { "_deathFX", "_jumpFX", "_projectiles", "_projectileConfigs", "_damageFX" })
+                Engine.SetField(configAssets, name, Activator.CreateInstance(typeof(CharacterConfigAssets).GetField(name, Private).FieldType));
+            // As the asset loads: its read-only views wrap the dictionaries set above.
+            typeof(CharacterConfigAssets).GetMethod("OnEnable", Private).Invoke(configAssets, null);
+            return configAssets;
+        }
+
+        [Fact]
+        public void PlayLoadsTheGamesBlocksAndThePlayerFallsOntoTheBlockUnderItsStart()
+        {
+            var managers = new GameObject("Managers");
+            managers.SetActive(false);
+            Add<UpdateManager>(managers, ("_updateGroups", new[] { _updateGroup }), ("_fixedUpdateGroups", new[] { _fixedGroup }));
+            Add<UnityCacheUpdater>(managers, ("_updateGroup", _updateGroup), ("_fixedUpdateGroup", _fixedGroup));
+            Add<MeshCache>(managers, ("_fixedUpdateGroup", _fixedGroup), ("_frameByteBuffer", Bytes(169)));
+            Add<SoundManager>(managers, ("musicPlayer", managers.AddComponent<AudioSource>()), ("sfxPlayer", managers.AddComponent<AudioSource>()),
+                ("sfxPlayerBackup1", managers.AddComponent<AudioSource>()), ("sfxPlayerBackup2", managers.AddComponent<AudioSource>()));
+            var messages = managers.AddComponent<MessageService>();
+            Add<ServicesManager>(managers, ("_messageService", messages));
+            managers.SetActive(true);
+
+            var gameState = ScriptableObject.CreateInstance<GameState>();
+            Engine.SetField(gameState, "_playerTransform", ScriptableObject.CreateInstance<TransformVariable>());
+            Resources.Register("ScriptableObjects/GameState", gameState);
+
+            var boundsCache = ScriptableObject.CreateInstance<AssetBoundsCache>();
+            CharacterConfigAssets configAssets = ConfigAssets();
+            GameObject playerPrefab = PlayerPrefab(configAssets, boundsCache);
+            var tilePrefabs = ScriptableObject.CreateInstance<GameplayTileConfigPrefabs>();
+            tilePrefabs.terrainGameplayTilePrefabs = new[] { TerrainPrefab() };
+            tilePrefabs.OnAfterDeserialize();
+
+            var scene = new GameObject("Gameplay");
+            scene.SetActive(false);
+            GameObject world = Child(scene, "World");
+            GameObject cameraObject = Child(scene, "Camera");
+            cameraObject.AddComponent<Camera>();
+            var proCamera = cameraObject.AddComponent<ProCamera2D>();
+            var tileLoader = Add<GameplayTileLoader>(Child(scene, "Tiles"),
+                ("loadingTargetTransform", cameraObject.transform), ("tileWrapper", world.transform),
+                ("_tilePrefabs", tilePrefabs), ("_entityTracker", ScriptableObject.CreateInstance<EntityTracker>()),
+                ("_loadBufferSize", 64), ("_unloadBufferSize", 64), ("_tileSpanX", 21), ("_tileSpanY", 15),
+                ("_unloadTileSpanX", 31), ("_unloadTileSpanY", 25), ("_tileUnloadFrameInterval", 10));
+            GameObject hudObject = Child(scene, "HUD");
+            var hud = Add<HUD>(hudObject, ("_timer", Add<Timer>(hudObject)));
+            var bubble = Add<StoryTextDisplay>(Child(scene, "Bubble"), ("_textData", ScriptableObject.CreateInstance<StoryTextDisplayData>()));
+            var storyController = Add<StoryTextDisplayController>(Child(scene, "Story"),
+                ("_textData", ScriptableObject.CreateInstance<StoryTextDisplayData>()),
+                ("_readButton", ScriptableObject.CreateInstance<ButtonInput>()), ("_readTextInput", ScriptableObject.CreateInstance<ButtonInput>()));
+            var gameplay = Add<GameplayController>(scene,
+                ("_boundsCache", boundsCache), ("_playerPrefab", playerPrefab), ("_topDownPlayerPrefab", playerPrefab),
+                ("_tempCameraTarget", Child(scene, "CameraTarget").transform), ("_hud", hud),
+                ("_endFlagEffectsCamera", Child(scene, "EndCamera").AddComponent<Camera>()), ("_endFlagEffectsContainer", Child(scene, "EndEffects").transform),
+                ("_inventory", ScriptableObject.CreateInstance<Inventory>()), ("_tileLoader", tileLoader),
+                ("_backgroundConroller", Add<BackgroundRenderer>(Child(scene, "Background"), ("_renderers", new SpriteRenderer[0]), ("_pixelBuffer", Bytes(169 * 169)))),
+                ("_gameplayCamera", proCamera), ("_worldWrapper", world.transform),
+                ("_storyTextBubble", bubble), ("_storyController", storyController),
+                ("_aggroSystem", new CharacterEntityAggroSystem { _fixedUpdateGroup = _fixedGroup }));
+            scene.SetActive(true);
+
+            // A floor of three terrain blocks at y = 2 under the player start (4, 6).
+            var states = new Decoration[Character.NUMBER_POSSIBLE_STATES];
+            for (int i = 0; i < states.Length; i++) states[i] = BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Blue);
+            var hero = new Character(ID.Generate(), states, new CharacterConfig());
+            var game = new Game(hero, BloxelsUtilities.CreateSolidBackground(0, 0));
+            game.playerStartCoordinate = new IntPoint2D(4, 6);
+            for (int x = 3; x <= 5; x++)
+            {
+                game.SetBlockAtLocation(x, 2, new Block((byte)BlockColor.Green, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Green), null, null));
+            }
+            var meta = new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game);
+
+            gameplay.Play(meta);
+
+            Assert.Equal(3, tileLoader.Tiles.Count);
+            Assert.True(tileLoader.Tiles.ContainsKey(new IntPoint2D(4, 2)));
+            DynamicEntity player = gameplay.PlayerEntity;
+            Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)player.transform.localPosition);
+
+            Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
+            Engine.Step(30);
+            // It rests on the block's top (y = 3) with the bottom of its collider.
+            Assert.True(player.Controller.isGrounded);
+            Assert.Equal(3f, player.Controller.BoxCollider.bounds.min.y, 2);
+            Assert.Equal(4.5f, player.transform.localPosition.x, 2);
+        }
+    }
+}
