@@ -251,5 +251,28 @@ namespace PelvaNix.Tests.Runtime
             Assert.Equal(3f, player.Controller.BoxCollider.bounds.min.y, 2);
             Assert.Equal(4.5f, player.transform.localPosition.x, 2);
         }
-    }
+
+        [Fact]
+        public void AScriptEnabledAndDisabledInOneFrameStaysOutOfItsUpdateGroup()
+        {
+            var managers = new GameObject("Managers");
+            managers.SetActive(false);
+            Add<UpdateManager>(managers, ("_fixedUpdateGroups", new[] { _fixedGroup }));
+            managers.SetActive(true);
+            var holder = new GameObject("Launcher");
+            holder.SetActive(false);
+            var launcher = Add<ProjectileLaunchController>(holder, ("_fixedUpdateGroup", _fixedGroup));
+            holder.SetActive(true);
+            Engine.Step(2);
+            Assert.Contains(launcher, _fixedGroup.Values);
+
+            // A character without a projectile attack turns the launcher off right after it came on.
+            launcher.Disable();
+            launcher.Enable();
+            launcher.Disable();
+            Engine.Step(2);
+
+            Assert.DoesNotContain(launcher, _fixedGroup.Values);
+        }
+}
 }

@@ -47,32 +47,38 @@ namespace PelvaNix.Utilities.Time
 
         #region listeners
         /// <summary>
-        /// A null group is ignored.
+        /// A null group is ignored. An add and a remove of the same listener before the next pass
+        /// cancel each other, so the last call wins (a script enabled and disabled in one frame
+        /// stays out of its group).
         /// </summary>
         public void AddListenerDelayed(HashSetIUpdate group, IUpdate listener)
         {
             if (group == null) { return; }
             Know(group);
-            _pendingUpdateAdds.Add(new KeyValuePair<HashSetIUpdate, IUpdate>(group, listener));
+            var change = new KeyValuePair<HashSetIUpdate, IUpdate>(group, listener);
+            if (!_pendingUpdateRemoves.Remove(change)) { _pendingUpdateAdds.Add(change); }
         }
 
         public void RemoveListenerDelayed(HashSetIUpdate group, IUpdate listener)
         {
             if (group == null) { return; }
-            _pendingUpdateRemoves.Add(new KeyValuePair<HashSetIUpdate, IUpdate>(group, listener));
+            var change = new KeyValuePair<HashSetIUpdate, IUpdate>(group, listener);
+            if (!_pendingUpdateAdds.Remove(change)) { _pendingUpdateRemoves.Add(change); }
         }
 
         public void AddListenerDelayed(HashSetIFixedUpdate group, IFixedUpdate listener)
         {
             if (group == null) { return; }
             Know(group);
-            _pendingFixedAdds.Add(new KeyValuePair<HashSetIFixedUpdate, IFixedUpdate>(group, listener));
+            var change = new KeyValuePair<HashSetIFixedUpdate, IFixedUpdate>(group, listener);
+            if (!_pendingFixedRemoves.Remove(change)) { _pendingFixedAdds.Add(change); }
         }
 
         public void RemoveListenerDelayed(HashSetIFixedUpdate group, IFixedUpdate listener)
         {
             if (group == null) { return; }
-            _pendingFixedRemoves.Add(new KeyValuePair<HashSetIFixedUpdate, IFixedUpdate>(group, listener));
+            var change = new KeyValuePair<HashSetIFixedUpdate, IFixedUpdate>(group, listener);
+            if (!_pendingFixedAdds.Remove(change)) { _pendingFixedRemoves.Add(change); }
         }
         #endregion
 
