@@ -11,6 +11,7 @@ using PelvaNix.Utilities;
 using PelvaNix.Utilities.Input;
 using PelvaNix.Utilities.Time;
 using PelvaNix.Utilities.Variables;
+using TMPro;
 using UnityEngine;
 using Xunit;
 using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
@@ -19,7 +20,7 @@ namespace PelvaNix.Tests.Runtime
 {
     /// <summary>
     /// The gameplay scene as its prefabs would hold it, built in code: GameplayController with its
-    /// tile loader, camera, HUD and story bubble, a player prefab and a terrain tile prefab.
+    /// tile loader, camera, HUD and story bubble, a player prefab and terrain and coin tile prefabs.
     /// </summary>
     public sealed class GameplayRuntimeTests : IDisposable
     {
@@ -172,8 +173,41 @@ namespace PelvaNix.Tests.Runtime
             return configAssets;
         }
 
-        [Fact]
-        public void PlayLoadsTheGamesBlocksAndThePlayerFallsOntoTheBlockUnderItsStart()
+        private GameObject CoinPrefab(Inventory inventory)
+        {
+            GameObject prefab = Engine.CreatePrefab("Coin");
+            int layer = LayerMask.NameToLayer("Collectible");
+            prefab.layer = layer;
+            GameObject collision = Child(prefab, "Collision");
+            collision.layer = layer;
+            collision.AddComponent<BoxCollider2D>().isTrigger = true;
+            collision.AddComponent<Rigidbody2D>();
+            collision.AddComponent<EntityCollisionEventDispatcher>();
+            GameObject sparkle = Engine.CreatePrefab("Sparkle");
+            Add<Coin>(collision, ("_triggerEnter", true), ("_inventory", inventory),
+                ("_particles", sparkle.AddComponent<ParticleSystem>()), ("_frameByteBuffer", Bytes(169)));
+            GameObject renderer = Child(prefab, "Renderer");
+            renderer.AddComponent<Animator>();
+            Add<EntityRenderer>(renderer);
+            var data = new BlockEntityData { entityMeshRenderer = MeshRenderer(renderer) };
+            Add<CollectibleEntity>(prefab, ("_data", data));
+            Engine.RunEditorValidation(prefab);
+            return prefab;
+        }
+
+        private sealed class Scene
+        {
+            public GameplayController gameplay;
+            public GameplayTileLoader tiles;
+            public TextMeshProUGUI coinsText;
+            public GameState state;
+        }
+
+        /// <summary>
+        /// The managers and the gameplay scene; the tile prefabs are terrain (green) and coins
+        /// (yellow), both with one choice.
+        /// </summary>
+        private Scene BuildScene()
         {
             var managers = new GameObject("Managers");
             managers.SetActive(false);
@@ -186,46 +220,55 @@ namespace PelvaNix.Tests.Runtime
             Add<ServicesManager>(managers, ("_messageService", messages));
             managers.SetActive(true);
 
-            var gameState = ScriptableObject.CreateInstance<GameState>();
-            Engine.SetField(gameState, "_playerTransform", ScriptableObject.CreateInstance<TransformVariable>());
-            Resources.Register("ScriptableObjects/GameState", gameState);
+            var scene = new Scene { state = ScriptableObject.CreateInstance<GameState>() };
+            Engine.SetField(scene.state, "_playerTransform", ScriptableObject.CreateInstance<TransformVariable>());
+            Resources.Register("ScriptableObjects/GameState", scene.state);
 
             var boundsCache = ScriptableObject.CreateInstance<AssetBoundsCache>();
-            CharacterConfigAssets configAssets = ConfigAssets();
-            GameObject playerPrefab = PlayerPrefab(configAssets, boundsCache);
+            var inventory = ScriptableObject.CreateInstance<Inventory>();
+            GameObject playerPrefab = PlayerPrefab(ConfigAssets(), boundsCache);
             var tilePrefabs = ScriptableObject.CreateInstance<GameplayTileConfigPrefabs>();
             tilePrefabs.terrainGameplayTilePrefabs = new[] { TerrainPrefab() };
+            tilePrefabs.coinGameplayTilePrefabs = new[] { CoinPrefab(inventory) };
             tilePrefabs.OnAfterDeserialize();
 
-            var scene = new GameObject("Gameplay");
-            scene.SetActive(false);
-            GameObject world = Child(scene, "World");
-            GameObject cameraObject = Child(scene, "Camera");
+            var root = new GameObject("Gameplay");
+            root.SetActive(false);
+            GameObject world = Child(root, "World");
+            GameObject cameraObject = Child(root, "Camera");
             cameraObject.AddComponent<Camera>();
             var proCamera = cameraObject.AddComponent<ProCamera2D>();
-            var tileLoader = Add<GameplayTileLoader>(Child(scene, "Tiles"),
+            scene.tiles = Add<GameplayTileLoader>(Child(root, "Tiles"),
                 ("loadingTargetTransform", cameraObject.transform), ("tileWrapper", world.transform),
                 ("_tilePrefabs", tilePrefabs), ("_entityTracker", ScriptableObject.CreateInstance<EntityTracker>()),
                 ("_loadBufferSize", 64), ("_unloadBufferSize", 64), ("_tileSpanX", 21), ("_tileSpanY", 15),
                 ("_unloadTileSpanX", 31), ("_unloadTileSpanY", 25), ("_tileUnloadFrameInterval", 10));
-            GameObject hudObject = Child(scene, "HUD");
-            var hud = Add<HUD>(hudObject, ("_timer", Add<Timer>(hudObject)));
-            var bubble = Add<StoryTextDisplay>(Child(scene, "Bubble"), ("_textData", ScriptableObject.CreateInstance<StoryTextDisplayData>()));
-            var storyController = Add<StoryTextDisplayController>(Child(scene, "Story"),
+            GameObject hudObject = Child(root, "HUD");
+            scene.coinsText = Child(hudObject, "Coins").AddComponent<TextMeshProUGUI>();
+            var hud = Add<HUD>(hudObject, ("_timer", Add<Timer>(hudObject)), ("_coinsText", scene.coinsText));
+            var bubble = Add<StoryTextDisplay>(Child(root, "Bubble"), ("_textData", ScriptableObject.CreateInstance<StoryTextDisplayData>()));
+            var storyController = Add<StoryTextDisplayController>(Child(root, "Story"),
                 ("_textData", ScriptableObject.CreateInstance<StoryTextDisplayData>()),
                 ("_readButton", ScriptableObject.CreateInstance<ButtonInput>()), ("_readTextInput", ScriptableObject.CreateInstance<ButtonInput>()));
-            var gameplay = Add<GameplayController>(scene,
+            scene.gameplay = Add<GameplayController>(root,
                 ("_boundsCache", boundsCache), ("_playerPrefab", playerPrefab), ("_topDownPlayerPrefab", playerPrefab),
-                ("_tempCameraTarget", Child(scene, "CameraTarget").transform), ("_hud", hud),
-                ("_endFlagEffectsCamera", Child(scene, "EndCamera").AddComponent<Camera>()), ("_endFlagEffectsContainer", Child(scene, "EndEffects").transform),
-                ("_inventory", ScriptableObject.CreateInstance<Inventory>()), ("_tileLoader", tileLoader),
-                ("_backgroundConroller", Add<BackgroundRenderer>(Child(scene, "Background"), ("_renderers", new SpriteRenderer[0]), ("_pixelBuffer", Bytes(169 * 169)))),
+                ("_tempCameraTarget", Child(root, "CameraTarget").transform), ("_hud", hud),
+                ("_endFlagEffectsCamera", Child(root, "EndCamera").AddComponent<Camera>()), ("_endFlagEffectsContainer", Child(root, "EndEffects").transform),
+                ("_inventory", inventory), ("_tileLoader", scene.tiles),
+                ("_backgroundConroller", Add<BackgroundRenderer>(Child(root, "Background"), ("_renderers", new SpriteRenderer[0]), ("_pixelBuffer", Bytes(169 * 169)))),
                 ("_gameplayCamera", proCamera), ("_worldWrapper", world.transform),
                 ("_storyTextBubble", bubble), ("_storyController", storyController),
                 ("_aggroSystem", new CharacterEntityAggroSystem { _fixedUpdateGroup = _fixedGroup }));
-            scene.SetActive(true);
+            root.SetActive(true);
+            return scene;
+        }
 
-            // A floor of three terrain blocks at y = 2 under the player start (4, 6).
+        /// <summary>
+        /// A game whose hero (one blue frame in every state, default settings) starts at (4, 6)
+        /// over a floor of three terrain blocks at y = 2.
+        /// </summary>
+        private static Game FloorGame()
+        {
             var states = new Decoration[Character.NUMBER_POSSIBLE_STATES];
             for (int i = 0; i < states.Length; i++) states[i] = BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Blue);
             var hero = new Character(ID.Generate(), states, new CharacterConfig());
@@ -235,13 +278,19 @@ namespace PelvaNix.Tests.Runtime
             {
                 game.SetBlockAtLocation(x, 2, new Block((byte)BlockColor.Green, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Green), null, null));
             }
-            var meta = new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game);
+            return game;
+        }
 
-            gameplay.Play(meta);
+        [Fact]
+        public void PlayLoadsTheGamesBlocksAndThePlayerFallsOntoTheBlockUnderItsStart()
+        {
+            Scene scene = BuildScene();
 
-            Assert.Equal(3, tileLoader.Tiles.Count);
-            Assert.True(tileLoader.Tiles.ContainsKey(new IntPoint2D(4, 2)));
-            DynamicEntity player = gameplay.PlayerEntity;
+            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), FloorGame()));
+
+            Assert.Equal(3, scene.tiles.Tiles.Count);
+            Assert.True(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 2)));
+            DynamicEntity player = scene.gameplay.PlayerEntity;
             Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)player.transform.localPosition);
 
             Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
@@ -250,6 +299,27 @@ namespace PelvaNix.Tests.Runtime
             Assert.True(player.Controller.isGrounded);
             Assert.Equal(3f, player.Controller.BoxCollider.bounds.min.y, 2);
             Assert.Equal(4.5f, player.transform.localPosition.x, 2);
+        }
+
+        [Fact]
+        public void APlayerFallingThroughACoinCollectsItOnce()
+        {
+            Scene scene = BuildScene();
+            Game game = FloorGame();
+            game.SetBlockAtLocation(4, 4, new Block((byte)BlockColor.Yellow, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Yellow), null, null));
+
+            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
+            Assert.Equal("0/1", scene.coinsText.text);
+
+            DynamicEntity player = scene.gameplay.PlayerEntity;
+            Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
+            Engine.Step(30);
+
+            // The coin's trigger counted it, the HUD shows it, the checkpoint keeps where it was and
+            // its tile is gone.
+            Assert.Equal("1/1", scene.coinsText.text);
+            Assert.Equal(new[] { new IntPoint2D(4, 4) }, scene.state.CurrentCheckpointData.collectedCoins);
+            Assert.False(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
         }
 
         [Fact]
