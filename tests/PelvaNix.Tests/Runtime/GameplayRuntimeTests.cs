@@ -27,6 +27,8 @@ namespace PelvaNix.Tests.Runtime
         private readonly HashSetIUpdate _updateGroup;
         private readonly HashSetIFixedUpdate _fixedGroup;
         private readonly int _terrainLayer;
+        private readonly int _hazardLayer;
+        private readonly IntVariable _playerHP;
 
         public GameplayRuntimeTests()
         {
@@ -34,6 +36,8 @@ namespace PelvaNix.Tests.Runtime
             _updateGroup = ScriptableObject.CreateInstance<HashSetIUpdate>();
             _fixedGroup = ScriptableObject.CreateInstance<HashSetIFixedUpdate>();
             _terrainLayer = LayerMask.NameToLayer("Terrain");
+            _hazardLayer = LayerMask.NameToLayer("Hazard");
+            _playerHP = ScriptableObject.CreateInstance<IntVariable>();
         }
 
         public void Dispose()
@@ -103,7 +107,7 @@ namespace PelvaNix.Tests.Runtime
             prefab.layer = LayerMask.NameToLayer("Player");
             prefab.tag = "Player";
             var controller = Add<Controller2D>(prefab);
-            controller.collisionMask = 1 << _terrainLayer;
+            controller.collisionMask = (1 << _terrainLayer) | (1 << _hazardLayer);
 
             GameObject collision = Child(prefab, "Collision");
             collision.layer = prefab.layer;
@@ -113,7 +117,7 @@ namespace PelvaNix.Tests.Runtime
             collision.AddComponent<EntityCollisionEventDispatcher>();
             var timer = Add<FixedUpdateTimer>(collision, ("_duration", new FloatReference(1f)));
             timer.enabled = false;
-            var takeDamage = Add<TakeDamageController>(collision, ("startingHP", new IntReference(3)), ("currentHP", new IntReference(3)), ("_invincibilityTimer", timer));
+            var takeDamage = Add<TakeDamageController>(collision, ("startingHP", new IntReference(3)), ("currentHP", new IntReference { UseConstant = false, Variable = _playerHP }), ("_invincibilityTimer", timer));
             var giveDamage = Add<GiveDamageController>(collision);
 
             GameObject renderer = Child(prefab, "Renderer");
@@ -195,6 +199,35 @@ namespace PelvaNix.Tests.Runtime
             return prefab;
         }
 
+        /// <summary>
+        /// A solid block that hurts whatever on the Player layer touches it, from any side, by one
+        /// point and without knockback.
+        /// </summary>
+        private GameObject HazardPrefab(PhysicsEventCache events)
+        {
+            GameObject prefab = Engine.CreatePrefab("Hazard");
+            prefab.layer = _hazardLayer;
+            GameObject collision = Child(prefab, "Collision");
+            collision.layer = _hazardLayer;
+            collision.AddComponent<BoxCollider2D>();
+            collision.AddComponent<Rigidbody2D>();
+            collision.AddComponent<EntityCollisionEventDispatcher>();
+            var filter = ScriptableObject.CreateInstance<CollisionDirectionFilter>();
+            var directions = new CollisionDirectionFilter.LayerToDirectionDictionary { { "Player", CollisionDirectionFilter.Direction.All } };
+            Engine.SetField(filter, "_directionsToHandle", directions);
+            typeof(CollisionDirectionFilter).GetMethod("OnEnable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(filter, null);
+            var give = Add<GiveDamageController>(collision, ("_collisionEnter", true), ("_triggerEnter", true), ("_eventCache", events),
+                ("_collisionDirectionFilter", filter), ("_knockBackMagnitude", new FloatReference(0f)), ("_recoilDampeningFactor", new FloatReference(0f)),
+                ("_excludedLayers", ScriptableObject.CreateInstance<LayerMaskVariable>()));
+            GameObject renderer = Child(prefab, "Renderer");
+            renderer.AddComponent<Animator>();
+            Add<EntityRenderer>(renderer);
+            var data = new BlockEntityData { entityMeshRenderer = MeshRenderer(renderer) };
+            give.attachedEntity = Add<HazardEntity>(prefab, ("_data", data), ("_giveDamageController", give));
+            Engine.RunEditorValidation(prefab);
+            return prefab;
+        }
+
         private sealed class Scene
         {
             public GameplayController gameplay;
@@ -204,8 +237,8 @@ namespace PelvaNix.Tests.Runtime
         }
 
         /// <summary>
-        /// The managers and the gameplay scene; the tile prefabs are terrain (green) and coins
-        /// (yellow), both with one choice.
+        /// The managers and the gameplay scene; the tile prefabs are terrain (green), hazards (red)
+        /// and coins (yellow), each with one choice.
         /// </summary>
         private Scene BuildScene()
         {
@@ -216,6 +249,8 @@ namespace PelvaNix.Tests.Runtime
             Add<MeshCache>(managers, ("_fixedUpdateGroup", _fixedGroup), ("_frameByteBuffer", Bytes(169)));
             Add<SoundManager>(managers, ("musicPlayer", managers.AddComponent<AudioSource>()), ("sfxPlayer", managers.AddComponent<AudioSource>()),
                 ("sfxPlayerBackup1", managers.AddComponent<AudioSource>()), ("sfxPlayerBackup2", managers.AddComponent<AudioSource>()));
+            var events = ScriptableObject.CreateInstance<PhysicsEventCache>();
+            Add<PhysicsEventManager>(managers, ("_eventCache", events));
             var messages = managers.AddComponent<MessageService>();
             Add<ServicesManager>(managers, ("_messageService", messages));
             managers.SetActive(true);
@@ -230,6 +265,7 @@ namespace PelvaNix.Tests.Runtime
             var tilePrefabs = ScriptableObject.CreateInstance<GameplayTileConfigPrefabs>();
             tilePrefabs.terrainGameplayTilePrefabs = new[] { TerrainPrefab() };
             tilePrefabs.coinGameplayTilePrefabs = new[] { CoinPrefab(inventory) };
+            tilePrefabs.hazardGameplayTilePrefabs = new[] { HazardPrefab(events) };
             tilePrefabs.OnAfterDeserialize();
 
             var root = new GameObject("Gameplay");
@@ -264,10 +300,10 @@ namespace PelvaNix.Tests.Runtime
         }
 
         /// <summary>
-        /// A game whose hero (one blue frame in every state, default settings) starts at (4, 6)
-        /// over a floor of three terrain blocks at y = 2.
+        /// A game whose hero (one blue frame in every state, default settings, 6 health) starts at
+        /// (4, 6) over a floor of three blocks at y = 2, terrain unless another colour is given.
         /// </summary>
-        private static Game FloorGame()
+        private static Game FloorGame(BlockColor floor = BlockColor.Green)
         {
             var states = new Decoration[Character.NUMBER_POSSIBLE_STATES];
             for (int i = 0; i < states.Length; i++) states[i] = BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Blue);
@@ -276,7 +312,7 @@ namespace PelvaNix.Tests.Runtime
             game.playerStartCoordinate = new IntPoint2D(4, 6);
             for (int x = 3; x <= 5; x++)
             {
-                game.SetBlockAtLocation(x, 2, new Block((byte)BlockColor.Green, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Green), null, null));
+                game.SetBlockAtLocation(x, 2, new Block((byte)floor, BloxelsUtilities.CreateSolidDecoration((byte)floor), null, null));
             }
             return game;
         }
@@ -320,6 +356,23 @@ namespace PelvaNix.Tests.Runtime
             Assert.Equal("1/1", scene.coinsText.text);
             Assert.Equal(new[] { new IntPoint2D(4, 4) }, scene.state.CurrentCheckpointData.collectedCoins);
             Assert.False(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
+        }
+
+        [Fact]
+        public void LandingOnAHazardCostsOnePointOfHealth()
+        {
+            Scene scene = BuildScene();
+
+            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), FloorGame(BlockColor.Red)));
+            Assert.Equal(6, _playerHP.Value);
+
+            DynamicEntity player = scene.gameplay.PlayerEntity;
+            Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
+            Engine.Step(30);
+
+            // The hazard is solid (the player stands on it) and its touch is one hit, not one a frame.
+            Assert.True(player.Controller.isGrounded);
+            Assert.Equal(5, _playerHP.Value);
         }
 
         [Fact]
