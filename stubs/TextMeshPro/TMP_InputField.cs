@@ -1,7 +1,7 @@
 // Stand-in for TextMesh Pro's TMP_InputField and TMP_InputValidator: the text with its events
-// (onValueChanged on a change, onEndEdit when editing ends, onSubmit on Submit), focus by
-// selection or ActivateInputField, and the caret. No keyboard is read: the host or a test sets
-// the text.
+// (onValueChanged on a change, onEndEdit when editing ends), focus by selection or
+// ActivateInputField, and the caret. No keyboard is read: the host or a test sets the text and
+// raises onSubmit as the return key would.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -61,13 +61,6 @@ namespace TMPro
                 return;
             isFocused = false;
             onEndEdit.Invoke(m_Text);
-        }
-
-        /// <summary>Ends editing with a submit, as the keyboard's return key does.</summary>
-        public void Submit()
-        {
-            onSubmit.Invoke(m_Text);
-            DeactivateInputField();
         }
 
         public void MoveTextEnd(bool shift) => _caretPosition = m_Text.Length;

@@ -1,5 +1,5 @@
-// Stand-in for Unity's legacy UnityEngine.UI.InputField: the text with onValueChanged, and focus
-// by ActivateInputField/DeactivateInputField (which raises onEndEdit). No keyboard is read.
+// Stand-in for Unity's legacy UnityEngine.UI.InputField: the text with onValueChanged, and the
+// onEndEdit event that ending an edit raises. No keyboard is read: the host or a test edits.
 using System;
 using UnityEngine.Events;
 
@@ -15,8 +15,6 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
 
-        public bool isFocused { get; private set; }
-
         public string text
         {
             get => m_Text;
@@ -28,16 +26,6 @@ namespace UnityEngine.UI
                 m_Text = value;
                 onValueChanged.Invoke(m_Text);
             }
-        }
-
-        public void ActivateInputField() => isFocused = true;
-
-        public void DeactivateInputField()
-        {
-            if (!isFocused)
-                return;
-            isFocused = false;
-            onEndEdit.Invoke(m_Text);
         }
     }
 }
