@@ -1,7 +1,6 @@
 using DG.Tweening;
 using PelvaNix;
 using PelvaNix.Bloxels;
-using PelvaNix.Bloxels.BuilderTools;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.EditorTools;
 using UnityEngine;

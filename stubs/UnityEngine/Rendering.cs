@@ -197,6 +197,7 @@ namespace UnityEngine
         public Color GetColor(int nameID) => Get(nameID) is Color c ? c : Color.white;
         public void SetFloat(string name, float value) => Set(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => Set(nameID, value);
+        public void SetInt(string name, int value) => SetFloat(name, value);
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => Get(nameID) is float f ? f : 0f;
         public void SetVector(string name, Vector4 value) => Set(Shader.PropertyToID(name), value);

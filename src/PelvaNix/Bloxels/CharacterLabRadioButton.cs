@@ -50,7 +50,7 @@ namespace PelvaNix.Bloxels {
 		private Vector2 _originalOffset;
 		private Vector2 _translatedOffset;
 
-        private GameEditorController.State _state = null;
+        private GameEditorController.State _state = default;
 
 		public override void Initialize () {
 			/*

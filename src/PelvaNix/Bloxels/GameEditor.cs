@@ -2,7 +2,7 @@ using DG.Tweening;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.EditorTools;
 using PelvaNix.Bloxels.Gameplay;
-using PelvaNix.Bloxels.Gameplay.HUD;
+using static PelvaNix.Bloxels.Gameplay.HUD;
 using PelvaNix.Bloxels.Library;
 using PelvaNix.UI;
 using PelvaNix.Utilities;

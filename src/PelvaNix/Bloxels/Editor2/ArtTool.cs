@@ -129,7 +129,7 @@ namespace PelvaNix.Bloxels.Editor2 {
 			{
 				_emptyCellContainer.gameObject.SetActive(true);
 				_populatedCellContainer.gameObject.SetActive(false);
-				_spriteAnimator.ResetIfInvalid();
+				_spriteAnimator.ResetIfInvalid(null);
 
 				return;
 			}

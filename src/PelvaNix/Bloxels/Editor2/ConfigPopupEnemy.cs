@@ -170,7 +170,7 @@ namespace PelvaNix.Bloxels.Editor2
         {
             LibraryOverlay.TryShow(
                     AssetType.Character,
-                    openCallback: view =>
+                    viewSelectedAction: view =>
                     {
                         var characterView = view as CharacterContentView;
                         // The downloaded character is copied into a new Character before it is
@@ -185,12 +185,10 @@ namespace PelvaNix.Bloxels.Editor2
                             LibraryOverlay.Hide();
                         });
                     },
-                    closeCallback: null,
+                    hideCallback: null,
                     category: LibraryController.Category.MyStuff,
-                    tapOverlayEffect: TapOverlayEffect.DarkenedGrayscale,
-                    direction: Direction.Down,
-                    transitionListener: null,
-                    onAssetInstantiated: null);
+                    overlayEffect: TapOverlayEffect.DarkenedGrayscale,
+                    transitionDirection: Direction.Down);
         }
 
         #endregion

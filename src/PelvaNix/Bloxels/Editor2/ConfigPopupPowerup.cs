@@ -180,7 +180,7 @@ namespace PelvaNix.Bloxels.Editor2
         {
             LibraryOverlay.TryShow(
                     AssetType.Character,
-                    openCallback: view =>
+                    viewSelectedAction: view =>
                     {
                         var characterView = view as CharacterContentView;
                         characterView.DownloadAsset(metaData =>
@@ -193,12 +193,10 @@ namespace PelvaNix.Bloxels.Editor2
                             LibraryOverlay.Hide();
                         });
                     },
-                    closeCallback: null,
+                    hideCallback: null,
                     category: LibraryController.Category.MyStuff,
-                    tapOverlayEffect: TapOverlayEffect.DarkenedGrayscale,
-                    direction: Direction.Down,
-                    transitionListener: null,
-                    onAssetInstantiated: null);
+                    overlayEffect: TapOverlayEffect.DarkenedGrayscale,
+                    transitionDirection: Direction.Down);
         }
 
         void InitForCharacterSwap(PowerupCharacter powerupCharacter)

@@ -34,7 +34,7 @@ namespace PelvaNix.Bloxels.Editor2
         private Dictionary<TriggerData.TriggerType, TriggerData> _lookup = new Dictionary<TriggerData.TriggerType, TriggerData>() {
             { TriggerData.TriggerType.ChangeMusic, new ChangeMusicTriggerData(0, false) },
             { TriggerData.TriggerType.WeatherFx, new WeatherFxTriggerData(0) },
-            { TriggerData.TriggerType.KeyedDoor, new KeyedDoorTriggerData() },
+            { TriggerData.TriggerType.KeyedDoor, new KeyedDoorTriggerData(string.Empty, false, 0) },
         };
 
         private void OnEnable()

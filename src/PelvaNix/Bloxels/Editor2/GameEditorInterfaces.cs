@@ -11,6 +11,28 @@ namespace PelvaNix.Bloxels.Editor2
 {
 	#region Listener Interfaces
 
+	/// <summary>
+	/// The game editor as its hot bar sees it: one listener for every hot bar tool.
+	/// </summary>
+	public interface IEditor : IHotBarListener
+	{
+	}
+
+	public interface IHotBarListener : IArtToolsListener, IGameBlockColorToolsListener, ITriggerToolsListener, IHotBarTabListener, IMarqueeToggleListener, IGameEraserToolListener
+	{
+	}
+
+	public interface ISecondaryToolListener
+	{
+	}
+
+	/// <summary>
+	/// One listener for the hold, click-to-select and single-use secondary tools.
+	/// </summary>
+	public interface ISecondaryToolsListener : ISecondaryToolActiveHoldListener, ISecondaryToolClickToSelectListener, ISecondaryTooClickSingleUseListener
+	{
+	}
+
     public interface IHotBarTabListener
     {
         void NotifyHotBarTabSelected(HotBarTab tab);
@@ -64,7 +86,7 @@ namespace PelvaNix.Bloxels.Editor2
 		/// <summary>
 		/// selectOnly sets this call apart from a full tool activation.
 		/// </summary>
-		void NotifyArtToolSelected(ArtTool tool, bool selectOnly);
+		void NotifyArtToolSelected(ArtTool tool, bool selectOnly = false);
 		/// <summary>
 		/// position is a plain int index, with its range left to the implementer.
 		/// </summary>
@@ -181,6 +203,13 @@ namespace PelvaNix.Bloxels.Editor2
 
 	public static class SecondaryTool
 	{
+		/// <summary>
+		/// Kinds of hold tools; the code names none yet.
+		/// </summary>
+		public enum ActiveHoldType : byte
+		{
+		}
+
 		/// <summary>
 		/// Byte-backed enums keep stored values small; keep new members in range.
 		/// </summary>

@@ -1,10 +1,7 @@
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.Destructable;
 using PelvaNix.Bloxels.Library;
-using PelvaNix.Bloxels.Mining;
 using PelvaNix.UI;
 using PelvaNix.Utilities;
-using PelvaNix.Utilities.Tween;
 using PelvaNix.Utilities.UI;
 using UnityEngine;
 using UnityEngine.UI;

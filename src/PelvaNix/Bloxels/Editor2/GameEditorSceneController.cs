@@ -40,11 +40,11 @@ namespace PelvaNix.Bloxels.Editor2
             LibraryOverlay.Show(
                 AssetType.All,
                 GameEditorSceneController_HandleLibraryViewSelected,
-                onBack: null,
+                hideCallback: null,
                 category: LibraryController.Category.MyStuff,
-                tapOverlayEffect: TapOverlayEffect.None,
-                direction: Direction.Down,
-                overlayTarget: _libraryOverlayTarget
+                overlayEffect: TapOverlayEffect.None,
+                transitionDirection: Direction.Down,
+                target: _libraryOverlayTarget
                 );
         }
 
@@ -61,7 +61,7 @@ namespace PelvaNix.Bloxels.Editor2
                         // If the download never invokes this callback, the input block registered
                         // above is never lifted.
                         InputBlockingManager.Instance.UnregisterBlock(this);
-                        _gameEditor.LoadGame(meta, isPublished: false);
+                        _gameEditor.LoadGame(meta, isNewGame: false);
                         LibraryOverlay.Hide();
                     }
                     );

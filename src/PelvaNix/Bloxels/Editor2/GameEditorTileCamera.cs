@@ -1,4 +1,3 @@
-using PelvaNix.Utilities.Tween;
 using PelvaNix.Utilities.Time;
 using UnityEngine;
 using PelvaNix.Utilities;

@@ -44,7 +44,7 @@ namespace PelvaNix.Bloxels.Editor2
             Vector3 _localPosition = location.ToLocalPosition();
             transform.localPosition = _localPosition;
 
-            _decorationRenderer.SetAsset(asset, SyncAnimationPhase.ON, overrideSyncedLogic: true);
+            _decorationRenderer.SetAsset(asset, SyncAnimationPhase.ON, play: true);
             // Initialize and Uninitialize must be paired; otherwise the renderers stay under the
             // wrapper, and if the wrapper is destroyed they go with it.
             _outlineRendererTransform.SetParent(_animatedWrapper);

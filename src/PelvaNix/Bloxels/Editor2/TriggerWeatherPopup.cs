@@ -1,5 +1,4 @@
 using System;
-using DataTables;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.UI;
 using TMPro;

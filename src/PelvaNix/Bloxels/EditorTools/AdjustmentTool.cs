@@ -1,6 +1,4 @@
 using System;
-using DataTables;
-using StateMachines;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

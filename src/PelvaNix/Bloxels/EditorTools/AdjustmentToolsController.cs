@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DataTables;
-using StateMachines;
 using UnityEngine;
 
 namespace PelvaNix.Bloxels.EditorTools

@@ -1,5 +1,3 @@
-using pelvanix.snackbar;
-using pelvanix.ublox;
 using PelvaNix;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;

@@ -1,7 +1,6 @@
 using System;
 
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.DataStructures.Serialized;
 using PelvaNix.UI;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Variables;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using PelvaNix.Bloxels.Editor2;
 using UnityEngine.UI;
 
 namespace PelvaNix.Bloxels.EditorTools

@@ -1,6 +1,6 @@
 using DG.Tweening;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.Gameplay.HUD;
+using static PelvaNix.Bloxels.Gameplay.HUD;
 using PelvaNix.UI;
 using PelvaNix.Utilities;
 using System;

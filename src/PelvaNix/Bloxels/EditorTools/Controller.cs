@@ -394,6 +394,16 @@ namespace PelvaNix.Bloxels.EditorTools
             Nudge(Direction.Left);
         }
 
+        public void OnFlipHorizontalPressed()
+        {
+            Flip(_currentFrame.blockColors.FlipHorizontal);
+        }
+
+        public void OnFlipVerticalPressed()
+        {
+            Flip(_currentFrame.blockColors.FlipVertical);
+        }
+
         # endregion
 
         #region ITimelineListener

@@ -24,8 +24,6 @@ using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Bloxels.Library;
 
 using PelvaNix.Bloxels.Editor2;
-using PelvaNix.Bloxels.Editor2.Builders;
-using PelvaNix.Bloxels.Editor2.Map;
 
 
 namespace PelvaNix.Bloxels.EditorTools {

@@ -1,12 +1,10 @@
 using System;
 using PelvaNix.Bloxels;
 using PelvaNix.Utilities;
-using PelvaNix.Bloxels.BloxelView;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.Capture;
 using UnityEngine;
 using PelvaNix.Bloxels.Library;
-using PelvaNix.Bloxels.Capture.Bloxels1;
 using DG.Tweening;
 using TMPro;
 using PelvaNix.Bloxels.EduWebservice;

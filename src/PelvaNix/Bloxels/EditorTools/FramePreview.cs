@@ -1,4 +1,5 @@
 using UnityEngine;
+using PelvaNix.Bloxels.Library;
 
 namespace PelvaNix.Bloxels.EditorTools
 {

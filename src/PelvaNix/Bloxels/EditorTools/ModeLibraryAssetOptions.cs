@@ -1,6 +1,5 @@
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.Library;
-using PelvaNix.Bloxels.UserManagement;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using PelvaNix.Bloxels.Library;
 using PelvaNix.UI;
 using DG.Tweening;
 

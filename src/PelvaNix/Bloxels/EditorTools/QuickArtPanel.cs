@@ -145,10 +145,10 @@ namespace PelvaNix.Bloxels.EditorTools
 				_selectionIndicatorImage.sprite = _emptySpriteBorder;
 				bool success = LibraryOverlay.ShowForHotBar(
 
-							viewSelected: QuickArtPanel_HandleViewSelected,
-							closed: ScaleToOriginal,
-							initialMode: LibraryOverlay.CurrentCategory,
-							overlayFX: TapOverlayEffect.DarkenedGrayscale, overlayPositioning: Direction.Up);
+							viewSelectedAction: QuickArtPanel_HandleViewSelected,
+							hideCallback: ScaleToOriginal,
+							category: LibraryOverlay.CurrentCategory,
+							overlayEffect: TapOverlayEffect.DarkenedGrayscale, transitionDirection: Direction.Up);
 
 				if(success)
 				{
@@ -170,10 +170,10 @@ namespace PelvaNix.Bloxels.EditorTools
 			{
 				bool success = LibraryOverlay.ShowForHotBar(
 
-							viewSelected: QuickArtPanel_HandleViewSelected,
-							closed: ScaleToOriginal,
-							initialMode: LibraryOverlay.CurrentCategory,
-							overlayFX: TapOverlayEffect.DarkenedGrayscale, overlayPositioning: Direction.Up);
+							viewSelectedAction: QuickArtPanel_HandleViewSelected,
+							hideCallback: ScaleToOriginal,
+							category: LibraryOverlay.CurrentCategory,
+							overlayEffect: TapOverlayEffect.DarkenedGrayscale, transitionDirection: Direction.Up);
 
 				if(success)
 				{

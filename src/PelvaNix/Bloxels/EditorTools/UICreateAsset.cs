@@ -8,7 +8,6 @@ using DG.Tweening;
 using UnityEngine.UI;
 using PelvaNix.Bloxels.Library;
 using TMPro;
-using ModestTree.Util;
 
 namespace PelvaNix.Bloxels.EditorTools
 {

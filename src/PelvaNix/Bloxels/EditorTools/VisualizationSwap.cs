@@ -1,5 +1,4 @@
 using UnityEngine;
-using pelvanix;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.UI;
 

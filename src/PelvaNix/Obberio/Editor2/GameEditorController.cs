@@ -2,26 +2,23 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.AI;
 using TMPro;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using PelvaNix.Obberio.DataStructures;
+using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Utilities;
-using PelvaNix.Obberio.ErrorReporting;
-using PelvaNix.Obberio.Rendering;
-using PelvaNix.Obberio.EduWebservice;
+using PelvaNix.Bloxels.ErrorReporting;
+using PelvaNix.Bloxels.Rendering;
+using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Utilities.Variables;
-using PelvaNix.Obberio.DataStructures.Animations;
 using PelvaNix.Utilities.UI;
-using PelvaNix.Obberio.Library;
+using PelvaNix.Bloxels.Library;
 using PelvaNix.Bloxels.Capture.Bloxels2;
-using PelvaNix.Obberio.Gameplay;
-using PelvaNix.Obberio.Gameplay.HUD;
-using PelvaNix.Obberio.Gameplay.Rendering;
-using PelvaNix.Obberio.EditorTools;
+using PelvaNix.Bloxels.Gameplay;
+using PelvaNix.Bloxels.Gameplay.Rendering;
+using PelvaNix.Bloxels.EditorTools;
 
-namespace PelvaNix.Obberio.Editor2
+namespace PelvaNix.Bloxels.Editor2
 {
 	public sealed partial class GameEditorController : MonoBehaviour, IEditor
 		, IHotBarListener, IGameBlockColorToolsListener, IArtToolsListener, IHotBarTabListener, ITriggerToolsListener, IGameEditorInputListener, ICameraTransformProvider, ISecondaryToolsListener, ISecondaryToolActiveHoldListener, ISecondaryToolListener, ISecondaryToolClickToSelectListener, ISecondaryTooClickSingleUseListener, IMarqueeToggleListener, IGameEraserToolListener, IGlobalSettingsButtonListener

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using PelvaNix.Serialization;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Variables;
 using PelvaNix.Utilities.Drawing;

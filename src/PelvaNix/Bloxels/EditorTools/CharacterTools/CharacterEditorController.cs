@@ -5,7 +5,6 @@ using PelvaNix.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using PelvaNix.Utilities;
-using PelvaNix.Utilities.Extensions;
 using PelvaNix.Utilities.Variables;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.Gameplay;
@@ -659,6 +658,16 @@ namespace PelvaNix.Bloxels.EditorTools.CharacterTools
         public void OnNudgeLeftPressed()
         {
             Nudge(Direction.Left);
+        }
+
+        public void OnFlipHorizontalPressed()
+        {
+            Flip(CurrentFrame.blockColors.FlipHorizontal);
+        }
+
+        public void OnFlipVerticalPressed()
+        {
+            Flip(CurrentFrame.blockColors.FlipVertical);
         }
 #endregion
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using PelvaNix;
-using PelvaNix.Bloxels.UI;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Utilities.UI;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PelvaNix.Bloxels.UI;
 
 namespace PelvaNix.Bloxels.EditorTools.CharacterTools
 {

@@ -1,6 +1,5 @@
 using System;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.Palettes;
 using PelvaNix.UI;
 using UnityEngine;
 using UnityEngine.UI;

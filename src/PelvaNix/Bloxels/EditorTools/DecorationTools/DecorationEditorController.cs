@@ -462,6 +462,8 @@ namespace PelvaNix.Bloxels.EditorTools.DecorationTools
         public void OnNudgeRightPressed() { this.Nudge(Direction.Right); }
         public void OnNudgeDownPressed() { this.Nudge(Direction.Down); }
         public void OnNudgeLeftPressed() { this.Nudge(Direction.Left); } 
+        public void OnFlipHorizontalPressed() { this.Flip(this.CurrentFrame.blockColors.FlipHorizontal); }
+        public void OnFlipVerticalPressed() { this.Flip(this.CurrentFrame.blockColors.FlipVertical); }
 		#endregion
 
 		#region ICommmandListener.FlipImage

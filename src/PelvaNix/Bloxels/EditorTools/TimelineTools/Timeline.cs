@@ -1,5 +1,4 @@
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.Palettes;
 using PelvaNix.UI;
 using UnityEngine;
 
