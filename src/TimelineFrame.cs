@@ -1,3 +1,4 @@
+using PelvaNix.Utilities;
 using DG.Tweening;
 using PelvaNix;
 using PelvaNix.Bloxels;

@@ -43,7 +43,7 @@ public class UIMoveable : MonoBehaviour
     /// Moves relative to basePosition, not the current position, on the axis dir names. Up with (0,
     /// 50) from (10, 20) goes to (10, 70). Any other Direction value returns null.
     /// </summary>
-    public virtual Tweener Move(Direction dir, Vector2 amountChange)
+    public virtual Tweener Move(Direction dir, Vector2 amountChange = default)
     {
         Tweener result = null;
         switch(dir)

@@ -635,8 +635,8 @@ namespace PelvaNix.Bloxels
                         
 						//              ----Handle special blocks----
 						ConfigData configData = ConfigData.Create(
-							type: blockColor,
-							config: _configController.configOptions[blockColor],
+							blockColor: blockColor,
+							option: _configController.configOptions[blockColor],
 							character: (blockColor == (byte)BlockColor.Purple) ? _editorState.CurrentGame.AssetData.character : null);
 
                         // The colour byte indexes both configOptions and the default decoration

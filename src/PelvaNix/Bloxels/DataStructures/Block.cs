@@ -70,7 +70,7 @@ namespace PelvaNix.Bloxels.DataStructures
 
 
 		#region constructors
-		public Block(byte blockColor, Asset asset, ConfigData configData, TriggerData triggerData)
+		public Block(byte blockColor, Asset asset, ConfigData configData = null, TriggerData triggerData = null)
 		{
 			this.blockColor = blockColor;
 			this._asset = asset;

@@ -104,7 +104,7 @@ namespace PelvaNix.Bloxels.EditorTools
 
     public byte GetColumn(Vector2 clampedPointerPosition)
     {
-      int degree = MathUtilities.FindDegree((int)clampedPointerPosition.x, (int)clampedPointerPosition.y);
+      float degree = MathUtilities.FindDegree((int)clampedPointerPosition.x, (int)clampedPointerPosition.y);
       float separator = (360f / _divisions);
       // With 16 divisions each slice covers 22.5 degrees; 100 degrees maps to slice 4, and the
       // modulo folds 360 back to 0.

@@ -10,7 +10,7 @@ namespace PelvaNix.Bloxels.EditorTools
         public delegate void HandlePointerDownEvent(byte trueIndex);
         public delegate void HandlePointerUpEvent(byte cachedIndex);
 
-        [SerializeField] private GridSize _gridSize = null;
+        [SerializeField] private GridSize _gridSize = default;
         [SerializeField] private RectTransform _cursorRect = null;
 
         private RawImage _rawImage;

@@ -327,7 +327,7 @@ IEditorCaptureListener, IHandleCaptureStation
 
         for (int i = 0; i < students.Count; i++) {
             var studentId = students[i]._id;
-            SingletonComponent<AssetManager>.Instance.CopyToUser(metaData, studentId);
+            SingletonComponent<AssetManager>.Instance.CopyToUser(metaData, studentId, null);
         }
     }
 
@@ -412,10 +412,10 @@ IEditorCaptureListener, IHandleCaptureStation
     /// Each button reports its fixed mode back to this controller.
     /// </summary>
     public void InstantiateModeButtons() {
-        Instantiate(_prefabs.GameModeButton, _toolContainers.ModeButtonsContainer).GetComponent<ModeButton>().Initialize(modeButton: this, mode: EditorState.Mode.Game);
-		Instantiate(_prefabs.CharacterModeButton, _toolContainers.ModeButtonsContainer).GetComponent<ModeButton>().Initialize(modeButton: this, mode: EditorState.Mode.Character);
-        Instantiate(_prefabs.DecorationModeButton, _toolContainers.ModeButtonsContainer).GetComponent<ModeButton>().Initialize(modeButton: this, mode: EditorState.Mode.Art);
-        Instantiate(_prefabs.BackgroundModeButton, _toolContainers.ModeButtonsContainer).GetComponent<ModeButton>().Initialize(modeButton: this, mode: EditorState.Mode.Background);
+        Instantiate(_prefabs.GameModeButton, _toolContainers.ModeButtonsContainer).GetComponent<ModeButton>().Initialize(listener: this, mode: EditorState.Mode.Game);
+		Instantiate(_prefabs.CharacterModeButton, _toolContainers.ModeButtonsContainer).GetComponent<ModeButton>().Initialize(listener: this, mode: EditorState.Mode.Character);
+        Instantiate(_prefabs.DecorationModeButton, _toolContainers.ModeButtonsContainer).GetComponent<ModeButton>().Initialize(listener: this, mode: EditorState.Mode.Art);
+        Instantiate(_prefabs.BackgroundModeButton, _toolContainers.ModeButtonsContainer).GetComponent<ModeButton>().Initialize(listener: this, mode: EditorState.Mode.Background);
 
         // Kept hidden until the user leaves the intro panel. OnModeChange shows the container at
         // that point.
@@ -456,7 +456,7 @@ IEditorCaptureListener, IHandleCaptureStation
         foreach (ModeButton modeButton in BuilderIntroPanel.ModeButtons) {
             // The intro panel's buttons are initialized without a mode and report to this
             // controller.
-            modeButton.Initialize(modeButton: this);
+            modeButton.Initialize(listener: this);
         }
     }
 
@@ -513,17 +513,17 @@ IEditorCaptureListener, IHandleCaptureStation
                 labTestButton,
                 labStage,
                 labTitle,
-                canvasParentContainer: _toolContainers.CanvasRoot,
-                primaryBody: _toolContainers.PrimaryBody,
-                primaryFooter: _toolContainers.PrimaryFooter,
-                secondaryBody: _toolContainers.SecondaryBody,
-                secondaryFooter: _toolContainers.SecondaryFooter,
+                rootContainer: _toolContainers.CanvasRoot,
+                primaryBodyContainer: _toolContainers.PrimaryBody,
+                primaryFooterContainer: _toolContainers.PrimaryFooter,
+                secondaryBodyContainer: _toolContainers.SecondaryBody,
+                secondaryFooterContainer: _toolContainers.SecondaryFooter,
                 gameplayController: gameplayController,
-                canvas: canvas,
-                scrollingBackground: _scrollingBackground,
+                canvasRoot: canvas,
+                backgroundScroller: _scrollingBackground,
                 endTestButtonPrefab: _prefabs.EndTestButton,
                 testRoomSelectPrefab: _prefabs.TestRoomSelectPrefab,
-                captureAction: OnCaptureClicked
+                onCaptureClicked: OnCaptureClicked
             )
         );
         
@@ -560,8 +560,8 @@ IEditorCaptureListener, IHandleCaptureStation
                 timeline,
                 fpsController,
                 FrameTextureBuffer,
-                canvasParentContainer: _toolContainers.CanvasRoot,
-                captureAction: OnCaptureClicked
+                rootContainer: _toolContainers.CanvasRoot,
+                onCaptureClicked: OnCaptureClicked
             )
         );
 
@@ -583,7 +583,7 @@ IEditorCaptureListener, IHandleCaptureStation
         // Requests the global music and the trigger tracks before the builder loads the game.
         _servicesManager.S3DataService.FetchAllTracksForGame(meta.settings.GlobalMusic, meta.asset.MusicTriggerTrackList);
     
-        GameEditorController.Initialize(listener: this, externalCamera: _uiCamera, parentCanvas: _toolContainers.CanvasRoot, captureAction: OnCaptureClicked);
+        GameEditorController.Initialize(listener: this, camera: _uiCamera, rootContainer: _toolContainers.CanvasRoot, onCaptureClicked: OnCaptureClicked);
         GameEditorController.LoadGame(meta, isNewGame);
 
         // The game builder hides the scrolling background; the other builders show it for their
@@ -628,8 +628,8 @@ IEditorCaptureListener, IHandleCaptureStation
                 zoomToggle,
                 stampsPalette,
                 _backgroundTextureBuffer,
-                canvasParentContainer: _toolContainers.CanvasRoot,
-                captureAction: OnCaptureClicked, 
+                rootContainer: _toolContainers.CanvasRoot,
+                onCaptureClicked: OnCaptureClicked, 
                 timelineContainer: _toolContainers.TimelineContainer)
         );
 

@@ -93,11 +93,11 @@ namespace PelvaNix.Bloxels.EditorTools
         {
             switch (SingletonComponent<DeviceManager>.Instance.GetAspectRatio())
             {
-                case DeviceManager.AspectRatio.FIVE_BY_SEVEN:
+                case DeviceManager.AspectRatio.FourThree:
                     _libraryController.SetColumnCount(3);
                     break;
-                case DeviceManager.AspectRatio.EIGHT_BY_TEN:
-                case DeviceManager.AspectRatio.NINE_BY_SIXTEEN:
+                case DeviceManager.AspectRatio.SixteenTen:
+                case DeviceManager.AspectRatio.SixteenNine:
                     _libraryController.SetColumnCount(4);
                     break;
             }

@@ -196,11 +196,11 @@ namespace PelvaNix.Bloxels.EditorTools {
             var wat = DeviceManager.Instance.GetAspectRatio();
             switch (wat)
             {
-                case DeviceManager.AspectRatio.TallNarrow:
+                case DeviceManager.AspectRatio.FourThree:
                     _splashLibraryController.SetColumnCount(3);
                     break;
-                case DeviceManager.AspectRatio.StandardTabletWidescreen:
-                case DeviceManager.AspectRatio.Widescreen:
+                case DeviceManager.AspectRatio.SixteenTen:
+                case DeviceManager.AspectRatio.SixteenNine:
                     _splashLibraryController.SetColumnCount(4);
                     break;
                 default:

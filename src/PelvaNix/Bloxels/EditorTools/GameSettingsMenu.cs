@@ -289,7 +289,7 @@ namespace PelvaNix.Bloxels.EditorTools
         {
             byte option = (byte)val;
             _uiCartridge.SetPose(_character, option);
-            _gameMetaData.settings.SetPose(_gameMetaData, option);
+            _gameMetaData.settings.SetPose(option);
             _controller.SaveSettings();
         }
 

@@ -2,7 +2,9 @@ using System;
 using DG.Tweening;
 using PelvaNix.Bloxels.DataStructures;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using PelvaNix.Bloxels.Editor2;
 
 namespace PelvaNix.Bloxels.Gameplay
 {
@@ -10,7 +12,7 @@ namespace PelvaNix.Bloxels.Gameplay
     /// A small map of the whole game with a marker where the camera is; the zoom toggle switches
     /// it between its normal and its enlarged scale.
     /// </summary>
-    public class Minimap : MonoBehaviour
+    public class Minimap : MonoBehaviour, IPointerClickHandler
     {
         [SerializeField] private Image _map;
         [SerializeField] private RectTransform _cameraMarker;
@@ -19,6 +21,16 @@ namespace PelvaNix.Bloxels.Gameplay
 
         private Func<Vector2> _normalizedCameraPosition;
         private bool _enlarged;
+        private IMinimapListener _listener;
+
+        /// <summary>
+        /// As below, and a click on the map is reported to the listener (the game editor).
+        /// </summary>
+        public void Initialize(IMinimapListener listener, Game game, Func<Vector2> normalizedCameraPosition, Func<Game, Sprite> spawnMapSprite)
+        {
+            _listener = listener;
+            Initialize(game, normalizedCameraPosition, spawnMapSprite);
+        }
 
         /// <summary>
         /// normalizedCameraPosition gives the camera's place across the game, 0 to 1 on each axis;
@@ -40,6 +52,11 @@ namespace PelvaNix.Bloxels.Gameplay
             _enlarged = !_enlarged;
             transform.DOKill();
             transform.DOScale(_enlarged ? _enlargedScale : Vector3.one, _scaleDuration);
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            _listener?.OnMinimapClicked();
         }
 
         private void LateUpdate()

@@ -15,6 +15,7 @@ using PelvaNix.Utilities.UI;
 using PelvaNix.Bloxels.Library;
 using PelvaNix.Bloxels.Capture.Bloxels2;
 using PelvaNix.Bloxels.Gameplay;
+using static PelvaNix.Bloxels.Gameplay.HUD;
 using PelvaNix.Bloxels.Gameplay.Rendering;
 using PelvaNix.Bloxels.EditorTools;
 
@@ -496,9 +497,9 @@ namespace PelvaNix.Bloxels.Editor2
 			_publishingSettings.Show(currentData, _state.game.AssetData.character, modifiedData =>
 			{
 				_state.gameTitle = modifiedData.title;
-				_state.gameSettings.CartridgePose = modifiedData.heroPose;
-				_state.gameSettings.Cartridge = modifiedData.cartridgeType;
-				_state.gameSettings.CartridgeFillColor = modifiedData.cartridgeLabelColor;
+				_state.gameSettings.SetPose(modifiedData.heroPose);
+				_state.gameSettings.SetCartridge(modifiedData.cartridgeType);
+				_state.gameSettings.SetFillColor(modifiedData.cartridgeLabelColor);
 				_state.gameSettings.EngineType = (GameSettings.Type)modifiedData.engineType;
 				_titleText.SetText(modifiedData.title);
 				_cartridge.Initialize(modifiedData.cartridgeType, modifiedData.cartridgeLabelColor, _state.game.AssetData.character.GetPose(modifiedData.heroPose));
@@ -1196,7 +1197,7 @@ namespace PelvaNix.Bloxels.Editor2
 
 			_state.selectedMidgrounds.Add(location, midground);
 			_tileLoader.UpdateMidgroundTileDataAtLocation(location, null); // wipe the midground from the main game data while it's selected, but leave undo/redo behavior as is
-			_selectionTileLoader.TryAddTileAtLocation(_tileLoader.Wrapper, location, midground.Asset);
+			_selectionTileLoader.TryAddTileAtLocation(_tileLoader.Wrapper, location, midground.Asset, (byte)BlockColor.Ice);
 		}
 		
 		private void SetBlockAtLocationWithCurrentTool(IntPoint2D location)
@@ -1359,13 +1360,13 @@ namespace PelvaNix.Bloxels.Editor2
 		private void PrefetchMusicTracks()
 		{
 			Debug.Log("PrefetchMusicTracks");
-			_trackLoadingIndicator.Initialize(this, S3DataService.MusicTracks[(int) _state.gameSettings.GlobalMusic].title, null).Show(instant: true);
+			_trackLoadingIndicator.Initialize(this, S3DataService.MusicTracks[(int) _state.gameSettings.GlobalMusic].title, null).Show(shouldAnimate: false);
 		}
 
 		private void PostfetchMusicTracks()
 		{
 			Debug.Log("PostfetchMusicTracks");
-			_trackLoadingIndicator.Hide(instant: true);
+			_trackLoadingIndicator.Hide(shouldAnimate: false);
 		}
 
 		private void PlayGame()
@@ -1407,7 +1408,7 @@ namespace PelvaNix.Bloxels.Editor2
 			
 			void EndTestGameplay()
 			{
-				_trackLoadingIndicator.Hide(instant: false);
+				_trackLoadingIndicator.Hide(shouldAnimate: true);
 				BlockColorTintShifter.Instance.UpdateFromPreviousMode(_hotModeTransitionDuration);
 				PrefsManager.IncrementGameEditCount();
 				if (RatingsManager.ShouldTryShowRatingPrompt() && PrefsManager.EditGameCount >= 5)
@@ -1475,7 +1476,7 @@ namespace PelvaNix.Bloxels.Editor2
 		{
 			_musicLibrary.Hide();
 			_state.gameSettings.SetMusic(trackInfo.choice);
-			_state.gameMetaData.settings.GlobalMusic = trackInfo.choice;
+			_state.gameMetaData.settings.SetMusic(trackInfo.choice);
 			ServicesManager.Instance.S3DataService.TryFetchMusicBundle(trackInfo.choice, null);
 			_globalSettings.UpdateDisplay(_musicLibrary.Tracks[(int) trackInfo.choice].sprite);
 			// The editor's scene music resumes after choosing a track; the chosen track is only

@@ -943,7 +943,7 @@ namespace PelvaNix.Bloxels.EditorTools.CharacterTools
                 OnStart(() =>
                 {
                     var volume = gameMeta.settings.GlobalMusic;
-                    SingletonComponent<DataService>.Instance.TryPlayTrack(volume, IsTesting, null, null);
+                    ServicesManager.Instance.S3DataService.TryPlayTrack(volume, IsTesting, null, null);
                     // The camera is disabled while it zooms, so the gameplay camera logic does not
                     // fight the tween. It is enabled again when the zoom completes.
                     GameplayController.Play(gameMeta, game.playerStartCoordinate, game.playerStartCoordinate + cameraStartOffsetFromPlayer);

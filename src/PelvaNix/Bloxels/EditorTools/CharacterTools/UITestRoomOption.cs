@@ -29,10 +29,10 @@ namespace PelvaNix.Bloxels.EditorTools.CharacterTools
 
             _cover.sprite = gameInfo.cover;
             // Every engine type other than Platformer gets the top-down icon and label.
-            _typeIcon.sprite = gameInfo.type == DataStructures.GameMetaData.GameSettings.EngineTypes.Platformer ? _platformer : _topDown;
+            _typeIcon.sprite = gameInfo.type == DataStructures.GameSettings.Type.Platformer ? _platformer : _topDown;
 
             _title.SetText(gameInfo.title);
-            _type.SetText(gameInfo.type == DataStructures.GameMetaData.GameSettings.EngineTypes.Platformer ? "(Platformer)" : "(Top Down)");
+            _type.SetText(gameInfo.type == DataStructures.GameSettings.Type.Platformer ? "(Platformer)" : "(Top Down)");
         }
 
         private void OnEnable()
