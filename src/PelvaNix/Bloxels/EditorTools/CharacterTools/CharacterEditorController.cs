@@ -5,7 +5,6 @@ using PelvaNix.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using PelvaNix.Utilities;
-using PelvaNix.Utilities.Extensions;
 using PelvaNix.Utilities.Variables;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.Gameplay;
@@ -660,6 +659,16 @@ namespace PelvaNix.Bloxels.EditorTools.CharacterTools
         {
             Nudge(Direction.Left);
         }
+
+        public void OnFlipHorizontalPressed()
+        {
+            Flip(CurrentFrame.blockColors.FlipHorizontal);
+        }
+
+        public void OnFlipVerticalPressed()
+        {
+            Flip(CurrentFrame.blockColors.FlipVertical);
+        }
 #endregion
 
 #region timeline events
@@ -934,7 +943,7 @@ namespace PelvaNix.Bloxels.EditorTools.CharacterTools
                 OnStart(() =>
                 {
                     var volume = gameMeta.settings.GlobalMusic;
-                    SingletonComponent<DataService>.Instance.TryPlayTrack(volume, IsTesting, null, null);
+                    ServicesManager.Instance.S3DataService.TryPlayTrack(volume, IsTesting, null, null);
                     // The camera is disabled while it zooms, so the gameplay camera logic does not
                     // fight the tween. It is enabled again when the zoom completes.
                     GameplayController.Play(gameMeta, game.playerStartCoordinate, game.playerStartCoordinate + cameraStartOffsetFromPlayer);
