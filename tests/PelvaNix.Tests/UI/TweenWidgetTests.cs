@@ -87,6 +87,61 @@ namespace PelvaNix.Tests.UI
             Assert.Equal(2, events.Count);
         }
 
+        private sealed class NavListener : PelvaNix.Bloxels.Login.IHomeNavListener
+        {
+            public int builderClicks;
+
+            public GameObject HomeNavPrefab => null;
+            public GameObject OverlayContainer => null;
+            public void InstantiateHomeNav(GameObject panel, GameObject container) { }
+            public void OnBuilderButtonClicked() => builderClicks++;
+            public void OnArcadeButtonClicked() { }
+            public void OnSettingsButtonClicked() { }
+            public void OnSettingsSaveClicked() { }
+        }
+
+        [Fact]
+        public void HomeNav_SlidesItsPanelInAndOut_AndTakesClicksOnlyWhileOpen()
+        {
+            GameObject go = UiObject("nav", active: false);
+            PelvaNix.Bloxels.Login.HomeNav nav = go.AddComponent<PelvaNix.Bloxels.Login.HomeNav>();
+            GameObject panel = UiObject("panel", go.transform);
+            AnchoredPositionShowable showable = panel.AddComponent<AnchoredPositionShowable>();
+            Set(showable, "_shownPosition", Vector2.zero);
+            Set(showable, "_hiddenPosition", new Vector2(0f, -200f));
+            ((RectTransform)panel.transform).anchoredPosition = new Vector2(0f, -200f);
+            Set(nav, "_panelShowable", showable);
+            UIInteractable build = null;
+            foreach (string button in new[] { "_arcadeButton", "_buildButton", "_settingsButton", "_saveButton" })
+            {
+                UIInteractable interactable = UiObject(button, panel.transform).AddComponent<UIInteractable>();
+                Set(nav, button, interactable);
+                if (button == "_buildButton")
+                    build = interactable;
+            }
+            Set(nav, "_musicSlider", UiObject("music", go.transform).AddComponent<Slider>());
+            Set(nav, "_sfxSlider", UiObject("sfx", go.transform).AddComponent<Slider>());
+            go.SetActive(true);
+            var listener = new NavListener();
+            var events = new List<string>();
+            showable.OnShowComplete += () => events.Add("shown");
+            showable.OnHideComplete += () => events.Add("hidden");
+            nav.Init(listener);
+
+            nav.Open();
+            Step(0.3f);
+            Assert.Equal(Vector2.zero, showable.RectTransform.anchoredPosition);
+            build.OnPointerClick(Pointer());
+            Assert.Equal(1, listener.builderClicks);
+
+            nav.Close();
+            Step(0.3f);
+            Assert.Equal(new Vector2(0f, -200f), showable.RectTransform.anchoredPosition);
+            build.OnPointerClick(Pointer());
+            Assert.Equal(1, listener.builderClicks);
+            Assert.Equal(new[] { "shown", "hidden" }, events);
+        }
+
         [Fact]
         public void RecyclableTween_BlocksInputWhilePlaying_ReplaysFromTheStart_AndStopReleasesTheBlock()
         {
