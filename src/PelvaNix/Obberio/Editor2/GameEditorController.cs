@@ -2,26 +2,24 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.AI;
 using TMPro;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using PelvaNix.Obberio.DataStructures;
+using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Utilities;
-using PelvaNix.Obberio.ErrorReporting;
-using PelvaNix.Obberio.Rendering;
-using PelvaNix.Obberio.EduWebservice;
+using PelvaNix.Bloxels.ErrorReporting;
+using PelvaNix.Bloxels.Rendering;
+using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Utilities.Variables;
-using PelvaNix.Obberio.DataStructures.Animations;
 using PelvaNix.Utilities.UI;
-using PelvaNix.Obberio.Library;
+using PelvaNix.Bloxels.Library;
 using PelvaNix.Bloxels.Capture.Bloxels2;
-using PelvaNix.Obberio.Gameplay;
-using PelvaNix.Obberio.Gameplay.HUD;
-using PelvaNix.Obberio.Gameplay.Rendering;
-using PelvaNix.Obberio.EditorTools;
+using PelvaNix.Bloxels.Gameplay;
+using static PelvaNix.Bloxels.Gameplay.HUD;
+using PelvaNix.Bloxels.Gameplay.Rendering;
+using PelvaNix.Bloxels.EditorTools;
 
-namespace PelvaNix.Obberio.Editor2
+namespace PelvaNix.Bloxels.Editor2
 {
 	public sealed partial class GameEditorController : MonoBehaviour, IEditor
 		, IHotBarListener, IGameBlockColorToolsListener, IArtToolsListener, IHotBarTabListener, ITriggerToolsListener, IGameEditorInputListener, ICameraTransformProvider, ISecondaryToolsListener, ISecondaryToolActiveHoldListener, ISecondaryToolListener, ISecondaryToolClickToSelectListener, ISecondaryTooClickSingleUseListener, IMarqueeToggleListener, IGameEraserToolListener, IGlobalSettingsButtonListener
@@ -499,9 +497,9 @@ namespace PelvaNix.Obberio.Editor2
 			_publishingSettings.Show(currentData, _state.game.AssetData.character, modifiedData =>
 			{
 				_state.gameTitle = modifiedData.title;
-				_state.gameSettings.CartridgePose = modifiedData.heroPose;
-				_state.gameSettings.Cartridge = modifiedData.cartridgeType;
-				_state.gameSettings.CartridgeFillColor = modifiedData.cartridgeLabelColor;
+				_state.gameSettings.SetPose(modifiedData.heroPose);
+				_state.gameSettings.SetCartridge(modifiedData.cartridgeType);
+				_state.gameSettings.SetFillColor(modifiedData.cartridgeLabelColor);
 				_state.gameSettings.EngineType = (GameSettings.Type)modifiedData.engineType;
 				_titleText.SetText(modifiedData.title);
 				_cartridge.Initialize(modifiedData.cartridgeType, modifiedData.cartridgeLabelColor, _state.game.AssetData.character.GetPose(modifiedData.heroPose));
@@ -1199,7 +1197,7 @@ namespace PelvaNix.Obberio.Editor2
 
 			_state.selectedMidgrounds.Add(location, midground);
 			_tileLoader.UpdateMidgroundTileDataAtLocation(location, null); // wipe the midground from the main game data while it's selected, but leave undo/redo behavior as is
-			_selectionTileLoader.TryAddTileAtLocation(_tileLoader.Wrapper, location, midground.Asset);
+			_selectionTileLoader.TryAddTileAtLocation(_tileLoader.Wrapper, location, midground.Asset, (byte)BlockColor.Ice);
 		}
 		
 		private void SetBlockAtLocationWithCurrentTool(IntPoint2D location)
@@ -1362,13 +1360,13 @@ namespace PelvaNix.Obberio.Editor2
 		private void PrefetchMusicTracks()
 		{
 			Debug.Log("PrefetchMusicTracks");
-			_trackLoadingIndicator.Initialize(this, S3DataService.MusicTracks[(int) _state.gameSettings.GlobalMusic].title, null).Show(instant: true);
+			_trackLoadingIndicator.Initialize(this, S3DataService.MusicTracks[(int) _state.gameSettings.GlobalMusic].title, null).Show(shouldAnimate: false);
 		}
 
 		private void PostfetchMusicTracks()
 		{
 			Debug.Log("PostfetchMusicTracks");
-			_trackLoadingIndicator.Hide(instant: true);
+			_trackLoadingIndicator.Hide(shouldAnimate: false);
 		}
 
 		private void PlayGame()
@@ -1410,7 +1408,7 @@ namespace PelvaNix.Obberio.Editor2
 			
 			void EndTestGameplay()
 			{
-				_trackLoadingIndicator.Hide(instant: false);
+				_trackLoadingIndicator.Hide(shouldAnimate: true);
 				BlockColorTintShifter.Instance.UpdateFromPreviousMode(_hotModeTransitionDuration);
 				PrefsManager.IncrementGameEditCount();
 				if (RatingsManager.ShouldTryShowRatingPrompt() && PrefsManager.EditGameCount >= 5)
@@ -1478,7 +1476,7 @@ namespace PelvaNix.Obberio.Editor2
 		{
 			_musicLibrary.Hide();
 			_state.gameSettings.SetMusic(trackInfo.choice);
-			_state.gameMetaData.settings.GlobalMusic = trackInfo.choice;
+			_state.gameMetaData.settings.SetMusic(trackInfo.choice);
 			ServicesManager.Instance.S3DataService.TryFetchMusicBundle(trackInfo.choice, null);
 			_globalSettings.UpdateDisplay(_musicLibrary.Tracks[(int) trackInfo.choice].sprite);
 			// The editor's scene music resumes after choosing a track; the chosen track is only
