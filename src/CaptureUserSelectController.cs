@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.EduWebservice;
-using Capture.Bloxels2;
 
 
 /// <summary>

@@ -7,6 +7,7 @@ using PelvaNix.Bloxels.Capture.Bloxels2.Classification;
 using PelvaNix.Bloxels.Capture.Bloxels2.Classification.Algorithms;
 using PelvaNix.Bloxels.Capture.Bloxels2.Environment;
 using PelvaNix.Bloxels.Capture.Events;
+using PelvaNix.Bloxels.Capture.UI;
 using PelvaNix.Bloxels.EditorTools;
 using UnityEngine;
 
@@ -29,12 +30,16 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         /// </summary>
         public static BlockColor[,] latest = new BlockColor[SQ_NUM_CELLS, SQ_NUM_CELLS];
 
+        [SerializeField]
+        private GameObject _popupPrefab;
+
         public Texture2D displayTexture;
 
         private Bloxels2BoardFinder _boardFinder;
         private Bloxels2ColorClassifierV2 _classifier;
         private ICaptureModeListener _captureModeListener;
         private IHandleCaptureStation _captureStation;
+        private UIPopupCapture _popup;
 
         private WebCamTexture _webCamTexture;
         private Color32[] _cameraColors;
@@ -79,12 +84,19 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         }
 
         /// <summary>
-        /// Starts the camera; onShown runs once it is under way. The capture station handler is the
-        /// one an educator's share goes to.
+        /// Opens the capture popup under parent (when the popup prefab is set) and starts the camera;
+        /// onShown runs once both are under way. The capture station handler is the one an
+        /// educator's share goes to.
         /// </summary>
         public void Show(RectTransform parent, Action onShown, IHandleCaptureStation captureStation)
         {
             _captureStation = captureStation;
+            if (_popupPrefab != null)
+            {
+                _popup = Instantiate(_popupPrefab, parent).GetComponent<UIPopupCapture>();
+                _popup.CaptureController = new Bloxels2CaptureController();
+            }
+
             _boardFound = false;
             _boardFindingPaused = false;
             _webCamTexture = new WebCamTexture();
@@ -145,6 +157,11 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
             _cameraMat = new Mat(height, width, CvType.CV_8UC3);
             _boardFinder.Initialize(new Size(width, height));
             displayTexture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+
+            if (_popup != null)
+            {
+                _popup.menuCaptureViewport.SetRenderer();
+            }
         }
 
         /// <summary>
@@ -189,6 +206,11 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         public void DismissPopup()
         {
             StopCamera();
+            if (_popup != null)
+            {
+                _popup.Dismiss();
+                _popup = null;
+            }
             UnityCaptureEventManager.instance.TriggerEvent(CaptureEvent.CaptureDismiss);
         }
 
