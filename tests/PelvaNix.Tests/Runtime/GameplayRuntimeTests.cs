@@ -359,6 +359,25 @@ namespace PelvaNix.Tests.Runtime
         }
 
         [Fact]
+        public void RespawningAtTheCheckpointBringsBackTheCoinsCollectedAfterIt()
+        {
+            Scene scene = BuildScene();
+            Game game = FloorGame();
+            game.SetBlockAtLocation(4, 4, new Block((byte)BlockColor.Yellow, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Yellow), null, null));
+            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
+            Assert.True(Engine.RunUntil(() => scene.gameplay.PlayerEntity.Controller.isGrounded, 600));
+            Assert.Equal("1/1", scene.coinsText.text);
+
+            // The level start is the only checkpoint, taken before the coin.
+            scene.gameplay.ReplayFromCheckpoint();
+
+            Assert.Equal("0/1", scene.coinsText.text);
+            Assert.Empty(scene.state.CurrentCheckpointData.collectedCoins);
+            Assert.True(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
+            Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)scene.gameplay.PlayerEntity.transform.localPosition);
+        }
+
+        [Fact]
         public void LandingOnAHazardCostsOnePointOfHealth()
         {
             Scene scene = BuildScene();
