@@ -2,7 +2,7 @@ using DG.Tweening;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.EditorTools;
 using PelvaNix.Bloxels.Gameplay;
-using PelvaNix.Bloxels.Gameplay.HUD;
+using static PelvaNix.Bloxels.Gameplay.HUD;
 using PelvaNix.Bloxels.Library;
 using PelvaNix.UI;
 using PelvaNix.Utilities;
@@ -635,8 +635,8 @@ namespace PelvaNix.Bloxels
                         
 						//              ----Handle special blocks----
 						ConfigData configData = ConfigData.Create(
-							type: blockColor,
-							config: _configController.configOptions[blockColor],
+							blockColor: blockColor,
+							option: _configController.configOptions[blockColor],
 							character: (blockColor == (byte)BlockColor.Purple) ? _editorState.CurrentGame.AssetData.character : null);
 
                         // The colour byte indexes both configOptions and the default decoration

@@ -7,6 +7,8 @@ using PelvaNix.Bloxels.Capture.Bloxels2.Classification;
 using PelvaNix.Bloxels.Capture.Bloxels2.Classification.Algorithms;
 using PelvaNix.Bloxels.Capture.Bloxels2.Environment;
 using PelvaNix.Bloxels.Capture.Events;
+using PelvaNix.Bloxels.Capture.UI;
+using PelvaNix.Bloxels.EditorTools;
 using UnityEngine;
 
 namespace PelvaNix.Bloxels.Capture.Bloxels2
@@ -28,10 +30,16 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         /// </summary>
         public static BlockColor[,] latest = new BlockColor[SQ_NUM_CELLS, SQ_NUM_CELLS];
 
+        [SerializeField]
+        private GameObject _popupPrefab;
+
         public Texture2D displayTexture;
 
         private Bloxels2BoardFinder _boardFinder;
         private Bloxels2ColorClassifierV2 _classifier;
+        private ICaptureModeListener _captureModeListener;
+        private IHandleCaptureStation _captureStation;
+        private UIPopupCapture _popup;
 
         private WebCamTexture _webCamTexture;
         private Color32[] _cameraColors;
@@ -42,15 +50,19 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         private bool _boardFindingPaused;
         private bool _boardFound;
 
+        public IHandleCaptureStation CaptureStation { get { return _captureStation; } }
+
         private void Awake()
         {
             instance = this;
             _boardFinder = GetComponent<Bloxels2BoardFinder>();
             _classifier = GetComponent<Bloxels2ColorClassifierV2>();
+            UnityCaptureEventManager.instance.StartListening(CaptureEvent.CaptureConfirm, HandleCaptureConfirm);
         }
 
         private void OnDestroy()
         {
+            UnityCaptureEventManager.instance.StopListening(CaptureEvent.CaptureConfirm, HandleCaptureConfirm);
             StopCamera();
             if (instance == this)
             {
@@ -59,14 +71,38 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         }
 
         /// <summary>
-        /// Starts the camera.
+        /// The listener is told when the user confirms a capture.
         /// </summary>
+        public void Init(ICaptureModeListener listener)
+        {
+            _captureModeListener = listener;
+        }
+
         public void Show()
         {
+            Show(null, null, null);
+        }
+
+        /// <summary>
+        /// Opens the capture popup under parent (when the popup prefab is set) and starts the camera;
+        /// onShown runs once both are under way. The capture station handler is the one an
+        /// educator's share goes to.
+        /// </summary>
+        public void Show(RectTransform parent, Action onShown, IHandleCaptureStation captureStation)
+        {
+            _captureStation = captureStation;
+            if (_popupPrefab != null)
+            {
+                _popup = Instantiate(_popupPrefab, parent).GetComponent<UIPopupCapture>();
+                _popup.CaptureController = new Bloxels2CaptureController();
+            }
+
             _boardFound = false;
             _boardFindingPaused = false;
             _webCamTexture = new WebCamTexture();
             _webCamTexture.Play();
+
+            onShown?.Invoke();
         }
 
         public override void Update()
@@ -121,6 +157,11 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
             _cameraMat = new Mat(height, width, CvType.CV_8UC3);
             _boardFinder.Initialize(new Size(width, height));
             displayTexture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+
+            if (_popup != null)
+            {
+                _popup.menuCaptureViewport.SetRenderer();
+            }
         }
 
         /// <summary>
@@ -165,7 +206,17 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2
         public void DismissPopup()
         {
             StopCamera();
+            if (_popup != null)
+            {
+                _popup.Dismiss();
+                _popup = null;
+            }
             UnityCaptureEventManager.instance.TriggerEvent(CaptureEvent.CaptureDismiss);
+        }
+
+        private void HandleCaptureConfirm()
+        {
+            _captureModeListener?.OnCaptureComplete();
         }
 
         private void StopCamera()
