@@ -241,19 +241,26 @@ namespace PelvaNix.Bloxels.Editor2
 		}
 
 		/// <summary>
-		/// The undo steps' action: the game's cell and its tile take the block (null clears both).
+		/// The undo steps' action: the game's cell and, when it changed, its tile take the block
+		/// (null clears both).
 		/// </summary>
 		private bool SetBlockAndTile(IntPoint2D location, Block block)
 		{
 			bool changed = _state.game.SetBlockAtLocation(location, block);
-			_tileLoader.UpdateTileDataAtLocation(location, block);
+			if (changed)
+			{
+				_tileLoader.UpdateTileDataAtLocation(location, block);
+			}
 			return changed;
 		}
 
 		private bool SetMidgroundAndTile(IntPoint2D location, MidgroundTile tile)
 		{
 			bool changed = _state.game.SetMidgroundAtLocation(location, tile);
-			_tileLoader.UpdateMidgroundTileDataAtLocation(location, tile);
+			if (changed)
+			{
+				_tileLoader.UpdateMidgroundTileDataAtLocation(location, tile);
+			}
 			return changed;
 		}
 	}
