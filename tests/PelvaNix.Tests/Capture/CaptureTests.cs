@@ -4,6 +4,7 @@ using PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding;
 using PelvaNix.Bloxels.Capture.Bloxels2.Classification;
 using PelvaNix.Bloxels.Capture.Bloxels2.Environment;
 using PelvaNix.Bloxels.Capture.Events;
+using PelvaNix.Bloxels.Capture.UI;
 using PelvaNix.Bloxels.DataStructures;
 using UnityEngine;
 using Xunit;
@@ -105,16 +106,38 @@ namespace PelvaNix.Tests.Capture
         }
 
         [Fact]
-        public void ReadsTheColoursAndHandsThemToTheEditors()
+        public void ReadsTheColoursAndHandsThemToTheEditorOnConfirm()
         {
             BlockColor[,] board = BoardPhoto.RandomBoard(2);
+            var editor = new Editor();
+            _capture.Init(editor);
             Capture(board, -3);
 
             Assert.Equal(board, Bloxels2CaptureManager.latest);
             Assert.Equal(board, _shown);
-            var frame = new Frame(new byte[169], Frame.DefaultPaletteLookup, 13, 13, 0.5f, 0.5f);
-            _capture.CopyLatestColors(frame.blockColors);
-            Assert.Equal(board, ArrayUtilities.CreateBlockColorArrayFromBytes(frame.blockColors, 13, 13));
+
+            // The user keeps the capture on the results panel.
+            var popup = new GameObject("Capture popup");
+            popup.SetActive(false);
+            popup.AddComponent<UIPopupCapture>().CaptureComplete();
+            Assert.Equal(board, ArrayUtilities.CreateBlockColorArrayFromBytes(editor.frame.blockColors, 13, 13));
+        }
+
+        /// <summary>
+        /// Takes the capture into its frame when told it is confirmed, as the editors do.
+        /// </summary>
+        private sealed class Editor : ICaptureModeListener
+        {
+            public readonly Frame frame = new Frame(new byte[169], Frame.DefaultPaletteLookup, 13, 13, 0.5f, 0.5f);
+
+            public void OnCapturePressed()
+            {
+            }
+
+            public void OnCaptureComplete()
+            {
+                Bloxels2CaptureManager.instance.CopyLatestColors(frame.blockColors);
+            }
         }
 
         [Fact]
