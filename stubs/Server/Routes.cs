@@ -17,7 +17,7 @@ namespace ServerStandIn
     public static class Routes
     {
         private static readonly string[] AssetTypes = { "decoration", "character", "background", "game" };
-        private static readonly string[] LibraryKeys = { "games", "characters", "decorations", "backgrounds" };
+        private static readonly string[] LibraryKeys = { "decorations", "characters", "backgrounds", "games" };
 
         /// <summary>Mutating calls that go out before a session exists and so carry no signature.</summary>
         private static readonly HashSet<string> Unsigned = new HashSet<string> { "user/login", "student/login", "consumer", "requestPasswordReset" };
