@@ -338,6 +338,28 @@ namespace PelvaNix.Tests.Runtime
         }
 
         [Fact]
+        public void HoldingRightWalksThePlayerUpToAWallAndNoFurther()
+        {
+            Scene scene = BuildScene();
+            Game game = FloorGame();
+            for (int x = 6; x <= 8; x++)
+            {
+                game.SetBlockAtLocation(x, 2, new Block((byte)BlockColor.Green, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Green), null, null));
+            }
+            game.SetBlockAtLocation(7, 3, new Block((byte)BlockColor.Green, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Green), null, null));
+            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
+            DynamicEntity player = scene.gameplay.PlayerEntity;
+            Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
+
+            player.directionalInput.right = true;
+            Engine.Step(120);
+
+            // Stopped flush against the wall block's left side (x = 7), still on the floor.
+            Assert.Equal(7f, player.Controller.BoxCollider.bounds.max.x, 2);
+            Assert.True(player.Controller.isGrounded);
+        }
+
+        [Fact]
         public void APlayerFallingThroughACoinCollectsItOnce()
         {
             Scene scene = BuildScene();
