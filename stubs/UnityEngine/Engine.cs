@@ -245,6 +245,7 @@ namespace UnityEngine
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && !t.IsAbstract && go.GetComponent(t) == null) AddComponent(go, t);
             Component c = CreateComponent(go, type);
+            if (c is MonoBehaviour) SerializationRules.FillDefaults(c);
             go.m_Components.Add(c);
             s_StructureVersion++;
             if (c is MonoBehaviour mb)
@@ -277,6 +278,7 @@ namespace UnityEngine
         {
             InstallContext();
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            SerializationRules.FillDefaults(so);
             s_ScriptableObjects.Add(so);
             CallMessage(so, "Awake");
             CallMessage(so, "OnEnable");
@@ -649,6 +651,7 @@ namespace UnityEngine
                 {
                     var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
                     SerializationRules.CopySerializedFields(so, copy, null, 0);
+                    SerializationRules.FillDefaults(copy);
                     copy.name = so.name + "(Clone)";
                     s_ScriptableObjects.Add(copy);
                     CallMessage(copy, "Awake");
@@ -672,6 +675,7 @@ namespace UnityEngine
                 {
                     if (from is Behaviour b) ((Behaviour)to).m_Enabled = b.m_Enabled;
                     SerializationRules.CopySerializedFields(from, to, map, 0);
+                    SerializationRules.FillDefaults(to);
                 }
             }
             root.name = original.name + "(Clone)";

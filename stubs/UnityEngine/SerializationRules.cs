@@ -95,6 +95,33 @@ namespace UnityEngine
             return copy;
         }
 
+        /// <summary>Gives a new script the state Unity's serializer gives it: a serialized field left null becomes an
+        /// empty string, array or list, or a new instance of its serializable class (filled the same way).</summary>
+        internal static void FillDefaults(object obj, int depth = 0)
+        {
+            if (depth > 7 || IsStandIn(obj.GetType())) return;
+            foreach (FieldInfo f in SerializedFields(obj.GetType()))
+            {
+                Type t = f.FieldType;
+                if (t.IsValueType || typeof(Object).IsAssignableFrom(t)) continue;
+                object value = f.GetValue(obj);
+                if (value != null)
+                {
+                    if (t != typeof(string) && ElementType(t) == null) FillDefaults(value, depth + 1);
+                    continue;
+                }
+                if (t == typeof(string)) value = "";
+                else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                else if (IsListType(t)) value = Activator.CreateInstance(t);
+                else
+                {
+                    value = CreateInstance(t);
+                    FillDefaults(value, depth + 1);
+                }
+                f.SetValue(obj, value);
+            }
+        }
+
         internal static void CopySerializedFields(object src, object dst, IDictionary<Object, Object> map, int depth)
         {
             foreach (FieldInfo f in SerializedFields(src.GetType()))
