@@ -1,8 +1,11 @@
+using System.Linq;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Variables;
 using PelvaNix.Bloxels.EduWebservice;
+using TMPro;
+using UnityEngine.SceneManagement;
 using Xunit;
 using UnityEngine;
 
@@ -33,6 +36,34 @@ namespace PelvaNix.Tests.Web
                 Assert.Equal("Space", AssetPackDisplayController.Instance.Names[packId]);
                 Assert.True(Engine.RunUntil(() => NotificationCenter.UnreadMessageQueue.Count > 0, 1200));
                 Assert.Equal(messageId, NotificationCenter.UnreadMessageQueue.Peek()._id);
+            }
+        }
+
+        [Fact]
+        public void StoredSessionWithExpiredSubscriptionEndsLoggedOutAtHome()
+        {
+            using (var scene = new WebScene())
+            {
+                Resources.Register("ScriptableObjects/EditorState", ScriptableObject.CreateInstance<EditorState>());
+                var managers = new GameObject("AppDependencies");
+                managers.SetActive(false);
+                SceneWiring.Wire(managers.AddComponent<SoundManager>());
+                managers.AddComponent<BloxelsSceneManager>();
+                managers.SetActive(true);
+                string userId = scene.Server.AddUser("ann", "ann@example.org", "secret");
+                scene.StoreSession(UserSessionPrefs.UserRole.Consumer, userId, scene.Server.OpenSession(userId));
+
+                scene.Services.Initialize(null);
+                UINotificationAlert notice = null;
+                Assert.True(Engine.RunUntil(() => (notice = Object.FindObjectsOfType<UINotificationAlert>().FirstOrDefault(alert =>
+                    alert.GetComponentsInChildren<TextMeshProUGUI>().Any(text => text.text == "Oh no!"))) != null, 1200));
+                Assert.NotNull(UserSessionPrefs.ActiveUser);
+                notice.GetComponentInChildren<UIInteractable>().ManualOverrideClick();
+                Engine.Step(2);
+
+                Assert.Null(UserSessionPrefs.ActiveUser);
+                Assert.Equal(UserSessionPrefs.UserRole.None, UserSessionPrefs.Role);
+                Assert.Equal("Home", SceneManager.GetActiveScene().name);
             }
         }
 
