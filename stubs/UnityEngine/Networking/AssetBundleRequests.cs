@@ -15,7 +15,7 @@ namespace UnityEngine.Networking
         private AssetBundle _assetBundle;
 
         /// <summary>An empty bundle once the bytes are in (made on first read, on the caller's thread).</summary>
-        public AssetBundle assetBundle => data == null ? null : _assetBundle ?? (_assetBundle = new AssetBundle());
+        private AssetBundle assetBundle => data == null ? null : _assetBundle ?? (_assetBundle = new AssetBundle());
 
         public static AssetBundle GetContent(UnityWebRequest www)
         {

@@ -8,7 +8,6 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; protected set; }
         public string contentType { get; set; }
-        public float progress => 1f;
 
         public void Dispose()
         {
@@ -30,12 +29,10 @@ namespace UnityEngine.Networking
 
         public byte[] data => _data;
         public string text => _data == null ? string.Empty : Encoding.UTF8.GetString(_data);
-        public bool isDone { get; private set; }
 
         internal virtual void ReceiveData(byte[] body)
         {
             _data = body;
-            isDone = true;
         }
 
         public void Dispose()

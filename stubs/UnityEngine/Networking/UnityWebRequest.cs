@@ -14,11 +14,8 @@ namespace UnityEngine.Networking
     public partial class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
 
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -39,18 +36,9 @@ namespace UnityEngine.Networking
         public bool useHttpContinue { get; set; } = true;
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
-        public bool isDone { get; private set; }
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-
-        public UnityWebRequest() : this(null, kHttpVerbGET) { }
-
-        public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
 
         public UnityWebRequest(string url, string method)
         {
@@ -58,7 +46,7 @@ namespace UnityEngine.Networking
             this.method = method;
         }
 
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method)
+        internal UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method)
         {
             this.downloadHandler = downloadHandler;
             this.uploadHandler = uploadHandler;
@@ -67,11 +55,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Get(string uri)
         {
             return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        }
-
-        public static UnityWebRequest Delete(string uri)
-        {
-            return new UnityWebRequest(uri, kHttpVerbDELETE);
         }
 
         /// <summary>A form post: the string is sent URL-escaped as application/x-www-form-urlencoded.</summary>
@@ -85,11 +68,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Put(string uri, string bodyData)
         {
             return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(bodyData ?? string.Empty)));
-        }
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData)
-        {
-            return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
         }
 
         /// <summary>URL-escapes UTF-8 text: letters, digits and -_.!~*'() stay, a space becomes '+'.</summary>
@@ -119,29 +97,9 @@ namespace UnityEngine.Networking
             return builder.ToString();
         }
 
-        public static string UnEscapeURL(string s)
-        {
-            return s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' '));
-        }
-
         public void SetRequestHeader(string name, string value)
         {
             _requestHeaders[name] = value;
-        }
-
-        public string GetRequestHeader(string name)
-        {
-            return _requestHeaders.TryGetValue(name, out var value) ? value : null;
-        }
-
-        public string GetResponseHeader(string name)
-        {
-            if (_responseHeaders == null)
-            {
-                return null;
-            }
-            var key = _responseHeaders.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase));
-            return key == null ? null : _responseHeaders[key];
         }
 
         /// <summary>The response's headers by name, or null before a response has come in.</summary>
@@ -152,7 +110,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var operation = new UnityWebRequestAsyncOperation(this);
+            var operation = new UnityWebRequestAsyncOperation();
             SendAsync().ContinueWith(task => operation.Finish(), TaskScheduler.Default);
             return operation;
         }
@@ -184,7 +142,7 @@ namespace UnityEngine.Networking
                     if (uploadHandler != null)
                     {
                         message.Content = new ByteArrayContent(uploadHandler.data ?? new byte[0]);
-                        message.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType ?? GetRequestHeader("Content-Type") ?? "application/octet-stream");
+                        message.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType ?? (_requestHeaders.TryGetValue("Content-Type", out var type) ? type : "application/octet-stream"));
                     }
                     foreach (var header in _requestHeaders)
                     {
@@ -233,36 +191,18 @@ namespace UnityEngine.Networking
                     error = e.Message;
                 }
             }
-            isDone = true;
-        }
-
-        public void Abort()
-        {
         }
 
         public void Dispose()
         {
-            if (disposeUploadHandlerOnDispose)
-            {
-                uploadHandler?.Dispose();
-            }
-            if (disposeDownloadHandlerOnDispose)
-            {
-                downloadHandler?.Dispose();
-            }
+            uploadHandler?.Dispose();
+            downloadHandler?.Dispose();
         }
     }
 
     /// <summary>The operation SendWebRequest returns; it completes when the response is in.</summary>
     public partial class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; }
-
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
-        {
-            webRequest = request;
-        }
-
         internal void Finish()
         {
             Complete();
