@@ -1,65 +1,22 @@
-using DG.Tweening;
 using UnityEngine;
 
 namespace PelvaNix.Utilities.Tweening
 {
     /// <summary>
-    /// Replayable change of a transform's local scale. The tween drives a 0..1 progress value and the
-    /// value is lerped from it, so start and end can be replaced through ChangeValues without
-    /// rebuilding the tween.
+    /// Replayable change of a transform's local scale.
     /// </summary>
-    public sealed class ScaleTween : RecyclableTween
+    public sealed class ScaleTween : ValueLerpTween<Vector3>
     {
         Transform _transform;
-        Vector3 _startValue;
-        Vector3 _endValue;
-        float _currentTweenValue;
 
-        TweenCallback _handleUpdate;
-
-        public ScaleTween(Transform target, Vector3 startValue, Vector3 endValue, bool blockInputWhilePlaying = false) : base(blockInputWhilePlaying)
+        public ScaleTween(Transform target, Vector3 startValue, Vector3 endValue, bool blockInputWhilePlaying = false)
+            : base(startValue, endValue, blockInputWhilePlaying, false)
         {
             _transform = target;
-            _startValue = startValue;
-            _endValue = endValue;
-
-            OnStart += SetToStartValue;
-            OnComplete += SetToEndValue;
-
-            _handleUpdate = SetToCurrentValue;
-
-            _currentTweenValue = 0;
-
-            // Unit duration of 1 second; Replay sets the speed through timeScale.
-            tween = DOTween
-                .To(() => _currentTweenValue,
-                    x => _currentTweenValue = x,
-                    1, 1)
-                .OnUpdate(_handleUpdate)
-                .Pause();
-
-            FinishTweenInitialization();
         }
 
-        /// <summary>
-        /// Replaces the values and rewinds to the start without killing the tween; it plays only
-        /// when play is true.
-        /// </summary>
-        public void ChangeValues(Vector3 startValue, Vector3 endValue, bool play = false)
-        {
-            _startValue = startValue;
-            _endValue = endValue;
-            _currentTweenValue = 0;
-            tween.Rewind();
+        protected override Vector3 LerpUnclamped(Vector3 start, Vector3 end, float t) => Vector3.LerpUnclamped(start, end, t);
 
-            if (play)
-                tween.Play();
-        }
-
-        void SetToStartValue() => Set(_startValue);
-        void SetToEndValue() => Set(_endValue);
-        void SetToCurrentValue() => Set(Vector3.LerpUnclamped(_startValue, _endValue, _currentTweenValue));
-
-        void Set(Vector3 value) => _transform.localScale = value;
+        protected override void Set(Vector3 value) => _transform.localScale = value;
     }
 }
