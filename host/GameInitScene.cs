@@ -1,0 +1,167 @@
+// The engine's part for the app's first scene, GameInit: the objects, prefabs and Resources assets
+// that Unity would load from the built project, made here as the code names them. The start
+// (Program) and the tests open the app through this class.
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using TMPro;
+using PelvaNix.Bloxels;
+using PelvaNix.Bloxels.EduWebservice;
+using PelvaNix.Bloxels.Rendering;
+
+namespace PelvaNix.Host
+{
+    public static class GameInitScene
+    {
+        /// <summary>
+        /// The server stand-in also answers the music bucket's paths, so the bucket's address is
+        /// pointed at it: nothing leaves this machine.
+        /// </summary>
+        public const string LocalServer = "http://localhost:8080";
+
+        /// <summary>
+        /// Keeps the app's files (PlayerPrefs, saved assets, caches) under one folder.
+        /// </summary>
+        public static void UseDataFolder(string root)
+        {
+            Application.persistentDataPath = Path.Combine(root, "persistent");
+            Application.temporaryCachePath = Path.Combine(root, "cache");
+            Directory.CreateDirectory(Application.persistentDataPath);
+        }
+
+        /// <summary>
+        /// Loads GameInit as the first scene and builds its objects once it is active; GameInit
+        /// starts on the next frame.
+        /// </summary>
+        public static GameInit Open(WebServiceInfo webServiceInfo)
+        {
+            UnityWebRequest.urlRedirects[S3DataService.BUCKET_ROOT] = LocalServer;
+            SceneManager.LoadScene(SceneName.GameInit.ToString());
+            Engine.Step(1);
+            RegisterResources();
+            return Build(webServiceInfo);
+        }
+
+        static void RegisterResources()
+        {
+            Resources.Register("ScriptableObjects/EditorState", ScriptableObject.CreateInstance<EditorState>());
+            Resources.Register("ScriptableObjects/LibraryState", ScriptableObject.CreateInstance<LibraryState>());
+            Resources.Register("ScriptableObjects/AssetPackDisplayController", ScriptableObject.CreateInstance<AssetPackDisplayController>());
+
+            // The palettes are art that is not in the tree: blank textures of one size stand in.
+            var tintShifter = ScriptableObject.CreateInstance<BlockColorTintShifter>();
+            foreach (var field in new[] { "_normalPaletteTexture", "_blockModePaletteTexture", "_configModePaletteTexture", "_midgroundModePaletteTexture", "_triggerModePaletteTexture", "_materialMainTexture" })
+            {
+                Serialize(tintShifter, field, new Texture2D(16, 1, TextureFormat.RGBA32, false));
+            }
+            Serialize(tintShifter, "_editorTileMaterial", new Material((Shader)null));
+            Resources.Register("ScriptableObjects/BlockColorTintShifter", tintShifter);
+        }
+
+        static GameInit Build(WebServiceInfo webServiceInfo)
+        {
+            // Prefabs are kept under an inactive holder, so they wake only as instantiated copies.
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(prefabs);
+
+            var gameInitObject = new GameObject("GameInit");
+            gameInitObject.SetActive(false);
+            var gameInit = gameInitObject.AddComponent<GameInit>();
+            Serialize(gameInit, "_appDependencyPrefab", AppDependencyPrefab(prefabs.transform));
+            Serialize(gameInit, "_webServicesPrefab", WebServicesPrefab(prefabs.transform, webServiceInfo));
+            gameInitObject.SetActive(true);
+            return gameInit;
+        }
+
+        static GameObject AppDependencyPrefab(Transform prefabs)
+        {
+            var prefab = Child(prefabs, "AppDependencies");
+            prefab.AddComponent<AppStateManager>();
+            prefab.AddComponent<BloxelsSceneManager>();
+            prefab.AddComponent<DeviceManager>();
+
+            var sound = prefab.AddComponent<SoundManager>();
+            sound.sfxPlayer = Child(prefab.transform, "SFX").AddComponent<AudioSource>();
+            sound.sfxPlayerBackup1 = Child(prefab.transform, "SFX Backup 1").AddComponent<AudioSource>();
+            sound.sfxPlayerBackup2 = Child(prefab.transform, "SFX Backup 2").AddComponent<AudioSource>();
+            Serialize(sound, "sfxPlayerProjectiles", Child(prefab.transform, "SFX Projectiles").AddComponent<AudioSource>());
+            sound.progressBarPlayer = Child(prefab.transform, "Progress Bar").AddComponent<AudioSource>();
+            sound.musicPlayer = Child(prefab.transform, "Music").AddComponent<AudioSource>();
+            sound.loopingSFXPlayer = Child(prefab.transform, "Looping SFX").AddComponent<AudioSource>();
+            return prefab;
+        }
+
+        static GameObject WebServicesPrefab(Transform prefabs, WebServiceInfo webServiceInfo)
+        {
+            var prefab = Child(prefabs, "WebServices");
+            var services = prefab.AddComponent<ServicesManager>();
+            Serialize(services, "_webServiceInfo", webServiceInfo);
+            Serialize(services, "_httpRequestQueue", prefab.AddComponent<HttpRequestQueue>());
+            Serialize(services, "_messageService", prefab.AddComponent<MessageService>());
+            var s3 = prefab.AddComponent<S3DataService>();
+            Serialize(s3, "_musicData", ScriptableObject.CreateInstance<GameplayMusic>());
+            Serialize(services, "_s3DataService", s3);
+
+            // The notification canvas: popups open in its container, where the connection warning
+            // waits hidden.
+            var canvas = Child(prefab.transform, "NotificationCanvas", typeof(RectTransform));
+            var notifications = canvas.AddComponent<NotificationCenter>();
+            var container = Child(canvas.transform, "Container", typeof(RectTransform));
+            Serialize(notifications, "_containerTransform", container.GetComponent<RectTransform>());
+            var warning = Alert(container.transform, "ConnectionWarning");
+            warning.gameObject.SetActive(false);
+            Serialize(notifications, "_uiConnectionWarning", warning);
+            Serialize(notifications, "_alertPrefab", Alert(prefabs, "Alert").gameObject);
+            Serialize(notifications, "_genericRetryPrefab", Alert(prefabs, "GenericRetry").gameObject);
+            Serialize(services, "_notificationCenter", notifications);
+            return prefab;
+        }
+
+        /// <summary>
+        /// An alert as UINotificationAlert wires it: a title, a message and a button that
+        /// dismisses it.
+        /// </summary>
+        static UINotificationAlert Alert(Transform parent, string name)
+        {
+            var alert = Child(parent, name, typeof(RectTransform)).AddComponent<UINotificationAlert>();
+            Serialize(alert, "_titleComponent", Child(alert.transform, "Title", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Serialize(alert, "_messageComponent", Child(alert.transform, "Message", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Serialize(alert, "_interactable", Child(alert.transform, "Button", typeof(RectTransform)).AddComponent<UIInteractable>());
+            return alert;
+        }
+
+        static GameObject Child(Transform parent, string name, params Type[] components)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent, false);
+            foreach (var type in components)
+            {
+                child.AddComponent(type);
+            }
+            return child;
+        }
+
+        /// <summary>
+        /// Sets a serialized field as Unity does when it loads a scene or prefab, private ones
+        /// included.
+        /// </summary>
+        public static void Serialize(object target, string fieldName, object value)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return;
+                }
+            }
+
+            throw new MissingFieldException(target.GetType().Name, fieldName);
+        }
+    }
+}

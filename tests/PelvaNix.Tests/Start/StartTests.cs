@@ -1,0 +1,219 @@
+// The start and the shell through the host's GameInit scene: booting as a guest and with a stored
+// session, scene navigation (BloxelsSceneManager.GoTo) and the volume settings.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Xunit;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using PelvaNix.Bloxels;
+using PelvaNix.Bloxels.EduWebservice;
+using PelvaNix.Host;
+using PelvaNix.Utilities.Tweening;
+using ServerStandIn;
+
+namespace PelvaNix.Tests.Start
+{
+    public sealed class StartTests : IDisposable
+    {
+        static readonly WebServiceInfo Local = new WebServiceInfo(Protocol.HTTP, PelvaNix.Bloxels.EduWebservice.Environment.LOCAL);
+
+        readonly List<string> _loadedScenes = new List<string>();
+        WebServer _server;
+
+        public StartTests()
+        {
+            Engine.Reset();
+            GameInitScene.UseDataFolder(Path.Combine(Path.GetTempPath(), "pelvanix-tests-start-" + Guid.NewGuid().ToString("N")));
+            PlayerPrefs.DeleteAll();
+            UserSessionPrefs.Role = UserSessionPrefs.UserRole.None;
+            UserSessionPrefs.ActiveUser = null;
+            UserSessionPrefs.SecretKey = null;
+            UserSessionPrefs.ClassCode = null;
+            UserSessionPrefs.Classroom = null;
+            SceneManager.sceneLoaded += (scene, mode) => _loadedScenes.Add(scene.name);
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            UnityWebRequest.urlRedirects.Clear();
+            _server?.Dispose();
+        }
+
+        /// <summary>
+        /// The server stand-in on a free loopback port, answering for the code's LOCAL address and
+        /// the music bucket.
+        /// </summary>
+        WebServer StartServer()
+        {
+            _server = WebServer.Start(0);
+            UnityWebRequest.urlRedirects["http://localhost:8080"] = _server.Url;
+            return _server;
+        }
+
+        static void Open()
+        {
+            GameInitScene.Open(Local);
+            if (UnityWebRequest.urlRedirects.ContainsKey("http://localhost:8080"))
+            {
+                UnityWebRequest.urlRedirects[S3DataService.BUCKET_ROOT] = UnityWebRequest.urlRedirects["http://localhost:8080"];
+            }
+        }
+
+        static bool RunUntil(Func<bool> done) => Engine.RunUntil(done, 3000);
+
+        static bool RunUntilScene(SceneName scene) => RunUntil(() => SceneManager.GetActiveScene().name == scene.ToString());
+
+        static void BootAsGuest()
+        {
+            UserSessionPrefs.SerializeUserRole(UserSessionPrefs.UserRole.Guest);
+            UserSessionPrefs.SerializeUserSession(User.CreateGuest("guest", UserSessionPrefs.GUEST_USERNAME, UserSessionPrefs.GUEST_EMAIL, null));
+            Open();
+            Assert.True(RunUntilScene(SceneName.Home));
+        }
+
+        [Fact]
+        public void GuestBootsOnTheOfflineServiceToHome()
+        {
+            BootAsGuest();
+
+            var services = ServicesManager.Instance;
+            Assert.Same(services.OfflineService, services.DataService);
+            Assert.Equal(new[] { "GameInit", "Home" }, _loadedScenes);
+            Assert.Equal(SceneName.GameInit, BloxelsSceneManager.CurrentScene);
+        }
+
+        [Fact]
+        public void StoredSessionIsVerifiedAgainstTheServerBeforeHome()
+        {
+            var server = StartServer();
+            string userId = server.AddUser("maker", "maker@example.com", "secret-pass");
+            server.SetSubscription(userId, isExpired: false, daysRemaining: 30);
+            UserSessionPrefs.SerializeUserRole(UserSessionPrefs.UserRole.Consumer);
+            UserSessionPrefs.SerializeUserSession(new User { _id = userId, username = "maker", email = "maker@example.com" });
+            UserSessionPrefs.SerializeSecretKey(server.OpenSession(userId));
+
+            Open();
+
+            Assert.True(RunUntilScene(SceneName.Home));
+            var services = ServicesManager.Instance;
+            Assert.Same(services.OnlineService, services.DataService);
+            Assert.Equal(30, UserSessionPrefs.ActiveUser.Subscription.daysRemaining);
+        }
+
+        [Fact]
+        public void GoToLoadsThroughTheLoadingSceneAndIgnoresTheCurrentScene()
+        {
+            BootAsGuest();
+            _loadedScenes.Clear();
+
+            BloxelsSceneManager.Instance.GoTo(SceneName.EditorLayout);
+            Assert.True(RunUntilScene(SceneName.EditorLayout));
+            BloxelsSceneManager.Instance.GoTo(SceneName.EditorLayout);
+            Engine.Step(5);
+
+            Assert.Equal(new[] { "Loading", "EditorLayout" }, _loadedScenes);
+            Assert.Equal(SceneName.GameInit, BloxelsSceneManager.PreviousScene);
+            Assert.Equal(SceneName.EditorLayout, BloxelsSceneManager.CurrentScene);
+        }
+
+        [Fact]
+        public void PlayAndShareStaysPutWhenTheHealthPingFails()
+        {
+            BootAsGuest();
+            BloxelsSceneManager.Instance.GoTo(SceneName.EditorLayout);
+            Assert.True(RunUntilScene(SceneName.EditorLayout));
+            _loadedScenes.Clear();
+
+            BloxelsSceneManager.Instance.GoTo(SceneName.PlayAndShare);
+            Engine.Step(5);
+
+            Assert.Empty(_loadedScenes);
+            Assert.Equal(SceneName.GameInit, BloxelsSceneManager.PreviousScene);
+            Assert.Equal(SceneName.EditorLayout, BloxelsSceneManager.CurrentScene);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<UINotificationAlert>());
+        }
+
+        [Fact]
+        public void PlayAndShareLoadsOnceTheServerAnswersTheHealthPing()
+        {
+            StartServer();
+            Open();
+            Assert.True(RunUntilScene(SceneName.Home));
+
+            BloxelsSceneManager.Instance.GoTo(SceneName.PlayAndShare);
+
+            Assert.True(RunUntilScene(SceneName.PlayAndShare));
+            Assert.Equal(SceneName.GameInit, BloxelsSceneManager.PreviousScene);
+            Assert.Equal(SceneName.PlayAndShare, BloxelsSceneManager.CurrentScene);
+        }
+
+        [Fact]
+        public void VolumesSetOnTheNavMenuSlidersAreReadBackAtTheNextStart()
+        {
+            BootAsGuest();
+            var navMenu = NavMenu();
+            navMenu.Open();
+
+            Slider(navMenu, "_musicSlider").value = 0.25f;
+            Slider(navMenu, "_sfxSlider").value = 0.5f;
+            Assert.Equal(0.25f, SoundManager.Instance.musicPlayer.volume);
+
+            Engine.Reset();
+            BootAsGuest();
+
+            Assert.Equal(0.25f, SoundManager.Instance.musicVolume);
+            Assert.Equal(0.5f, SoundManager.Instance.sfxVolume);
+            Assert.Equal(0.5f, SoundManager.Instance.sfxPlayer.volume);
+            Assert.Equal(0.25f, Slider(NavMenu(), "_musicSlider").value);
+        }
+
+        [Fact]
+        public void WithNoStoredVolumesSoundManagerUsesTheDefaults()
+        {
+            BootAsGuest();
+
+            Assert.Equal(SoundManager.defaultSFXVolume, SoundManager.Instance.sfxVolume);
+            Assert.Equal(SoundManager.defaultSFXVolume, SoundManager.Instance.sfxPlayerBackup2.volume);
+        }
+
+        static Slider Slider(UINavMenu navMenu, string field)
+        {
+            return (Slider)typeof(UINavMenu).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(navMenu);
+        }
+
+        /// <summary>
+        /// The nav menu as its prefab wires it; the sliders are the parts that matter here.
+        /// </summary>
+        static UINavMenu NavMenu()
+        {
+            var root = new GameObject("NavMenu", typeof(RectTransform));
+            root.SetActive(false);
+            var navMenu = root.AddComponent<UINavMenu>();
+            GameObject Child(string name)
+            {
+                var child = new GameObject(name, typeof(RectTransform));
+                child.transform.SetParent(root.transform, false);
+                return child;
+            }
+            GameInitScene.Serialize(navMenu, "_uiTapOverlay", Child("TapOverlay").AddComponent<UITapOverlay>());
+            foreach (var button in new[] { "_homeButton", "_arcadeButton", "_buildButton", "_exitButton" })
+            {
+                GameInitScene.Serialize(navMenu, button, Child(button).AddComponent<UIInteractable>());
+            }
+            foreach (var container in new[] { "_logInMessage", "_consumerBloxelsLogoContainer", "_eduBloxelsLogoContainer", "_buildButtonContainer", "_homeButtonContainer", "_arcadeButtonContainer" })
+            {
+                GameInitScene.Serialize(navMenu, container, Child(container));
+            }
+            GameInitScene.Serialize(navMenu, "_panelShowable", Child("Panel").AddComponent<AnchoredPositionShowable>());
+            GameInitScene.Serialize(navMenu, "_musicSlider", Child("MusicSlider").AddComponent<Slider>());
+            GameInitScene.Serialize(navMenu, "_sfxSlider", Child("SFXSlider").AddComponent<Slider>());
+            root.SetActive(true);
+            return navMenu;
+        }
+    }
+}
