@@ -181,6 +181,35 @@ namespace PelvaNix.Tests.Start
             Assert.Equal(SoundManager.defaultSFXVolume, SoundManager.Instance.sfxPlayerBackup2.volume);
         }
 
+        [Fact]
+        public void GameInitKeepsPressStartAsTheCurrentScene()
+        {
+            BootAsGuest();
+            BloxelsSceneManager.Instance.ManuallySetCurrentScene(SceneName.PressStart);
+
+            Engine.Reset();
+            BootAsGuest();
+            var current = BloxelsSceneManager.CurrentScene;
+            // The current scene is static: later tests start from GameInit's own choice again.
+            BloxelsSceneManager.Instance.ManuallySetCurrentScene(SceneName.GameInit);
+
+            Assert.Equal(SceneName.PressStart, current);
+        }
+
+        [Fact]
+        public void PlaysAreReportedAtTheFirstStartThatHasSome()
+        {
+            BootAsGuest();
+            Assert.True(PrefsManager.HasReportedPlatform);
+            Assert.False(PrefsManager.HasReportedPlaysCount);
+
+            PrefsManager.IncrementGamePlayCountEvenWithoutFinish();
+            Engine.Reset();
+            BootAsGuest();
+
+            Assert.True(PrefsManager.HasReportedPlaysCount);
+        }
+
         static Slider Slider(UINavMenu navMenu, string field)
         {
             return (Slider)typeof(UINavMenu).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(navMenu);
