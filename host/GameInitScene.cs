@@ -3,7 +3,6 @@
 // (Program) and the tests open the app through this class.
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -55,31 +54,26 @@ namespace PelvaNix.Host
             var tintShifter = ScriptableObject.CreateInstance<BlockColorTintShifter>();
             foreach (var field in new[] { "_normalPaletteTexture", "_blockModePaletteTexture", "_configModePaletteTexture", "_midgroundModePaletteTexture", "_triggerModePaletteTexture", "_materialMainTexture" })
             {
-                Serialize(tintShifter, field, new Texture2D(16, 1, TextureFormat.RGBA32, false));
+                Engine.SetField(tintShifter, field, new Texture2D(16, 1, TextureFormat.RGBA32, false));
             }
-            Serialize(tintShifter, "_editorTileMaterial", new Material((Shader)null));
+            Engine.SetField(tintShifter, "_editorTileMaterial", new Material((Shader)null));
             Resources.Register("ScriptableObjects/BlockColorTintShifter", tintShifter);
         }
 
         static GameInit Build(WebServiceInfo webServiceInfo)
         {
-            // Prefabs are kept under an inactive holder, so they wake only as instantiated copies.
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            UnityEngine.Object.DontDestroyOnLoad(prefabs);
-
             var gameInitObject = new GameObject("GameInit");
             gameInitObject.SetActive(false);
             var gameInit = gameInitObject.AddComponent<GameInit>();
-            Serialize(gameInit, "_appDependencyPrefab", AppDependencyPrefab(prefabs.transform));
-            Serialize(gameInit, "_webServicesPrefab", WebServicesPrefab(prefabs.transform, webServiceInfo));
+            Engine.SetField(gameInit, "_appDependencyPrefab", AppDependencyPrefab());
+            Engine.SetField(gameInit, "_webServicesPrefab", WebServicesPrefab(webServiceInfo));
             gameInitObject.SetActive(true);
             return gameInit;
         }
 
-        static GameObject AppDependencyPrefab(Transform prefabs)
+        static GameObject AppDependencyPrefab()
         {
-            var prefab = Child(prefabs, "AppDependencies");
+            var prefab = Engine.CreatePrefab("AppDependencies");
             prefab.AddComponent<AppStateManager>();
             prefab.AddComponent<BloxelsSceneManager>();
             prefab.AddComponent<DeviceManager>();
@@ -88,36 +82,36 @@ namespace PelvaNix.Host
             sound.sfxPlayer = Child(prefab.transform, "SFX").AddComponent<AudioSource>();
             sound.sfxPlayerBackup1 = Child(prefab.transform, "SFX Backup 1").AddComponent<AudioSource>();
             sound.sfxPlayerBackup2 = Child(prefab.transform, "SFX Backup 2").AddComponent<AudioSource>();
-            Serialize(sound, "sfxPlayerProjectiles", Child(prefab.transform, "SFX Projectiles").AddComponent<AudioSource>());
+            Engine.SetField(sound, "sfxPlayerProjectiles", Child(prefab.transform, "SFX Projectiles").AddComponent<AudioSource>());
             sound.progressBarPlayer = Child(prefab.transform, "Progress Bar").AddComponent<AudioSource>();
             sound.musicPlayer = Child(prefab.transform, "Music").AddComponent<AudioSource>();
             sound.loopingSFXPlayer = Child(prefab.transform, "Looping SFX").AddComponent<AudioSource>();
             return prefab;
         }
 
-        static GameObject WebServicesPrefab(Transform prefabs, WebServiceInfo webServiceInfo)
+        static GameObject WebServicesPrefab(WebServiceInfo webServiceInfo)
         {
-            var prefab = Child(prefabs, "WebServices");
+            var prefab = Engine.CreatePrefab("WebServices");
             var services = prefab.AddComponent<ServicesManager>();
-            Serialize(services, "_webServiceInfo", webServiceInfo);
-            Serialize(services, "_httpRequestQueue", prefab.AddComponent<HttpRequestQueue>());
-            Serialize(services, "_messageService", prefab.AddComponent<MessageService>());
+            Engine.SetField(services, "_webServiceInfo", webServiceInfo);
+            Engine.SetField(services, "_httpRequestQueue", prefab.AddComponent<HttpRequestQueue>());
+            Engine.SetField(services, "_messageService", prefab.AddComponent<MessageService>());
             var s3 = prefab.AddComponent<S3DataService>();
-            Serialize(s3, "_musicData", ScriptableObject.CreateInstance<GameplayMusic>());
-            Serialize(services, "_s3DataService", s3);
+            Engine.SetField(s3, "_musicData", ScriptableObject.CreateInstance<GameplayMusic>());
+            Engine.SetField(services, "_s3DataService", s3);
 
             // The notification canvas: popups open in its container, where the connection warning
             // waits hidden.
             var canvas = Child(prefab.transform, "NotificationCanvas", typeof(RectTransform));
             var notifications = canvas.AddComponent<NotificationCenter>();
             var container = Child(canvas.transform, "Container", typeof(RectTransform));
-            Serialize(notifications, "_containerTransform", container.GetComponent<RectTransform>());
-            var warning = Alert(container.transform, "ConnectionWarning");
+            Engine.SetField(notifications, "_containerTransform", container.GetComponent<RectTransform>());
+            var warning = Alert(Child(container.transform, "ConnectionWarning"));
             warning.gameObject.SetActive(false);
-            Serialize(notifications, "_uiConnectionWarning", warning);
-            Serialize(notifications, "_alertPrefab", Alert(prefabs, "Alert").gameObject);
-            Serialize(notifications, "_genericRetryPrefab", Alert(prefabs, "GenericRetry").gameObject);
-            Serialize(services, "_notificationCenter", notifications);
+            Engine.SetField(notifications, "_uiConnectionWarning", warning);
+            Engine.SetField(notifications, "_alertPrefab", Alert(Engine.CreatePrefab("Alert")).gameObject);
+            Engine.SetField(notifications, "_genericRetryPrefab", Alert(Engine.CreatePrefab("GenericRetry")).gameObject);
+            Engine.SetField(services, "_notificationCenter", notifications);
             return prefab;
         }
 
@@ -125,12 +119,13 @@ namespace PelvaNix.Host
         /// An alert as UINotificationAlert wires it: a title, a message and a button that
         /// dismisses it.
         /// </summary>
-        static UINotificationAlert Alert(Transform parent, string name)
+        static UINotificationAlert Alert(GameObject alertObject)
         {
-            var alert = Child(parent, name, typeof(RectTransform)).AddComponent<UINotificationAlert>();
-            Serialize(alert, "_titleComponent", Child(alert.transform, "Title", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
-            Serialize(alert, "_messageComponent", Child(alert.transform, "Message", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
-            Serialize(alert, "_interactable", Child(alert.transform, "Button", typeof(RectTransform)).AddComponent<UIInteractable>());
+            alertObject.AddComponent<RectTransform>();
+            var alert = alertObject.AddComponent<UINotificationAlert>();
+            Engine.SetField(alert, "_titleComponent", Child(alert.transform, "Title", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(alert, "_messageComponent", Child(alert.transform, "Message", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(alert, "_interactable", Child(alert.transform, "Button", typeof(RectTransform)).AddComponent<UIInteractable>());
             return alert;
         }
 
@@ -143,25 +138,6 @@ namespace PelvaNix.Host
                 child.AddComponent(type);
             }
             return child;
-        }
-
-        /// <summary>
-        /// Sets a serialized field as Unity does when it loads a scene or prefab, private ones
-        /// included.
-        /// </summary>
-        public static void Serialize(object target, string fieldName, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-
-            throw new MissingFieldException(target.GetType().Name, fieldName);
         }
     }
 }

@@ -229,18 +229,18 @@ namespace PelvaNix.Tests.Start
                 child.transform.SetParent(root.transform, false);
                 return child;
             }
-            GameInitScene.Serialize(navMenu, "_uiTapOverlay", Child("TapOverlay").AddComponent<UITapOverlay>());
+            Engine.SetField(navMenu, "_uiTapOverlay", Child("TapOverlay").AddComponent<UITapOverlay>());
             foreach (var button in new[] { "_homeButton", "_arcadeButton", "_buildButton", "_exitButton" })
             {
-                GameInitScene.Serialize(navMenu, button, Child(button).AddComponent<UIInteractable>());
+                Engine.SetField(navMenu, button, Child(button).AddComponent<UIInteractable>());
             }
             foreach (var container in new[] { "_logInMessage", "_consumerBloxelsLogoContainer", "_eduBloxelsLogoContainer", "_buildButtonContainer", "_homeButtonContainer", "_arcadeButtonContainer" })
             {
-                GameInitScene.Serialize(navMenu, container, Child(container));
+                Engine.SetField(navMenu, container, Child(container));
             }
-            GameInitScene.Serialize(navMenu, "_panelShowable", Child("Panel").AddComponent<AnchoredPositionShowable>());
-            GameInitScene.Serialize(navMenu, "_musicSlider", Child("MusicSlider").AddComponent<Slider>());
-            GameInitScene.Serialize(navMenu, "_sfxSlider", Child("SFXSlider").AddComponent<Slider>());
+            Engine.SetField(navMenu, "_panelShowable", Child("Panel").AddComponent<AnchoredPositionShowable>());
+            Engine.SetField(navMenu, "_musicSlider", Child("MusicSlider").AddComponent<Slider>());
+            Engine.SetField(navMenu, "_sfxSlider", Child("SFXSlider").AddComponent<Slider>());
             root.SetActive(true);
             return navMenu;
         }
