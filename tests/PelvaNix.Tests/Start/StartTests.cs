@@ -22,12 +22,13 @@ namespace PelvaNix.Tests.Start
         static readonly WebServiceInfo Local = new WebServiceInfo(Protocol.HTTP, PelvaNix.Bloxels.EduWebservice.Environment.LOCAL);
 
         readonly List<string> _loadedScenes = new List<string>();
+        readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "pelvanix-tests-start-" + Guid.NewGuid().ToString("N"));
         WebServer _server;
 
         public StartTests()
         {
             Engine.Reset();
-            GameInitScene.UseDataFolder(Path.Combine(Path.GetTempPath(), "pelvanix-tests-start-" + Guid.NewGuid().ToString("N")));
+            GameInitScene.UseDataFolder(_dataFolder);
             PlayerPrefs.DeleteAll();
             UserSessionPrefs.Role = UserSessionPrefs.UserRole.None;
             UserSessionPrefs.ActiveUser = null;
@@ -42,6 +43,7 @@ namespace PelvaNix.Tests.Start
             Engine.Reset();
             UnityWebRequest.urlRedirects.Clear();
             _server?.Dispose();
+            Directory.Delete(_dataFolder, true);
         }
 
         /// <summary>
