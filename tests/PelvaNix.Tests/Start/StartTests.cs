@@ -23,6 +23,8 @@ namespace PelvaNix.Tests.Start
 
         readonly List<string> _loadedScenes = new List<string>();
         readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "pelvanix-tests-start-" + Guid.NewGuid().ToString("N"));
+        readonly string _persistentDataPath = Application.persistentDataPath;
+        readonly string _temporaryCachePath = Application.temporaryCachePath;
         WebServer _server;
 
         public StartTests()
@@ -43,6 +45,8 @@ namespace PelvaNix.Tests.Start
             Engine.Reset();
             UnityWebRequest.urlRedirects.Clear();
             _server?.Dispose();
+            Application.persistentDataPath = _persistentDataPath;
+            Application.temporaryCachePath = _temporaryCachePath;
             Directory.Delete(_dataFolder, true);
         }
 
