@@ -11,8 +11,7 @@ public class IAPManager : MonoBehaviour, IStoreListener, IRegisterPanelListener
 {
     public enum BloxelsProduct
     {
-        LIFETIME_HOME_ACCOUNT,
-        BloxelsEduEducator
+        LIFETIME_HOME_ACCOUNT
     }
     public IStoreController StoreController { get { return _storeController; } }
 

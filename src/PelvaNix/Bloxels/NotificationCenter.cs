@@ -529,9 +529,9 @@ namespace PelvaNix.Bloxels {
 
         public void ShowPurchaseResultMessage(bool success, IAPManager.BloxelsProduct product, PurchaseFailureReason status, string message, System.Action callback)
         {
-            // Only the educator product gets a message. Results for other products produce no
+            // Only the account product gets a message. Results for other products produce no
             // popup and no callback.
-            if (product == IAPManager.BloxelsProduct.BloxelsEduEducator)
+            if (product == IAPManager.BloxelsProduct.LIFETIME_HOME_ACCOUNT)
             {
                 if (success)
                     ShowGenericMessage(true, "Thank You", "Thank you for your purchase. Your account has been created! Happy building!",
