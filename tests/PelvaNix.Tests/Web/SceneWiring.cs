@@ -33,21 +33,6 @@ namespace PelvaNix.Tests.Web
             return component;
         }
 
-        /// <summary>Sets a field by name, private ones too (as the scene or a prefab would).</summary>
-        public static void Set(object target, string name, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
-
         static object Make(Type type, string name, Component owner, int depth)
         {
             if (type.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(type.GetElementType()))

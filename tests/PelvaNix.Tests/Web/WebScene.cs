@@ -18,6 +18,7 @@ namespace PelvaNix.Tests.Web
     internal sealed class WebScene : IDisposable
     {
         private readonly TempFolder _folder = new TempFolder();
+        private readonly string _persistentDataPath = Application.persistentDataPath;
 
         public WebServer Server { get; }
         public ServicesManager Services { get; }
@@ -41,21 +42,18 @@ namespace PelvaNix.Tests.Web
             Engine.Step(1);
             Resources.Register("ScriptableObjects/AssetPackDisplayController", ScriptableObject.CreateInstance<AssetPackDisplayController>());
 
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
             var root = new GameObject("WebServices");
             root.SetActive(false);
             Notifications = root.AddComponent<NotificationCenter>();
-            SceneWiring.Set(Notifications, "_globalAlertPrefab", Prefab<GlobalNotification>(prefabs));
-            SceneWiring.Set(Notifications, "_alertPrefab", Prefab<UINotificationAlert>(prefabs));
-            SceneWiring.Set(Notifications, "_genericRetryPrefab", Prefab<UINotificationAlert>(prefabs));
-            SceneWiring.Set(Notifications, "_firewallPrefab", Prefab<UINotificationAlert>(prefabs));
-            SceneWiring.Set(Notifications, "_notificationPrefab", Prefab<UIMessageNotification>(prefabs));
-            SceneWiring.Set(Notifications, "_uiConnectionWarning", Prefab<UINotificationAlert>(root).GetComponent<UINotificationAlert>());
+            Engine.SetField(Notifications, "_globalAlertPrefab", Prefab<GlobalNotification>());
+            Engine.SetField(Notifications, "_alertPrefab", Prefab<UINotificationAlert>());
+            Engine.SetField(Notifications, "_genericRetryPrefab", Prefab<UINotificationAlert>());
+            Engine.SetField(Notifications, "_firewallPrefab", Prefab<UINotificationAlert>());
+            Engine.SetField(Notifications, "_notificationPrefab", Prefab<UIMessageNotification>());
             SceneWiring.Wire(Notifications);
             Services = root.AddComponent<ServicesManager>();
-            SceneWiring.Set(Services, "_webServiceInfo", new WebServiceInfo(Protocol.HTTP, PelvaNix.Bloxels.EduWebservice.Environment.LOCAL));
-            SceneWiring.Set(Services, "_notificationCenter", Notifications);
+            Engine.SetField(Services, "_webServiceInfo", new WebServiceInfo(Protocol.HTTP, PelvaNix.Bloxels.EduWebservice.Environment.LOCAL));
+            Engine.SetField(Services, "_notificationCenter", Notifications);
             SceneWiring.Wire(Services);
             root.SetActive(true);
         }
@@ -84,12 +82,11 @@ namespace PelvaNix.Tests.Web
             Assert.True(Engine.RunUntil(() => answered, 1200));
         }
 
-        private static GameObject Prefab<T>(GameObject holder) where T : Component
+        private static GameObject Prefab<T>() where T : Component
         {
-            var go = new GameObject(typeof(T).Name);
-            go.transform.SetParent(holder.transform, false);
-            SceneWiring.Wire(go.AddComponent<T>());
-            return go;
+            var prefab = Engine.CreatePrefab(typeof(T).Name);
+            SceneWiring.Wire(prefab.AddComponent<T>());
+            return prefab;
         }
 
         public void Dispose()
@@ -98,6 +95,7 @@ namespace PelvaNix.Tests.Web
             UnityWebRequest.urlRedirects.Clear();
             Server.Dispose();
             PlayerPrefs.folder = null;
+            Application.persistentDataPath = _persistentDataPath;
             _folder.Dispose();
         }
     }

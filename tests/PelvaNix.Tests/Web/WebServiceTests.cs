@@ -72,15 +72,15 @@ namespace PelvaNix.Tests.Web
         {
             new GameObject("SpriteCacheUpdater").AddComponent<SpriteCacheUpdater>();
             var pool = ScriptableObject.CreateInstance<SpriteCache>();
-            SceneWiring.Set(pool, "_spriteSize", new IntPoint2D(169, 169));
-            SceneWiring.Set(pool, "_textureFormat", TextureFormat.Alpha8);
-            SceneWiring.Set(pool, "_span", 1);
-            SceneWiring.Set(pool, "_pixelsPerUnit", 169);
+            Engine.SetField(pool, "_spriteSize", new IntPoint2D(169, 169));
+            Engine.SetField(pool, "_textureFormat", TextureFormat.Alpha8);
+            Engine.SetField(pool, "_span", 1);
+            Engine.SetField(pool, "_pixelsPerUnit", 169);
             var buffer = ScriptableObject.CreateInstance<ByteArray>();
             buffer.Value = new byte[169 * 169];
             var provider = ScriptableObject.CreateInstance<SpriteProvider>();
-            SceneWiring.Set(provider, "_backgroundRawDataBuffer", buffer);
-            SceneWiring.Set(provider, "_backgroundSpritePool", pool);
+            Engine.SetField(provider, "_backgroundRawDataBuffer", buffer);
+            Engine.SetField(provider, "_backgroundSpritePool", pool);
             Resources.Register("ScriptableObjects/SpriteProvider", provider);
         }
 
