@@ -6,10 +6,14 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using TMPro;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.Rendering;
+using PelvaNix.Utilities;
+using PelvaNix.Utilities.Tweening;
+using PelvaNix.Utilities.Variables;
 
 namespace PelvaNix.Host
 {
@@ -58,6 +62,20 @@ namespace PelvaNix.Host
             }
             Engine.SetField(tintShifter, "_editorTileMaterial", new Material((Shader)null));
             Resources.Register("ScriptableObjects/BlockColorTintShifter", tintShifter);
+
+            // Asset pack covers are backgrounds: one 169x169 buffer and a pool of sprites of that
+            // size.
+            var backgroundBuffer = ScriptableObject.CreateInstance<ByteArray>();
+            backgroundBuffer.Value = new byte[169 * 169];
+            var backgroundPool = ScriptableObject.CreateInstance<SpriteCache>();
+            Engine.SetField(backgroundPool, "_spriteSize", new IntPoint2D(169, 169));
+            Engine.SetField(backgroundPool, "_textureFormat", TextureFormat.Alpha8);
+            Engine.SetField(backgroundPool, "_span", 1);
+            Engine.SetField(backgroundPool, "_pixelsPerUnit", 169);
+            var spriteProvider = ScriptableObject.CreateInstance<SpriteProvider>();
+            Engine.SetField(spriteProvider, "_backgroundRawDataBuffer", backgroundBuffer);
+            Engine.SetField(spriteProvider, "_backgroundSpritePool", backgroundPool);
+            Resources.Register("ScriptableObjects/SpriteProvider", spriteProvider);
         }
 
         static GameInit Build(WebServiceInfo webServiceInfo)
@@ -77,6 +95,7 @@ namespace PelvaNix.Host
             prefab.AddComponent<AppStateManager>();
             prefab.AddComponent<BloxelsSceneManager>();
             prefab.AddComponent<DeviceManager>();
+            prefab.AddComponent<SpriteCacheUpdater>();
 
             var sound = prefab.AddComponent<SoundManager>();
             sound.sfxPlayer = Child(prefab.transform, "SFX").AddComponent<AudioSource>();
@@ -111,6 +130,13 @@ namespace PelvaNix.Host
             Engine.SetField(notifications, "_uiConnectionWarning", warning);
             Engine.SetField(notifications, "_alertPrefab", Alert(Engine.CreatePrefab("Alert")).gameObject);
             Engine.SetField(notifications, "_genericRetryPrefab", Alert(Engine.CreatePrefab("GenericRetry")).gameObject);
+            Engine.SetField(notifications, "_firewallPrefab", Alert(Engine.CreatePrefab("Firewall")).gameObject);
+            Engine.SetField(notifications, "_globalAlertPrefab", GlobalAlertPrefab());
+            Engine.SetField(notifications, "_notificationPrefab", MessagesPrefab());
+            var loadingPanel = Engine.CreatePrefab("UniversalLoadingPanel");
+            loadingPanel.AddComponent<RectTransform>();
+            loadingPanel.AddComponent<UniversalLoadingPanel>();
+            Engine.SetField(notifications, "_universalLoadingPanel", loadingPanel);
             Engine.SetField(services, "_notificationCenter", notifications);
             return prefab;
         }
@@ -127,6 +153,60 @@ namespace PelvaNix.Host
             Engine.SetField(alert, "_messageComponent", Child(alert.transform, "Message", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
             Engine.SetField(alert, "_interactable", Child(alert.transform, "Button", typeof(RectTransform)).AddComponent<UIInteractable>());
             return alert;
+        }
+
+        /// <summary>
+        /// A global alert as GlobalNotification wires it: a panel that slides in with a title, a
+        /// message and a dismiss button.
+        /// </summary>
+        static GameObject GlobalAlertPrefab()
+        {
+            var prefab = Engine.CreatePrefab("GlobalAlert");
+            prefab.AddComponent<RectTransform>();
+            var alert = prefab.AddComponent<GlobalNotification>();
+            var module = Child(prefab.transform, "Module", typeof(RectTransform));
+            Engine.SetField(alert, "_moduleRect", module.GetComponent<RectTransform>());
+            Engine.SetField(alert, "_title", Child(module.transform, "Title", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(alert, "_message", Child(module.transform, "Message", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(alert, "_dismiss", Child(module.transform, "Dismiss", typeof(RectTransform)).AddComponent<UIInteractable>());
+            return prefab;
+        }
+
+        /// <summary>
+        /// The messages popup as UIMessageNotification wires it: a splash with the count of new
+        /// messages, then a panel that shows one message at a time; text and buttons fade.
+        /// </summary>
+        static GameObject MessagesPrefab()
+        {
+            var prefab = Engine.CreatePrefab("MessageNotification");
+            prefab.AddComponent<RectTransform>();
+            var popup = prefab.AddComponent<UIMessageNotification>();
+
+            var splash = Child(prefab.transform, "Splash", typeof(RectTransform), typeof(Image), typeof(Button));
+            Engine.SetField(popup, "_splashPanelTransform", splash.GetComponent<RectTransform>());
+            Engine.SetField(popup, "_splashPanelBacking", splash.GetComponent<Image>());
+            Engine.SetField(popup, "_splashPanelBackingButton", splash.GetComponent<Button>());
+            Engine.SetField(popup, "_splashPanelOutline", Child(splash.transform, "Outline", typeof(RectTransform)).AddComponent<Image>());
+            var splashContent = Child(splash.transform, "Content", typeof(RectTransform), typeof(CanvasGroup));
+            Engine.SetField(popup, "_splashContentFader", splashContent.AddComponent<CanvasGroupFadeTweenComponent>());
+            Engine.SetField(popup, "_splashMessageBody", Child(splashContent.transform, "Body", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(popup, "_splashButtonOK", Child(splashContent.transform, "OK", typeof(RectTransform)).AddComponent<UIInteractable>());
+
+            // The message panel opens once the splash is passed.
+            var panel = Child(prefab.transform, "Message", typeof(RectTransform), typeof(Image), typeof(Button));
+            panel.SetActive(false);
+            Engine.SetField(popup, "_messagePanelTransform", panel.GetComponent<RectTransform>());
+            Engine.SetField(popup, "_messagePanelBacking", panel.GetComponent<Image>());
+            Engine.SetField(popup, "_messagePanelBackingButton", panel.GetComponent<Button>());
+            var text = Child(panel.transform, "Text", typeof(RectTransform), typeof(CanvasGroup));
+            Engine.SetField(popup, "_messageTextFader", text.AddComponent<CanvasGroupFadeTweenComponent>());
+            Engine.SetField(popup, "_messageBody", Child(text.transform, "Body", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(popup, "_messageFooter", Child(text.transform, "Footer", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(popup, "_messageBodyDummy", Child(panel.transform, "BodyDummy", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            var ok = Child(panel.transform, "OK", typeof(RectTransform), typeof(CanvasGroup));
+            Engine.SetField(popup, "_messageOKFader", ok.AddComponent<CanvasGroupFadeTweenComponent>());
+            Engine.SetField(popup, "_buttonMessageOK", ok.AddComponent<UIInteractable>());
+            return prefab;
         }
 
         static GameObject Child(Transform parent, string name, params Type[] components)

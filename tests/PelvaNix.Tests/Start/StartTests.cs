@@ -1,78 +1,25 @@
-// The start and the shell through the host's GameInit scene: booting as a guest and with a stored
-// session, scene navigation (BloxelsSceneManager.GoTo) and the volume settings.
-using System;
+// The start and the shell through the host's GameInit scene: booting as a guest (the stored session
+// is in Web/WebServiceTests), scene navigation (BloxelsSceneManager.GoTo) and the volume settings.
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using Xunit;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.EduWebservice;
-using PelvaNix.Host;
 using PelvaNix.Utilities.Tweening;
-using ServerStandIn;
 
 namespace PelvaNix.Tests.Start
 {
-    public sealed class StartTests : IDisposable
+    public sealed class StartTests : GameInitFixture
     {
-        static readonly WebServiceInfo Local = new WebServiceInfo(Protocol.HTTP, PelvaNix.Bloxels.EduWebservice.Environment.LOCAL);
-
         readonly List<string> _loadedScenes = new List<string>();
-        readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "pelvanix-tests-start-" + Guid.NewGuid().ToString("N"));
-        readonly string _persistentDataPath = Application.persistentDataPath;
-        readonly string _temporaryCachePath = Application.temporaryCachePath;
-        WebServer _server;
 
         public StartTests()
         {
-            Engine.Reset();
-            GameInitScene.UseDataFolder(_dataFolder);
-            PlayerPrefs.DeleteAll();
-            UserSessionPrefs.Role = UserSessionPrefs.UserRole.None;
-            UserSessionPrefs.ActiveUser = null;
-            UserSessionPrefs.SecretKey = null;
-            UserSessionPrefs.ClassCode = null;
-            UserSessionPrefs.Classroom = null;
             SceneManager.sceneLoaded += (scene, mode) => _loadedScenes.Add(scene.name);
         }
-
-        public void Dispose()
-        {
-            Engine.Reset();
-            UnityWebRequest.urlRedirects.Clear();
-            _server?.Dispose();
-            Application.persistentDataPath = _persistentDataPath;
-            Application.temporaryCachePath = _temporaryCachePath;
-            Directory.Delete(_dataFolder, true);
-        }
-
-        /// <summary>
-        /// The server stand-in on a free loopback port, answering for the code's LOCAL address and
-        /// the music bucket.
-        /// </summary>
-        WebServer StartServer()
-        {
-            _server = WebServer.Start(0);
-            UnityWebRequest.urlRedirects["http://localhost:8080"] = _server.Url;
-            return _server;
-        }
-
-        static void Open()
-        {
-            GameInitScene.Open(Local);
-            if (UnityWebRequest.urlRedirects.ContainsKey("http://localhost:8080"))
-            {
-                UnityWebRequest.urlRedirects[S3DataService.BUCKET_ROOT] = UnityWebRequest.urlRedirects["http://localhost:8080"];
-            }
-        }
-
-        static bool RunUntil(Func<bool> done) => Engine.RunUntil(done, 3000);
-
-        static bool RunUntilScene(SceneName scene) => RunUntil(() => SceneManager.GetActiveScene().name == scene.ToString());
 
         static void BootAsGuest()
         {
@@ -91,24 +38,6 @@ namespace PelvaNix.Tests.Start
             Assert.Same(services.OfflineService, services.DataService);
             Assert.Equal(new[] { "GameInit", "Home" }, _loadedScenes);
             Assert.Equal(SceneName.GameInit, BloxelsSceneManager.CurrentScene);
-        }
-
-        [Fact]
-        public void StoredSessionIsVerifiedAgainstTheServerBeforeHome()
-        {
-            var server = StartServer();
-            string userId = server.AddUser("maker", "maker@example.com", "secret-pass");
-            server.SetSubscription(userId, isExpired: false, daysRemaining: 30);
-            UserSessionPrefs.SerializeUserRole(UserSessionPrefs.UserRole.Consumer);
-            UserSessionPrefs.SerializeUserSession(new User { _id = userId, username = "maker", email = "maker@example.com" });
-            UserSessionPrefs.SerializeSecretKey(server.OpenSession(userId));
-
-            Open();
-
-            Assert.True(RunUntilScene(SceneName.Home));
-            var services = ServicesManager.Instance;
-            Assert.Same(services.OnlineService, services.DataService);
-            Assert.Equal(30, UserSessionPrefs.ActiveUser.Subscription.daysRemaining);
         }
 
         [Fact]

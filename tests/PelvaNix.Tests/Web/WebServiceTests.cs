@@ -1,139 +1,146 @@
+// The web services as the start joins them (the host's GameInit scene, WebServiceInfo LOCAL) against
+// the server stand-in: a stored session verified before Home, expired and refused sessions, server
+// errors reaching callers, and an unreachable server.
 using System.Linq;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Utilities;
-using PelvaNix.Utilities.Variables;
 using PelvaNix.Bloxels.EduWebservice;
+using PelvaNix.Tests.Start;
 using TMPro;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using UnityEngine;
 
 namespace PelvaNix.Tests.Web
 {
-    public class WebServiceTests
+    public sealed class WebServiceTests : GameInitFixture
     {
         [Fact]
-        public void StoredSessionWithCurrentSubscriptionLoadsAssetPacksAndPollsMessages()
+        public void StoredSessionIsVerifiedBeforeHomeThenLoadsAssetPacksAndPollsMessages()
         {
-            using (var scene = new WebScene())
+            var server = StartServer();
+            string userId = server.AddUser("maker", "maker@example.com", "secret-pass");
+            server.SetSubscription(userId, isExpired: false, daysRemaining: 30);
+            string cover = JsonUtility.ToJson(new Frame(new byte[169 * 169], Frame.DefaultPaletteLookup, 169, 169, 0.5f, 0.5f));
+            string packId = server.Add("assetpack", "{\"title\":\"Space\",\"status\":\"active\",\"engineType\":0,\"cover\":" + cover + "}");
+            string messageId = server.AddMessage(userId, "teacher-1", "teacher", "Nice game!");
+            StoreSession(UserSessionPrefs.UserRole.Consumer, new User { _id = userId, username = "maker", email = "maker@example.com" }, server.OpenSession(userId));
+            SceneManager.sceneLoaded += (scene, mode) =>
             {
-                RegisterSpriteProvider();
-                var userMenu = new GameObject("UserMenu");
-                userMenu.SetActive(false);
-                SceneWiring.Wire(userMenu.AddComponent<EduUserMenu>());
-                userMenu.SetActive(true);
-                string cover = JsonUtility.ToJson(new Frame(new byte[169 * 169], Frame.DefaultPaletteLookup, 169, 169, 0.5f, 0.5f));
-                string userId = scene.Server.AddUser("ann", "ann@example.org", "secret");
-                scene.Server.SetSubscription(userId, false, 30);
-                string packId = scene.Server.Add("assetpack", "{\"title\":\"Space\",\"status\":\"active\",\"engineType\":0,\"cover\":" + cover + "}");
-                string messageId = scene.Server.AddMessage(userId, "teacher-1", "teacher", "Nice game!");
-                scene.StoreSession(UserSessionPrefs.UserRole.Consumer, userId, scene.Server.OpenSession(userId));
+                if (scene.name == SceneName.Home.ToString())
+                {
+                    UserMenu();
+                }
+            };
 
-                scene.InitializeServices();
+            Open();
 
-                Assert.True(Engine.RunUntil(() => AssetPackDisplayController.Instance.Names != null, 1200));
-                Assert.Equal("Space", AssetPackDisplayController.Instance.Names[packId]);
-                Assert.True(Engine.RunUntil(() => NotificationCenter.UnreadMessageQueue.Count > 0, 1200));
-                Assert.Equal(messageId, NotificationCenter.UnreadMessageQueue.Peek()._id);
-            }
+            Assert.True(RunUntilScene(SceneName.Home));
+            var services = ServicesManager.Instance;
+            Assert.Same(services.OnlineService, services.DataService);
+            Assert.Equal(30, UserSessionPrefs.ActiveUser.Subscription.daysRemaining);
+            Assert.True(RunUntil(() => AssetPackDisplayController.Instance.Names != null));
+            Assert.Equal("Space", AssetPackDisplayController.Instance.Names[packId]);
+            Assert.True(RunUntil(() => NotificationCenter.UnreadMessageQueue.Count > 0));
+            Assert.Equal(messageId, NotificationCenter.UnreadMessageQueue.Peek()._id);
+            Assert.NotNull(Object.FindObjectOfType<UIMessageNotification>());
         }
 
         [Fact]
         public void StoredSessionWithExpiredSubscriptionEndsLoggedOutAtHome()
         {
-            using (var scene = new WebScene())
-            {
-                Resources.Register("ScriptableObjects/EditorState", ScriptableObject.CreateInstance<EditorState>());
-                var managers = new GameObject("AppDependencies");
-                managers.SetActive(false);
-                SceneWiring.Wire(managers.AddComponent<SoundManager>());
-                managers.AddComponent<BloxelsSceneManager>();
-                managers.SetActive(true);
-                string userId = scene.Server.AddUser("ann", "ann@example.org", "secret");
-                scene.StoreSession(UserSessionPrefs.UserRole.Consumer, userId, scene.Server.OpenSession(userId));
+            var server = StartServer();
+            string userId = server.AddUser("maker", "maker@example.com", "secret-pass");
+            StoreSession(UserSessionPrefs.UserRole.Consumer, new User { _id = userId }, server.OpenSession(userId));
 
-                scene.Services.Initialize(null);
-                UINotificationAlert notice = null;
-                Assert.True(Engine.RunUntil(() => (notice = Object.FindObjectsOfType<UINotificationAlert>().FirstOrDefault(alert =>
-                    alert.GetComponentsInChildren<TextMeshProUGUI>().Any(text => text.text == "Oh no!"))) != null, 1200));
-                Assert.NotNull(UserSessionPrefs.ActiveUser);
-                notice.GetComponentInChildren<UIInteractable>().ManualOverrideClick();
-                Engine.Step(2);
+            Open();
+            UINotificationAlert notice = null;
+            Assert.True(RunUntil(() => (notice = Object.FindObjectsOfType<UINotificationAlert>().FirstOrDefault(alert =>
+                alert.GetComponentsInChildren<TextMeshProUGUI>().Any(text => text.text == "Oh no!"))) != null));
+            Assert.NotNull(UserSessionPrefs.ActiveUser);
+            Assert.Equal(SceneName.GameInit.ToString(), SceneManager.GetActiveScene().name);
+            notice.GetComponentInChildren<UIInteractable>().ManualOverrideClick();
 
-                Assert.Null(UserSessionPrefs.ActiveUser);
-                Assert.Equal(UserSessionPrefs.UserRole.None, UserSessionPrefs.Role);
-                Assert.Equal("Home", SceneManager.GetActiveScene().name);
-            }
-        }
-
-        /// <summary>The sprite provider asset that the game keeps in Resources, with a pool for 169x169 covers.</summary>
-        private static void RegisterSpriteProvider()
-        {
-            new GameObject("SpriteCacheUpdater").AddComponent<SpriteCacheUpdater>();
-            var pool = ScriptableObject.CreateInstance<SpriteCache>();
-            Engine.SetField(pool, "_spriteSize", new IntPoint2D(169, 169));
-            Engine.SetField(pool, "_textureFormat", TextureFormat.Alpha8);
-            Engine.SetField(pool, "_span", 1);
-            Engine.SetField(pool, "_pixelsPerUnit", 169);
-            var buffer = ScriptableObject.CreateInstance<ByteArray>();
-            buffer.Value = new byte[169 * 169];
-            var provider = ScriptableObject.CreateInstance<SpriteProvider>();
-            Engine.SetField(provider, "_backgroundRawDataBuffer", buffer);
-            Engine.SetField(provider, "_backgroundSpritePool", pool);
-            Resources.Register("ScriptableObjects/SpriteProvider", provider);
+            Assert.True(RunUntilScene(SceneName.Home));
+            Assert.Null(UserSessionPrefs.ActiveUser);
+            Assert.Equal(UserSessionPrefs.UserRole.None, UserSessionPrefs.Role);
         }
 
         [Fact]
         public void StoredSessionSignedWithAWrongSecretIsRefusedAndLoggedOut()
         {
-            using (var scene = new WebScene())
-            {
-                string userId = scene.Server.AddUser("ann", "ann@example.org", "secret");
-                scene.Server.OpenSession(userId);
-                scene.StoreSession(UserSessionPrefs.UserRole.Consumer, userId, "0123456789abcdef");
-                ServerError refused = null;
-                scene.Services.OnServiceManagerRecoveryError += error => refused = error;
+            var server = StartServer();
+            string userId = server.AddUser("maker", "maker@example.com", "secret-pass");
+            server.OpenSession(userId);
+            StoreSession(UserSessionPrefs.UserRole.Consumer, new User { _id = userId }, "0123456789abcdef");
 
-                scene.InitializeServices();
+            Open();
+            ServerError refused = null;
+            ServicesManager.Instance.OnServiceManagerRecoveryError += error => refused = error;
 
-                Assert.Equal(ServerError.NOT_AUTHENTICATED, refused.error.type);
-                Assert.Equal(401, refused.error.httpStatusCode);
-                Assert.Equal(UserSessionPrefs.UserRole.None, UserSessionPrefs.Role);
-                Assert.Null(UserSessionPrefs.ActiveUser);
-            }
+            Assert.True(RunUntilScene(SceneName.Home));
+            Assert.Equal(ServerError.NOT_AUTHENTICATED, refused.error.type);
+            Assert.Equal(401, refused.error.httpStatusCode);
+            Assert.Equal(UserSessionPrefs.UserRole.None, UserSessionPrefs.Role);
+            Assert.Null(UserSessionPrefs.ActiveUser);
         }
 
         [Fact]
         public void ServerErrorBodiesReachCallersAsServerErrorsOfTheirType()
         {
-            using (var scene = new WebScene())
-            {
-                scene.InitializeServices();
+            StartServer();
+            Open();
+            Assert.True(RunUntilScene(SceneName.Home));
 
-                ServerError queued = null;
-                scene.Services.DataService.GetClassroomByCode("NOCLASS", classroom => { }, error => queued = error);
-                var direct = scene.Services.OnlineService.GetFullGameById("no-such-game");
-                Assert.True(Engine.RunUntil(() => queued != null && direct.IsCompleted, 1200));
+            var services = ServicesManager.Instance;
+            ServerError queued = null;
+            services.DataService.GetClassroomByCode("NOCLASS", classroom => { }, error => queued = error);
+            var direct = services.OnlineService.GetFullGameById("no-such-game");
 
-                Assert.Equal(ServerError.NOT_FOUND, queued.error.type);
-                Assert.Equal(404, queued.error.httpStatusCode);
-                Assert.Equal(ServerError.NOT_FOUND, direct.Result.error.error.type);
-                Assert.Null(direct.Result.data);
-            }
+            Assert.True(RunUntil(() => queued != null && direct.IsCompleted));
+            Assert.Equal(ServerError.NOT_FOUND, queued.error.type);
+            Assert.Equal(404, queued.error.httpStatusCode);
+            Assert.Equal(ServerError.NOT_FOUND, direct.Result.error.error.type);
+            Assert.Null(direct.Result.data);
         }
 
         [Fact]
         public void UnreachableServerAtGameInitPutsTheServicesOffline()
         {
-            using (var scene = new WebScene())
+            StartServer().Dispose();
+
+            Open();
+
+            Assert.True(RunUntilScene(SceneName.Home));
+            var services = ServicesManager.Instance;
+            Assert.Same(services.OfflineService, services.DataService);
+        }
+
+        /// <summary>
+        /// Home's user menu, which each new message refreshes; its buttons and panels are the parts
+        /// that it wires when it wakes.
+        /// </summary>
+        static void UserMenu()
+        {
+            var root = new GameObject("UserMenu", typeof(RectTransform));
+            root.SetActive(false);
+            var menu = root.AddComponent<EduUserMenu>();
+            GameObject Child(string name)
             {
-                scene.Server.Dispose();
-
-                scene.InitializeServices();
-
-                Assert.Same(scene.Services.OfflineService, scene.Services.DataService);
+                var child = new GameObject(name, typeof(RectTransform));
+                child.transform.SetParent(root.transform, false);
+                return child;
             }
+            foreach (var panel in new[] { "_overlay", "_noAvatarResults", "_notLoggedInPanel" })
+            {
+                Engine.SetField(menu, panel, Child(panel));
+            }
+            foreach (var button in new[] { "avatarButton", "messagesButton", "badgesButton", "logoutButton", "confirmLogoutButton", "accountInfoButton", "submitAccountInfoButton", "_dismissOverlay", "_loginButton" })
+            {
+                Engine.SetField(menu, button, Child(button).AddComponent<UIInteractable>());
+            }
+            Engine.SetField(menu, "dismissButton", Child("dismissButton").AddComponent<UIButton>());
+            root.SetActive(true);
         }
     }
 }
