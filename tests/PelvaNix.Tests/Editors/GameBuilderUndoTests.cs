@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static PelvaNix.Tests.SceneKit;
 using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 
 namespace PelvaNix.Tests.Editors
@@ -28,13 +29,6 @@ namespace PelvaNix.Tests.Editors
         public void Dispose()
         {
             Engine.Reset();
-        }
-
-        private static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
-        {
-            T component = go.AddComponent<T>();
-            foreach (var (field, value) in fields) Engine.SetField(component, field, value);
-            return component;
         }
 
         private static SpriteCache MapSpriteCache()

@@ -14,6 +14,7 @@ using PelvaNix.Utilities.Variables;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static PelvaNix.Tests.SceneKit;
 using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 
 namespace PelvaNix.Tests.Runtime
@@ -43,13 +44,6 @@ namespace PelvaNix.Tests.Runtime
         public void Dispose()
         {
             Engine.Reset();
-        }
-
-        private static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
-        {
-            T component = go.AddComponent<T>();
-            foreach (var (field, value) in fields) Engine.SetField(component, field, value);
-            return component;
         }
 
         /// <summary>

@@ -129,7 +129,7 @@ namespace PelvaNix.Tests.UI
         {
             GameObject go = UiObject(name, active: false);
             ToggleButton toggle = go.AddComponent<ToggleButton>();
-            Set(toggle, "_group", group);
+            Engine.SetField(toggle, "_group", group);
             toggle.onToggle.AddListener(on => log.Add(name + (on ? " on" : " off")));
             go.SetActive(true);
             return toggle;

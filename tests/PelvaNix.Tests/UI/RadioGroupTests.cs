@@ -34,14 +34,14 @@ namespace PelvaNix.Tests.UI
             {
                 GameObject go = UiObject("tab" + i, root.transform);
                 tabs[i] = go.AddComponent<AssetCategoryTab>();
-                Set(tabs[i], "_tabImage", go.AddComponent<Image>());
-                Set(tabs[i], "_text", UiObject("label", go.transform).AddComponent<TextMeshProUGUI>());
-                Set(tabs[i], "_activeFillSprite", _active);
-                Set(tabs[i], "_inactiveFillSprite", _inactive);
-                Set(tabs[i], "_activeTextColor", Color.white);
-                Set(tabs[i], "_inactiveTextColor", Color.black);
-                Set(tabs[i], "_pixelariShadow", _shadow);
-                Set(tabs[i], "_pixelariNoShadow", _noShadow);
+                Engine.SetField(tabs[i], "_tabImage", go.AddComponent<Image>());
+                Engine.SetField(tabs[i], "_text", UiObject("label", go.transform).AddComponent<TextMeshProUGUI>());
+                Engine.SetField(tabs[i], "_activeFillSprite", _active);
+                Engine.SetField(tabs[i], "_inactiveFillSprite", _inactive);
+                Engine.SetField(tabs[i], "_activeTextColor", Color.white);
+                Engine.SetField(tabs[i], "_inactiveTextColor", Color.black);
+                Engine.SetField(tabs[i], "_pixelariShadow", _shadow);
+                Engine.SetField(tabs[i], "_pixelariNoShadow", _noShadow);
             }
             controller = root.AddComponent<RadioButtonController>();
             var raised = new List<int>();
@@ -117,8 +117,8 @@ namespace PelvaNix.Tests.UI
             {
                 GameObject go = UiObject("button" + i, root.transform);
                 buttons[i] = go.AddComponent<PixelArtRadioButtonWithText>();
-                Set(buttons[i], "_buttonGraphic", go.AddComponent<Image>());
-                Set(buttons[i], "_textComponent", UiObject("label", go.transform).AddComponent<TextMeshProUGUI>());
+                Engine.SetField(buttons[i], "_buttonGraphic", go.AddComponent<Image>());
+                Engine.SetField(buttons[i], "_textComponent", UiObject("label", go.transform).AddComponent<TextMeshProUGUI>());
             }
             RadioButtonController controller = root.AddComponent<RadioButtonController>();
 
@@ -126,11 +126,11 @@ namespace PelvaNix.Tests.UI
             Image icon = iconObject.AddComponent<Image>();
             UISimpleSpriteAnimator animator = iconObject.AddComponent<UISimpleSpriteAnimator>();
             RadioButtonIconSwap swap = iconObject.AddComponent<RadioButtonIconSwap>();
-            Set(swap, "_animator", animator);
-            Set(swap, "_radioBtn", buttons[0]);
-            Set(swap, "_radioController", controller);
-            Set(swap, "_activeSprites", new[] { _active });
-            Set(swap, "_inactiveSprites", new[] { _inactive });
+            Engine.SetField(swap, "_animator", animator);
+            Engine.SetField(swap, "_radioBtn", buttons[0]);
+            Engine.SetField(swap, "_radioController", controller);
+            Engine.SetField(swap, "_activeSprites", new[] { _active });
+            Engine.SetField(swap, "_inactiveSprites", new[] { _inactive });
             root.SetActive(true);
 
             buttons[0].OnPointerDown(Pointer());

@@ -28,13 +28,13 @@ namespace PelvaNix.Tests.UI
             UIFadeAndMove panel = go.AddComponent<UIFadeAndMove>();
             var fader = go.GetComponent<CanvasGroupFadeTweenComponent>();
             var mover = go.GetComponent<RectPositionTweenComponent>();
-            Set(panel, "_canvasGroupFader", fader);
-            Set(panel, "_move", mover);
-            Set(panel, "_fadeDuration", 0.2f);
-            Set(panel, "_moveDuration", 0.3f);
-            Set(mover, "_targetRect", go.transform);
-            Set(mover, "_startPosition", new Vector2(0f, -100f));
-            Set(mover, "_endPosition", new Vector2(0f, 0f));
+            Engine.SetField(panel, "_canvasGroupFader", fader);
+            Engine.SetField(panel, "_move", mover);
+            Engine.SetField(panel, "_fadeDuration", 0.2f);
+            Engine.SetField(panel, "_moveDuration", 0.3f);
+            Engine.SetField(mover, "_targetRect", go.transform);
+            Engine.SetField(mover, "_startPosition", new Vector2(0f, -100f));
+            Engine.SetField(mover, "_endPosition", new Vector2(0f, 0f));
             go.SetActive(true);
             panel.Initialize();
             var completes = new List<string>();
@@ -67,7 +67,7 @@ namespace PelvaNix.Tests.UI
             GameObject go = UiObject("content", active: false);
             UIPanController pan = go.AddComponent<UIPanController>();
             pan.transform = (RectTransform)go.transform;
-            Set(pan, "_transitionDuration", new FloatReference(0.25f));
+            Engine.SetField(pan, "_transitionDuration", new FloatReference(0.25f));
             go.SetActive(true);
             var events = new List<string>();
             pan.OnPanStart += duration => events.Add("start " + duration);
@@ -107,20 +107,20 @@ namespace PelvaNix.Tests.UI
             PelvaNix.Bloxels.Login.HomeNav nav = go.AddComponent<PelvaNix.Bloxels.Login.HomeNav>();
             GameObject panel = UiObject("panel", go.transform);
             AnchoredPositionShowable showable = panel.AddComponent<AnchoredPositionShowable>();
-            Set(showable, "_shownPosition", Vector2.zero);
-            Set(showable, "_hiddenPosition", new Vector2(0f, -200f));
+            Engine.SetField(showable, "_shownPosition", Vector2.zero);
+            Engine.SetField(showable, "_hiddenPosition", new Vector2(0f, -200f));
             ((RectTransform)panel.transform).anchoredPosition = new Vector2(0f, -200f);
-            Set(nav, "_panelShowable", showable);
+            Engine.SetField(nav, "_panelShowable", showable);
             UIInteractable build = null;
             foreach (string button in new[] { "_arcadeButton", "_buildButton", "_settingsButton", "_saveButton" })
             {
                 UIInteractable interactable = UiObject(button, panel.transform).AddComponent<UIInteractable>();
-                Set(nav, button, interactable);
+                Engine.SetField(nav, button, interactable);
                 if (button == "_buildButton")
                     build = interactable;
             }
-            Set(nav, "_musicSlider", UiObject("music", go.transform).AddComponent<Slider>());
-            Set(nav, "_sfxSlider", UiObject("sfx", go.transform).AddComponent<Slider>());
+            Engine.SetField(nav, "_musicSlider", UiObject("music", go.transform).AddComponent<Slider>());
+            Engine.SetField(nav, "_sfxSlider", UiObject("sfx", go.transform).AddComponent<Slider>());
             go.SetActive(true);
             var listener = new NavListener();
             var events = new List<string>();
@@ -226,7 +226,7 @@ namespace PelvaNix.Tests.UI
             GameObject go = UiObject("capsule", active: false);
             go.AddComponent<Image>();
             CapsuleRadioButton capsule = go.AddComponent<CapsuleRadioButton>();
-            Set(capsule, "_hasOutline", false);
+            Engine.SetField(capsule, "_hasOutline", false);
             GameObject root = UiObject("group", active: false);
             go.transform.SetParent(root.transform, false);
             go.SetActive(true);

@@ -1,30 +1,14 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 namespace PelvaNix.Tests.UI
 {
     /// <summary>
-    /// What a scene would hold: serialized fields filled as the Inspector fills them, objects made
-    /// inactive first so that fields are set before Awake, and pointer events as the input module
-    /// sends them.
+    /// What a scene would hold: objects made inactive first so that fields are set before Awake, and
+    /// pointer events as the input module sends them.
     /// </summary>
     internal static class UiTestKit
     {
-        public static void Set(object target, string field, object value)
-        {
-            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
-
         public static GameObject UiObject(string name, Transform parent = null, bool active = true)
         {
             var go = new GameObject(name, typeof(RectTransform));
