@@ -1,6 +1,7 @@
 // Stands in for Unity's UnityEngine.AudioClip, AudioSource and UnityEngine.Audio.AudioMixerGroup:
-// plain, they keep the clip and the playing state; no sound is made.
+// plain, they keep the clip, the playing state and the one-shot clips played; no sound is made.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -19,7 +20,7 @@ namespace UnityEngine
 
     public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
 
-    /// <summary>Keeps clip, volume and state; a played clip counts as playing for its length in game time.</summary>
+    /// <summary>Keeps clip, volume, state and one-shot clips; a played clip counts as playing for its length in game time.</summary>
     public partial class AudioSource : Behaviour
     {
         float m_StartedAt = -1f;
@@ -35,14 +36,16 @@ namespace UnityEngine
         public int priority { get; set; } = 128;
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public float time { get; set; }
+        /// <summary>Stand-in's own: the clips given to PlayOneShot, in order.</summary>
+        public List<AudioClip> oneShots { get; } = new List<AudioClip>();
         public bool isPlaying =>
             !m_Paused && m_StartedAt >= 0f && clip != null && (loop || Time.time - m_StartedAt < clip.length / Math.Max(0.01f, Math.Abs(pitch)));
 
         public void Play() { m_StartedAt = Time.time; m_Paused = false; }
         public void Play(ulong delay) => Play();
         public void PlayDelayed(float delay) => Play();
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public void PlayOneShot(AudioClip clip) => oneShots.Add(clip);
+        public void PlayOneShot(AudioClip clip, float volumeScale) => oneShots.Add(clip);
         public void Stop() { m_StartedAt = -1f; m_Paused = false; }
         public void Pause() => m_Paused = true;
         public void UnPause() => m_Paused = false;

@@ -64,7 +64,7 @@ namespace UnityEngine
         }
 
         /// <summary>Destroys every object (DontDestroyOnLoad ones too), calling only OnDisable/OnDestroy, and resets
-        /// Time, Random (seed 0), Resources registrations and the in-memory PlayerPrefs, for test isolation.</summary>
+        /// Time, Random (seed 0), Resources registrations, the in-memory PlayerPrefs and the kept analytics events and shares, for test isolation.</summary>
         public static void Reset()
         {
             InstallContext();
@@ -86,6 +86,8 @@ namespace UnityEngine
             Random.InitState(0);
             Resources.Clear();
             PlayerPrefs.ClearCache();
+            Analytics.Analytics.events.Clear();
+            global::NativeShare.shares.Clear();
             FrameDeltaTime = 1f / 60f;
         }
 
