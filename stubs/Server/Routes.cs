@@ -20,7 +20,7 @@ namespace ServerStandIn
         private static readonly string[] LibraryKeys = { "decorations", "characters", "backgrounds", "games" };
 
         /// <summary>Mutating calls that go out before a session exists and so carry no signature.</summary>
-        private static readonly HashSet<string> Unsigned = new HashSet<string> { "user/login", "student/login", "consumer", "requestPasswordReset" };
+        private static readonly HashSet<string> Unsigned = new HashSet<string> { "user/login", "student/login", "consumer", "requestPasswordReset", "validatePassword/{id}" };
 
         private sealed class Call
         {
@@ -49,7 +49,18 @@ namespace ServerStandIn
                 });
             }
 
-            app.MapGet("/music/lookup.v2.json", () => { lock (store) { return Ok(Array(store.All("track"))); } });
+            // The music bucket: the lookup of placeholder tracks, and each track's bundle as the
+            // AssetBundle stand-in reads it (a silent clip and a blank cover, named as the game loads them).
+            string lookup;
+            using (var reader = new StreamReader(typeof(Routes).Assembly.GetManifestResourceStream("lookup.v2.json")))
+            {
+                lookup = reader.ReadToEnd();
+            }
+            var bundles = JsonNode.Parse(lookup).AsArray().Select(t => (string)t["bundle"]).ToHashSet();
+            app.MapGet("/music/lookup.v2.json", () => Results.Text(lookup, "application/json", Encoding.UTF8, 200));
+            app.MapGet("/music/macos/{bundle}", (string bundle) => bundles.Contains(bundle)
+                ? Results.Text("AudioClip " + bundle + "\nSprite " + bundle + "_Cover\n", "text/plain", Encoding.UTF8, 200)
+                : Error(404, "NotFoundError", "No such bundle"));
 
             // Health and sessions
             route("GET", "health", c => Ok(new JsonObject { ["message"] = "ok", ["version"] = "1.0.0" }));
@@ -58,14 +69,25 @@ namespace ServerStandIn
             {
                 var login = Header(c, "bloxels-user");
                 var user = store.All("user").FirstOrDefault(u => string.Equals((string)u["email"], login, StringComparison.OrdinalIgnoreCase) || (string)u["username"] == login);
-                return Login(store, user, c, store.Roles.GetValueOrDefault((string)user?["_id"] ?? "") != "student");
+                return Login(store, user, c, store.Roles.GetValueOrDefault((string)user?["_id"] ?? "") != "student", out var id) ?? LoggedIn(store, id);
             });
             route("POST", "student/login", c =>
             {
                 var classroom = store.Classroom((string)c.Body["session"]);
                 var username = Header(c, "bloxels-user");
                 var meta = classroom?["students"].AsArray().FirstOrDefault(s => string.Equals((string)s["username"], username, StringComparison.OrdinalIgnoreCase));
-                return Login(store, meta == null ? null : store.Find("user", (string)meta["_id"]), c, true);
+                var student = meta == null ? null : store.Find("user", (string)meta["_id"]);
+                var refused = Login(store, student, c, true, out var id);
+                if (refused != null)
+                {
+                    return refused;
+                }
+                // A student signed in elsewhere is refused until the login asks to log the other session out.
+                if (store.Sessions.ContainsKey(id) && !((bool?)c.Body["logoutOthers"] ?? false))
+                {
+                    return Error(409, "AccountActiveError", "The account is signed in on another device");
+                }
+                return LoggedIn(store, id);
             });
             route("POST", "user/logout", c =>
             {
@@ -75,6 +97,11 @@ namespace ServerStandIn
             route("POST", "requestPasswordReset", c => Ok(new JsonObject()));
             route("POST", "validatePassword/{id}", c =>
             {
+                // A student with no PIN sets it before having a session; a PIN once set changes only from a signed session.
+                if (!string.IsNullOrEmpty(store.Passwords.GetValueOrDefault(c["id"])) && !CheckSignature(c.Context, store, out _))
+                {
+                    return Error(401, "AuthenticationError", "Request signature is missing or wrong");
+                }
                 if (string.IsNullOrEmpty((string)c.Body["password"]))
                 {
                     return Error(400, "MissingFieldError", "password is required");
@@ -84,7 +111,8 @@ namespace ServerStandIn
             });
             route("GET", "user/{id}/securitystatus", c =>
             {
-                var status = store.Sessions.ContainsKey(c["id"]) ? "active" : "loggedout";
+                var noPin = store.Roles.GetValueOrDefault(c["id"]) == "student" && string.IsNullOrEmpty(store.Passwords.GetValueOrDefault(c["id"]));
+                var status = noPin ? "outdated" : store.Sessions.ContainsKey(c["id"]) ? "active" : "loggedout";
                 return Ok(new JsonObject { ["status"] = new JsonObject { ["app"] = status, ["hub"] = status } });
             });
 
@@ -247,7 +275,7 @@ namespace ServerStandIn
                 int n = store.All("sharedgame").Count;
                 var meta = new JsonObject
                 {
-                    ["_id"] = (string)shared?["_id"], ["sharedGame"] = (string)game["_id"], ["author"] = (string)c.Body["author"],
+                    ["_id"] = (string)shared?["_id"], ["sharedGame"] = (string)game["_id"], ["author"] = (string)store.Find("user", c.UserId)?["username"],
                     ["sharedGameScreenshot"] = new JsonObject { ["_id"] = (string)game["_id"], ["screenshot"] = (string)c.Body["screenshot"] },
                     ["playCount"] = (int?)shared?["playCount"] ?? 0, ["title"] = (string)game["title"], ["gameOwnerId"] = (string)game["owner"],
                     ["status"] = "active", ["builtWithVersion"] = (string)game["builtWithVersion"], ["tags"] = c.Body["tags"]?.DeepClone() ?? new JsonArray(),
@@ -359,15 +387,22 @@ namespace ServerStandIn
             }
         }
 
-        private static IResult Login(Store store, JsonObject user, Call call, bool roleAllowed)
+        /// <summary>Checks the login's password; null when it is right, else the error to answer.</summary>
+        private static IResult Login(Store store, JsonObject user, Call call, bool roleAllowed, out string id)
         {
             var secret = call.Context.Request.Headers["bloxels-auth"].FirstOrDefault() ?? "";
             var password = secret.StartsWith("ESCAPE:") ? Uri.UnescapeDataString(secret.Substring("ESCAPE:".Length)) : secret;
-            var id = (string)user?["_id"];
+            id = (string)user?["_id"];
             if (user == null || !roleAllowed || store.Passwords.GetValueOrDefault(id) != password)
             {
                 return Error(401, "AuthenticationError", "Wrong login or password");
             }
+            return null;
+        }
+
+        /// <summary>Opens a session (ending any other of the user's) and answers it as the game's SecurityInfo.</summary>
+        private static IResult LoggedIn(Store store, string id)
+        {
             return Ok(new JsonObject { ["user"] = id, ["token"] = store.OpenSession(id), ["status"] = "active", ["role"] = store.Roles[id] });
         }
 

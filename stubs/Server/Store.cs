@@ -69,11 +69,23 @@ namespace ServerStandIn
             var id = Add("user", new JsonObject
             {
                 ["username"] = username, ["email"] = email, ["status"] = "active",
-                ["activationCodes"] = new JsonArray(), ["classrooms"] = new JsonArray(), ["badges"] = new JsonArray()
+                ["activationCodes"] = new JsonArray(), ["classrooms"] = new JsonArray(), ["badges"] = new JsonArray(),
+                ["avatar"] = BlankAvatar()
             });
             Passwords[id] = password;
             Roles[id] = role;
             return id;
+        }
+
+        /// <summary>A blank 13x13 frame, as the game's Frame reads it: every block slot 0, the identity palette lookup.</summary>
+        private static JsonObject BlankAvatar()
+        {
+            return new JsonObject
+            {
+                ["blockColors"] = new JsonArray(Enumerable.Range(0, 13 * 13).Select(i => (JsonNode)0).ToArray()),
+                ["paletteLookup"] = new JsonArray(Enumerable.Range(0, 9).Select(i => (JsonNode)i).ToArray()),
+                ["width"] = 13, ["height"] = 13, ["pivotX"] = 0.5, ["pivotY"] = 0.5
+            };
         }
 
         public string OpenSession(string userId)
@@ -87,7 +99,7 @@ namespace ServerStandIn
             foreach (var studentId in studentIds)
             {
                 var user = Find("user", studentId);
-                students.Add(new JsonObject { ["_id"] = studentId, ["username"] = (string)user?["username"], ["status"] = "active" });
+                students.Add(new JsonObject { ["_id"] = studentId, ["username"] = (string)user?["username"], ["status"] = "active", ["avatar"] = user?["avatar"]?.DeepClone() });
             }
             return Add("classroom", new JsonObject
             {
