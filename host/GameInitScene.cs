@@ -10,6 +10,9 @@ using UnityEngine.UI;
 using TMPro;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.EduWebservice;
+using PelvaNix.Bloxels.ErrorReporting;
+using PelvaNix.Bloxels.Gameplay;
+using PelvaNix.Bloxels.PlayAndShare;
 using PelvaNix.Bloxels.Rendering;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Tweening;
@@ -24,6 +27,12 @@ namespace PelvaNix.Host
         /// pointed at it: nothing leaves this machine.
         /// </summary>
         public const string LocalServer = "http://localhost:8080";
+
+        /// <summary>
+        /// The outside service that FrontInterface posts error reports to; the server stand-in
+        /// keeps them.
+        /// </summary>
+        public const string ErrorReportService = "https://api2.frontapp.com";
 
         /// <summary>
         /// Keeps the app's files (PlayerPrefs, saved assets, caches) under one folder.
@@ -42,6 +51,7 @@ namespace PelvaNix.Host
         public static GameInit Open(WebServiceInfo webServiceInfo)
         {
             UnityWebRequest.urlRedirects[S3DataService.BUCKET_ROOT] = LocalServer;
+            UnityWebRequest.urlRedirects[ErrorReportService] = LocalServer;
             SceneManager.LoadScene(SceneName.GameInit.ToString());
             Engine.Step(1);
             RegisterResources();
@@ -53,6 +63,16 @@ namespace PelvaNix.Host
             Resources.Register("ScriptableObjects/EditorState", ScriptableObject.CreateInstance<EditorState>());
             Resources.Register("ScriptableObjects/LibraryState", ScriptableObject.CreateInstance<LibraryState>());
             Resources.Register("ScriptableObjects/AssetPackDisplayController", ScriptableObject.CreateInstance<AssetPackDisplayController>());
+            var gameState = ScriptableObject.CreateInstance<GameState>();
+            Engine.SetField(gameState, "_playerTransform", ScriptableObject.CreateInstance<TransformVariable>());
+            Resources.Register("ScriptableObjects/GameState", gameState);
+
+            // The popup root as UIPopupMenu reads it: a black overlay that fades in.
+            var popupMessage = Engine.CreatePrefab("UIPopupMessage");
+            popupMessage.AddComponent<RectTransform>();
+            popupMessage.AddComponent<RawImage>();
+            popupMessage.AddComponent<UIPopupMenu>();
+            Resources.Register("Prefabs/UIPopupMessage", popupMessage);
 
             // The palettes are art that is not in the tree: blank textures of one size stand in.
             var tintShifter = ScriptableObject.CreateInstance<BlockColorTintShifter>();
@@ -63,19 +83,32 @@ namespace PelvaNix.Host
             Engine.SetField(tintShifter, "_editorTileMaterial", new Material((Shader)null));
             Resources.Register("ScriptableObjects/BlockColorTintShifter", tintShifter);
 
-            // Asset pack covers are backgrounds: one 169x169 buffer and a pool of sprites of that
-            // size.
-            var backgroundBuffer = ScriptableObject.CreateInstance<ByteArray>();
-            backgroundBuffer.Value = new byte[169 * 169];
-            var backgroundPool = ScriptableObject.CreateInstance<SpriteCache>();
-            Engine.SetField(backgroundPool, "_spriteSize", new IntPoint2D(169, 169));
-            Engine.SetField(backgroundPool, "_textureFormat", TextureFormat.Alpha8);
-            Engine.SetField(backgroundPool, "_span", 1);
-            Engine.SetField(backgroundPool, "_pixelsPerUnit", 169);
+            // Frames (13x13) and backgrounds (169x169, asset pack covers too) are one byte a block,
+            // as Frame.GetRawTextureData fills them: a buffer and a pool of sprites of each size.
             var spriteProvider = ScriptableObject.CreateInstance<SpriteProvider>();
-            Engine.SetField(spriteProvider, "_backgroundRawDataBuffer", backgroundBuffer);
-            Engine.SetField(spriteProvider, "_backgroundSpritePool", backgroundPool);
+            Engine.SetField(spriteProvider, "_frameRawDataBuffer", RawDataBuffer(13));
+            Engine.SetField(spriteProvider, "_frameSpritePool", SpritePool(13, 16));
+            Engine.SetField(spriteProvider, "_backgroundRawDataBuffer", RawDataBuffer(169));
+            Engine.SetField(spriteProvider, "_backgroundSpritePool", SpritePool(169, 1));
             Resources.Register("ScriptableObjects/SpriteProvider", spriteProvider);
+        }
+
+        static ByteArray RawDataBuffer(int size)
+        {
+            var buffer = ScriptableObject.CreateInstance<ByteArray>();
+            buffer.Value = new byte[size * size];
+            return buffer;
+        }
+
+        /// <summary>Square Alpha8 sprites of one unit, span by span to an atlas.</summary>
+        static SpriteCache SpritePool(int size, int span)
+        {
+            var pool = ScriptableObject.CreateInstance<SpriteCache>();
+            Engine.SetField(pool, "_spriteSize", new IntPoint2D(size, size));
+            Engine.SetField(pool, "_textureFormat", TextureFormat.Alpha8);
+            Engine.SetField(pool, "_span", span);
+            Engine.SetField(pool, "_pixelsPerUnit", size);
+            return pool;
         }
 
         static GameInit Build(WebServiceInfo webServiceInfo)
@@ -96,6 +129,7 @@ namespace PelvaNix.Host
             prefab.AddComponent<BloxelsSceneManager>();
             prefab.AddComponent<DeviceManager>();
             prefab.AddComponent<SpriteCacheUpdater>();
+            Engine.SetField(prefab.AddComponent<ExceptionHandler>(), "_popupPrefab", PopupExceptionPrefab());
 
             var sound = prefab.AddComponent<SoundManager>();
             sound.sfxPlayer = Child(prefab.transform, "SFX").AddComponent<AudioSource>();
@@ -137,6 +171,17 @@ namespace PelvaNix.Host
             loadingPanel.AddComponent<RectTransform>();
             loadingPanel.AddComponent<UniversalLoadingPanel>();
             Engine.SetField(notifications, "_universalLoadingPanel", loadingPanel);
+            var grayOverlay = Engine.CreatePrefab("GrayOverlay");
+            grayOverlay.AddComponent<RectTransform>();
+            grayOverlay.AddComponent<GrayOverlay>();
+            Engine.SetField(notifications, "_grayOverlayPanel", grayOverlay);
+            Engine.SetField(notifications, "_captureOnWebPrefab", Alert(Engine.CreatePrefab("CaptureOnWeb")).gameObject);
+            Engine.SetField(notifications, "_guestMenuPrefab", Alert(Engine.CreatePrefab("GuestMenu")).gameObject);
+            Engine.SetField(notifications, "_ratingPrefab", RatingPrefab());
+            Engine.SetField(notifications, "_popupJoinTodayPrefab", JoinTodayPrefab());
+            var changelogs = new NotificationCenter.ChangelogPrefabByVersion();
+            changelogs[AppStateManager.VersionAsNumber.ToString()] = ChangelogPrefab();
+            Engine.SetField(notifications, "_changelogPrefabs", changelogs);
             Engine.SetField(services, "_notificationCenter", notifications);
             return prefab;
         }
@@ -206,6 +251,90 @@ namespace PelvaNix.Host
             var ok = Child(panel.transform, "OK", typeof(RectTransform), typeof(CanvasGroup));
             Engine.SetField(popup, "_messageOKFader", ok.AddComponent<CanvasGroupFadeTweenComponent>());
             Engine.SetField(popup, "_buttonMessageOK", ok.AddComponent<UIInteractable>());
+            return prefab;
+        }
+
+        /// <summary>
+        /// The rating popup as UINotificationRating wires it: submit and cancel both dismiss it.
+        /// </summary>
+        static GameObject RatingPrefab()
+        {
+            var prefab = Engine.CreatePrefab("Rating");
+            prefab.AddComponent<RectTransform>();
+            var rating = prefab.AddComponent<UINotificationRating>();
+            Engine.SetField(rating, "_submit", Child(prefab.transform, "Submit", typeof(RectTransform)).AddComponent<UIInteractable>());
+            Engine.SetField(rating, "_cancel", Child(prefab.transform, "Cancel", typeof(RectTransform)).AddComponent<UIInteractable>());
+            return prefab;
+        }
+
+        /// <summary>
+        /// The "what's new" popup of this version, as UINotificationNewInThisVersion wires it.
+        /// </summary>
+        static GameObject ChangelogPrefab()
+        {
+            var prefab = Engine.CreatePrefab("NewInThisVersion");
+            prefab.AddComponent<RectTransform>();
+            var changelog = prefab.AddComponent<UINotificationNewInThisVersion>();
+            Engine.SetField(changelog, "_ok", Child(prefab.transform, "OK", typeof(RectTransform)).AddComponent<UIInteractable>());
+            return prefab;
+        }
+
+        /// <summary>
+        /// The join-today popup as PopupJoinToday wires it: the game's cartridge (the eight
+        /// cartridge arts the game settings offer are blank), title, plays, author and buttons.
+        /// </summary>
+        static GameObject JoinTodayPrefab()
+        {
+            var prefab = Engine.CreatePrefab("PopupJoinToday");
+            prefab.AddComponent<RectTransform>();
+            var popup = prefab.AddComponent<PopupJoinToday>();
+            var cartridgeObject = Child(prefab.transform, "Cartridge", typeof(RectTransform), typeof(Image));
+            var cartridge = cartridgeObject.AddComponent<PelvaNix.Bloxels.EditorTools.UICartridge>();
+            Engine.SetField(cartridge, "_cartridgeImage", cartridgeObject.GetComponent<Image>());
+            Engine.SetField(cartridge, "_characterPoseImage", Child(cartridgeObject.transform, "Pose", typeof(RectTransform)).AddComponent<Image>());
+            Engine.SetField(cartridge, "_fill", Child(cartridgeObject.transform, "Fill", typeof(RectTransform)).AddComponent<Image>());
+            var arts = new Sprite[8];
+            for (int i = 0; i < arts.Length; i++)
+            {
+                arts[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(.5f, .5f));
+            }
+            Engine.SetField(cartridge, "_cartridgeArtOptions", arts);
+            Engine.SetField(popup, "_cartridge", cartridge);
+            Engine.SetField(popup, "_gameTitle", Child(prefab.transform, "Title", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(popup, "_playCount", Child(prefab.transform, "Plays", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(popup, "_userAvatar", Child(prefab.transform, "Avatar", typeof(RectTransform)).AddComponent<Image>());
+            Engine.SetField(popup, "_username", Child(prefab.transform, "Username", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(popup, "_joinButton", Child(prefab.transform, "Join", typeof(RectTransform)).AddComponent<Button>());
+            Engine.SetField(popup, "_dismissButton", Child(prefab.transform, "Dismiss", typeof(RectTransform)).AddComponent<Button>());
+            Engine.SetField(popup, "_notNowButton", Child(prefab.transform, "NotNow", typeof(RectTransform)).AddComponent<Button>());
+            return prefab;
+        }
+
+        /// <summary>
+        /// The error popup as PopupException wires it: a first panel (with quit) and two more, the
+        /// requirements and the error's text, each with a back button; one shows at a time.
+        /// </summary>
+        static GameObject PopupExceptionPrefab()
+        {
+            var prefab = Engine.CreatePrefab("PopupException");
+            prefab.AddComponent<RectTransform>();
+            var popup = prefab.AddComponent<PopupException>();
+            var primary = Child(prefab.transform, "Primary", typeof(RectTransform));
+            var reqs = Child(prefab.transform, "Requirements", typeof(RectTransform));
+            var error = Child(prefab.transform, "Error", typeof(RectTransform));
+            reqs.SetActive(false);
+            error.SetActive(false);
+            popup.uiTextLog = Child(error.transform, "Log", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+            popup.uiTextStack = Child(error.transform, "Stack", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+            Engine.SetField(popup, "_exceptionId", Child(primary.transform, "ErrorId", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(popup, "_reqsButton", Child(primary.transform, "Requirements", typeof(RectTransform)).AddComponent<UIInteractable>());
+            Engine.SetField(popup, "_showErrorButton", Child(primary.transform, "ShowError", typeof(RectTransform)).AddComponent<UIInteractable>());
+            Engine.SetField(popup, "_quitButtons", new[] { Child(primary.transform, "Quit", typeof(RectTransform)).AddComponent<UIInteractable>() });
+            Engine.SetField(popup, "_backButtons", new[] { Child(reqs.transform, "Back", typeof(RectTransform)).AddComponent<UIInteractable>(), Child(error.transform, "Back", typeof(RectTransform)).AddComponent<UIInteractable>() });
+            Engine.SetField(popup, "_primaryContainer", primary);
+            Engine.SetField(popup, "_reqsContainer", reqs);
+            Engine.SetField(popup, "_errorContainer", error);
+            Engine.SetField(popup, "_allContainers", new[] { primary, reqs, error });
             return prefab;
         }
 

@@ -336,6 +336,15 @@ namespace ServerStandIn
                 store.ListOf("favorites:" + c["id"]).Remove(c["game"]);
                 return Ok(new JsonObject { ["favorites"] = Strings(store.ListOf("favorites:" + c["id"])) });
             });
+
+            // The error-report service that FrontInterface posts to (its address redirected here):
+            // each report is kept as sent.
+            app.MapPost("/channels/{channel}/incoming_messages", async (HttpContext context) =>
+            {
+                var report = JsonNode.Parse(await new StreamReader(context.Request.Body).ReadToEndAsync()) as JsonObject ?? new JsonObject();
+                lock (store) { store.All("errorreport").Add(report); }
+                return Ok(new JsonObject());
+            });
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace ServerStandIn
 {
     /// <summary>
     /// Documents by collection (user, classroom, decoration, character, background, game, assetpack,
-    /// alert, message, sharedgame, report, badge), kept as sent. Callers hold the lock on the store.
+    /// alert, message, sharedgame, report, badge, errorreport), kept as sent. Callers hold the lock on the store.
     /// </summary>
     public sealed class Store
     {

@@ -145,6 +145,12 @@ namespace ServerStandIn
             lock (Store) { return Store.Add(collection, JsonNode.Parse(json).AsObject()); }
         }
 
+        /// <summary>The error reports the game posted (subject, body, sender), oldest first.</summary>
+        public JsonObject[] ErrorReports()
+        {
+            lock (Store) { return Store.All("errorreport").Select(r => (JsonObject)r.DeepClone()).ToArray(); }
+        }
+
         /// <summary>Puts a shared game on one of the curated lists: featuredgames, homegames, eventgames.</summary>
         public void AddToList(string list, string sharedGameId)
         {

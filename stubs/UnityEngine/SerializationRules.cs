@@ -63,7 +63,7 @@ namespace UnityEngine
             return ctor != null ? ctor.Invoke(null) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
         }
 
-        /// <summary>Copies a value as Instantiate does: Objects through the clone map, serializable classes, arrays and lists deeply.</summary>
+        /// <summary>Copies a value as Instantiate does: Objects through the clone map, serializable classes (and their dictionary entries), arrays and lists deeply.</summary>
         internal static object CloneValue(object value, IDictionary<Object, Object> map, int depth)
         {
             switch (value)
@@ -92,6 +92,9 @@ namespace UnityEngine
             if (!IsSerializableType(t, false)) return value;
             object copy = CreateInstance(t);
             CopySerializedFields(value, copy, map, depth + 1);
+            // A serializable dictionary (RotaryHeart's) serializes its entries.
+            if (value is IDictionary entries)
+                foreach (DictionaryEntry e in entries) ((IDictionary)copy)[e.Key] = CloneValue(e.Value, map, depth + 1);
             return copy;
         }
 

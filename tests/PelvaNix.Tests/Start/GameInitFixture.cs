@@ -46,8 +46,8 @@ namespace PelvaNix.Tests.Start
         }
 
         /// <summary>
-        /// The server stand-in on a free loopback port, answering for the code's LOCAL address and
-        /// the music bucket.
+        /// The server stand-in on a free loopback port, answering for the code's LOCAL address, the
+        /// music bucket and the error reports.
         /// </summary>
         protected WebServer StartServer()
         {
@@ -70,6 +70,7 @@ namespace PelvaNix.Tests.Start
             if (UnityWebRequest.urlRedirects.ContainsKey("http://localhost:8080"))
             {
                 UnityWebRequest.urlRedirects[S3DataService.BUCKET_ROOT] = UnityWebRequest.urlRedirects["http://localhost:8080"];
+                UnityWebRequest.urlRedirects[GameInitScene.ErrorReportService] = UnityWebRequest.urlRedirects["http://localhost:8080"];
             }
         }
 
