@@ -1,9 +1,12 @@
 // The start and the shell through the host's GameInit scene: booting as a guest (the stored session
-// is in Web/WebServiceTests), scene navigation (BloxelsSceneManager.GoTo) and the volume settings.
+// is in Web/WebServiceTests), scene navigation (BloxelsSceneManager.GoTo), the volume settings and
+// the analytics events.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Xunit;
 using UnityEngine;
+using UnityEngine.Analytics;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using PelvaNix.Bloxels;
@@ -132,17 +135,24 @@ namespace PelvaNix.Tests.Start
         }
 
         [Fact]
-        public void PlaysAreReportedAtTheFirstStartThatHasSome()
+        public void AnalyticsHaveThePlatformOnceThePlaysAtTheFirstStartThatHasSomeAndEachScreenVisit()
         {
             BootAsGuest();
-            Assert.True(PrefsManager.HasReportedPlatform);
-            Assert.False(PrefsManager.HasReportedPlaysCount);
+            Assert.Equal(new[] { "Platform" }, Analytics.events.Select(e => e.name));
+            Assert.Equal("LinuxPlayer", Analytics.events[0].data["Platform"]);
+            Assert.Equal("Guest", Analytics.events[0].data["User Role"]);
 
             PrefsManager.IncrementGamePlayCountEvenWithoutFinish();
             Engine.Reset();
             BootAsGuest();
+            BloxelsSceneManager.Instance.GoTo(SceneName.EditorLayout);
+            Assert.True(RunUntilScene(SceneName.EditorLayout));
 
-            Assert.True(PrefsManager.HasReportedPlaysCount);
+            Assert.Equal(new[] { "Plays", "screen_visit" }, Analytics.events.Select(e => e.name));
+            Assert.Equal(1, Analytics.events[0].data["Plays"]);
+            var visit = Analytics.events[1];
+            Assert.Equal("EditorLayout", visit.data["screen_name"]);
+            Assert.Equal("Guest", visit.data["SubState"]);
         }
 
         static Slider Slider(UINavMenu navMenu, string field)
