@@ -117,6 +117,11 @@ public sealed class Controller : SceneController
     /// OnNext.
     /// </summary>
     PageState _pageState;
+    /// <summary>
+    /// The from cursor the page shown was fetched with (null for the first page); OnNext pushes it
+    /// so that OnPrevious fetches that page again.
+    /// </summary>
+    string _pageFrom;
     #endregion
 
 
@@ -227,7 +232,7 @@ public sealed class Controller : SceneController
     #region SERVER
     /// <summary>
     /// Sets the header for Featured Games first so the screen shows a loading title while
-    /// favourites are fetched.
+    /// favourites are fetched, then loads Featured Games as the sidebar's choice does.
     /// </summary>
     async Task InitializeDefaultState()
     {
@@ -239,6 +244,7 @@ public sealed class Controller : SceneController
         catch(Exception e){
             throw new Exception(e.Message);
         }
+        _sidebar.HandleChoiceSelected((int)GameCategoryFilters.Type.FeaturedGames);
     }
 
     /// <summary>
@@ -308,6 +314,7 @@ public sealed class Controller : SceneController
     public async Task OnFilter(GameCategoryFilters.Type type, string from = null, int limit = 20)
     {
         Debug.Log("OnFilter");
+        _pageFrom = from;
 
         ServerResponse<SharedGameMeta[]> response = null;
         switch (type)
@@ -573,15 +580,14 @@ public sealed class Controller : SceneController
     }
     
     /// <summary>
-    /// The first step forward pushes null, meaning the first page, so Previous from page two
-    /// reloads from the start.
+    /// Pushes the cursor the current page was fetched with (null for the first page), since from
+    /// is exclusive: Previous fetches the page seen before again.
     /// </summary>
     public async Task OnNext()
     {
         _contentContainer.ResetToLoading();
 
-        if (PageState.PreviousIdStack.Count != 0) PageState.PreviousIdStack.Push(_pageState.PreviousId);
-        else                                      PageState.PreviousIdStack.Push(null);
+        PageState.PreviousIdStack.Push(_pageFrom);
 
         try{
             await OnFilter(_sidebar.CurrentFilterType, _pageState.NextId, 20);
