@@ -101,7 +101,8 @@ namespace PelvaNix.Bloxels.PlayAndShare
 			// Recorded before the fetch so error reports can name the game even if fetching fails.
 			ExceptionHandler.LastKnownGameId = sharedGameMeta._id;
 			gmd = await GetGame(requestMethod, sharedGameMeta);
-			// On a failed fetch the panel is left uninitialized and only a report is sent.
+			// On a failed fetch the error has been shown; the panel is left uninitialized and a
+			// report is sent.
 			if (gmd == null)
 			{
 				ExceptionHandler.Instance.PreemptiveReport("Fetch arcade game resulted in null");
@@ -136,7 +137,13 @@ namespace PelvaNix.Bloxels.PlayAndShare
 
 		private async Task<GameMetaData> GetGame(Func<string, Task<ServerResponse<ServerGame>>> requestMethod, SharedGameMeta sharedGameMeta)
 		{
-			ServerGame game = (await requestMethod(sharedGameMeta.sharedGame)).data;
+			ServerResponse<ServerGame> response = await requestMethod(sharedGameMeta.sharedGame);
+			if (response.error != null)
+			{
+				HandleServerError(response.error);
+				return null;
+			}
+			ServerGame game = response.data;
 
 			Game activeGame;
 			AssetMetaData<Game> gameMetaData;
