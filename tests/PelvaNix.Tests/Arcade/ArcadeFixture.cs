@@ -7,9 +7,12 @@ using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Tests.Start;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
+using Object = UnityEngine.Object;
 
 namespace PelvaNix.Tests.Arcade
 {
@@ -72,6 +75,28 @@ namespace PelvaNix.Tests.Arcade
                 ["sharedGameScreenshot"] = new JsonObject { ["screenshot"] = Screenshot() }, ["playCount"] = playCount,
                 ["tags"] = new JsonArray(tags.Select(tag => (JsonNode)tag).ToArray()), ["coordinate"] = new JsonArray(10 + n, 20), ["engineType"] = 0
             }.ToJsonString());
+        }
+
+        /// <summary>A game saved on the server as the builder saves one (blank hero and background); returns its _id.</summary>
+        protected string PutGame(string title, string ownerId)
+        {
+            var game = new Game(BloxelsUtilities.CreateBlankCharacter(), BloxelsUtilities.CreateSolidBackground(0, 0));
+            var meta = new GameMetaData(title, ownerId, "", 1, "active", new GameSettings(), game);
+            return Server.Add("game", JsonUtility.ToJson(ServerAsset<Game>.Merge<ServerGame>(game, meta)));
+        }
+
+        /// <summary>A field of a document the server keeps.</summary>
+        protected JsonNode Stored(string collection, string id, string field)
+        {
+            lock (Server.Store) { return Server.Store.Find(collection, id)?[field]?.DeepClone(); }
+        }
+
+        /// <summary>The texts of the alert popup that is showing, once one is.</summary>
+        protected static string[] AlertTexts()
+        {
+            UINotificationAlert alert = null;
+            Assert.True(RunUntil(() => (alert = Object.FindObjectOfType<UINotificationAlert>()) != null && alert.gameObject.activeInHierarchy));
+            return alert.GetComponentsInChildren<TextMeshProUGUI>().Select(text => text.text).ToArray();
         }
 
         /// <summary>Waits until the grid shows exactly these games.</summary>

@@ -1,4 +1,5 @@
 using System.Linq;
+using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.PlayAndShare;
 using Xunit;
 using static PelvaNix.Tests.Arcade.ArcadeKit;
@@ -54,6 +55,88 @@ namespace PelvaNix.Tests.Arcade
             Assert.True(Shows(Games(25, 6)));
             Tap(Arcade.Previous);
             Assert.True(Shows(Games(45, 26)));
+        }
+
+        [Fact]
+        public void PlayInfoShowsASharedGameAndPlayHandsItToGameplay()
+        {
+            SignIn();
+            string castle = ShareGame("Castle", playCount: 4, gameId: PutGame("Castle", "someone"));
+            Server.AddToList("featuredgames", castle);
+            Server.AddToList("featuredgames", ShareGame("Gone", gameId: "no-such-game"));
+            OpenArcade();
+            Assert.True(Shows("Castle", "Gone"));
+
+            Tap(Arcade.View("Gone"));
+            Assert.Contains(AlertTexts(), text => text.Contains("Not found"));
+            Assert.False(Arcade.InfoContainer.activeSelf);
+
+            Tap(Arcade.View("Castle"));
+            Assert.True(RunUntil(() => Arcade.InfoContainer.activeSelf));
+            Assert.Equal("Castle", Arcade.InfoTitle.text);
+            Assert.Equal("4 Plays", Arcade.InfoPlays.text);
+            Tap(Arcade.PlayButton);
+            // The cartridge's insert animation raises these events from its clip; no code does.
+            Arcade.CartAnimation.Animation_OnStart();
+            Arcade.CartAnimation.Animation_OnInsertCart();
+            Arcade.CartAnimation.Animation_OnEnd();
+
+            Assert.True(RunUntilScene(SceneName.Gameplay));
+            Assert.Equal(5, (int)Stored("sharedgame", castle, "playCount"));
+            Assert.Equal("Castle", AppStateManager.Instance.GetGameToPlay().title);
+            Assert.Equal(castle, AppStateManager.Instance.GetMetaForPlay()._id);
+        }
+
+        [Fact]
+        public void FavouritingReportingAndUnpublishing()
+        {
+            string me = SignIn();
+            string castle = ShareGame("Castle", gameId: PutGame("Castle", "someone"));
+            string mine = ShareGame("Mine", ownerId: me, gameId: PutGame("Mine", me));
+            Server.AddToList("featuredgames", castle);
+            Server.AddToList("featuredgames", mine);
+            OpenArcade();
+            Assert.True(Shows("Castle", "Mine"));
+
+            var heart = Arcade.View("Castle").Favorite;
+            Tap(heart);
+            Assert.True(RunUntil(() => Favourites(me).Length == 1));
+            Tap(Arcade.Filters[(int)Filter.MyFavorites]);
+            Assert.True(Shows("Castle"));
+            Assert.True(RunUntil(() => heart.GetComponent<UnityEngine.UI.Image>().raycastTarget));
+            Tap(Arcade.View("Castle").Favorite);
+            Assert.True(RunUntil(() => Favourites(me).Length == 0));
+            Tap(Arcade.Filters[(int)Filter.FeaturedGames]);
+            Assert.True(Shows("Castle", "Mine"));
+
+            Tap(Arcade.View("Castle"));
+            Assert.True(RunUntil(() => Arcade.InfoContainer.activeSelf));
+            Assert.False(Arcade.UnpublishButton.transform.parent.gameObject.activeSelf);
+            Tap(Arcade.ReportButton);
+            Tap(Arcade.ReportSend);
+            Arcade.ReportText.text = "Bad words";
+            Tap(Arcade.ReportSend);
+            Assert.True(RunUntil(() => Reports().Length > 0));
+            Assert.Equal(new[] { "Bad words" }, Reports());
+
+            Tap(Arcade.CancelButton);
+            Tap(Arcade.View("Mine"));
+            Assert.True(RunUntil(() => Arcade.InfoContainer.activeSelf));
+            Assert.False(Arcade.ReportButton.transform.parent.gameObject.activeSelf);
+            Tap(Arcade.UnpublishButton);
+            Tap(Arcade.UnpublishConfirm);
+            Assert.True(Shows("Castle"));
+            Assert.Null(Stored("sharedgame", mine, "_id"));
+        }
+
+        string[] Favourites(string userId)
+        {
+            lock (Server.Store) { return Server.Store.ListOf("favorites:" + userId).ToArray(); }
+        }
+
+        string[] Reports()
+        {
+            lock (Server.Store) { return Server.Store.All("report").Select(report => (string)report["comment"]).ToArray(); }
         }
     }
 }
