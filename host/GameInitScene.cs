@@ -128,6 +128,7 @@ namespace PelvaNix.Host
             prefab.AddComponent<AppStateManager>();
             prefab.AddComponent<BloxelsSceneManager>();
             prefab.AddComponent<DeviceManager>();
+            prefab.AddComponent<AssetManager>();
             prefab.AddComponent<SpriteCacheUpdater>();
             Engine.SetField(prefab.AddComponent<ExceptionHandler>(), "_popupPrefab", PopupExceptionPrefab());
 
