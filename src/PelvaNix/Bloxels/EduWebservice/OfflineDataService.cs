@@ -312,7 +312,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 var resDec = new LibraryQueryResponseDecoration
                 {
                     _id = dec.serverId,
-                    ownerName = dec.owner,
+                    ownerName = "Guest",
                     title = dec.title,
                     frame = (dec.Asset as Decoration).Frames[0]
                 };
@@ -329,7 +329,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 var resChar = new LibraryQueryResponseCharacter
                 {
                     _id = chr.serverId,
-                    ownerName = chr.owner,
+                    ownerName = "Guest",
                     title = chr.title,
                     frame = (chr.Asset as Character).States[0].Frames[0],
                 };
@@ -347,7 +347,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 var resBack = new LibraryQueryResponseBackground
                 {
                     _id = bg.serverId,
-                    ownerName = bg.owner,
+                    ownerName = "Guest",
                     title = bg.title,
                     frame = new Frame(
                             (bg.Asset as Background).BlockColors,
@@ -363,8 +363,8 @@ namespace PelvaNix.Bloxels.EduWebservice
             {
                 var g = _disk.GetGameFromDisk(requestData.games[i]);
 
-                // Games are always listed under the owner name "Guest", while the other asset
-                // kinds show the owner stored on disk.
+                // Like every asset kind, games are listed under the owner name "Guest", the guest's
+                // username, so the details panel offers Open on them.
                 var resGame = new LibraryQueryResponseGame
                 {
                     _id = g.serverId,
