@@ -77,13 +77,25 @@ namespace PelvaNix.Tests.Arcade
             }.ToJsonString());
         }
 
-        /// <summary>A game saved on the server as the builder saves one (blank hero and background); returns its _id.</summary>
-        protected string PutGame(string title, string ownerId)
+        /// <summary>An asset saved on the server as its editor saves one; returns its _id.</summary>
+        protected string Put(string title, string ownerId, Asset asset)
         {
-            var game = new Game(BloxelsUtilities.CreateBlankCharacter(), BloxelsUtilities.CreateSolidBackground(0, 0));
-            var meta = new GameMetaData(title, ownerId, "", 1, "active", new GameSettings(), game);
-            return Server.Add("game", JsonUtility.ToJson(ServerAsset<Game>.Merge<ServerGame>(game, meta)));
+            switch (asset)
+            {
+                case Decoration art:
+                    return Server.Add("decoration", JsonUtility.ToJson(ServerAsset<Decoration>.Merge<ServerDecoration>(art, new DecorationMetaData(title, ownerId, "", 1, "active", art))));
+                case Character hero:
+                    return Server.Add("character", JsonUtility.ToJson(ServerAsset<Character>.Merge<ServerCharacter>(hero, new CharacterMetaData(title, ownerId, "", 1, "active", hero))));
+                case Background background:
+                    return Server.Add("background", JsonUtility.ToJson(ServerAsset<Background>.Merge<ServerBackground>(background, new BackgroundMetaData(title, ownerId, "", 1, "active", background))));
+                default:
+                    var game = (Game)asset;
+                    return Server.Add("game", JsonUtility.ToJson(ServerAsset<Game>.Merge<ServerGame>(game, new GameMetaData(title, ownerId, "", 1, "active", new GameSettings(), game))));
+            }
         }
+
+        /// <summary>A game with a blank hero and background.</summary>
+        protected static Game BlankGame() => new Game(BloxelsUtilities.CreateBlankCharacter(), BloxelsUtilities.CreateSolidBackground(0, 0));
 
         /// <summary>A field of a document the server keeps.</summary>
         protected JsonNode Stored(string collection, string id, string field)

@@ -61,7 +61,7 @@ namespace PelvaNix.Tests.Arcade
         public void PlayInfoShowsASharedGameAndPlayHandsItToGameplay()
         {
             SignIn();
-            string castle = ShareGame("Castle", playCount: 4, gameId: PutGame("Castle", "someone"));
+            string castle = ShareGame("Castle", playCount: 4, gameId: Put("Castle", "someone", BlankGame()));
             Server.AddToList("featuredgames", castle);
             Server.AddToList("featuredgames", ShareGame("Gone", gameId: "no-such-game"));
             OpenArcade();
@@ -91,8 +91,8 @@ namespace PelvaNix.Tests.Arcade
         public void FavouritingReportingAndUnpublishing()
         {
             string me = SignIn();
-            string castle = ShareGame("Castle", gameId: PutGame("Castle", "someone"));
-            string mine = ShareGame("Mine", ownerId: me, gameId: PutGame("Mine", me));
+            string castle = ShareGame("Castle", gameId: Put("Castle", "someone", BlankGame()));
+            string mine = ShareGame("Mine", ownerId: me, gameId: Put("Mine", me, BlankGame()));
             Server.AddToList("featuredgames", castle);
             Server.AddToList("featuredgames", mine);
             OpenArcade();
