@@ -19,6 +19,7 @@ namespace PelvaNix.Tests.Arcade
     public abstract class ArcadeFixture : GameInitFixture
     {
         internal PlayAndShareScene Arcade;
+        internal ShareFlowScene Flow;
 
         protected ArcadeFixture()
         {
@@ -26,6 +27,7 @@ namespace PelvaNix.Tests.Arcade
             SceneManager.sceneLoaded += (scene, mode) =>
             {
                 if (scene.name == SceneName.PlayAndShare.ToString()) Arcade = PlayAndShareScene.Build();
+                if (scene.name == SceneName.ShareFlow.ToString()) Flow = ShareFlowScene.Build();
             };
         }
 

@@ -1,7 +1,9 @@
 using System;
 using PelvaNix.Utilities.Time;
 using PelvaNix.Utilities.Variables;
+using PelvaNix.Utilities.UI;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
 namespace PelvaNix.Tests.Arcade
@@ -30,15 +32,27 @@ namespace PelvaNix.Tests.Arcade
         /// The scene's update loop and time cache (what the debounce timers read); returns the update
         /// group that managed scripts join.
         /// </summary>
-        public static HashSetIUpdate Managers(Transform parent)
+        public static HashSetIUpdate Managers(Transform parent) => Managers(parent, out _);
+
+        public static HashSetIUpdate Managers(Transform parent, out HashSetIFixedUpdate fixedUpdates)
         {
             var updates = ScriptableObject.CreateInstance<HashSetIUpdate>();
-            var fixedUpdates = ScriptableObject.CreateInstance<HashSetIFixedUpdate>();
+            fixedUpdates = ScriptableObject.CreateInstance<HashSetIFixedUpdate>();
             var managers = Ui("Managers", parent);
             SceneKit.Add<UpdateManager>(managers, ("_updateGroups", new[] { updates }), ("_fixedUpdateGroups", new[] { fixedUpdates }));
             SceneKit.Add<UnityCacheUpdater>(managers, ("_updateGroup", updates), ("_fixedUpdateGroup", fixedUpdates));
             return updates;
         }
+
+        /// <summary>The nav menu prefab with the parts it wires when it wakes.</summary>
+        public static UINavMenu NavMenuPrefab()
+        {
+            var prefab = Engine.CreatePrefab("NavMenu");
+            prefab.AddComponent<RectTransform>();
+            return SceneKit.Add<UINavMenu>(prefab, ("_uiTapOverlay", Ui<UITapOverlay>("TapOverlay", prefab.transform)),
+                ("_musicSlider", Ui<Slider>("Music", prefab.transform)), ("_sfxSlider", Ui<Slider>("SFX", prefab.transform)));
+        }
+
 
         public static ByteArray Bytes(int length)
         {

@@ -37,14 +37,18 @@ namespace PelvaNix.Tests.Arcade
         public Component Cell(string title) => _sections.SelectMany(section => section.placeHolders)
             .Select(cell => cell.AttachedView).First(view => view?.Title == title).Rect;
 
-        public static LibraryScene Build(Transform parent = null)
+        /// <summary>
+        /// Built into a scene's canvas (parent), joining that scene's update loop (updates), or on
+        /// its own with a loop of its own.
+        /// </summary>
+        public static LibraryScene Build(Transform parent = null, HashSetIUpdate updates = null)
         {
             var scene = new LibraryScene();
             var root = new GameObject("LibraryOverlay", typeof(RectTransform), typeof(Canvas));
             root.SetActive(false);
             root.transform.SetParent(parent, false);
             var t = root.transform;
-            var updates = Managers(t);
+            updates ??= Managers(t);
 
             var main = Ui("Main", t);
             main.SetActive(false);

@@ -19,6 +19,8 @@ namespace PelvaNix.Tests.Arcade
     internal sealed class PlayAndShareScene
     {
         public Controller Controller;
+        /// <summary>The library overlay, where the publish button picks the game to publish.</summary>
+        public LibraryScene Library;
         /// <summary>The sidebar's filter buttons, in GameCategoryFilters.Type order.</summary>
         public RadioButton[] Filters;
         public TMP_InputField Search;
@@ -46,7 +48,7 @@ namespace PelvaNix.Tests.Arcade
             var root = new GameObject("PlayAndShare", typeof(RectTransform), typeof(Canvas));
             root.SetActive(false);
             var t = root.transform;
-            Managers(t);
+            var updates = Managers(t);
             Ui<Camera>("Main Camera", t).tag = "MainCamera";
             Ui<SpritePool>("SpritePool", t);
 
@@ -85,6 +87,7 @@ namespace PelvaNix.Tests.Arcade
                 ("_playInfo", scene.PlayInfoPanel(t)),
                 ("_buyButtonContainer", Ui("Buy", t)), ("_buyButton", Ui<UIInteractable>("BuyButton", t)), ("_iapManager", Ui<IAPManager>("IAP", t)));
 
+            scene.Library = LibraryScene.Build(t, updates);
             scene.Controller = controller;
             scene.Filters = filters.ToArray();
             scene.Search = search;
@@ -145,14 +148,6 @@ namespace PelvaNix.Tests.Arcade
             Engine.SetField(menu, "_environment", Ui<TextMeshProUGUI>("Environment", prefab.transform));
             Engine.SetField(menu, "_uiMovable", Ui<UIMoveable>("Panel", prefab.transform));
             return prefab;
-        }
-
-        static UINavMenu NavMenuPrefab()
-        {
-            var prefab = Engine.CreatePrefab("NavMenu");
-            prefab.AddComponent<RectTransform>();
-            return SceneKit.Add<UINavMenu>(prefab, ("_uiTapOverlay", Ui<UITapOverlay>("TapOverlay", prefab.transform)),
-                ("_musicSlider", Ui<Slider>("Music", prefab.transform)), ("_sfxSlider", Ui<Slider>("SFX", prefab.transform)));
         }
 
         /// <summary>A play-info button sits in a container that the panel shows or hides.</summary>

@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using PelvaNix.Bloxels;
+using PelvaNix.Bloxels.PlayAndShare;
+using Xunit;
+using static PelvaNix.Tests.Arcade.ArcadeKit;
+
+namespace PelvaNix.Tests.Arcade
+{
+    public sealed class ShareFlowTests : ArcadeFixture
+    {
+        /// <summary>The arcade's publish button, then the game picked in the library, as a user publishes.</summary>
+        void PickGameToPublish(string title)
+        {
+            Flow = null;
+            Tap(Arcade.Publish);
+            Assert.True(RunUntil(() => Arcade.Library.Titles(AssetType.Game).Contains(title)));
+            Tap(Arcade.Library.Cell(title));
+            Assert.True(RunUntilScene(SceneName.ShareFlow));
+        }
+
+        [Fact]
+        public void PublishingANewGameThenUpdatingIt()
+        {
+            string me = SignIn();
+            string quest = Put("Quest", me, BlankGame());
+            OpenArcade();
+            PickGameToPublish("Quest");
+
+            Assert.Equal("Quest", Flow.Title.text);
+            for (var step = ShareFlowStep.GameTitle; step < ShareFlowStep.Tags; step++) Tap(Flow.CompleteButton);
+            Assert.True(Flow.Menus.tagsMenu.gameObject.activeSelf);
+            Tap(Flow.AddTag);
+            Assert.Equal("Tag cannot be blank", Flow.TagError.text);
+            Flow.NewTag.text = "space";
+            Tap(Flow.AddTag);
+            Tap(Flow.CompleteButton);
+            Tap(Flow.CompleteButton);
+            Assert.True(Flow.Menus.readyToLaunchMenu.gameObject.activeSelf);
+            Assert.NotEqual("Update", Flow.ShareLabel.text);
+            Tap(Flow.Share);
+
+            Assert.True(RunUntil(() => Flow.GameCode.text != ""));
+            string shared;
+            lock (Server.Store) shared = (string)Server.Store.All("sharedgame").Single()["_id"];
+            Assert.Equal(quest, (string)Stored("sharedgame", shared, "sharedGame"));
+            Assert.Equal("maker", (string)Stored("sharedgame", shared, "author"));
+            Assert.Equal(new[] { "space" }, Stored("sharedgame", shared, "tags").AsArray().Select(tag => (string)tag));
+            var png = Convert.FromBase64String((string)Stored("sharedgame", shared, "sharedGameScreenshot")["screenshot"]);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
+            var coordinate = Stored("sharedgame", shared, "coordinate").AsArray();
+            Assert.Equal($"{coordinate[0]}{coordinate[1]}", Flow.GameCode.text);
+
+            Tap(Flow.CompleteButton);
+            Assert.True(RunUntilScene(SceneName.PlayAndShare));
+            PickGameToPublish("Quest");
+            Assert.True(RunUntil(() => Flow.ShareLabel.text == "Update"));
+        }
+    }
+}
