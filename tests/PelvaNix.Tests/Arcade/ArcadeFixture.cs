@@ -1,6 +1,6 @@
-// The set-up of the arcade tests: the app opened through the host's GameInit scene against the
-// server stand-in, a signed-in maker, shared games on the server, and the PlayAndShare scene built
-// when it loads.
+// The set-up of the library, arcade and share flow tests: the app opened through the host's
+// GameInit scene against the server stand-in, a signed-in maker, assets and shared games on the
+// server, and the PlayAndShare and ShareFlow scenes built when they load.
 using System.Linq;
 using System.Text.Json.Nodes;
 using PelvaNix.Bloxels;

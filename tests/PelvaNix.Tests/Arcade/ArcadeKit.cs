@@ -1,7 +1,6 @@
 using System;
 using PelvaNix.Utilities.Time;
 using PelvaNix.Utilities.Variables;
-using PelvaNix.Utilities.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

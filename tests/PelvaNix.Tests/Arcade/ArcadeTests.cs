@@ -2,6 +2,7 @@ using System.Linq;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.PlayAndShare;
 using Xunit;
+using Object = UnityEngine.Object;
 using static PelvaNix.Tests.Arcade.ArcadeKit;
 using Filter = PelvaNix.Bloxels.PlayAndShare.GameCategoryFilters.Type;
 
@@ -127,6 +128,41 @@ namespace PelvaNix.Tests.Arcade
             Tap(Arcade.UnpublishConfirm);
             Assert.True(Shows("Castle"));
             Assert.Null(Stored("sharedgame", mine, "_id"));
+        }
+
+        [Fact]
+        public void SearchesThatCanMatchNothingShowNoResults()
+        {
+            SignIn();
+            Server.AddToList("featuredgames", ShareGame("Star"));
+            OpenArcade();
+            Assert.True(Shows("Star"));
+
+            Arcade.Search.text = "9999";
+            Assert.True(RunUntil(() => Arcade.NoResults.activeSelf));
+            Assert.Empty(Arcade.Grid.Views);
+            Assert.Equal("Game Lookup", Arcade.Title.text);
+            Tap(Arcade.Filters[(int)Filter.FeaturedGames]);
+            Assert.True(Shows("Star"));
+            Arcade.Search.text = "zebra";
+            Assert.True(RunUntil(() => Arcade.NoResults.activeSelf));
+            Assert.Empty(Arcade.Grid.Views);
+        }
+
+        [Fact]
+        public void WithoutASessionFavouritingAndPublishingOpenTheLoginPrompt()
+        {
+            Server.AddToList("featuredgames", ShareGame("Star"));
+            OpenArcade();
+            Assert.True(Shows("Star"));
+            var loginPrompt = Object.FindObjectOfType<EduUserMenu>().transform.Find("_notLoggedInPanel").gameObject;
+
+            Tap(Arcade.View("Star").Favorite);
+            Assert.True(loginPrompt.activeSelf);
+            loginPrompt.SetActive(false);
+            Tap(Arcade.Publish);
+            Assert.True(loginPrompt.activeSelf);
+            Assert.False(Arcade.Library.Shown);
         }
 
         string[] Favourites(string userId)

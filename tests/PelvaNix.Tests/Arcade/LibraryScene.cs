@@ -28,6 +28,9 @@ namespace PelvaNix.Tests.Arcade
         public Button Open, Remix;
         public TMP_Text DetailsTitle;
         LibraryContentContainerSection[] _sections;
+        GameObject _main;
+
+        public bool Shown => _main.activeSelf;
 
         /// <summary>The titles of the cells of one asset type that show their asset.</summary>
         public string[] Titles(AssetType type) => _sections.First(section => section.type == type).placeHolders
@@ -50,7 +53,7 @@ namespace PelvaNix.Tests.Arcade
             var t = root.transform;
             updates ??= Managers(t);
 
-            var main = Ui("Main", t);
+            var main = scene._main = Ui("Main", t);
             main.SetActive(false);
             var container = Ui("Container", main.transform);
             var libraryObject = Ui("Library", container.transform);

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.PlayAndShare;
+using UnityEngine;
 using Xunit;
 using static PelvaNix.Tests.Arcade.ArcadeKit;
 
@@ -55,6 +56,29 @@ namespace PelvaNix.Tests.Arcade
             Assert.True(RunUntilScene(SceneName.PlayAndShare));
             PickGameToPublish("Quest");
             Assert.True(RunUntil(() => Flow.ShareLabel.text == "Update"));
+        }
+
+        [Fact]
+        public void TheFlowHoldsBackAnUntitledGameARepeatedTagAndAnEarlyShare()
+        {
+            string me = SignIn();
+            Put("Untitled", me, BlankGame());
+            OpenArcade();
+            PickGameToPublish("Untitled");
+
+            Assert.True(RunUntil(() => !Flow.CompleteButton.gameObject.activeSelf));
+            Flow.Title.text = "Rocket";
+            Assert.True(Flow.CompleteButton.gameObject.activeSelf);
+            Tap(Flow.Share);
+            for (var step = ShareFlowStep.GameTitle; step < ShareFlowStep.Tags; step++) Tap(Flow.CompleteButton);
+            Flow.NewTag.text = "moon";
+            Tap(Flow.AddTag);
+            Flow.NewTag.text = "moon";
+            Tap(Flow.AddTag);
+            Assert.Equal("Tag already exists", Flow.TagError.text);
+            Assert.Equal(new[] { "moon" }, Flow.Menus.tagsMenu.GetTags());
+            Engine.Step(60);
+            lock (Server.Store) Assert.Empty(Server.Store.All("sharedgame"));
         }
     }
 }
