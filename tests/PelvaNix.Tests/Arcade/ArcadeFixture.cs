@@ -61,6 +61,16 @@ namespace PelvaNix.Tests.Arcade
             Assert.True(RunUntilScene(SceneName.PlayAndShare));
         }
 
+        /// <summary>The arcade's publish button, then the game picked in the library, as a user publishes.</summary>
+        protected void PickGameToPublish(string title)
+        {
+            Flow = null;
+            ArcadeKit.Tap(Arcade.Publish);
+            Assert.True(RunUntil(() => Arcade.Library.Titles(AssetType.Game).Contains(title)));
+            ArcadeKit.Tap(Arcade.Library.Cell(title));
+            Assert.True(RunUntilScene(SceneName.ShareFlow));
+        }
+
         static string _screenshot;
         int _shared;
 

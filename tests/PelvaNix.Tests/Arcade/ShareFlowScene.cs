@@ -30,6 +30,11 @@ namespace PelvaNix.Tests.Arcade
         public TMP_InputField Title, NewTag, GameCode;
         public UIInteractable AddTag, Share;
         public TextMeshProUGUI TagError, ShareLabel, Launched;
+        public UIInteractable EditMusic;
+        public Image MusicCover;
+        /// <summary>The music library's panel and the tracks it lists.</summary>
+        public GameObject MusicPanel;
+        public Transform MusicTracks;
 
         /// <summary>The complete (or done) button of the menu that shows.</summary>
         public UIInteractable CompleteButton => Menus.GetComponentInChildren<StepMenu>().completeButton;
@@ -53,9 +58,11 @@ namespace PelvaNix.Tests.Arcade
             m.startPointMenu = Menu<StartPointMenu>(menus, ("_movementController", StartMarker(menus, fixedUpdates)), ("_minimap", Ui<Minimap>("Minimap", menus, ("_map", Ui<Image>("Map", menus)))),
                 ("_minimapZoomToggle", Ui<Button>("Zoom", menus)), ("_transitionCover", Ui<SpriteRenderer>("Cover", menus)), ("_transitionDuration", 0.2f));
             m.endFlagMenu = Menu<EndFlagMenu>(menus, ("_cancelAndEditButton", Ui<UIInteractable>("EditFlags", menus)), ("_textTitle", Ui<TextMeshProUGUI>("FlagTitle", menus)), ("_alertIcon", Ui<Image>("FlagAlert", menus)));
+            scene.EditMusic = Ui<UIInteractable>("EditMusic", menus);
+            scene.MusicCover = Ui<Image>("Music", menus);
             m.settingsMenu = Menu<GameSettingsMenu>(menus, ("_editHeroButton", Ui<UIInteractable>("EditHero", menus)), ("_editBGButton", Ui<UIInteractable>("EditBG", menus)),
-                ("_editMusicButton", Ui<UIInteractable>("EditMusic", menus)), ("_testMusicButton", Ui<UIInteractable>("TestMusic", menus)), ("_characterImage", Ui<Image>("Hero", menus)),
-                ("_bgImage", Ui<Image>("Background", menus)), ("_musicImage", Ui<Image>("Music", menus)), ("_playIcon", Ui<Image>("PlayIcon", menus)));
+                ("_editMusicButton", scene.EditMusic), ("_testMusicButton", Ui<UIInteractable>("TestMusic", menus)), ("_characterImage", Ui<Image>("Hero", menus)),
+                ("_bgImage", Ui<Image>("Background", menus)), ("_musicImage", scene.MusicCover), ("_playIcon", Ui<Image>("PlayIcon", menus)));
             scene.NewTag = Ui<TMP_InputField>("NewTag", menus);
             scene.AddTag = Ui<UIInteractable>("AddTag", menus);
             scene.TagError = Ui<TextMeshProUGUI>("TagError", menus);
@@ -91,7 +98,7 @@ namespace PelvaNix.Tests.Arcade
 
             scene.Controller = Ui<ShareFlowController>("Controller", t, ("_stepTitleTab", Ui<StepTitleTab>("TitleTab", t, ("_label", Ui<TextMeshProUGUI>("Step", t)), ("_backgroundFill", Ui<Image>("StepFill", t)))),
                 ("_stepMenuController", m), ("_footer", footer), ("_homeButton", Ui<UIInteractable>("Home", t)), ("_navButton", Ui<UIInteractable>("Nav", t)),
-                ("_navMenuParent", Ui("NavParent", t).transform), ("_navMenuPrefab", NavMenuPrefab()), ("_screenshotBuffer", Bytes(13 * 13)), ("_musicLibrary", MusicLibrary(t)),
+                ("_navMenuParent", Ui("NavParent", t).transform), ("_navMenuPrefab", NavMenuPrefab()), ("_screenshotBuffer", Bytes(13 * 13)), ("_musicLibrary", scene.MusicLibrary(t)),
                 ("_preLaunchUI", Ui("PreLaunch", t)), ("_postLaunchUI", Ui("PostLaunchUI", t)));
             root.SetActive(true);
             return scene;
@@ -172,14 +179,26 @@ namespace PelvaNix.Tests.Arcade
         static GameplayDemoTransition Transition(Transform parent) =>
             Ui<GameplayDemoTransition>("Transition", parent, ("_canvas", Ui<Canvas>("TransitionCanvas", parent)), ("_animator", Ui<Animator>("TransitionAnimator", parent)));
 
-        /// <summary>The music library over the app's music (the tracks the bucket lists).</summary>
-        static MusicLibrary MusicLibrary(Transform parent)
+        /// <summary>
+        /// The music library over the app's music (the tracks the bucket lists): its panel, hidden
+        /// until shown, lists a cell per track with its cover, title, select and preview buttons.
+        /// </summary>
+        MusicLibrary MusicLibrary(Transform parent)
         {
             var music = typeof(S3DataService).GetField("_musicData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ServicesManager.Instance.S3DataService);
             var overlay = Ui<Image>("MusicOverlay", parent);
+            MusicPanel = Ui("MusicContainer", parent);
+            MusicPanel.SetActive(false);
+            MusicTracks = Ui<GridLayoutGroup>("MusicContent", MusicPanel.transform).transform;
+            var track = Engine.CreatePrefab("MusicTrack");
+            track.AddComponent<RectTransform>();
+            SceneKit.Add<MusicLibraryItem>(track, ("_selectButton", Ui<UIInteractable>("Select", track.transform)), ("_image", Ui<Image>("Cover", track.transform)),
+                ("_title", Ui<TextMeshProUGUI>("Title", track.transform)), ("_previewTrackButton", Ui<UIInteractable>("Preview", track.transform)),
+                ("_previewIcon", Ui<Image>("PreviewIcon", track.transform)));
             return Ui<MusicLibrary>("MusicLibrary", parent, ("_overlayButton", Ui<Button>("MusicOverlayTap", parent)),
-                ("_overlayFader", SceneKit.Add<GraphicFadeTweenComponent>(overlay.gameObject, ("_targetGraphic", overlay))), ("_music", music), ("_container", Ui("MusicContainer", parent)),
-                ("_contentContainer", Ui("MusicContent", parent).transform), ("_contentRect", Ui("MusicRect", parent).transform), ("_overrideAutoLayout", true));
+                ("_overlayFader", SceneKit.Add<GraphicFadeTweenComponent>(overlay.gameObject, ("_targetGraphic", overlay))), ("_music", music), ("_container", MusicPanel),
+                ("_contentContainer", MusicTracks), ("_contentRect", Ui("MusicRect", parent).transform), ("_overrideAutoLayout", true),
+                ("_trackPrefab", track), ("_buildingTracksLoader", Ui("MusicLoader", parent)));
         }
     }
 }

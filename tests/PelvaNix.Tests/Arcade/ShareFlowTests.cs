@@ -10,16 +10,6 @@ namespace PelvaNix.Tests.Arcade
 {
     public sealed class ShareFlowTests : ArcadeFixture
     {
-        /// <summary>The arcade's publish button, then the game picked in the library, as a user publishes.</summary>
-        void PickGameToPublish(string title)
-        {
-            Flow = null;
-            Tap(Arcade.Publish);
-            Assert.True(RunUntil(() => Arcade.Library.Titles(AssetType.Game).Contains(title)));
-            Tap(Arcade.Library.Cell(title));
-            Assert.True(RunUntilScene(SceneName.ShareFlow));
-        }
-
         [Fact]
         public void PublishingANewGameThenUpdatingIt()
         {
