@@ -72,9 +72,20 @@ namespace PelvaNix.Host
             Engine.SetField(backgroundPool, "_textureFormat", TextureFormat.Alpha8);
             Engine.SetField(backgroundPool, "_span", 1);
             Engine.SetField(backgroundPool, "_pixelsPerUnit", 169);
+            // Frames (art, characters, the editors' timelines): one 13x13 buffer, one byte a block
+            // as Frame.GetRawTextureData fills it, and a pool of sprites of that size.
+            var frameBuffer = ScriptableObject.CreateInstance<ByteArray>();
+            frameBuffer.Value = new byte[13 * 13];
+            var framePool = ScriptableObject.CreateInstance<SpriteCache>();
+            Engine.SetField(framePool, "_spriteSize", new IntPoint2D(13, 13));
+            Engine.SetField(framePool, "_textureFormat", TextureFormat.Alpha8);
+            Engine.SetField(framePool, "_span", 8);
+            Engine.SetField(framePool, "_pixelsPerUnit", 13);
             var spriteProvider = ScriptableObject.CreateInstance<SpriteProvider>();
             Engine.SetField(spriteProvider, "_backgroundRawDataBuffer", backgroundBuffer);
             Engine.SetField(spriteProvider, "_backgroundSpritePool", backgroundPool);
+            Engine.SetField(spriteProvider, "_frameRawDataBuffer", frameBuffer);
+            Engine.SetField(spriteProvider, "_frameSpritePool", framePool);
             Resources.Register("ScriptableObjects/SpriteProvider", spriteProvider);
         }
 
@@ -96,6 +107,7 @@ namespace PelvaNix.Host
             prefab.AddComponent<BloxelsSceneManager>();
             prefab.AddComponent<DeviceManager>();
             prefab.AddComponent<SpriteCacheUpdater>();
+            prefab.AddComponent<AssetManager>();
 
             var sound = prefab.AddComponent<SoundManager>();
             sound.sfxPlayer = Child(prefab.transform, "SFX").AddComponent<AudioSource>();

@@ -233,7 +233,10 @@ public class PixelEditorPaintBoard : UIMoveable
 
     public void PreparePaste()
     {
-
+        // The copied blocks go in as one undo step, as the shifts and flips do.
+        ICommand pasteCommand = new UpdatePaintBoardCommand(UpdateDisplay, _blockColors, _copyBuffer);
+        pasteCommand.Execute();
+        _editorState.RegisterCommand(pasteCommand);
     }
 
     public void Flash()

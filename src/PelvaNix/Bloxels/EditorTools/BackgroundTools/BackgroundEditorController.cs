@@ -445,15 +445,13 @@ namespace PelvaNix.Bloxels.EditorTools.BackgroundTools
 		}
 
 		/// <summary>
-		/// Applies the final drag cell before recording, so the undo step includes it.
+		/// Applies the final drag cell; the stroke's one undo step was registered at pointer-up
+		/// (OnPaintEnd), which comes before the end of the drag.
 		/// </summary>
 		public void OnPaintDragEnd(int x, int y)
 		{
 			_paintBoardPainter.DragPaintAtLocation(x, y);
 			UpdateDisplays();
-
-			ICommand command = new UpdatePaintBoardCommand(UpdateBlockColors, PaintBoardCommandBuffer, _background.BlockColors);
-			UndoRedo.Register(command);
 		}
 		#endregion
 

@@ -269,9 +269,10 @@ namespace PelvaNix.Bloxels.EditorTools.DecorationTools
         public void OnPaintStart(int x, int y)
         {
             // Snapshot the frame before the stroke begins. OnPaintEnd pairs this copy with the
-            // painted result to build the undo step, so the stroke has to start here and not on
-            // the first click.
+            // painted result to build the undo step, so the stroke starts here, pressed cell
+            // included: a tap's click comes after pointer-up, too late for its undo step.
             Array.Copy(this.CurrentFrame.blockColors, this.PaintBoardCommandBuffer, this.CurrentFrame.blockColors.Length);
+            this.OnPaintClick(x, y);
         }
 
         public void OnPaintEnd(int x, int y)
@@ -384,6 +385,8 @@ namespace PelvaNix.Bloxels.EditorTools.DecorationTools
 
         public void OnCaptureComplete()
         {
+            // The before state is the frame as it is now, not as it was at the last stroke.
+            Array.Copy(this.CurrentFrame.blockColors, this.PaintBoardCommandBuffer, this.CurrentFrame.blockColors.Length);
             this.CaptureManager.CopyLatestColors(this.FrameTextureBuffer);
             // The captured colours are written into FrameTextureBuffer and used as the after
             // state. The command is executed here because, unlike painting, nothing has been

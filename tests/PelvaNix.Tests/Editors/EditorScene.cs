@@ -1,0 +1,323 @@
+// The editor scene (EditorLayout) as its saved objects would hold it, built in code once the app has
+// opened as a guest (the offline data service) and gone to the editors: the canvas with the tool
+// containers, EditorMasterController with the builders' tool prefabs and the capture manager's
+// prefab. Grid pointer events and button clicks are sent in Unity's order.
+using System;
+using System.Reflection;
+using PelvaNix.Bloxels;
+using PelvaNix.Bloxels.Capture.Bloxels2;
+using PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding;
+using PelvaNix.Bloxels.Capture.Bloxels2.Classification;
+using PelvaNix.Bloxels.DataStructures;
+using PelvaNix.Bloxels.Editor2;
+using PelvaNix.Bloxels.EduWebservice;
+using PelvaNix.Bloxels.EditorTools;
+using PelvaNix.Bloxels.EditorTools.AdjustmentTools;
+using PelvaNix.Bloxels.EditorTools.CharacterTools;
+using PelvaNix.Bloxels.EditorTools.ColorTools;
+using PelvaNix.Bloxels.EditorTools.TimelineTools;
+using PelvaNix.Bloxels.Library;
+using PelvaNix.Tests.Start;
+using PelvaNix.UI;
+using PelvaNix.Utilities.UI;
+using PelvaNix.Utilities.Variables;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using static PelvaNix.Tests.SceneKit;
+using TimelineFrameView = PelvaNix.Bloxels.EditorTools.TimelineTools.TimelineFrame;
+
+namespace PelvaNix.Tests.Editors
+{
+    public abstract class EditorScene : GameInitFixture
+    {
+        static readonly Material ColorReplacement = new Material((Shader)null);
+
+        protected readonly EditorMasterController Master;
+        protected readonly ToolContainers Containers;
+
+        protected EditorScene()
+        {
+            UserSessionPrefs.SerializeUserRole(UserSessionPrefs.UserRole.Guest);
+            UserSessionPrefs.SerializeUserSession(User.CreateGuest("guest", UserSessionPrefs.GUEST_USERNAME, UserSessionPrefs.GUEST_EMAIL, null));
+            Open();
+            Assert.True(RunUntilScene(SceneName.Home));
+            BloxelsSceneManager.Instance.GoTo(SceneName.EditorLayout);
+            Assert.True(RunUntilScene(SceneName.EditorLayout));
+
+            var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(GraphicRaycaster));
+            object containers = new ToolContainers();
+            Engine.SetField(containers, "_canvasRoot", canvas.transform);
+            foreach (string field in new[] { "_modeContainer", "_primaryBody", "_secondaryBody", "_primaryFooter", "_secondaryFooter", "_previewContainer", "_timelineContainer",
+                "_testButtonContainer", "_paintBoardContainer", "_leftSideContainer", "_rightSideContainer", "_titleContainer", "_labTitleContainer", "_labOptionsPanelContainer",
+                "_labStageContainer", "_labBackButtonContainer", "_labTestButtonContainer", "_gameBuilderContainer" })
+            {
+                Engine.SetField(containers, field, Ui(canvas.transform, field).transform);
+            }
+            Containers = (ToolContainers)containers;
+
+            var scrollingBackground = new EditorModeScrollingBackground();
+            var sprites = new EditorModeScrollingBackground.EditorModeSpriteDictionary();
+            foreach (EditorState.Mode mode in Enum.GetValues(typeof(EditorState.Mode))) sprites[mode] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            Engine.SetField(scrollingBackground, "_splashSpriteLookup", sprites);
+            Engine.SetField(scrollingBackground, "_editorSpriteLookup", new EditorModeScrollingBackground.EditorModeSpriteDictionary());
+            var scroller = new GameObject("ScrollingBackground");
+            Engine.SetField(scrollingBackground, "_container", scroller);
+            Engine.SetField(scrollingBackground, "_displayRenderer", scroller.AddComponent<SpriteRenderer>());
+
+            var masterObject = new GameObject("EditorMasterController");
+            masterObject.SetActive(false);
+            Master = masterObject.AddComponent<EditorMasterController>();
+            // Its Start (Initialize) builds the library overlay, menus and mode buttons, which no job
+            // here uses: the component is saved disabled, and of Initialize only the parts that the
+            // builders' create and open handlers rely on run below.
+            Master.enabled = false;
+            Engine.SetField(Master, "_toolContainers", Containers);
+            Engine.SetField(Master, "_prefabs", Prefabs());
+            Engine.SetField(Master, "_scrollingBackground", scrollingBackground);
+            Engine.SetField(Master, "_frameTextureBuffer", Buffer(169));
+            Engine.SetField(Master, "_backgroundTextureBuffer", Buffer(169 * 169));
+            masterObject.SetActive(true);
+            Master.InstantiateEditorModeLibrary(ModeLibraryPrefab(), Containers.ModeContainer);
+            Master.EditorModeLibrary.Initialize(Master);
+            Master.BuildClearableContainerList();
+        }
+
+        static ByteArray Buffer(int length)
+        {
+            var buffer = ScriptableObject.CreateInstance<ByteArray>();
+            buffer.Value = new byte[length];
+            return buffer;
+        }
+
+        /// <summary>Creates a new asset of the mode as the mode library's create button does, and returns its builder.</summary>
+        protected T Create<T>(EditorState.Mode mode, string builderField)
+        {
+            Master.OnCreate(mode);
+            Assert.True(RunUntil(() => Builder<T>(builderField) != null));
+            return Builder<T>(builderField);
+        }
+
+        protected T Builder<T>(string field) => (T)typeof(EditorMasterController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Master);
+
+        protected static T Tool<T>(RectTransform container, string name = null) where T : Component
+        {
+            foreach (T tool in container.GetComponentsInChildren<T>(true))
+                if (name == null || tool.name == name) return tool;
+            throw new InvalidOperationException($"No {typeof(T).Name} {name} under {container.name}");
+        }
+
+        // ---- Input, in Unity's event order ----
+
+        protected static PointerEventData At(GridInputReceiver grid, int x, int y)
+        {
+            var corners = new Vector3[4];
+            grid.GridTransform.GetWorldCorners(corners);
+            Vector3 size = corners[2] - corners[0];
+            return new PointerEventData(null) { position = new Vector2(corners[0].x + (x + 0.5f) * size.x / grid.Width, corners[0].y + (y + 0.5f) * size.y / grid.Height) };
+        }
+
+        protected static void Tap(GridInputReceiver grid, int x, int y)
+        {
+            PointerEventData pointer = At(grid, x, y);
+            grid.OnPointerDown(pointer);
+            grid.OnPointerUp(pointer);
+            grid.OnPointerClick(pointer);
+        }
+
+        /// <summary>Pressed on the first cell, dragged over the others, released on the last.</summary>
+        protected static void Drag(GridInputReceiver grid, params (int x, int y)[] cells)
+        {
+            grid.OnPointerDown(At(grid, cells[0].x, cells[0].y));
+            grid.OnBeginDrag(At(grid, cells[1].x, cells[1].y));
+            for (int i = 1; i < cells.Length; i++) grid.OnDrag(At(grid, cells[i].x, cells[i].y));
+            PointerEventData release = At(grid, cells[cells.Length - 1].x, cells[cells.Length - 1].y);
+            grid.OnPointerUp(release);
+            grid.OnEndDrag(release);
+        }
+
+        protected static void Click(Component button)
+        {
+            var pointer = new PointerEventData(null);
+            foreach (var handler in button.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(pointer);
+            foreach (var handler in button.GetComponents<IPointerUpHandler>()) handler.OnPointerUp(pointer);
+            foreach (var handler in button.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(pointer);
+        }
+
+        // ---- The builders' prefabs, as EditorToolPrefabs holds them ----
+
+        static object Prefabs()
+        {
+            object prefabs = new EditorToolPrefabs();
+            Engine.SetField(prefabs, "_decorationTitle", TitlePrefab());
+            Engine.SetField(prefabs, "_decorationPaintBoard", PaintBoardPrefab(13));
+            Engine.SetField(prefabs, "_decorationColorRegister", RegisterPrefab(false));
+            Engine.SetField(prefabs, "_decorationColorPaletteGroup", PaletteGroupPrefab());
+            Engine.SetField(prefabs, "_decorationAdjustmentTools", AdjustmentToolsPrefab());
+            Engine.SetField(prefabs, "_decorationTimeline", TimelinePrefab(false));
+            Engine.SetField(prefabs, "_decorationFpsTools", FpsToolsPrefab());
+            Engine.SetField(prefabs, "_captureManager", CaptureManagerPrefab());
+            return prefabs;
+        }
+
+        static GameObject Ui(Transform parent, string name, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            foreach (Type type in components) go.AddComponent(type);
+            return go;
+        }
+
+        static T Ui<T>(Transform parent, string name) where T : Component => Ui(parent, name, typeof(T)).GetComponent<T>();
+
+        static GameObject Prefab(string name) => Engine.CreatePrefab(name).AddComponent<RectTransform>().gameObject;
+
+        /// <summary>Its OnValidate, run as the Editor saves the prefab, leaves the receivers' hold and long-press timers off.</summary>
+        static GameObject Saved(GameObject prefab)
+        {
+            Engine.RunEditorValidation(prefab);
+            return prefab;
+        }
+
+        static GridInputReceiver Grid(GameObject go, float width, float height)
+        {
+            ((RectTransform)go.transform).sizeDelta = new Vector2(width, height);
+            return Add<GridInputReceiver>(go, ("_gridTransform", go.transform));
+        }
+
+        static GameObject ModeLibraryPrefab()
+        {
+            var prefab = Prefab("EditorModeLibrary");
+            Add<EditorModeLibrary>(prefab, ("_selfRect", prefab.transform),
+                ("_createButton", Ui<UIInteractable>(prefab.transform, "Create")), ("_viewAllAssetsButton", Ui<UIInteractable>(prefab.transform, "ViewAll")));
+            return prefab;
+        }
+
+        static GameObject TitlePrefab()
+        {
+            var prefab = Prefab("Title");
+            Add<EditorTitle>(prefab, ("_inputField", Ui<InputField>(prefab.transform, "Title")), ("_shareButton", Ui<Button>(prefab.transform, "Share")));
+            return prefab;
+        }
+
+        static GameObject PaintBoardPrefab(int size)
+        {
+            var prefab = Prefab("PaintBoard");
+            var grid = Grid(prefab, 10 * size, 10 * size);
+            var surface = Add<ColorRenderingSurface>(prefab, ("_uiRenderer", Ui<RawImage>(prefab.transform, "Drawing")), ("_colorReplacementMaterial", ColorReplacement));
+            var flash = Prefab("PaintboardFlash");
+            Add<PaintboardFlash>(flash, ("_fill", flash.AddComponent<Image>()));
+            Add<PaintBoard>(prefab, ("_boardSize", new GridSize(size, size)), ("_inputReceiver", grid), ("_drawingRenderer", surface),
+                ("_gridLines", Ui(prefab.transform, "GridLines")), ("_flashPrefab", flash));
+            return Saved(prefab);
+        }
+
+        /// <summary>
+        /// A 3x3 register: bays 0 to 7 hold block colours 1 to 8 (bay i shows palette entry i + 1, as
+        /// Register.UpdateRegister reads it), bay 8 the eraser.
+        /// </summary>
+        static GameObject RegisterPrefab(bool withPaintOptions)
+        {
+            var prefab = Prefab("Register");
+            var grid = Grid(Ui(prefab.transform, "Grid"), 90, 90);
+            var bays = new RegisterBay[9];
+            for (int i = 0; i < 9; i++)
+            {
+                var bay = Ui(grid.transform, "Bay " + i);
+                bays[i] = Add<RegisterBay>(bay, ("_image", bay.AddComponent<Image>()), ("_isEraser", i == 8), ("_blockColor", (BlockColor)(i == 8 ? 0 : i + 1)));
+            }
+            Add<Register>(prefab, ("_inputReceiver", grid), ("_indicator", Ui(prefab.transform, "Indicator").transform),
+                ("_indicatorEditGraphic", Ui(prefab.transform, "IndicatorEdit").transform), ("_registerChoices", bays));
+            return Saved(prefab);
+        }
+
+        static GameObject PaletteGroupPrefab()
+        {
+            var prefab = Prefab("ColorPaletteGroup");
+            prefab.AddComponent<ColorPaletteGroup>();
+            Selector<BrightnessSelector>(prefab.transform, "Brightness");
+            Selector<HueSelector>(prefab.transform, "Hue");
+            return Saved(prefab);
+        }
+
+        static void Selector<T>(Transform parent, string name) where T : Component
+        {
+            var grid = Grid(Ui(parent, name), 160, 20);
+            var renderer = Ui<RawImage>(grid.transform, "Renderer");
+            ((RectTransform)renderer.transform).sizeDelta = new Vector2(160, 20);
+            // What the press magnifies is the bar's picture, not the grid that reads the pointer.
+            Add<T>(grid.gameObject, ("_rect", renderer.transform), ("_inputReceiver", grid), ("_renderer", renderer),
+                ("_colorReplacementMaterial", ColorReplacement), ("_indicator", Ui(grid.transform, "Indicator").transform));
+        }
+
+        /// <summary>One button a type, named after it.</summary>
+        static GameObject AdjustmentToolsPrefab()
+        {
+            var prefab = Prefab("AdjustmentTools");
+            var types = (AdjustmentActionButton.Type[])Enum.GetValues(typeof(AdjustmentActionButton.Type));
+            var buttons = Array.ConvertAll(types, type =>
+            {
+                var button = Ui(prefab.transform, type.ToString());
+                return Add<AdjustmentActionButton>(button, ("_interactable", button.AddComponent<UIInteractable>()), ("_type", type));
+            });
+            Add<AdjustmentToolController>(prefab, ("_buttons", buttons));
+            return prefab;
+        }
+
+        static GameObject TimelinePrefab(bool withStates)
+        {
+            var prefab = Prefab("Timeline");
+            var tab = Ui(prefab.transform, "AnimationTab");
+            Add<AnimationTab>(tab, ("_stateRenderer", DecorationDisplay(tab.transform)), ("_containerImage", tab.AddComponent<Image>()), ("_emptyBacking", Ui(tab.transform, "Empty")));
+            Add<Timeline>(prefab, ("_framePrefab", TimelineFramePrefab()), ("_framePool", Ui<UIObjectPool>(prefab.transform, "Pool")),
+                ("_dormantFramesContainer", Ui(prefab.transform, "Dormant").transform), ("_activeFramesContainer", Ui(prefab.transform, "Active").transform),
+                ("_activeTabsContainer", Ui(prefab.transform, "Tabs").transform), ("_animationTab", tab.GetComponent<AnimationTab>()));
+            return prefab;
+        }
+
+        /// <summary>Reset, run as the component is added in the Editor, saves it disabled until it is given a decoration.</summary>
+        static PelvaNix.Bloxels.UIDecorationDisplay DecorationDisplay(Transform parent)
+        {
+            var display = Ui(parent, "Display", typeof(Image)).AddComponent<PelvaNix.Bloxels.UIDecorationDisplay>();
+            Engine.SetField(display, "_pixelDataBuffer", Buffer(169));
+            display.enabled = false;
+            return display;
+        }
+
+        static GameObject TimelineFramePrefab()
+        {
+            var prefab = Prefab("TimelineFrame");
+            var plus = Ui(prefab.transform, "Plus");
+            var left = Ui(plus.transform, "Left");
+            var right = Ui(plus.transform, "Right");
+            Add<TimelineFrameView>(prefab, ("_interactable", prefab.AddComponent<UIInteractable>()), ("_layout", prefab.AddComponent<LayoutElement>()),
+                ("_interactiveObjectGroup", plus), ("_leftPlusButton", left.AddComponent<UIInteractable>()), ("_rightPlusButton", right.AddComponent<UIInteractable>()),
+                ("_leftAddButtonImage", left.AddComponent<Image>()), ("_rightAddButtonImage", right.AddComponent<Image>()),
+                ("_renderer", Ui<Image>(prefab.transform, "Renderer")), ("_border", Ui<Image>(prefab.transform, "Border")), ("_frameOutline", Ui<Image>(prefab.transform, "Outline")),
+                ("_numberBox", Ui<Image>(prefab.transform, "NumberBox")), ("_numberBoxBorder", Ui(prefab.transform, "NumberBoxBorder")),
+                ("_numberText", Ui<TextMeshProUGUI>(prefab.transform, "Number")));
+            return prefab;
+        }
+
+        static GameObject FpsToolsPrefab()
+        {
+            var prefab = Prefab("FpsTools");
+            var animator = Ui(prefab.transform, "Preview", typeof(Image)).AddComponent<UISimpleSpriteAnimator>();
+            Add<FPSController>(prefab, ("_animator", animator), ("_minusInteraction", Ui<UIInteractable>(prefab.transform, "Minus")),
+                ("_plusInteraction", Ui<UIInteractable>(prefab.transform, "Plus")), ("_label", Ui<TextMeshProUGUI>(prefab.transform, "Label")));
+            return prefab;
+        }
+
+        /// <summary>As the capture tests build it: board finder, colour classifier and the manager; no popup.</summary>
+        static GameObject CaptureManagerPrefab()
+        {
+            var prefab = Engine.CreatePrefab("CaptureManager");
+            prefab.AddComponent<Bloxels2BoardFinder>();
+            prefab.AddComponent<Bloxels2ColorClassifierPredictEach>();
+            prefab.AddComponent<Bloxels2CaptureManager>();
+            return prefab;
+        }
+    }
+}
