@@ -1,13 +1,19 @@
 // The editors' jobs as a user runs them, each through the tools that EditorMasterController builds
 // and its builders' Initialize joins: grid pointer events, button clicks, sliders and radio choices.
 using System;
+using System.Linq;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.EditorTools;
+using PelvaNix.Bloxels.EditorTools.CharacterTools;
 using PelvaNix.Bloxels.EditorTools.ColorTools;
 using PelvaNix.Bloxels.EditorTools.DecorationTools;
+using PelvaNix.Bloxels.EditorTools.TimelineTools;
+using PelvaNix.Bloxels.Editor2;
 using PelvaNix.UI;
+using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace PelvaNix.Tests.Editors
@@ -20,6 +26,8 @@ namespace PelvaNix.Tests.Editors
 
         /// <summary>The register's grid reads its rows top down: bay i is column i % 3 of row i / 3.</summary>
         void PickBay(int bay) => Tap(Tool<Register>(Containers.RightSideContainer).GetComponentInChildren<GridInputReceiver>(), bay % 3, 2 - bay / 3);
+
+        UIInteractable Button(string name) => Tool<UIInteractable>(Containers.LeftSideContainer, name);
 
         [Fact]
         public void ArtPaintsWithTheActiveColourRecoloursABayAndUndoesAndRedoesEachStep()
@@ -42,8 +50,8 @@ namespace PelvaNix.Tests.Editors
             Assert.Equal(Shade(5, 6), frame.paletteLookup[(int)BlockColor.Yellow]);
             byte[] painted = (byte[])frame.blockColors.Clone();
 
-            var undo = Tool<UIInteractable>(Containers.LeftSideContainer, "Undo");
-            var redo = Tool<UIInteractable>(Containers.LeftSideContainer, "Redo");
+            var undo = Button("Undo");
+            var redo = Button("Redo");
             Click(undo);
             Click(undo);
             Assert.NotEqual(Shade(5, 6), frame.paletteLookup[(int)BlockColor.Yellow]);
@@ -64,6 +72,200 @@ namespace PelvaNix.Tests.Editors
             Click(redo);
             Assert.Equal(painted, frame.blockColors);
             Assert.Equal(Shade(5, 6), frame.paletteLookup[(int)BlockColor.Yellow]);
+        }
+
+        [Fact]
+        public void AdjustNudgesFlipsCopiesPastesAndDeletesTheFrame()
+        {
+            var editor = Create<DecorationEditorController>(EditorState.Mode.Art, "_decorationEditor");
+            var board = Tool<PaintBoard>(Containers.PaintBoardContainer).GetComponent<GridInputReceiver>();
+            Tap(board, 1, 6);
+            Tap(board, 3, 6);
+
+            // Nothing copied: paste is refused and leaves no undo step.
+            Click(Button("Paste"));
+            Assert.Equal(new[] { At(1, 6), At(3, 6) }, Painted(editor.CurrentFrame));
+            Click(Button("Undo"));
+            Assert.Equal(new[] { At(1, 6) }, Painted(editor.CurrentFrame));
+            Click(Button("Redo"));
+
+            Click(Button("NudgeUp"));
+            Click(Button("NudgeRight"));
+            Assert.Equal(new[] { At(2, 7), At(4, 7) }, Painted(editor.CurrentFrame));
+            Click(Button("NudgeDown"));
+            Click(Button("NudgeLeft"));
+            Click(Button("NudgeLeft"));
+            // At the edge the nudge goes on: the block in the first column leaves the board.
+            Click(Button("NudgeLeft"));
+            Assert.Equal(new[] { At(1, 6) }, Painted(editor.CurrentFrame));
+            Click(Button("Undo"));
+            Assert.Equal(new[] { At(0, 6), At(2, 6) }, Painted(editor.CurrentFrame));
+
+            Click(Button("FlipX"));
+            Assert.Equal(new[] { At(10, 6), At(12, 6) }, Painted(editor.CurrentFrame));
+            Click(Button("FlipY"));
+            Assert.Equal(new[] { At(10, 6), At(12, 6) }, Painted(editor.CurrentFrame));
+            Tap(board, 5, 0);
+            Click(Button("FlipY"));
+            Assert.Equal(new[] { At(10, 6), At(12, 6), At(5, 12) }, Painted(editor.CurrentFrame));
+
+            Click(Button("Copy"));
+            byte[] copied = (byte[])editor.CurrentFrame.blockColors.Clone();
+            Click(Button("Delete"));
+            Assert.Empty(Painted(editor.CurrentFrame));
+            Click(Button("Paste"));
+            Assert.Equal(copied, editor.CurrentFrame.blockColors);
+            Click(Button("Undo"));
+            Assert.Empty(Painted(editor.CurrentFrame));
+        }
+
+        /// <summary>A background's blocks through its palette, which starts as the block colours themselves.</summary>
+        static byte[] Blocks(Background background)
+        {
+            var blocks = new byte[background.Width * background.Height];
+            background.GetRawTextureData(blocks);
+            return blocks;
+        }
+
+        static int[] Painted(Frame frame) => Array.FindAll(Enumerable.Range(0, 169).ToArray(), i => frame.blockColors[i] != 0);
+
+        [Fact]
+        public void AnimateInsertsFramesUpToTheCapDeletesOneAndKeepsTheFrameRateInItsLimits()
+        {
+            var editor = Create<DecorationEditorController>(EditorState.Mode.Art, "_decorationEditor");
+            var timeline = Tool<Timeline>(Containers.TimelineContainer);
+            var frames = timeline.transform.Find("Active");
+            UIInteractable Plus(string side) => Tool<UIInteractable>((RectTransform)frames.GetChild(timeline.ActiveViewIndex), side);
+
+            var board = Tool<PaintBoard>(Containers.PaintBoardContainer).GetComponent<GridInputReceiver>();
+            Tap(board, 6, 6);
+            Click(Plus("Right"));
+            Tap(board, 7, 7);
+            Click(Plus("Left"));
+            // A new frame is a copy of the active one, put beside it, and becomes the active one.
+            Assert.Equal(3, editor.CurrentDecoration.Frames.Length);
+            Assert.Equal(1, timeline.ActiveViewIndex);
+            Assert.Same(editor.CurrentDecoration.Frames[1], editor.CurrentFrame);
+            Assert.Equal(new[] { At(6, 6) }, Painted(editor.CurrentDecoration.Frames[0]));
+            Assert.Equal(new[] { At(6, 6), At(7, 7) }, Painted(editor.CurrentDecoration.Frames[1]));
+
+            while (editor.CurrentDecoration.Frames.Length < Decoration.MAX_FRAMES) Click(Plus("Right"));
+            Click(Plus("Right"));
+            Click(Plus("Left"));
+            Assert.Equal(Decoration.MAX_FRAMES, editor.CurrentDecoration.Frames.Length);
+            Assert.Equal(Decoration.MAX_FRAMES, frames.childCount);
+
+            Click(frames.GetChild(0));
+            Assert.Equal(0, timeline.ActiveViewIndex);
+            Click(Button("Delete"));
+            Assert.Equal(Decoration.MAX_FRAMES - 1, editor.CurrentDecoration.Frames.Length);
+            Assert.Equal(Decoration.MAX_FRAMES - 1, frames.childCount);
+            Assert.Equal(new[] { At(6, 6), At(7, 7) }, Painted(editor.CurrentDecoration.Frames[0]));
+
+            var fps = Tool<FPSController>(Containers.PreviewContainer);
+            for (int i = 0; i < 30; i++) Click(Tool<UIInteractable>(Containers.PreviewContainer, "Plus"));
+            Assert.Equal(Decoration.MAX_FPS, editor.CurrentDecoration.FPS);
+            for (int i = 0; i < 30; i++) Click(Tool<UIInteractable>(Containers.PreviewContainer, "Minus"));
+            Assert.Equal(Decoration.MIN_FPS, editor.CurrentDecoration.FPS);
+            Assert.Equal(Decoration.MIN_FPS, fps.CurrentFps);
+        }
+
+        [Fact]
+        public void CharacterStatesArePaintedApartAndTheLabStoresItsOptionsInTheConfig()
+        {
+            var editor = Create<CharacterEditorController>(EditorState.Mode.Character, "_characterEditor");
+            var character = (Character)editor.CurrentAssetMetaData.Asset;
+            var board = Tool<PaintBoard>(Containers.PaintBoardContainer).GetComponent<GridInputReceiver>();
+            var states = Tool<CharacterStateController>(Containers.TimelineContainer);
+
+            Tap(board, 2, 2);
+            Click(states.transform.GetChild((int)Character.AnimationStates.Walk));
+            PickBay(4);
+            Tap(board, 9, 9);
+            Assert.Equal(new[] { At(2, 2) }, Painted(character.States[0].Frames[0]));
+            Assert.Equal(new[] { At(9, 9) }, Painted(character.States[1].Frames[0]));
+            Assert.Equal((byte)BlockColor.Blue, character.States[1].Frames[0].blockColors[At(9, 9)]);
+
+            Assert.False(Containers.SecondaryBody.gameObject.activeSelf);
+            Click(Tool<CharacterLabActivateButton>(Containers.RightSideContainer));
+            Assert.True(Containers.SecondaryBody.gameObject.activeSelf);
+            Assert.False(Containers.PrimaryBody.gameObject.activeSelf);
+
+            var lab = Tool<CharacterLabOptionsPanel>(Containers.LabOptionsPanelContainer);
+            void Slide(string name, float value) => Tool<Slider>((RectTransform)lab.transform, name).value = value;
+            void Choose(string name) => Click(Tool<CharacterLabRadioButton>((RectTransform)lab.transform, name));
+            Slide("Speed", 2);
+            Slide("Size", 1);
+            Slide("Health", 10);
+            Choose("JumpPower 2");
+            Choose("FlyFX 1");
+            Choose("AttackStyle 1");
+            Choose("AttackFX 2");
+            Choose("DeathFX 2");
+
+            CharacterConfig config = character.Config;
+            Assert.Equal(CharacterConfig.Speed.Fast, config.speed);
+            Assert.Equal(CharacterConfig.Size.Double, config.size);
+            Assert.Equal(9, config.health);
+            Assert.Equal(CharacterConfig.JumpPower.Flight, config.jumpPower);
+            Assert.Equal(CharacterConfig.JumpFX.Dust, config.jumpFX);
+            Assert.Equal(CharacterConfig.AttackStyle.Active, config.attackStyle);
+            Assert.Equal(CharacterConfig.AttackFX.ShootLine, config.attackFX);
+            Assert.Equal(CharacterConfig.DeathFX.Bounce, config.deathFX);
+            Slide("Health", 0);
+            Assert.Equal(1, config.health);
+
+            Click(Tool<CharacterEditorActivateButton>(Containers.LabBackButtonContainer));
+            Assert.True(Containers.PrimaryBody.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void BackgroundPaintsWithEachBrushFillsStampsTheQuickArtAndUndoesEachStep()
+        {
+            var background = new Background();
+            var stamp = BloxelsUtilities.CreateBlankDecoration();
+            foreach (int i in new[] { At(5, 5), At(6, 5), At(7, 5), At(6, 6) }) stamp.Frames[0].blockColors[i] = (byte)BlockColor.Pink;
+            background.quickArt.AddAssetAtPosition(stamp, 0);
+            Master.OnAssetDetailsPanelOpenPressed(new BackgroundMetaData(UserSessionPrefs.ActiveUser._id, background));
+            // The stamps palette fills its slots at the end of the frame.
+            Engine.Step(1);
+            var board = Tool<PaintBoard>(Containers.PaintBoardContainer).GetComponent<GridInputReceiver>();
+            int Count(BlockColor color) => Blocks(background).Count(b => b == (byte)color);
+
+            Tap(board, 10, 10);
+            Click(Tool<BrushSize>(Containers.RightSideContainer, "Brush 1"));
+            Tap(board, 30, 30);
+            Click(Tool<BrushSize>(Containers.RightSideContainer, "Brush 2"));
+            Drag(board, (50, 50), (51, 50), (52, 50));
+            Assert.Equal(1 + 5 + 23, Count(BlockColor.Red));
+            Assert.Equal((byte)BlockColor.Red, Blocks(background)[50 * 169 + 54]);
+
+            Click(Tool<PaintOption>(Containers.RightSideContainer, "Bucket"));
+            PickBay(2);
+            Tap(board, 100, 100);
+            Assert.Equal(169 * 169 - 29, Count(BlockColor.Yellow));
+
+            Click(Tool<ArtTool>(Containers.TimelineContainer));
+            Tap(board, 120, 120);
+            Assert.Equal(4, Count(BlockColor.Pink));
+            Assert.Equal((byte)BlockColor.Pink, Blocks(background)[120 * 169 + 120]);
+            byte[] painted = Blocks(background);
+
+            var undo = Button("Undo");
+            Click(undo);
+            Assert.Equal(0, Count(BlockColor.Pink));
+            Click(undo);
+            Assert.Equal(0, Count(BlockColor.Yellow));
+            Click(undo);
+            Assert.Equal(6, Count(BlockColor.Red));
+            Click(undo);
+            Assert.Equal(1, Count(BlockColor.Red));
+            Click(undo);
+            Click(undo);
+            Assert.Equal(0, Count(BlockColor.Red));
+
+            for (int i = 0; i < 5; i++) Click(Button("Redo"));
+            Assert.Equal(painted, Blocks(background));
         }
     }
 }

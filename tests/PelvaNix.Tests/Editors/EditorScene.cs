@@ -47,14 +47,27 @@ namespace PelvaNix.Tests.Editors
             BloxelsSceneManager.Instance.GoTo(SceneName.EditorLayout);
             Assert.True(RunUntilScene(SceneName.EditorLayout));
 
+            // The copy buffers are static: a fresh start has none.
+            EditorMasterController.FrameCopyBuffer = null;
+            EditorMasterController.BackgroundCopyBuffer = null;
+
+            // The painting tools sit in the primary body and footer, the character lab's in the
+            // secondary ones, which the builder shows one at a time.
             var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(GraphicRaycaster));
             object containers = new ToolContainers();
             Engine.SetField(containers, "_canvasRoot", canvas.transform);
-            foreach (string field in new[] { "_modeContainer", "_primaryBody", "_secondaryBody", "_primaryFooter", "_secondaryFooter", "_previewContainer", "_timelineContainer",
-                "_testButtonContainer", "_paintBoardContainer", "_leftSideContainer", "_rightSideContainer", "_titleContainer", "_labTitleContainer", "_labOptionsPanelContainer",
-                "_labStageContainer", "_labBackButtonContainer", "_labTestButtonContainer", "_gameBuilderContainer" })
+            var groups = new (string parent, string[] fields)[]
             {
-                Engine.SetField(containers, field, Ui(canvas.transform, field).transform);
+                ("_canvasRoot", new[] { "_modeContainer", "_primaryBody", "_secondaryBody", "_primaryFooter", "_secondaryFooter", "_gameBuilderContainer" }),
+                ("_primaryBody", new[] { "_titleContainer", "_paintBoardContainer", "_leftSideContainer", "_rightSideContainer" }),
+                ("_primaryFooter", new[] { "_previewContainer", "_timelineContainer", "_testButtonContainer" }),
+                ("_secondaryBody", new[] { "_labTitleContainer", "_labOptionsPanelContainer", "_labStageContainer" }),
+                ("_secondaryFooter", new[] { "_labBackButtonContainer", "_labTestButtonContainer" }),
+            };
+            foreach (var (parent, fields) in groups)
+            {
+                var parentTransform = (Transform)typeof(ToolContainers).GetField(parent, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(containers);
+                foreach (string field in fields) Engine.SetField(containers, field, Ui(parentTransform, field).transform);
             }
             Containers = (ToolContainers)containers;
 
@@ -159,6 +172,30 @@ namespace PelvaNix.Tests.Editors
             Engine.SetField(prefabs, "_decorationTimeline", TimelinePrefab(false));
             Engine.SetField(prefabs, "_decorationFpsTools", FpsToolsPrefab());
             Engine.SetField(prefabs, "_captureManager", CaptureManagerPrefab());
+            Engine.SetField(prefabs, "_characterTitle", TitlePrefab());
+            Engine.SetField(prefabs, "_characterPaintBoard", PaintBoardPrefab(13));
+            Engine.SetField(prefabs, "_characterColorRegister", RegisterPrefab(false));
+            Engine.SetField(prefabs, "_characterColorPaletteGroup", PaletteGroupPrefab());
+            Engine.SetField(prefabs, "_characterAdjustmentTools", AdjustmentToolsPrefab());
+            Engine.SetField(prefabs, "_characterTimeline", TimelinePrefab(true));
+            Engine.SetField(prefabs, "_characterFpsTools", FpsToolsPrefab());
+            Engine.SetField(prefabs, "_testButton", ButtonPrefab<EditorTestButton>("TestButton"));
+            Engine.SetField(prefabs, "_characterLabButton", ButtonPrefab<CharacterLabActivateButton>("LabButton"));
+            Engine.SetField(prefabs, "_characterLabTestButton", ButtonPrefab<CharacterLabTestButton>("LabTestButton"));
+            Engine.SetField(prefabs, "_characterLabBackButton", LabPreviewPrefab<CharacterEditorActivateButton>("LabBackButton"));
+            Engine.SetField(prefabs, "_characterLabStage", LabPreviewPrefab<CharacterLabStage>("LabStage"));
+            Engine.SetField(prefabs, "_characterLabOptionsPanel", LabOptionsPanelPrefab());
+            Engine.SetField(prefabs, "_backgroundTitle", TitlePrefab());
+            Engine.SetField(prefabs, "_backgroundPaintBoard", PaintBoardPrefab(169));
+            Engine.SetField(prefabs, "_backgroundColorRegister", RegisterPrefab(true));
+            Engine.SetField(prefabs, "_backgroundColorPaletteGroup", PaletteGroupPrefab());
+            Engine.SetField(prefabs, "_backgroundAdjustmentTools", AdjustmentToolsPrefab());
+            Engine.SetField(prefabs, "_brushSizeTool", BrushSizePrefab());
+            Engine.SetField(prefabs, "_snapToGridToggle", SnapToGridPrefab());
+            Engine.SetField(prefabs, "_zoomToggle", ZoomPrefab());
+            Engine.SetField(prefabs, "_stampsPalette", StampsPalettePrefab());
+            // Test play (the runtime's GameplayController) is no job here: a blank placeholder.
+            Engine.SetField(prefabs, "_gameplay", Prefab("Gameplay"));
             return prefabs;
         }
 
@@ -228,6 +265,16 @@ namespace PelvaNix.Tests.Editors
                 var bay = Ui(grid.transform, "Bay " + i);
                 bays[i] = Add<RegisterBay>(bay, ("_image", bay.AddComponent<Image>()), ("_isEraser", i == 8), ("_blockColor", (BlockColor)(i == 8 ? 0 : i + 1)));
             }
+            if (withPaintOptions)
+            {
+                var options = Array.ConvertAll(new[] { PaintOption.Mode.Pencil, PaintOption.Mode.Bucket }, mode =>
+                {
+                    var option = Ui(prefab.transform, mode.ToString(), typeof(Image));
+                    return Add<PaintOption>(option, ("_button", option.GetComponent<Image>()), ("_icon", Ui<Image>(option.transform, "Icon")),
+                        ("_interactable", option.AddComponent<UIInteractable>()), ("_paintMode", mode));
+                });
+                Add<PaintOptionToggle>(Ui(prefab.transform, "PaintOptions"), ("_paintOptions", options));
+            }
             Add<Register>(prefab, ("_inputReceiver", grid), ("_indicator", Ui(prefab.transform, "Indicator").transform),
                 ("_indicatorEditGraphic", Ui(prefab.transform, "IndicatorEdit").transform), ("_registerChoices", bays));
             return Saved(prefab);
@@ -271,6 +318,11 @@ namespace PelvaNix.Tests.Editors
             var prefab = Prefab("Timeline");
             var tab = Ui(prefab.transform, "AnimationTab");
             Add<AnimationTab>(tab, ("_stateRenderer", DecorationDisplay(tab.transform)), ("_containerImage", tab.AddComponent<Image>()), ("_emptyBacking", Ui(tab.transform, "Empty")));
+            if (withStates)
+            {
+                var states = Ui(prefab.transform, "States");
+                Add<CharacterStateController>(states, ("_stateContainer", states.transform), ("_characterStatePrefab", CharacterStatePrefab()));
+            }
             Add<Timeline>(prefab, ("_framePrefab", TimelineFramePrefab()), ("_framePool", Ui<UIObjectPool>(prefab.transform, "Pool")),
                 ("_dormantFramesContainer", Ui(prefab.transform, "Dormant").transform), ("_activeFramesContainer", Ui(prefab.transform, "Active").transform),
                 ("_activeTabsContainer", Ui(prefab.transform, "Tabs").transform), ("_animationTab", tab.GetComponent<AnimationTab>()));
@@ -298,6 +350,118 @@ namespace PelvaNix.Tests.Editors
                 ("_renderer", Ui<Image>(prefab.transform, "Renderer")), ("_border", Ui<Image>(prefab.transform, "Border")), ("_frameOutline", Ui<Image>(prefab.transform, "Outline")),
                 ("_numberBox", Ui<Image>(prefab.transform, "NumberBox")), ("_numberBoxBorder", Ui(prefab.transform, "NumberBoxBorder")),
                 ("_numberText", Ui<TextMeshProUGUI>(prefab.transform, "Number")));
+            return prefab;
+        }
+
+        static GameObject CharacterStatePrefab()
+        {
+            var prefab = Prefab("CharacterState");
+            Add<CharacterState>(prefab, ("_stateRenderer", DecorationDisplay(prefab.transform)), ("_containerImage", prefab.AddComponent<Image>()),
+                ("_emptyBacking", Ui(prefab.transform, "Empty")), ("_interactable", prefab.AddComponent<UIInteractable>()),
+                ("_label", Ui<TextMeshProUGUI>(prefab.transform, "Label")), ("_idleHelper", Ui(prefab.transform, "Idle")),
+                ("_walkHelper", Ui(prefab.transform, "Walk")), ("_jumpHelper", Ui(prefab.transform, "Jump")), ("_fallHelper", Ui(prefab.transform, "Fall")));
+            return prefab;
+        }
+
+        static GameObject ButtonPrefab<T>(string name) where T : Component
+        {
+            var prefab = Prefab(name);
+            Add<T>(prefab, ("_interactable", prefab.AddComponent<UIInteractable>()));
+            return prefab;
+        }
+
+        /// <summary>The lab's animated preview of the character, on its stage and on the button back to the editor.</summary>
+        static GameObject LabPreviewPrefab<T>(string name) where T : Component
+        {
+            var prefab = Prefab(name);
+            var decoration = Ui(prefab.transform, "Decoration", typeof(Image)).AddComponent<UIDecoration>();
+            Engine.SetField(decoration, "_pixelDataBuffer", Buffer(169));
+            decoration.enabled = false;
+            var animator = Ui(prefab.transform, "Animator", typeof(Image)).AddComponent<UISimpleSpriteAnimator>();
+            var preview = Add<T>(prefab, ("_decorationRenderer", decoration), ("_animator", animator));
+            if (preview is CharacterEditorActivateButton) Engine.SetField(preview, "_interactable", prefab.AddComponent<UIInteractable>());
+            return prefab;
+        }
+
+        /// <summary>
+        /// Speed and size sliders over their enums' values, health from 0 to 10 (the panel keeps it
+        /// within 1 to 9), and a radio group of buttons for each choice.
+        /// </summary>
+        static GameObject LabOptionsPanelPrefab()
+        {
+            var prefab = Prefab("LabOptions");
+            SliderSimple Slider(string name, float max)
+            {
+                var slider = Ui<Slider>(prefab.transform, name);
+                slider.wholeNumbers = true;
+                slider.maxValue = max;
+                return Add<SliderSimple>(slider.gameObject, ("_slider", slider));
+            }
+            RadioButtonController Radio(string name, int count)
+            {
+                var group = Ui(prefab.transform, name);
+                for (int i = 0; i < count; i++)
+                {
+                    var button = Ui(group.transform, name + " " + i, typeof(Image));
+                    Add<CharacterLabRadioButton>(button, ("_buttonGraphic", button.GetComponent<Image>()), ("_iconGraphic", Ui<Image>(button.transform, "Icon")));
+                }
+                return group.AddComponent<RadioButtonController>();
+            }
+            Add<CharacterLabOptionsPanel>(prefab, ("_speed", Slider("Speed", 2)), ("_size", Slider("Size", 2)), ("_health", Slider("Health", 10)),
+                ("_deathFX", Radio("DeathFX", 3)), ("_jumpPower", Radio("JumpPower", 3)), ("_jumpFX", Radio("JumpFX", 3)), ("_flyFX", Radio("FlyFX", 3)),
+                ("_attackStyle", Radio("AttackStyle", 2)), ("_attackFX", Radio("AttackFX", 3)),
+                ("_speedAnimationContainers", new[] { Ui(prefab.transform, "Speed1"), Ui(prefab.transform, "Speed2"), Ui(prefab.transform, "Speed3") }),
+                ("_sizeIcons", new Sprite[3]), ("_sizeIconDisplay", Ui<Image>(prefab.transform, "SizeIcon")), ("_jumpAndFlyFXContainer", Ui(prefab.transform, "JumpAndFlyFX")));
+            return prefab;
+        }
+
+        /// <summary>Brushes of radius 0, 1 and 2, named by it.</summary>
+        static GameObject BrushSizePrefab()
+        {
+            var prefab = Prefab("BrushSize");
+            var sizes = Array.ConvertAll(new[] { 0, 1, 2 }, size =>
+            {
+                var option = Ui(prefab.transform, "Brush " + size, typeof(Image));
+                return Add<BrushSize>(option, ("_button", option.GetComponent<Image>()), ("_icon", Ui<Image>(option.transform, "Icon")),
+                    ("_interactable", option.AddComponent<UIInteractable>()), ("_brushSize", size));
+            });
+            Add<BrushSizeSelector>(prefab, ("_brushSizeIndicator", Ui<Image>(prefab.transform, "Indicator")), ("_brushSizeOptions", sizes));
+            return prefab;
+        }
+
+        static GameObject SnapToGridPrefab()
+        {
+            var prefab = Prefab("SnapToGrid");
+            var slide = Ui(prefab.transform, "Slide");
+            Add<SnapToGridToggle>(prefab, ("_leftHitArea", Ui<UIInteractable>(prefab.transform, "Snap")), ("_rightHitArea", Ui<UIInteractable>(prefab.transform, "Unsnap")),
+                ("_slide", slide.transform), ("_notch", Ui(slide.transform, "Notch").transform));
+            return prefab;
+        }
+
+        static GameObject ZoomPrefab()
+        {
+            var prefab = Prefab("Zoom");
+            var levels = Array.ConvertAll(new[] { false, true }, zoomIn =>
+            {
+                var level = Ui(prefab.transform, zoomIn ? "ZoomIn" : "ZoomOut", typeof(Image));
+                return Add<ZoomLevel>(level, ("_button", level.GetComponent<Image>()), ("_icon", Ui<Image>(level.transform, "Icon")),
+                    ("_interactable", level.AddComponent<UIInteractable>()), ("_isZoomIn", zoomIn));
+            });
+            Add<ZoomToggle>(prefab, ("_zoomOptions", levels));
+            return prefab;
+        }
+
+        static GameObject StampsPalettePrefab()
+        {
+            var prefab = Prefab("StampsPalette");
+            var tool = Prefab("ArtTool");
+            tool.AddComponent<Button>();
+            var animator = Ui(tool.transform, "Animation", typeof(Image)).AddComponent<UISimpleSpriteAnimator>();
+            // Its Reset, run as it is added in the Editor, fills the hidden fields.
+            Add<ArtTool>(tool, ("_rectTransform", tool.transform), ("_button", tool.GetComponent<Button>()), ("_spriteAnimator", animator), ("_frameBuffer", Buffer(169)),
+                ("_emptyCellContainer", Ui(tool.transform, "Empty").transform), ("_populatedCellContainer", Ui(tool.transform, "Populated").transform));
+            Add<StampsPalette>(prefab, ("_selectionIndicator", Ui<Image>(prefab.transform, "Selection")), ("_stampContainer", Ui(prefab.transform, "Stamps").transform),
+                ("_artToolPrefab", tool));
             return prefab;
         }
 
