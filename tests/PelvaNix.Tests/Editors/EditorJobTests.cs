@@ -2,6 +2,11 @@
 // and its builders' Initialize joins: grid pointer events, button clicks, sliders and radio choices.
 using System;
 using System.Linq;
+using System.Reflection;
+using PelvaNix.Bloxels.Capture.Bloxels2;
+using PelvaNix.Bloxels.Capture.Events;
+using PelvaNix.Bloxels.Capture.UI;
+using PelvaNix.Tests.Capture;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.EditorTools;
@@ -28,6 +33,13 @@ namespace PelvaNix.Tests.Editors
         void PickBay(int bay) => Tap(Tool<Register>(Containers.RightSideContainer).GetComponentInChildren<GridInputReceiver>(), bay % 3, 2 - bay / 3);
 
         UIInteractable Button(string name) => Tool<UIInteractable>(Containers.LeftSideContainer, name);
+
+        /// <summary>The insert buttons beside the active frame of the timeline.</summary>
+        UIInteractable FramePlus(string side)
+        {
+            var timeline = Tool<Timeline>(Containers.TimelineContainer);
+            return Tool<UIInteractable>((RectTransform)timeline.transform.Find("Active").GetChild(timeline.ActiveViewIndex), side);
+        }
 
         [Fact]
         public void ArtPaintsWithTheActiveColourRecoloursABayAndUndoesAndRedoesEachStep()
@@ -135,13 +147,12 @@ namespace PelvaNix.Tests.Editors
             var editor = Create<DecorationEditorController>(EditorState.Mode.Art, "_decorationEditor");
             var timeline = Tool<Timeline>(Containers.TimelineContainer);
             var frames = timeline.transform.Find("Active");
-            UIInteractable Plus(string side) => Tool<UIInteractable>((RectTransform)frames.GetChild(timeline.ActiveViewIndex), side);
 
             var board = Tool<PaintBoard>(Containers.PaintBoardContainer).GetComponent<GridInputReceiver>();
             Tap(board, 6, 6);
-            Click(Plus("Right"));
+            Click(FramePlus("Right"));
             Tap(board, 7, 7);
-            Click(Plus("Left"));
+            Click(FramePlus("Left"));
             // A new frame is a copy of the active one, put beside it, and becomes the active one.
             Assert.Equal(3, editor.CurrentDecoration.Frames.Length);
             Assert.Equal(1, timeline.ActiveViewIndex);
@@ -149,9 +160,9 @@ namespace PelvaNix.Tests.Editors
             Assert.Equal(new[] { At(6, 6) }, Painted(editor.CurrentDecoration.Frames[0]));
             Assert.Equal(new[] { At(6, 6), At(7, 7) }, Painted(editor.CurrentDecoration.Frames[1]));
 
-            while (editor.CurrentDecoration.Frames.Length < Decoration.MAX_FRAMES) Click(Plus("Right"));
-            Click(Plus("Right"));
-            Click(Plus("Left"));
+            while (editor.CurrentDecoration.Frames.Length < Decoration.MAX_FRAMES) Click(FramePlus("Right"));
+            Click(FramePlus("Right"));
+            Click(FramePlus("Left"));
             Assert.Equal(Decoration.MAX_FRAMES, editor.CurrentDecoration.Frames.Length);
             Assert.Equal(Decoration.MAX_FRAMES, frames.childCount);
 
@@ -266,6 +277,76 @@ namespace PelvaNix.Tests.Editors
 
             for (int i = 0; i < 5; i++) Click(Button("Redo"));
             Assert.Equal(painted, Blocks(background));
+        }
+
+        [Fact]
+        public void TitleAndSaveKeepTheArtForAGuestAndReopenIt()
+        {
+            var editor = Create<DecorationEditorController>(EditorState.Mode.Art, "_decorationEditor");
+            Tap(Tool<PaintBoard>(Containers.PaintBoardContainer).GetComponent<GridInputReceiver>(), 4, 8);
+            Click(FramePlus("Right"));
+            Click(Tool<UIInteractable>(Containers.PreviewContainer, "Plus"));
+            var title = editor.EditorTitle.GetComponentInChildren<InputField>();
+            title.text = "Rocket";
+            title.onEndEdit.Invoke(title.text);
+
+            // Leaving the builder (EditorMasterController.CleanupForCurrentMode) saves it.
+            editor.Disable();
+            Assert.True(RunUntil(() => AssetManagerIsIdle()));
+            var saved = (DecorationMetaData)editor.CurrentAssetMetaData;
+
+            DecorationMetaData reopened = null;
+            AssetManager.Download(saved.ServerId, AssetType.Decoration, meta => Master.OnAssetDetailsPanelOpenPressed(meta));
+            Assert.True(RunUntil(() => (reopened = Builder<DecorationEditorController>("_decorationEditor").CurrentAssetMetaData as DecorationMetaData) != saved));
+            Assert.Equal("Rocket", reopened.title);
+            Assert.Equal(Decoration.DEFAULT_FPS + 1, reopened.asset.FPS);
+            Assert.Equal(2, reopened.asset.Frames.Length);
+            Assert.All(reopened.asset.Frames, frame => Assert.Equal(new[] { At(4, 8) }, Painted(frame)));
+            Assert.Equal("Rocket", Builder<DecorationEditorController>("_decorationEditor").EditorTitle.GetComponentInChildren<InputField>().text);
+        }
+
+        static bool AssetManagerIsIdle() => !(bool)typeof(AssetManager).GetField("_queueBusy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AssetManager.Instance)
+            && ((System.Collections.ICollection)typeof(AssetManager).GetField("_uploads", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AssetManager.Instance)).Count == 0;
+
+        [Fact]
+        public void CaptureGoesIntoTheFrameAndUndoGivesBackTheFrameFromBeforeIt()
+        {
+            var editor = Create<DecorationEditorController>(EditorState.Mode.Art, "_decorationEditor");
+            var board = Tool<PaintBoard>(Containers.PaintBoardContainer).GetComponent<GridInputReceiver>();
+            Tap(board, 0, 0);
+            Tap(board, 1, 0);
+            byte[] before = (byte[])editor.CurrentFrame.blockColors.Clone();
+
+            BlockColor[,] captured = BoardPhoto.RandomBoard(9);
+            WebCamTexture.devicePicture = BoardPhoto.Make(captured, 2);
+            int classified = 0;
+            // The popup's camera panel holds the result when classification completes
+            // (MenuCaptureViewport.HandleProcessComplete); the popup is not built here.
+            Action onClassified = () =>
+            {
+                classified++;
+                Bloxels2CaptureManager.instance.ResetOnProcessComplete();
+            };
+            UnityCaptureEventManager.instance.StartListening(CaptureEvent.ClassificationComplete, onClassified);
+            try
+            {
+                Click(Button("Capture"));
+                Assert.Same(Bloxels2CaptureManager.instance, editor.CaptureManager);
+                Assert.True(Engine.RunUntil(() => classified > 0, 30));
+            }
+            finally
+            {
+                UnityCaptureEventManager.instance.StopListening(CaptureEvent.ClassificationComplete, onClassified);
+                WebCamTexture.devicePicture = null;
+            }
+            // The user keeps the capture on the popup's results panel.
+            var popup = new GameObject("Capture popup");
+            popup.SetActive(false);
+            popup.AddComponent<UIPopupCapture>().CaptureComplete();
+            Assert.Equal(ArrayUtilities.CreateFlatArrayFromBlockColors(captured), editor.CurrentFrame.blockColors);
+
+            Click(Button("Undo"));
+            Assert.Equal(before, editor.CurrentFrame.blockColors);
         }
     }
 }
