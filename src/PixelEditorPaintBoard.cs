@@ -628,6 +628,8 @@ public class PixelEditorPaintBoard : UIMoveable
     {
         // Snapshot of the board when the stroke starts, which becomes the "before" state for undo.
         _blockColors.CopyTo(_buffer, 0);
+        // The pressed cell is painted now: a tap's click comes after pointer-up, which records the step.
+        HandlePointerClick(x, y);
     }
 
     private void HandlePointerUp(int x, int y)

@@ -348,5 +348,46 @@ namespace PelvaNix.Tests.Editors
             Click(Button("Undo"));
             Assert.Equal(before, editor.CurrentFrame.blockColors);
         }
+
+        [Fact]
+        public void TheOlderPixelEditorPaintsUndoesNudgesFlipsCopiesAndPastesAsItsButtonsCallIt()
+        {
+            var decoration = BloxelsUtilities.CreateBlankDecoration();
+            var board = OpenOlderArtEditor(new DecorationMetaData(UserSessionPrefs.ActiveUser._id, decoration));
+            var grid = board.GetComponentInChildren<GridInputReceiver>();
+            void Press(string tool) => Click(board.transform.parent.Find("Tools/" + tool));
+            int[] Tiles() => Array.FindAll(Enumerable.Range(0, 169).ToArray(), i => board.tiles[i].currentColor != BlockColor.Blank);
+
+            Tap(board.transform.parent.Find("ColorTools/Register").GetComponent<GridInputReceiver>(), 0, 0);
+            Tap(grid, 2, 3);
+            Drag(grid, (5, 5), (6, 5), (7, 5));
+            Assert.Equal(new[] { At(2, 3), At(5, 5), At(6, 5), At(7, 5) }, Tiles());
+            Assert.Equal(new[] { At(2, 3), At(5, 5), At(6, 5), At(7, 5) }, Painted(decoration.Frames[0]));
+            Assert.Equal(BlockColor.Red, board.tiles[At(2, 3)].currentColor);
+
+            Press("Undo");
+            Press("Undo");
+            Assert.Empty(Tiles());
+            Press("Redo");
+            Assert.Equal(new[] { At(2, 3) }, Tiles());
+            Press("Redo");
+            Assert.Equal(new[] { At(2, 3), At(5, 5), At(6, 5), At(7, 5) }, Tiles());
+
+            Press("NudgeRight");
+            Press("NudgeUp");
+            Assert.Equal(new[] { At(3, 4), At(6, 6), At(7, 6), At(8, 6) }, Tiles());
+            Press("FlipX");
+            Assert.Equal(new[] { At(9, 4), At(4, 6), At(5, 6), At(6, 6) }.OrderBy(i => i), Tiles());
+            Press("Undo");
+            Assert.Equal(new[] { At(3, 4), At(6, 6), At(7, 6), At(8, 6) }, Tiles());
+
+            Press("Copy");
+            Tap(grid, 0, 0);
+            Press("Paste");
+            Assert.Equal(new[] { At(3, 4), At(6, 6), At(7, 6), At(8, 6) }, Tiles());
+            Assert.Equal(new[] { At(3, 4), At(6, 6), At(7, 6), At(8, 6) }, Painted(decoration.Frames[0]));
+            Press("Undo");
+            Assert.Equal(new[] { At(0, 0), At(3, 4), At(6, 6), At(7, 6), At(8, 6) }, Tiles());
+        }
     }
 }

@@ -98,6 +98,12 @@ namespace PelvaNix.Tests.Editors
             Master.BuildClearableContainerList();
         }
 
+        static T Fields<T>(T component, params (string field, object value)[] fields)
+        {
+            foreach (var (field, value) in fields) Engine.SetField(component, field, value);
+            return component;
+        }
+
         static ByteArray Buffer(int length)
         {
             var buffer = ScriptableObject.CreateInstance<ByteArray>();
@@ -157,6 +163,97 @@ namespace PelvaNix.Tests.Editors
             foreach (var handler in button.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(pointer);
             foreach (var handler in button.GetComponents<IPointerUpHandler>()) handler.OnPointerUp(pointer);
             foreach (var handler in button.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(pointer);
+        }
+
+        // ---- The older pixel art editor ----
+
+        /// <summary>
+        /// The older art editor's panels as its scene held them (paint board of tiles, tool buttons,
+        /// colour register and pickers, animation timeline, title editor), inactive until the
+        /// decoration is opened in the editor state (as its splash panel does), then shown.
+        /// </summary>
+        protected static PixelEditorPaintBoard OpenOlderArtEditor(DecorationMetaData meta)
+        {
+            var root = new GameObject("DecorationEditor", typeof(RectTransform), typeof(Canvas));
+            root.SetActive(false);
+
+            var colorObject = Ui(root.transform, "ColorTools");
+            var register = Ui(colorObject.transform, "Register");
+            var registerGrid = Grid(register, 30, 240);
+            Engine.SetField(registerGrid, "_outputSpanX", 1);
+            Engine.SetField(registerGrid, "_outputSpanY", 8);
+            for (int i = 0; i < 8; i++)
+            {
+                var bay = Ui(register.transform, "Bay " + i, typeof(Image));
+                Add<ColorRegisterBay>(bay, ("_image", bay.GetComponent<Image>()));
+            }
+            Add<ColorRegister>(register, ("indicator", Ui(register.transform, "Indicator", typeof(Image)).transform));
+            var column = Ui(colorObject.transform, "Column", typeof(RawImage));
+            Grid(column, 30, 240);
+            var columnPicker = Add<ColumnColorPicker>(column, ("_gridSize", new GridSize(1, 8)), ("_cursorRect", Ui(column.transform, "Cursor").transform));
+            var wheel = Ui(colorObject.transform, "Wheel", typeof(Image));
+            wheel.AddComponent<InputReceiver>();
+            var slices = new ColorSlice[ColorUtilities.HUE_COUNT];
+            for (int i = 0; i < slices.Length; i++) slices[i] = Ui(wheel.transform, "Slice " + i, typeof(Image), typeof(Shadow)).AddComponent<ColorSlice>();
+            var circularPicker = Add<CircularColorPicker>(wheel, ("_slices", slices));
+            var palette = Add<ColumnPaletteController>(Ui(colorObject.transform, "Palette"), ("_columnPicker", columnPicker), ("_circularPicker", circularPicker));
+            // The controller wakes after the register and pickers it starts from. Its Awake switches
+            // the game builder's colour and config tools off.
+            var controllerObject = Ui(colorObject.transform, "Controller", typeof(ColorToolsController));
+            var gameColorTools = controllerObject.AddComponent<GameColorTools>();
+            var gameConfigTools = controllerObject.AddComponent<GameConfigToolController>();
+            gameColorTools.enabled = gameConfigTools.enabled = false;
+            var colorTools = Fields(controllerObject.GetComponent<ColorToolsController>(), ("_pickerRect", Ui(colorObject.transform, "Picker").transform),
+                ("_registerRect", register.transform), ("_registerIndicatorRect", Ui(colorObject.transform, "RegisterIndicator").transform),
+                ("_columnPicker", columnPicker), ("_paletteController", palette), ("register", register.GetComponent<ColorRegister>()),
+                ("gameColorTools", gameColorTools), ("gameConfigTools", gameConfigTools));
+
+            var toolsObject = Ui(root.transform, "Tools");
+            var types = new[] { AdjustmentTool.Type.Undo, AdjustmentTool.Type.Redo, AdjustmentTool.Type.Copy, AdjustmentTool.Type.Paste, AdjustmentTool.Type.NudgeUp,
+                AdjustmentTool.Type.NudgeRight, AdjustmentTool.Type.NudgeDown, AdjustmentTool.Type.NudgeLeft, AdjustmentTool.Type.FlipX, AdjustmentTool.Type.FlipY };
+            var tools = Array.ConvertAll(types, type => Add<AdjustmentTool>(Ui(toolsObject.transform, type.ToString(), typeof(Image)), ("type", type),
+                ("_interactionType", AdjustmentTool.InteractionType.ClickSingleUse)));
+            foreach (var tool in tools) Engine.SetField(tool, "_iconImage", tool.GetComponent<Image>());
+            var toolsController = Add<AdjustmentToolsController>(toolsObject, ("_tools", tools), ("_colorTools", colorTools));
+
+            var tile = Prefab("PixelEditorTile");
+            Add<PixelEditorTile>(tile, ("_image", Ui<Image>(tile.transform, "Image")));
+            var boardObject = Ui(root.transform, "PaintBoard");
+            var boardGrid = Grid(Ui(boardObject.transform, "Grid"), 130, 130);
+            Engine.SetField(boardGrid, "_outputSpanX", 13);
+            Engine.SetField(boardGrid, "_outputSpanY", 13);
+            var board = Add<PixelEditorPaintBoard>(boardObject, ("tilePrefab", tile), ("_size", new GridSize(13, 13)), ("tileOutput", Ui(boardObject.transform, "Tiles")),
+                ("uiTextCopied", Ui<Text>(boardObject.transform, "Copied")), ("uiTextPasted", Ui<Text>(boardObject.transform, "Pasted")),
+                ("_toolsController", toolsController), ("_colorTools", colorTools), ("_inputReceiver", boardGrid),
+                ("uiPaintBoardToolsContainer", Ui(boardObject.transform, "BoardTools")));
+            foreach (string side in new[] { "Top", "Right", "Bottom", "Left" }) Engine.SetField(board, "boundary" + side, Ui<UILineRenderer>(boardObject.transform, side));
+
+            var frame = Prefab("TimelineFrame");
+            Add<TimelineFrame>(frame, ("_uiRawImage", Ui<RawImage>(frame.transform, "Image")), ("uiButtonDelete", Ui<UIButton>(frame.transform, "Delete")),
+                ("uiButtonAddBefore", Ui<UIButton>(frame.transform, "AddBefore")), ("uiButtonAddAfter", Ui<UIButton>(frame.transform, "AddAfter")),
+                ("uiImageOutline", Ui<Image>(frame.transform, "Outline")));
+            var timelineObject = Ui(root.transform, "Timeline");
+            var visualizer = Ui<RawImage>(timelineObject.transform, "Visualizer");
+            visualizer.material = ColorReplacement;
+            var slider = Ui<Slider>(timelineObject.transform, "FrameRate");
+            var timeline = Add<AnimationTimeline>(timelineObject, ("_paintBoard", board), ("_byteBuffer", Buffer(169)),
+                ("_decorationVisualizer", Add<DecorationVisualizer>(visualizer.gameObject, ("_pixelDataBuffer", Buffer(169)))), ("_timelineFramePrefab", frame),
+                ("_uiFrameRate", Add<UIFrameRateSlider>(slider.gameObject, ("_slider", slider), ("_fpsText", Ui<TextMeshProUGUI>(slider.transform, "Fps")))),
+                ("_framesContainer", Ui(timelineObject.transform, "Frames", typeof(GridLayoutGroup)).transform), ("_scrollRect", Ui<ScrollRect>(timelineObject.transform, "Scroll")),
+                ("_editorToolsController", toolsController));
+
+            var metaObject = Ui(root.transform, "Title");
+            var metaEditor = Add<UIEditMetaController>(metaObject, ("_titleTextField", Ui<TextMeshProUGUI>(metaObject.transform, "Text")),
+                ("_inputField", Ui<TMP_InputField>(metaObject.transform, "Input")), ("_button", metaObject.AddComponent<UIInteractable>()));
+            // Last to wake: the notifier listens to the timeline before the editor loads the decoration into it.
+            var editor = Ui(root.transform, "Editor");
+            Add<EditorToolNotifier>(editor, ("_colorRegister", register.GetComponent<ColorRegister>()), ("_paintBoard", board), ("_animationTimeline", timeline));
+            Add<DecorationEditor>(editor, ("_animationTimeline", timeline), ("_paintBoard", board), ("_metaEditor", metaEditor));
+            Engine.RunEditorValidation(root);
+
+            EditorState.Instance.OpenEditorForAsset(meta);
+            root.SetActive(true);
+            return board;
         }
 
         // ---- The builders' prefabs, as EditorToolPrefabs holds them ----

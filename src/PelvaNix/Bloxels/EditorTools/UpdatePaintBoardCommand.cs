@@ -22,12 +22,14 @@ namespace PelvaNix.Bloxels.EditorTools {
             blockColorsAfter.CopyTo(_blockColorsAfter, 0);
         }
 
+        // The action is handed copies too: PixelEditorPaintBoard keeps the array it is given and
+        // paints into it, which would change the stored history.
         public void Execute() {
-            _action(_blockColorsAfter);
+            _action((byte[])_blockColorsAfter.Clone());
         }
 
         public void UnExecute() {
-            _action(_blockColorsBefore);
+            _action((byte[])_blockColorsBefore.Clone());
         }
     }
 }
