@@ -2,37 +2,29 @@
 // and its builders' Initialize joins: grid pointer events, button clicks, sliders and radio choices.
 using System;
 using System.Linq;
-using System.Reflection;
+using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.Capture.Bloxels2;
 using PelvaNix.Bloxels.Capture.Events;
 using PelvaNix.Bloxels.Capture.UI;
-using PelvaNix.Tests.Capture;
-using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
+using PelvaNix.Bloxels.Editor2;
 using PelvaNix.Bloxels.EditorTools;
 using PelvaNix.Bloxels.EditorTools.CharacterTools;
 using PelvaNix.Bloxels.EditorTools.ColorTools;
 using PelvaNix.Bloxels.EditorTools.DecorationTools;
 using PelvaNix.Bloxels.EditorTools.TimelineTools;
-using PelvaNix.Bloxels.Editor2;
+using PelvaNix.Tests.Capture;
 using PelvaNix.UI;
-using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 
 namespace PelvaNix.Tests.Editors
 {
     public sealed class EditorJobTests : EditorScene
     {
-        static int At(int x, int y) => y * 13 + x;
-
         static byte Shade(int hue, int shade) => (byte)(ColorUtilities.FIRST_HUE_INDEX + hue * ColorUtilities.SHADE_COUNT + shade);
-
-        /// <summary>The register's grid reads its rows top down: bay i is column i % 3 of row i / 3.</summary>
-        void PickBay(int bay) => Tap(Tool<Register>(Containers.RightSideContainer).GetComponentInChildren<GridInputReceiver>(), bay % 3, 2 - bay / 3);
-
-        UIInteractable Button(string name) => Tool<UIInteractable>(Containers.LeftSideContainer, name);
 
         /// <summary>The insert buttons beside the active frame of the timeline.</summary>
         UIInteractable FramePlus(string side)
@@ -131,16 +123,6 @@ namespace PelvaNix.Tests.Editors
             Assert.Empty(Painted(editor.CurrentFrame));
         }
 
-        /// <summary>A background's blocks through its palette, which starts as the block colours themselves.</summary>
-        static byte[] Blocks(Background background)
-        {
-            var blocks = new byte[background.Width * background.Height];
-            background.GetRawTextureData(blocks);
-            return blocks;
-        }
-
-        static int[] Painted(Frame frame) => Array.FindAll(Enumerable.Range(0, 169).ToArray(), i => frame.blockColors[i] != 0);
-
         [Fact]
         public void AnimateInsertsFramesUpToTheCapDeletesOneAndKeepsTheFrameRateInItsLimits()
         {
@@ -237,9 +219,7 @@ namespace PelvaNix.Tests.Editors
             var stamp = BloxelsUtilities.CreateBlankDecoration();
             foreach (int i in new[] { At(5, 5), At(6, 5), At(7, 5), At(6, 6) }) stamp.Frames[0].blockColors[i] = (byte)BlockColor.Pink;
             background.quickArt.AddAssetAtPosition(stamp, 0);
-            Master.OnAssetDetailsPanelOpenPressed(new BackgroundMetaData(UserSessionPrefs.ActiveUser._id, background));
-            // The stamps palette fills its slots at the end of the frame.
-            Engine.Step(1);
+            Open(background);
             var board = Tool<PaintBoard>(Containers.PaintBoardContainer).GetComponent<GridInputReceiver>();
             int Count(BlockColor color) => Blocks(background).Count(b => b == (byte)color);
 
@@ -290,23 +270,21 @@ namespace PelvaNix.Tests.Editors
             title.text = "Rocket";
             title.onEndEdit.Invoke(title.text);
 
-            // Leaving the builder (EditorMasterController.CleanupForCurrentMode) saves it.
+            // Leaving the builder (EditorMasterController.CleanupForCurrentMode) saves it; the asset
+            // manager sends what it holds a second after the last save.
             editor.Disable();
-            Assert.True(RunUntil(() => AssetManagerIsIdle()));
+            Engine.Step(Mathf.CeilToInt(1.1f / Engine.FrameDeltaTime));
             var saved = (DecorationMetaData)editor.CurrentAssetMetaData;
 
-            DecorationMetaData reopened = null;
             AssetManager.Download(saved.ServerId, AssetType.Decoration, meta => Master.OnAssetDetailsPanelOpenPressed(meta));
-            Assert.True(RunUntil(() => (reopened = Builder<DecorationEditorController>("_decorationEditor").CurrentAssetMetaData as DecorationMetaData) != saved));
+            var reopened = (DecorationMetaData)Builder<DecorationEditorController>("_decorationEditor").CurrentAssetMetaData;
+            Assert.NotSame(saved, reopened);
             Assert.Equal("Rocket", reopened.title);
             Assert.Equal(Decoration.DEFAULT_FPS + 1, reopened.asset.FPS);
             Assert.Equal(2, reopened.asset.Frames.Length);
             Assert.All(reopened.asset.Frames, frame => Assert.Equal(new[] { At(4, 8) }, Painted(frame)));
             Assert.Equal("Rocket", Builder<DecorationEditorController>("_decorationEditor").EditorTitle.GetComponentInChildren<InputField>().text);
         }
-
-        static bool AssetManagerIsIdle() => !(bool)typeof(AssetManager).GetField("_queueBusy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AssetManager.Instance)
-            && ((System.Collections.ICollection)typeof(AssetManager).GetField("_uploads", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AssetManager.Instance)).Count == 0;
 
         [Fact]
         public void CaptureGoesIntoTheFrameAndUndoGivesBackTheFrameFromBeforeIt()

@@ -3,6 +3,7 @@
 // containers, EditorMasterController with the builders' tool prefabs and the capture manager's
 // prefab. Grid pointer events and button clicks are sent in Unity's order.
 using System;
+using System.Linq;
 using System.Reflection;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.Capture.Bloxels2;
@@ -13,6 +14,7 @@ using PelvaNix.Bloxels.Editor2;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.EditorTools;
 using PelvaNix.Bloxels.EditorTools.AdjustmentTools;
+using PelvaNix.Bloxels.EditorTools.BackgroundTools;
 using PelvaNix.Bloxels.EditorTools.CharacterTools;
 using PelvaNix.Bloxels.EditorTools.ColorTools;
 using PelvaNix.Bloxels.EditorTools.TimelineTools;
@@ -119,6 +121,15 @@ namespace PelvaNix.Tests.Editors
             return Builder<T>(builderField);
         }
 
+        /// <summary>Opens a background as the library's open handler does.</summary>
+        protected BackgroundEditorController Open(Background background)
+        {
+            Master.OnAssetDetailsPanelOpenPressed(new BackgroundMetaData(UserSessionPrefs.ActiveUser._id, background));
+            // The stamps palette fills its slots at the end of the frame.
+            Engine.Step(1);
+            return Builder<BackgroundEditorController>("_backgroundEditor");
+        }
+
         protected T Builder<T>(string field) => (T)typeof(EditorMasterController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Master);
 
         protected static T Tool<T>(RectTransform container, string name = null) where T : Component
@@ -126,6 +137,26 @@ namespace PelvaNix.Tests.Editors
             foreach (T tool in container.GetComponentsInChildren<T>(true))
                 if (name == null || tool.name == name) return tool;
             throw new InvalidOperationException($"No {typeof(T).Name} {name} under {container.name}");
+        }
+
+        // ---- What the tests read and press ----
+
+        /// <summary>Where cell (x, y) of a 13x13 frame is kept: row by row from the bottom.</summary>
+        protected static int At(int x, int y) => y * 13 + x;
+
+        /// <summary>The register's grid reads its rows top down: bay i is column i % 3 of row i / 3.</summary>
+        protected void PickBay(int bay) => Tap(Tool<Register>(Containers.RightSideContainer).GetComponentInChildren<GridInputReceiver>(), bay % 3, 2 - bay / 3);
+
+        protected UIInteractable Button(string name) => Tool<UIInteractable>(Containers.LeftSideContainer, name);
+
+        protected static int[] Painted(Frame frame) => Array.FindAll(Enumerable.Range(0, 169).ToArray(), i => frame.blockColors[i] != 0);
+
+        /// <summary>A background's blocks through its palette, which starts as the block colours themselves.</summary>
+        protected static byte[] Blocks(Background background)
+        {
+            var blocks = new byte[background.Width * background.Height];
+            background.GetRawTextureData(blocks);
+            return blocks;
         }
 
         // ---- Input, in Unity's event order ----
