@@ -130,7 +130,6 @@ namespace PelvaNix.Host
             prefab.AddComponent<DeviceManager>();
             prefab.AddComponent<AssetManager>();
             prefab.AddComponent<SpriteCacheUpdater>();
-            prefab.AddComponent<AssetManager>();
             Engine.SetField(prefab.AddComponent<ExceptionHandler>(), "_popupPrefab", PopupExceptionPrefab());
 
             var sound = prefab.AddComponent<SoundManager>();
