@@ -1,5 +1,5 @@
-// Sound through SoundManager, the app's shared player: music at the start, a button's sound and the
-// art timeline's delete button, which plays a sound event.
+// Sound through SoundManager, the app's shared player: music at the start and a button's press
+// sound (the editors' sound events are in Editors/EditorSoundTests).
 using PelvaNix.Bloxels;
 using PelvaNix.Tests.Start;
 using PelvaNix.UI;
@@ -16,14 +16,13 @@ namespace PelvaNix.Tests.Sound
         static AudioClip Clip(string name) => AudioClip.Create(name, 44100 * 60, 1, 44100, false);
 
         [Fact]
-        public void MusicPlaysAtTheStoredVolumeAndButtonSoundsAndSoundEventsReachTheSfxPlayer()
+        public void TheStartsMusicPlaysAtTheStoredVolumeAndAButtonsPressSoundReachesTheSfxPlayer()
         {
             PrefsManager.PreferredMusicVolume = "0.25";
             Open();
-            // The clips and the events' sounds are what the SoundManager prefab's Inspector holds.
+            // The editor music is what the SoundManager prefab's Inspector holds.
             var sound = SoundManager.Instance;
             sound.editorMusic = Clip("Editor");
-            sound.trash = Clip("Trash");
             Assert.True(RunUntilScene(SceneName.Home));
 
             Assert.Same(sound.editorMusic, sound.musicPlayer.clip);
@@ -36,28 +35,6 @@ namespace PelvaNix.Tests.Sound
             button.SetActive(true);
             press.OnPointerClick(Pointer());
             Assert.Equal(new[] { "Press" }, sound.sfxPlayer.oneShots.ConvertAll(clip => clip.name));
-
-            // The old art timeline's frame as AnimationTimeline.Build makes it: its controller is
-            // set in code; the timeline here has no frames, so deleting keeps it as it is.
-            var timelineObject = UiObject("AnimationTimeline", null, false);
-            var timeline = Add<AnimationTimeline>(timelineObject, ("_scrollRect", timelineObject.AddComponent<ScrollRect>()),
-                ("_framesContainer", UiObject("Frames", timelineObject.transform).GetComponent<RectTransform>()));
-            timelineObject.SetActive(true);
-            var frameObject = UiObject("TimelineFrame", null, false);
-            var frame = Add<TimelineFrame>(frameObject, ("_uiRawImage", frameObject.AddComponent<RawImage>()));
-            frame.uiButtonDelete = UiObject("Delete", frameObject.transform).AddComponent<UIButton>();
-            frame.uiButtonAddBefore = UiObject("AddBefore", frameObject.transform).AddComponent<UIButton>();
-            frame.uiButtonAddAfter = UiObject("AddAfter", frameObject.transform).AddComponent<UIButton>();
-            frame.uiImageOutline = UiObject("Outline", frameObject.transform).AddComponent<Image>();
-            frame.controller = timeline;
-            frameObject.SetActive(true);
-
-            // An event whose sound is none plays nothing.
-            frame.uiButtonDelete.OnPointerClick(Pointer());
-            Assert.Single(sound.sfxPlayer.oneShots);
-            sound.eventTrash = SoundClip.trash;
-            frame.uiButtonDelete.OnPointerClick(Pointer());
-            Assert.Equal(new[] { "Press", "Trash" }, sound.sfxPlayer.oneShots.ConvertAll(clip => clip.name));
         }
     }
 }
