@@ -5,12 +5,13 @@ using DG.Tweening;
 using TMPro;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Utilities;
+using PelvaNix.Bloxels.Login;
 
 /// <summary>
 /// Collects a four-digit student password and either sets it or logs in with it. The next button
 /// handler stays unsubscribed while a request is pending.
 /// </summary>
-public class EduPasswordEntryController : MonoBehaviour, IHandleServerError
+public class EduPasswordEntryController : MonoBehaviour, IHandleServerError, IStudentPasswordListener
 {
     [HideInInspector]public EduLoginController controller;
     [SerializeField] UILogoutOthersDialog logoutOthersDlg;
@@ -47,6 +48,7 @@ public class EduPasswordEntryController : MonoBehaviour, IHandleServerError
         // Subscribed once in Start; HandleNextButtonPressed removes itself on each press, and
         // every response path subscribes it again.
         nextButton.OnClick += HandleNextButtonPressed;
+        numberPad.Init(this);
     }
 
     public void SetState(bool visible, Sprite avatarSprite, Color welcomePhraseColor, string welcomePhraseText ) {
@@ -148,7 +150,36 @@ public class EduPasswordEntryController : MonoBehaviour, IHandleServerError
         slot4.Reset();
 
         nextButtonCover.transform.localScale = Vector3.one;
+        OnInputFieldSelect(0);
     }
+
+    // The number pad's digits, as on the newer PIN panel: a digit goes into the selected slot (a
+    // slot is selected by a click on it), the slots are checked, and the next slot is selected.
+    public StudentPasswordSlot[] Slots { get { return new[] { slot1, slot2, slot3, slot4 }; } }
+    int _selectedSlot;
+
+    public void OnInputFieldSelect(int index) {
+        _selectedSlot = index;
+        foreach (var slot in Slots) slot.HideOutline();
+        Slots[index].ShowOutline();
+        numberPad.ShiftIndicator(index);
+    }
+
+    public void OnNumberPadInput(int value) {
+        Slots[_selectedSlot].EstablishNewValue(value);
+        OnInputFieldSelect(Mathf.Min(_selectedSlot + 1, Slots.Length - 1));
+    }
+
+    // The rest of the listener is the newer panel's: this screen is a panel of the scene and has
+    // its own buttons.
+    GameObject IStudentPasswordListener.StudentPasswordPanelPrefab { get { return null; } }
+    GameObject IStudentPasswordListener.OverlayContainer { get { return null; } }
+    void IStudentPasswordListener.InstantiateStudentPasswordPanel(GameObject panel, GameObject container, UserMeta userMeta, bool shouldSetPassword) { }
+    void IStudentPasswordListener.OnPasswordPanelBackPressed() { }
+    void IStudentPasswordListener.OnPasswordPanelDismiss() { }
+    void IStudentPasswordListener.OnInputFieldSelectNext() { }
+    void IStudentPasswordListener.OnStudentPasswordCreate(string pin, UserMeta userMeta) { }
+    void IStudentPasswordListener.OnStudentPasswordSubmit(string pin, UserMeta userMeta) { }
 
     public void CheckIfSlotsAreFull() {
         // A slot counts as filled only when its value is greater than zero, so a digit of zero

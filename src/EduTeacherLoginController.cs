@@ -163,9 +163,6 @@ public class EduTeacherLoginController : MonoBehaviour {
 	}
 
 	private void Complete(User user, Action<User> action) {
-		// Re-adds the click listener, as the error path does. UnityEvent allows duplicate
-		// listeners, so repeated calls can make one click run several logins.
-		nextButton.onClick.AddListener(HandleNextButtonPressed);
 		errorText.text = string.Empty;
 
 		if (action != null)
@@ -223,10 +220,8 @@ public class EduTeacherLoginController : MonoBehaviour {
 				break;
 		}
 
-		// Every error type, including those that started a retry, shows the server message and
-		// re-adds the click listener.
+		// Every error type, including those that started a retry, shows the server message.
 		errorText.text = message;
-		nextButton.onClick.AddListener(HandleNextButtonPressed);
 	}
 
 	private void TryGuest(string email, string password) {

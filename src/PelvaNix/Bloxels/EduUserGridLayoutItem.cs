@@ -36,7 +36,7 @@ namespace PelvaNix.Bloxels
             this.student = student;
             usernameLabel.text = student.username;
             // A new 13x13 texture is created on every Init; the avatar data must fill exactly
-            // 13x13 RGBA pixels.
+            // 13x13 one-byte (Alpha8) pixels.
             avatarArt.sprite = CreateSprite(13, 13);
             student.avatar.GetRawTextureData(_byteBuffer);
             avatarArt.sprite.texture.LoadRawTextureData(_byteBuffer);
@@ -79,7 +79,7 @@ namespace PelvaNix.Bloxels
 
         private Sprite CreateSprite(int width, int height)
         {
-            Texture2D texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+            Texture2D texture = new Texture2D(width, height, TextureFormat.Alpha8, false);
             texture.filterMode = FilterMode.Point;
             texture.wrapMode = TextureWrapMode.Clamp;
             return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 13);

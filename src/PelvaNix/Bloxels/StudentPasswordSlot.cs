@@ -31,6 +31,7 @@ namespace PelvaNix.Bloxels
 
         public void HandleClick()
         {
+            _controller.OnInputFieldSelect(System.Array.IndexOf(_controller.Slots, this));
         }
 
         public void Reset()

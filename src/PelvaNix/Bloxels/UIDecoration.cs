@@ -123,7 +123,7 @@ namespace PelvaNix.Bloxels
             int width = frame.width;
             int height = frame.height;
 		
-            Texture2D texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+            Texture2D texture = new Texture2D(width, height, TextureFormat.Alpha8, false);
             texture.filterMode = FilterMode.Point;
             texture.wrapMode = TextureWrapMode.Clamp;
             frame.GetRawTextureData(_pixelDataBuffer);

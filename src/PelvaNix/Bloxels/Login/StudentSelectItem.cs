@@ -42,7 +42,7 @@ namespace PelvaNix.Bloxels.Login
             _usernameLabel.SetText(Student.username);
             // The avatar texture is always 13x13 and the pixels-per-unit is also 13, so the sprite
             // spans exactly one world unit; the avatar's raw data must match that size and the
-            // ARGB32 layout.
+            // one-byte Alpha8 layout.
             _avatarArt.sprite = CreateSprite(13, 13);
             // Avatar pixels are copied through the shared buffer into the new texture; Apply
             // uploads them to the GPU, and without it the sprite would stay blank.
@@ -80,7 +80,7 @@ namespace PelvaNix.Bloxels.Login
 
         private Sprite CreateSprite(int width, int height)
         {
-            var output = new Texture2D(width, height, TextureFormat.ARGB32, false);
+            var output = new Texture2D(width, height, TextureFormat.Alpha8, false);
             output.filterMode = FilterMode.Point;
             output.wrapMode = TextureWrapMode.Clamp;
 
