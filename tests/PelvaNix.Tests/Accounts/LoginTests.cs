@@ -1,0 +1,186 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using PelvaNix.Bloxels;
+using PelvaNix.Bloxels.EduWebservice;
+using PelvaNix.Bloxels.Login;
+using PelvaNix.Tests.Start;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static PelvaNix.Tests.Accounts.HomeScene;
+
+namespace PelvaNix.Tests.Accounts
+{
+    public sealed class LoginTests : GameInitFixture
+    {
+        [Fact]
+        public void ATeacherLogsInWithEmailAndPasswordAndPicksAClassroom()
+        {
+            var server = StartServer();
+            string teacherId = server.AddUser("teacher", "teacher@example.com", "right-pass", "educator");
+            lock (server.Store)
+            {
+                server.Store.Find("user", teacherId)["classrooms"] = new JsonArray(
+                    server.Store.Classroom(server.AddClassroom("ABC123", "Art")).DeepClone(),
+                    server.Store.Classroom(server.AddClassroom("XYZ789", "Maths")).DeepClone());
+            }
+            var home = OnLoad();
+            Open();
+            Assert.True(RunUntilScene(SceneName.Home));
+
+            Click(home.Intro, "_loginButton");
+            Click(home.Panel<LoginChoicePanel>(), "_educatorLoginButton");
+            var panel = home.Panel<EmailLoginPanel>();
+            Type(panel, "_emailField", "teacher@example.com");
+            Type(panel, "_passwordField", "wrong-pass");
+            Engine.Step(20);
+            Click(panel, "_button");
+            Assert.True(RunUntil(() => Get<TextMeshProUGUI>(panel, "_errorMessage").text != ""));
+            Assert.Equal("Wrong login or password", Get<TextMeshProUGUI>(panel, "_errorMessage").text);
+
+            Type(panel, "_passwordField", "right-pass");
+            Engine.Step(20);
+            Click(panel, "_button");
+            Assert.True(RunUntil(() => home.Controller.CurrentPanel?.GetComponent<ClassroomSelectPanel>() != null));
+            var classrooms = home.Panel<ClassroomSelectPanel>();
+            var maths = classrooms.GetComponentsInChildren<ClassroomSelectItem>().Single(item => item.Classroom.classname == "Maths");
+            Click(maths, "_interactable");
+            Engine.Step(20);
+            Click(classrooms, "_nextButton");
+
+            Assert.True(home.Controller.LoginComplete);
+            Assert.Equal(UserSessionPrefs.UserRole.Educator, UserSessionPrefs.Role);
+            Assert.Equal(teacherId, UserSessionPrefs.ActiveUser._id);
+            Assert.Equal("XYZ789", UserSessionPrefs.ClassCode);
+            Assert.Equal("teacher", Object.FindObjectOfType<HomeAccountBadge>().usernameText.text);
+        }
+
+        [Fact]
+        public void OnTheOlderScreenATeacherLogsInAfterAWrongPasswordAndPicksAClassroom()
+        {
+            var server = StartServer();
+            string teacherId = server.AddUser("teacher", "teacher@example.com", "right-pass", "educator");
+            lock (server.Store)
+            {
+                server.Store.Find("user", teacherId)["classrooms"] = new JsonArray(server.Store.Classroom(server.AddClassroom("ABC123", "Art")).DeepClone());
+            }
+            var home = OnLoad(older: true);
+            Open();
+            Assert.True(RunUntilScene(SceneName.Home));
+            Engine.Step(2);
+
+            Click(home.EduLogin, "_educatorLoginButton");
+            var login = home.EduLogin.eduTeacherLoginController;
+            login.emailInput.text = "teacher@example.com";
+            login.passwordInput.text = "wrong-pass";
+            Click(login.nextButton);
+            Assert.True(RunUntil(() => login.errorText.text != ""));
+            Assert.Equal("Wrong login or password", login.errorText.text);
+            login.passwordInput.text = "right-pass";
+            Click(login.nextButton);
+            UIClassroomView art = null;
+            Assert.True(RunUntil(() => (art = Object.FindObjectOfType<UIClassroomView>()) != null));
+            Click(art);
+
+            Assert.Equal(UserSessionPrefs.UserRole.Educator, UserSessionPrefs.Role);
+            Assert.Equal(teacherId, UserSessionPrefs.ActiveUser._id);
+            Assert.Equal("ABC123", UserSessionPrefs.ClassCode);
+            Assert.Equal("teacher", EduAccountBadge.Instance.usernameText.text);
+            Assert.Equal(Vector3.one, EduAccountBadge.Instance.transform.localScale);
+        }
+
+        [Fact]
+        public void AStudentEntersTheClassCodePicksTheirNameAndCreatesAPin()
+        {
+            var server = StartServer();
+            string anaId = server.AddUser("ana", "", "", "student");
+            server.AddClassroom("CLS123", "Art", server.AddUser("bo", "", "bo-pin", "student"), anaId);
+            var home = OnLoad();
+            Open();
+            Assert.True(RunUntilScene(SceneName.Home));
+
+            Click(home.Intro, "_loginButton");
+            Click(home.Panel<LoginChoicePanel>(), "_studentLoginButton");
+            var codePanel = home.Panel<ClassCodePanel>();
+            Type(codePanel, "_inputField", "NOPE12");
+            Engine.Step(20);
+            Click(codePanel, "_button");
+            Assert.True(RunUntil(() => Get<TextMeshProUGUI>(codePanel, "_errorMessage").text != ""));
+            Assert.Equal("Not found", Get<TextMeshProUGUI>(codePanel, "_errorMessage").text);
+
+            Type(codePanel, "_inputField", "CLS123");
+            Engine.Step(20);
+            Click(codePanel, "_button");
+            Assert.True(RunUntil(() => home.Controller.CurrentPanel?.GetComponent<StudentSelectPanel>() != null));
+            var students = home.Panel<StudentSelectPanel>();
+            Click(students.GetComponentsInChildren<StudentSelectItem>().Single(item => item.Student.username == "ana"), "_interactable");
+            Engine.Step(20);
+            Click(students, "_nextButton");
+            Assert.True(RunUntil(() => home.Controller.CurrentPanel?.GetComponent<StudentPasswordPanel>() != null));
+            var pinPanel = home.Panel<StudentPasswordPanel>();
+            Assert.Contains("Create", Get<TextMeshProUGUI>(pinPanel, "_variableTextField").text);
+            Click(Get<PinEntryInput[]>(pinPanel, "_inputFields")[0], "_interactable");
+            var pad = pinPanel.GetComponentInChildren<NumberPad>();
+            foreach (int digit in new[] { 3, 1, 4, 1 })
+            {
+                Click(Get<UINumberButton[]>(pad, "_buttons")[digit - 1]);
+            }
+            Engine.Step(20);
+            Click(pinPanel, "_nextButton");
+
+            Assert.True(RunUntil(() => home.Controller.LoginComplete));
+            Assert.Equal("3141", server.Store.Passwords[anaId]);
+            Assert.Equal(UserSessionPrefs.UserRole.Student, UserSessionPrefs.Role);
+            Assert.Equal(anaId, UserSessionPrefs.ActiveUser._id);
+            Assert.Equal("CLS123", UserSessionPrefs.ClassCode);
+            Assert.Equal("Art", Object.FindObjectOfType<HomeAccountBadge>().classroomNameText.text);
+        }
+
+        [Fact]
+        public void OnTheOlderScreenAStudentTypesThePinOnThePadAndLogsOutTheirOtherSession()
+        {
+            var server = StartServer();
+            string cyId = server.AddUser("cy", "", "1234", "student");
+            server.AddClassroom("CLS123", "Art", cyId);
+            string otherSession = server.OpenSession(cyId);
+            var home = OnLoad(older: true);
+            Open();
+            Assert.True(RunUntilScene(SceneName.Home));
+            Engine.Step(2);
+
+            var classPin = home.EduLogin.classPinEntryController;
+            classPin.classroomPinEntry.pinEntryField.text = "CLS123";
+            Click(classPin.nextButton);
+            EduUserGridLayoutItem cy = null;
+            Assert.True(RunUntil(() => (cy = Object.FindObjectOfType<EduUserGridLayoutItem>()) != null));
+            Engine.Step(2);
+            Click(cy.selfButton);
+            Click(home.EduLogin.eduUserSelectController.nextButton);
+            var pinEntry = home.EduLogin.eduPasswordEntryController;
+            Assert.True(RunUntil(() => pinEntry.gameObject.activeInHierarchy));
+            Engine.Step(2);
+
+            void EnterPin(params int[] digits)
+            {
+                Click(pinEntry.slot1);
+                foreach (int digit in digits)
+                {
+                    Click(Get<UINumberButton[]>(pinEntry.numberPad, "_buttons")[digit - 1]);
+                }
+                Click(Get<UIButton>(pinEntry, "nextButton"));
+            }
+            EnterPin(1, 2, 3, 5);
+            Assert.True(RunUntil(() => pinEntry.welcomePhrase.text == "Invalid Password"));
+            EnterPin(1, 2, 3, 4);
+            var dialog = Get<UILogoutOthersDialog>(pinEntry, "logoutOthersDlg");
+            Assert.True(RunUntil(() => dialog.gameObject.activeSelf));
+            Click(dialog, "_continueButton");
+
+            Assert.True(RunUntil(() => UserSessionPrefs.ActiveUser != null));
+            Assert.Equal(UserSessionPrefs.UserRole.Student, UserSessionPrefs.Role);
+            Assert.Equal(cyId, UserSessionPrefs.ActiveUser._id);
+            Assert.NotEqual(otherSession, server.Store.Sessions[cyId]);
+            Assert.Equal("cy", EduAccountBadge.Instance.usernameText.text);
+        }
+    }
+}
