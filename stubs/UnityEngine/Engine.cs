@@ -333,13 +333,23 @@ namespace UnityEngine
             else Deactivate(go, true);
         }
 
+        /// <summary>Wakes the scripts the hierarchy holds when it turns active; an object an Awake
+        /// instantiates into it was woken by Instantiate, and is not enabled twice.</summary>
         static void Activate(GameObject go)
         {
+            var scripts = new List<MonoBehaviour>();
+            CollectActive(go, scripts);
+            foreach (MonoBehaviour mb in scripts)
+                if (!mb.m_Destroyed && mb.m_GameObject.activeInHierarchy) AwakeAndEnable(mb);
+        }
+
+        static void CollectActive(GameObject go, List<MonoBehaviour> scripts)
+        {
             if (go.m_Destroyed || !go.activeInHierarchy) return;
-            foreach (Component c in go.m_Components.ToArray())
-                if (c is MonoBehaviour mb && !mb.m_Destroyed && go.activeInHierarchy) AwakeAndEnable(mb);
-            foreach (Transform child in go.m_Transform.m_Children.ToArray())
-                if (child.m_GameObject.m_ActiveSelf) Activate(child.m_GameObject);
+            foreach (Component c in go.m_Components)
+                if (c is MonoBehaviour mb && !mb.m_Destroyed) scripts.Add(mb);
+            foreach (Transform child in go.m_Transform.m_Children)
+                if (child.m_GameObject.m_ActiveSelf) CollectActive(child.m_GameObject, scripts);
         }
 
         static void Deactivate(GameObject go, bool root)

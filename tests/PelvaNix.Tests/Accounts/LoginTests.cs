@@ -1,9 +1,10 @@
+// The logins on Home's screens, newer (Login/Controller's panels) and older (EduLoginController's),
+// against the server stand-in: a teacher's email and password and classroom, a student's class code,
+// name and PIN.
 using System.Linq;
 using System.Text.Json.Nodes;
 using PelvaNix.Bloxels;
-using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.Login;
-using PelvaNix.Tests.Start;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -11,7 +12,7 @@ using static PelvaNix.Tests.Accounts.HomeScene;
 
 namespace PelvaNix.Tests.Accounts
 {
-    public sealed class LoginTests : GameInitFixture
+    public sealed class LoginTests : HomeFixture
     {
         [Fact]
         public void ATeacherLogsInWithEmailAndPasswordAndPicksAClassroom()
@@ -24,23 +25,14 @@ namespace PelvaNix.Tests.Accounts
                     server.Store.Classroom(server.AddClassroom("ABC123", "Art")).DeepClone(),
                     server.Store.Classroom(server.AddClassroom("XYZ789", "Maths")).DeepClone());
             }
-            var home = OnLoad();
-            Open();
-            Assert.True(RunUntilScene(SceneName.Home));
+            var home = OpenHome();
 
-            Click(home.Intro, "_loginButton");
-            Click(home.Panel<LoginChoicePanel>(), "_educatorLoginButton");
-            var panel = home.Panel<EmailLoginPanel>();
-            Type(panel, "_emailField", "teacher@example.com");
-            Type(panel, "_passwordField", "wrong-pass");
-            Engine.Step(20);
-            Click(panel, "_button");
+            home.ChooseLogin("_educatorLoginButton");
+            var panel = home.SubmitEmailLogin("teacher@example.com", "wrong-pass");
             Assert.True(RunUntil(() => Get<TextMeshProUGUI>(panel, "_errorMessage").text != ""));
             Assert.Equal("Wrong login or password", Get<TextMeshProUGUI>(panel, "_errorMessage").text);
 
-            Type(panel, "_passwordField", "right-pass");
-            Engine.Step(20);
-            Click(panel, "_button");
+            home.SubmitEmailLogin("teacher@example.com", "right-pass");
             Assert.True(RunUntil(() => home.Controller.CurrentPanel?.GetComponent<ClassroomSelectPanel>() != null));
             var classrooms = home.Panel<ClassroomSelectPanel>();
             var maths = classrooms.GetComponentsInChildren<ClassroomSelectItem>().Single(item => item.Classroom.classname == "Maths");
@@ -52,6 +44,8 @@ namespace PelvaNix.Tests.Accounts
             Assert.Equal(UserSessionPrefs.UserRole.Educator, UserSessionPrefs.Role);
             Assert.Equal(teacherId, UserSessionPrefs.ActiveUser._id);
             Assert.Equal("XYZ789", UserSessionPrefs.ClassCode);
+            Assert.Equal(server.Store.Sessions[teacherId], PlayerPrefs.GetString(UserSessionPrefs.KEY_SECRET));
+            Assert.Contains("XYZ789", PlayerPrefs.GetString(UserSessionPrefs.KEY_CLASSROOM));
             Assert.Equal("teacher", Object.FindObjectOfType<HomeAccountBadge>().usernameText.text);
         }
 
@@ -64,10 +58,7 @@ namespace PelvaNix.Tests.Accounts
             {
                 server.Store.Find("user", teacherId)["classrooms"] = new JsonArray(server.Store.Classroom(server.AddClassroom("ABC123", "Art")).DeepClone());
             }
-            var home = OnLoad(older: true);
-            Open();
-            Assert.True(RunUntilScene(SceneName.Home));
-            Engine.Step(2);
+            var home = OpenHome(older: true);
 
             Click(home.EduLogin, "_educatorLoginButton");
             var login = home.EduLogin.eduTeacherLoginController;
@@ -95,12 +86,9 @@ namespace PelvaNix.Tests.Accounts
             var server = StartServer();
             string anaId = server.AddUser("ana", "", "", "student");
             server.AddClassroom("CLS123", "Art", server.AddUser("bo", "", "bo-pin", "student"), anaId);
-            var home = OnLoad();
-            Open();
-            Assert.True(RunUntilScene(SceneName.Home));
+            var home = OpenHome();
 
-            Click(home.Intro, "_loginButton");
-            Click(home.Panel<LoginChoicePanel>(), "_studentLoginButton");
+            home.ChooseLogin("_studentLoginButton");
             var codePanel = home.Panel<ClassCodePanel>();
             Type(codePanel, "_inputField", "NOPE12");
             Engine.Step(20);
@@ -143,10 +131,7 @@ namespace PelvaNix.Tests.Accounts
             string cyId = server.AddUser("cy", "", "1234", "student");
             server.AddClassroom("CLS123", "Art", cyId);
             string otherSession = server.OpenSession(cyId);
-            var home = OnLoad(older: true);
-            Open();
-            Assert.True(RunUntilScene(SceneName.Home));
-            Engine.Step(2);
+            var home = OpenHome(older: true);
 
             var classPin = home.EduLogin.classPinEntryController;
             classPin.classroomPinEntry.pinEntryField.text = "CLS123";

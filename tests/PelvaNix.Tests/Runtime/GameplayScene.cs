@@ -224,7 +224,8 @@ namespace PelvaNix.Tests.Runtime
 
         /// <summary>
         /// The gameplay objects under a new root, playing against GameState.Instance; the tile
-        /// prefabs are terrain (green), hazards (red) and coins (yellow), each with one choice.
+        /// prefabs are terrain (green), hazards (red) and coins (yellow), each with one choice, for
+        /// platformer and top-down games alike.
         /// </summary>
         public GameplayScene Build()
         {
@@ -247,7 +248,7 @@ namespace PelvaNix.Tests.Runtime
             var proCamera = cameraObject.AddComponent<ProCamera2D>();
             tiles = Add<GameplayTileLoader>(Child(root, "Tiles"),
                 ("loadingTargetTransform", cameraObject.transform), ("tileWrapper", world.transform),
-                ("_tilePrefabs", tilePrefabs), ("_entityTracker", ScriptableObject.CreateInstance<EntityTracker>()),
+                ("_tilePrefabs", tilePrefabs), ("_topDownPrefabs", tilePrefabs), ("_entityTracker", ScriptableObject.CreateInstance<EntityTracker>()),
                 ("_loadBufferSize", 64), ("_unloadBufferSize", 64), ("_tileSpanX", 21), ("_tileSpanY", 15),
                 ("_unloadTileSpanX", 31), ("_unloadTileSpanY", 25), ("_tileUnloadFrameInterval", 10));
             GameObject hudObject = Child(root, "HUD");
