@@ -48,6 +48,11 @@ public class EduPasswordEntryController : MonoBehaviour, IHandleServerError, ISt
         // Subscribed once in Start; HandleNextButtonPressed removes itself on each press, and
         // every response path subscribes it again.
         nextButton.OnClick += HandleNextButtonPressed;
+    }
+
+    // The pad drops its buttons' handlers when it is hidden with this screen, so it is joined each
+    // time the screen shows.
+    void OnEnable() {
         numberPad.Init(this);
     }
 

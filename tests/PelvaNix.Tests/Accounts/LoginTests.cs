@@ -136,14 +136,21 @@ namespace PelvaNix.Tests.Accounts
             var classPin = home.EduLogin.classPinEntryController;
             classPin.classroomPinEntry.pinEntryField.text = "CLS123";
             Click(classPin.nextButton);
-            EduUserGridLayoutItem cy = null;
-            Assert.True(RunUntil(() => (cy = Object.FindObjectOfType<EduUserGridLayoutItem>()) != null));
-            Engine.Step(2);
-            Click(cy.selfButton);
-            Click(home.EduLogin.eduUserSelectController.nextButton);
             var pinEntry = home.EduLogin.eduPasswordEntryController;
-            Assert.True(RunUntil(() => pinEntry.gameObject.activeInHierarchy));
-            Engine.Step(2);
+            void PickCy()
+            {
+                EduUserGridLayoutItem cy = null;
+                Assert.True(RunUntil(() => (cy = Object.FindObjectOfType<EduUserGridLayoutItem>()) != null));
+                Engine.Step(2);
+                Click(cy.selfButton);
+                Click(home.EduLogin.eduUserSelectController.nextButton);
+                Assert.True(RunUntil(() => pinEntry.gameObject.activeInHierarchy));
+                Engine.Step(2);
+            }
+            // Back to the class list and on again: the pad still types.
+            PickCy();
+            Click(home.EduLogin.backButton);
+            PickCy();
 
             void EnterPin(params int[] digits)
             {
