@@ -1,11 +1,9 @@
 using System;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Platformer2D;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Time;
-using PelvaNix.Utilities.Variables;
 using UnityEngine;
 using Xunit;
 using static PelvaNix.Tests.SceneKit;
@@ -14,7 +12,7 @@ using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 namespace PelvaNix.Tests.Runtime
 {
     /// <summary>
-    /// The gameplay scene (Runtime/GameplayScene.cs) with managers of its own.
+    /// The gameplay scene (Runtime/GameplayScene.cs) on its own managers.
     /// </summary>
     public sealed class GameplayRuntimeTests : IDisposable
     {
@@ -29,28 +27,6 @@ namespace PelvaNix.Tests.Runtime
         public void Dispose()
         {
             Engine.Reset();
-        }
-
-        /// <summary>
-        /// The managers (those the entities run on, sound and services) and the gameplay scene,
-        /// playing against a game state of its own.
-        /// </summary>
-        private static GameplayScene BuildScene()
-        {
-            var scene = new GameplayScene();
-            var managers = new GameObject("Managers");
-            managers.SetActive(false);
-            scene.AddManagers(managers);
-            Add<SoundManager>(managers, ("musicPlayer", managers.AddComponent<AudioSource>()), ("sfxPlayer", managers.AddComponent<AudioSource>()),
-                ("sfxPlayerBackup1", managers.AddComponent<AudioSource>()), ("sfxPlayerBackup2", managers.AddComponent<AudioSource>()));
-            var messages = managers.AddComponent<MessageService>();
-            Add<ServicesManager>(managers, ("_messageService", messages));
-            managers.SetActive(true);
-
-            var state = ScriptableObject.CreateInstance<GameState>();
-            Engine.SetField(state, "_playerTransform", ScriptableObject.CreateInstance<TransformVariable>());
-            Resources.Register("ScriptableObjects/GameState", state);
-            return scene.Build();
         }
 
         /// <summary>
@@ -74,13 +50,13 @@ namespace PelvaNix.Tests.Runtime
         [Fact]
         public void PlayLoadsTheGamesBlocksAndThePlayerFallsOntoTheBlockUnderItsStart()
         {
-            GameplayScene scene = BuildScene();
+            GameplayScene scene = GameplayScene.Build();
 
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), FloorGame()));
+            scene.Gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), FloorGame()));
 
-            Assert.Equal(3, scene.tiles.Tiles.Count);
-            Assert.True(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 2)));
-            DynamicEntity player = scene.gameplay.PlayerEntity;
+            Assert.Equal(3, scene.Tiles.Tiles.Count);
+            Assert.True(scene.Tiles.Tiles.ContainsKey(new IntPoint2D(4, 2)));
+            DynamicEntity player = scene.Gameplay.PlayerEntity;
             Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)player.transform.localPosition);
 
             Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
@@ -94,15 +70,15 @@ namespace PelvaNix.Tests.Runtime
         [Fact]
         public void HoldingRightWalksThePlayerUpToAWallAndNoFurther()
         {
-            GameplayScene scene = BuildScene();
+            GameplayScene scene = GameplayScene.Build();
             Game game = FloorGame();
             for (int x = 6; x <= 8; x++)
             {
                 game.SetBlockAtLocation(x, 2, new Block((byte)BlockColor.Green, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Green), null, null));
             }
             game.SetBlockAtLocation(7, 3, new Block((byte)BlockColor.Green, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Green), null, null));
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
-            DynamicEntity player = scene.gameplay.PlayerEntity;
+            scene.Gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
+            DynamicEntity player = scene.Gameplay.PlayerEntity;
             Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
 
             player.directionalInput.right = true;
@@ -116,58 +92,58 @@ namespace PelvaNix.Tests.Runtime
         [Fact]
         public void APlayerFallingThroughACoinCollectsItOnce()
         {
-            GameplayScene scene = BuildScene();
+            GameplayScene scene = GameplayScene.Build();
             Game game = FloorGame();
             game.SetBlockAtLocation(4, 4, new Block((byte)BlockColor.Yellow, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Yellow), null, null));
 
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
-            Assert.Equal("0/1", scene.coinsText.text);
+            scene.Gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
+            Assert.Equal("0/1", scene.CoinsText.text);
 
-            DynamicEntity player = scene.gameplay.PlayerEntity;
+            DynamicEntity player = scene.Gameplay.PlayerEntity;
             Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
             Engine.Step(30);
 
             // The coin's trigger counted it, the HUD shows it, the checkpoint keeps where it was and
             // its tile is gone.
-            Assert.Equal("1/1", scene.coinsText.text);
-            Assert.Equal(new[] { new IntPoint2D(4, 4) }, scene.state.CurrentCheckpointData.collectedCoins);
-            Assert.False(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
+            Assert.Equal("1/1", scene.CoinsText.text);
+            Assert.Equal(new[] { new IntPoint2D(4, 4) }, scene.State.CurrentCheckpointData.collectedCoins);
+            Assert.False(scene.Tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
         }
 
         [Fact]
         public void RespawningAtTheCheckpointBringsBackTheCoinsCollectedAfterIt()
         {
-            GameplayScene scene = BuildScene();
+            GameplayScene scene = GameplayScene.Build();
             Game game = FloorGame();
             game.SetBlockAtLocation(4, 4, new Block((byte)BlockColor.Yellow, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Yellow), null, null));
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
-            Assert.True(Engine.RunUntil(() => scene.gameplay.PlayerEntity.Controller.isGrounded, 600));
-            Assert.Equal("1/1", scene.coinsText.text);
+            scene.Gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
+            Assert.True(Engine.RunUntil(() => scene.Gameplay.PlayerEntity.Controller.isGrounded, 600));
+            Assert.Equal("1/1", scene.CoinsText.text);
 
             // The level start is the only checkpoint, taken before the coin.
-            scene.gameplay.ReplayFromCheckpoint();
+            scene.Gameplay.ReplayFromCheckpoint();
 
-            Assert.Equal("0/1", scene.coinsText.text);
-            Assert.Empty(scene.state.CurrentCheckpointData.collectedCoins);
-            Assert.True(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
-            Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)scene.gameplay.PlayerEntity.transform.localPosition);
+            Assert.Equal("0/1", scene.CoinsText.text);
+            Assert.Empty(scene.State.CurrentCheckpointData.collectedCoins);
+            Assert.True(scene.Tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
+            Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)scene.Gameplay.PlayerEntity.transform.localPosition);
         }
 
         [Fact]
         public void LandingOnAHazardCostsOnePointOfHealth()
         {
-            GameplayScene scene = BuildScene();
+            GameplayScene scene = GameplayScene.Build();
 
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), FloorGame(BlockColor.Red)));
-            Assert.Equal(6, scene.playerHP.Value);
+            scene.Gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), FloorGame(BlockColor.Red)));
+            Assert.Equal(6, scene.PlayerHP.Value);
 
-            DynamicEntity player = scene.gameplay.PlayerEntity;
+            DynamicEntity player = scene.Gameplay.PlayerEntity;
             Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
             Engine.Step(30);
 
             // The hazard is solid (the player stands on it) and its touch is one hit, not one a frame.
             Assert.True(player.Controller.isGrounded);
-            Assert.Equal(5, scene.playerHP.Value);
+            Assert.Equal(5, scene.PlayerHP.Value);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using Com.LuisPedroFonseca.ProCamera2D;
 using PelvaNix.Bloxels.DataStructures;
+using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Bloxels.Gameplay.FX;
 using PelvaNix.Bloxels.Gameplay.Rendering;
@@ -26,13 +27,36 @@ namespace PelvaNix.Tests.Runtime
         private readonly PhysicsEventCache _events = ScriptableObject.CreateInstance<PhysicsEventCache>();
         private readonly int _terrainLayer = LayerMask.NameToLayer("Terrain");
         private readonly int _hazardLayer = LayerMask.NameToLayer("Hazard");
-        public readonly IntVariable playerHP = ScriptableObject.CreateInstance<IntVariable>();
+        public readonly IntVariable PlayerHP = ScriptableObject.CreateInstance<IntVariable>();
+        /// <summary>The game state asset, GameInit's when it is open.</summary>
+        public readonly GameState State;
 
-        public GameObject root;
-        public GameplayController gameplay;
-        public GameplayTileLoader tiles;
-        public TextMeshProUGUI coinsText;
-        public GameState state;
+        public GameplayController Gameplay { get; private set; }
+        public GameplayTileLoader Tiles { get; private set; }
+        public TextMeshProUGUI CoinsText { get; private set; }
+
+        private GameplayScene()
+        {
+            State = Resources.Load<GameState>("ScriptableObjects/GameState");
+            if (State == null)
+            {
+                State = ScriptableObject.CreateInstance<GameState>();
+                Engine.SetField(State, "_playerTransform", ScriptableObject.CreateInstance<TransformVariable>());
+                Resources.Register("ScriptableObjects/GameState", State);
+            }
+        }
+
+        /// <summary>
+        /// The scene's managers, then the gameplay objects; GameplayController is not started until
+        /// a scene controller or test calls Play.
+        /// </summary>
+        public static GameplayScene Build()
+        {
+            var scene = new GameplayScene();
+            scene.BuildManagers();
+            scene.BuildGameplay();
+            return scene;
+        }
 
         /// <summary>
         /// A byte buffer asset of the size its users expect (one byte a block).
@@ -99,7 +123,7 @@ namespace PelvaNix.Tests.Runtime
             collision.AddComponent<EntityCollisionEventDispatcher>();
             var timer = Add<FixedUpdateTimer>(collision, ("_duration", new FloatReference(1f)));
             timer.enabled = false;
-            var takeDamage = Add<TakeDamageController>(collision, ("startingHP", new IntReference(3)), ("currentHP", new IntReference { UseConstant = false, Variable = playerHP }), ("_invincibilityTimer", timer));
+            var takeDamage = Add<TakeDamageController>(collision, ("startingHP", new IntReference(3)), ("currentHP", new IntReference { UseConstant = false, Variable = PlayerHP }), ("_invincibilityTimer", timer));
             var giveDamage = Add<GiveDamageController>(collision);
 
             GameObject renderer = Child(prefab, "Renderer");
@@ -211,25 +235,35 @@ namespace PelvaNix.Tests.Runtime
         }
 
         /// <summary>
-        /// The update, cache and physics-event managers that the entities run on, added to an
-        /// inactive managers object.
+        /// The update, cache and physics-event managers that the entities run on; the app's sound
+        /// and services managers come from GameInit when it is open, else the scene holds its own.
         /// </summary>
-        public void AddManagers(GameObject managers)
+        private void BuildManagers()
         {
+            var managers = new GameObject("Managers");
+            managers.SetActive(false);
             Add<UpdateManager>(managers, ("_updateGroups", new[] { _updateGroup }), ("_fixedUpdateGroups", new[] { _fixedGroup }));
             Add<UnityCacheUpdater>(managers, ("_updateGroup", _updateGroup), ("_fixedUpdateGroup", _fixedGroup));
             Add<MeshCache>(managers, ("_fixedUpdateGroup", _fixedGroup), ("_frameByteBuffer", Bytes(169)));
             Add<PhysicsEventManager>(managers, ("_eventCache", _events));
+            if (SoundManager.Instance == null)
+            {
+                Add<SoundManager>(managers, ("musicPlayer", managers.AddComponent<AudioSource>()), ("sfxPlayer", managers.AddComponent<AudioSource>()),
+                    ("sfxPlayerBackup1", managers.AddComponent<AudioSource>()), ("sfxPlayerBackup2", managers.AddComponent<AudioSource>()));
+            }
+            if (ServicesManager.Instance == null)
+            {
+                Add<ServicesManager>(managers, ("_messageService", managers.AddComponent<MessageService>()));
+            }
+            managers.SetActive(true);
         }
 
         /// <summary>
-        /// The gameplay objects under a new root, playing against GameState.Instance; the tile
-        /// prefabs are terrain (green), hazards (red) and coins (yellow), each with one choice, for
-        /// platformer and top-down games alike.
+        /// The gameplay objects; the tile prefabs are terrain (green), hazards (red) and coins
+        /// (yellow), each with one choice, for platformer and top-down games alike.
         /// </summary>
-        public GameplayScene Build()
+        private void BuildGameplay()
         {
-            state = GameState.Instance;
             var events = _events;
             var boundsCache = ScriptableObject.CreateInstance<AssetBoundsCache>();
             var inventory = ScriptableObject.CreateInstance<Inventory>();
@@ -240,35 +274,34 @@ namespace PelvaNix.Tests.Runtime
             tilePrefabs.hazardGameplayTilePrefabs = new[] { HazardPrefab(events) };
             tilePrefabs.OnAfterDeserialize();
 
-            root = new GameObject("Gameplay");
+            var root = new GameObject("Gameplay");
             root.SetActive(false);
             GameObject world = Child(root, "World");
             GameObject cameraObject = Child(root, "Camera");
             cameraObject.AddComponent<Camera>();
             var proCamera = cameraObject.AddComponent<ProCamera2D>();
-            tiles = Add<GameplayTileLoader>(Child(root, "Tiles"),
+            Tiles = Add<GameplayTileLoader>(Child(root, "Tiles"),
                 ("loadingTargetTransform", cameraObject.transform), ("tileWrapper", world.transform),
                 ("_tilePrefabs", tilePrefabs), ("_topDownPrefabs", tilePrefabs), ("_entityTracker", ScriptableObject.CreateInstance<EntityTracker>()),
                 ("_loadBufferSize", 64), ("_unloadBufferSize", 64), ("_tileSpanX", 21), ("_tileSpanY", 15),
                 ("_unloadTileSpanX", 31), ("_unloadTileSpanY", 25), ("_tileUnloadFrameInterval", 10));
             GameObject hudObject = Child(root, "HUD");
-            coinsText = Child(hudObject, "Coins").AddComponent<TextMeshProUGUI>();
-            var hud = Add<HUD>(hudObject, ("_timer", Add<Timer>(hudObject)), ("_coinsText", coinsText));
+            CoinsText = Child(hudObject, "Coins").AddComponent<TextMeshProUGUI>();
+            var hud = Add<HUD>(hudObject, ("_timer", Add<Timer>(hudObject)), ("_coinsText", CoinsText));
             var bubble = Add<StoryTextDisplay>(Child(root, "Bubble"), ("_textData", ScriptableObject.CreateInstance<StoryTextDisplayData>()));
             var storyController = Add<StoryTextDisplayController>(Child(root, "Story"),
                 ("_textData", ScriptableObject.CreateInstance<StoryTextDisplayData>()),
                 ("_readButton", ScriptableObject.CreateInstance<ButtonInput>()), ("_readTextInput", ScriptableObject.CreateInstance<ButtonInput>()));
-            gameplay = Add<GameplayController>(root,
+            Gameplay = Add<GameplayController>(root,
                 ("_boundsCache", boundsCache), ("_playerPrefab", playerPrefab), ("_topDownPlayerPrefab", playerPrefab),
                 ("_tempCameraTarget", Child(root, "CameraTarget").transform), ("_hud", hud),
                 ("_endFlagEffectsCamera", Child(root, "EndCamera").AddComponent<Camera>()), ("_endFlagEffectsContainer", Child(root, "EndEffects").transform),
-                ("_inventory", inventory), ("_tileLoader", tiles),
+                ("_inventory", inventory), ("_tileLoader", Tiles),
                 ("_backgroundConroller", Add<BackgroundRenderer>(Child(root, "Background"), ("_renderers", new SpriteRenderer[0]), ("_pixelBuffer", Bytes(169 * 169)))),
                 ("_gameplayCamera", proCamera), ("_worldWrapper", world.transform),
                 ("_storyTextBubble", bubble), ("_storyController", storyController),
                 ("_aggroSystem", new CharacterEntityAggroSystem { _fixedUpdateGroup = _fixedGroup }));
             root.SetActive(true);
-            return this;
         }
     }
 }
