@@ -128,6 +128,7 @@ namespace PelvaNix.Bloxels.Kiosk
         private void KioskController_HandleSceneFadeComplete()
         {
             _gameplayController.Stop();
+            Initialize();
             Debug.Log("<color=magenta>Handle Scene Fade Complete</color>");
         }
 
