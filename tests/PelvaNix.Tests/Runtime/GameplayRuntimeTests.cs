@@ -15,30 +15,20 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 using static PelvaNix.Tests.SceneKit;
+using static PelvaNix.Tests.Runtime.GameplayScene;
 using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 
 namespace PelvaNix.Tests.Runtime
 {
     /// <summary>
-    /// The gameplay scene as its prefabs would hold it, built in code: GameplayController with its
-    /// tile loader, camera, HUD and story bubble, a player prefab and terrain and coin tile prefabs.
+    /// Play jobs through GameplayController in the gameplay scene (GameplayScene), with the hero's
+    /// input given through the HUD's touch buttons and stick.
     /// </summary>
     public sealed class GameplayRuntimeTests : IDisposable
     {
-        private readonly HashSetIUpdate _updateGroup;
-        private readonly HashSetIFixedUpdate _fixedGroup;
-        private readonly int _terrainLayer;
-        private readonly int _hazardLayer;
-        private readonly IntVariable _playerHP;
-
         public GameplayRuntimeTests()
         {
             Engine.Reset();
-            _updateGroup = ScriptableObject.CreateInstance<HashSetIUpdate>();
-            _fixedGroup = ScriptableObject.CreateInstance<HashSetIFixedUpdate>();
-            _terrainLayer = LayerMask.NameToLayer("Terrain");
-            _hazardLayer = LayerMask.NameToLayer("Hazard");
-            _playerHP = ScriptableObject.CreateInstance<IntVariable>();
         }
 
         public void Dispose()
@@ -46,281 +36,16 @@ namespace PelvaNix.Tests.Runtime
             Engine.Reset();
         }
 
-        /// <summary>
-        /// A byte buffer asset of the size its users expect (one byte a block).
-        /// </summary>
-        private static ByteArray Bytes(int length)
-        {
-            var bytes = ScriptableObject.CreateInstance<ByteArray>();
-            bytes.Value = new byte[length];
-            return bytes;
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        private EntityMeshRenderer MeshRenderer(GameObject parent)
-        {
-            GameObject mesh = Child(parent, "Mesh");
-            mesh.AddComponent<UnityEngine.MeshRenderer>();
-            var states = new DecorationMeshRenderer[4];
-            for (int i = 0; i < 4; i++)
-            {
-                GameObject state = Child(mesh, "State" + i);
-                state.AddComponent<MeshFilter>();
-                state.AddComponent<UnityEngine.MeshRenderer>();
-                states[i] = Add<DecorationMeshRenderer>(state, ("_fixedUpdateGroup", _fixedGroup), ("_meshFilter", state.GetComponent<MeshFilter>()));
-                states[i].enabled = false;
-            }
-            return Add<EntityMeshRenderer>(mesh, ("_stateRenderers", states));
-        }
-
-        private GameObject TerrainPrefab()
-        {
-            GameObject prefab = Engine.CreatePrefab("Terrain");
-            prefab.layer = _terrainLayer;
-            GameObject collision = Child(prefab, "Collision");
-            collision.layer = _terrainLayer;
-            collision.AddComponent<BoxCollider2D>();
-            GameObject renderer = Child(prefab, "Renderer");
-            renderer.AddComponent<Animator>();
-            Add<EntityRenderer>(renderer);
-            var data = new BlockEntityData { entityMeshRenderer = MeshRenderer(renderer) };
-            Add<TerrainEntity>(prefab, ("_data", data));
-            Engine.RunEditorValidation(prefab);
-            return prefab;
-        }
-
-        private GameObject PlayerPrefab(CharacterConfigAssets configAssets, AssetBoundsCache boundsCache)
-        {
-            GameObject prefab = Engine.CreatePrefab("Player");
-            prefab.layer = LayerMask.NameToLayer("Player");
-            prefab.tag = "Player";
-            var controller = Add<Controller2D>(prefab);
-            controller.collisionMask = (1 << _terrainLayer) | (1 << _hazardLayer);
-
-            GameObject collision = Child(prefab, "Collision");
-            collision.layer = prefab.layer;
-            collision.tag = "Player";
-            collision.AddComponent<BoxCollider2D>();
-            collision.AddComponent<Rigidbody2D>();
-            collision.AddComponent<EntityCollisionEventDispatcher>();
-            var timer = Add<FixedUpdateTimer>(collision, ("_duration", new FloatReference(1f)));
-            timer.enabled = false;
-            var takeDamage = Add<TakeDamageController>(collision, ("startingHP", new IntReference(3)), ("currentHP", new IntReference { UseConstant = false, Variable = _playerHP }), ("_invincibilityTimer", timer));
-            var giveDamage = Add<GiveDamageController>(collision);
-
-            GameObject renderer = Child(prefab, "Renderer");
-            renderer.AddComponent<Animator>();
-            Add<DynamicEntityRenderer>(renderer, ("_animatorComponent", renderer.GetComponent<Animator>()));
-            renderer.AddComponent<InterpolatedTransform2D>();
-            renderer.AddComponent<InterpolatedTransformUpdater2D>();
-            MeshRenderer(renderer);
-
-            var clips = new AudioClip[3];
-            var movement = ScriptableObject.CreateInstance<MovementConfig>();
-            movement.terminalFallingVelocity = -20f;
-            var trail = new MeshTrail();
-            Engine.SetField(trail, "_updateGroup", _updateGroup);
-            var launcher = Add<ProjectileLaunchController>(prefab, ("_fixedUpdateGroup", _fixedGroup));
-            launcher.enabled = false;
-            Add<PlayerEntity>(prefab,
-                ("updateGroup", _updateGroup), ("fixedUpdateGroup", _fixedGroup),
-                ("movement", movement),
-                ("_configAssets", configAssets), ("_giveDamageController", giveDamage), ("_takeDamageController", takeDamage),
-                ("_projectileLaunchController", launcher), ("_meshTrail", trail), ("_renderer", renderer.transform),
-                ("_boundsCache", boundsCache), ("_heroJumpSfx", clips), ("_enemyJumpSfx", clips), ("_heroLandSfx", clips), ("_enemyLandSfx", clips),
-                ("_weather", Weather(prefab)));
-            Engine.RunEditorValidation(prefab);
-            return prefab;
-        }
-
-        private static WeatherFX Weather(GameObject parent)
-        {
-            GameObject weather = Child(parent, "Weather");
-            GameObject rain = Child(weather, "Rain"), snow = Child(weather, "Snow");
-            return Add<WeatherFX>(weather,
-                ("_rainParticles", rain.AddComponent<ParticleSystem>()), ("_rainRenderer", rain.AddComponent<ParticleSystemRenderer>()),
-                ("_snowParticles", snow.AddComponent<ParticleSystem>()), ("_snowRenderer", snow.AddComponent<ParticleSystemRenderer>()));
-        }
-
-        /// <summary>
-        /// The character settings asset with a scale of 1 for every speed and 1 damage for every
-        /// attack style, its dictionaries set before it loads as Unity deserializes them.
-        /// </summary>
-        private static CharacterConfigAssets ConfigAssets()
-        {
-            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            var configAssets = ScriptableObject.CreateInstance<CharacterConfigAssets>();
-            var speeds = new CharacterConfigAssets.SpeedToScalarDictionary();
-            for (var speed = CharacterConfig.Speed.Speed1; speed < CharacterConfig.Speed.NumOptions; speed++)
-                speeds[speed] = new CharacterConfigAssets.SpeedScalarGroup { runSpeedScale = 1f, groundDampingScale = 1f, airDampingScale = 1f };
-            var damage = new CharacterConfigAssets.AttackDamageConfigDictionary();
-            for (var style = CharacterConfig.AttackStyle.Stomp; style < CharacterConfig.AttackStyle.NumOptions; style++)
-                damage[style] = new CharacterConfigAssets.AttackDamageConfigGroup { damage = 1 };
-            Engine.SetField(configAssets, "_speedScalars", speeds);
-            Engine.SetField(configAssets, "_attackDamageConfigs", damage);
-            foreach (string name in new[] { "_deathFX", "_jumpFX", "_projectiles", "_projectileConfigs", "_damageFX" })
-                Engine.SetField(configAssets, name, Activator.CreateInstance(typeof(CharacterConfigAssets).GetField(name, Private).FieldType));
-            // As the asset loads: its read-only views wrap the dictionaries set above.
-            typeof(CharacterConfigAssets).GetMethod("OnEnable", Private).Invoke(configAssets, null);
-            return configAssets;
-        }
-
-        private GameObject CoinPrefab(Inventory inventory)
-        {
-            GameObject prefab = Engine.CreatePrefab("Coin");
-            int layer = LayerMask.NameToLayer("Collectible");
-            prefab.layer = layer;
-            GameObject collision = Child(prefab, "Collision");
-            collision.layer = layer;
-            collision.AddComponent<BoxCollider2D>().isTrigger = true;
-            collision.AddComponent<Rigidbody2D>();
-            collision.AddComponent<EntityCollisionEventDispatcher>();
-            GameObject sparkle = Engine.CreatePrefab("Sparkle");
-            Add<Coin>(collision, ("_triggerEnter", true), ("_inventory", inventory),
-                ("_particles", sparkle.AddComponent<ParticleSystem>()), ("_frameByteBuffer", Bytes(169)));
-            GameObject renderer = Child(prefab, "Renderer");
-            renderer.AddComponent<Animator>();
-            Add<EntityRenderer>(renderer);
-            var data = new BlockEntityData { entityMeshRenderer = MeshRenderer(renderer) };
-            Add<CollectibleEntity>(prefab, ("_data", data));
-            Engine.RunEditorValidation(prefab);
-            return prefab;
-        }
-
-        /// <summary>
-        /// A solid block that hurts whatever on the Player layer touches it, from any side, by one
-        /// point and without knockback.
-        /// </summary>
-        private GameObject HazardPrefab(PhysicsEventCache events)
-        {
-            GameObject prefab = Engine.CreatePrefab("Hazard");
-            prefab.layer = _hazardLayer;
-            GameObject collision = Child(prefab, "Collision");
-            collision.layer = _hazardLayer;
-            collision.AddComponent<BoxCollider2D>();
-            collision.AddComponent<Rigidbody2D>();
-            collision.AddComponent<EntityCollisionEventDispatcher>();
-            var filter = ScriptableObject.CreateInstance<CollisionDirectionFilter>();
-            var directions = new CollisionDirectionFilter.LayerToDirectionDictionary { { "Player", CollisionDirectionFilter.Direction.All } };
-            Engine.SetField(filter, "_directionsToHandle", directions);
-            typeof(CollisionDirectionFilter).GetMethod("OnEnable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(filter, null);
-            var give = Add<GiveDamageController>(collision, ("_collisionEnter", true), ("_triggerEnter", true), ("_eventCache", events),
-                ("_collisionDirectionFilter", filter), ("_knockBackMagnitude", new FloatReference(0f)), ("_recoilDampeningFactor", new FloatReference(0f)),
-                ("_excludedLayers", ScriptableObject.CreateInstance<LayerMaskVariable>()));
-            GameObject renderer = Child(prefab, "Renderer");
-            renderer.AddComponent<Animator>();
-            Add<EntityRenderer>(renderer);
-            var data = new BlockEntityData { entityMeshRenderer = MeshRenderer(renderer) };
-            give.attachedEntity = Add<HazardEntity>(prefab, ("_data", data), ("_giveDamageController", give));
-            Engine.RunEditorValidation(prefab);
-            return prefab;
-        }
-
-        private sealed class Scene
-        {
-            public GameplayController gameplay;
-            public GameplayTileLoader tiles;
-            public TextMeshProUGUI coinsText;
-            public GameState state;
-        }
-
-        /// <summary>
-        /// The managers and the gameplay scene; the tile prefabs are terrain (green), hazards (red)
-        /// and coins (yellow), each with one choice.
-        /// </summary>
-        private Scene BuildScene()
-        {
-            var managers = new GameObject("Managers");
-            managers.SetActive(false);
-            Add<UpdateManager>(managers, ("_updateGroups", new[] { _updateGroup }), ("_fixedUpdateGroups", new[] { _fixedGroup }));
-            Add<UnityCacheUpdater>(managers, ("_updateGroup", _updateGroup), ("_fixedUpdateGroup", _fixedGroup));
-            Add<MeshCache>(managers, ("_fixedUpdateGroup", _fixedGroup), ("_frameByteBuffer", Bytes(169)));
-            Add<SoundManager>(managers, ("musicPlayer", managers.AddComponent<AudioSource>()), ("sfxPlayer", managers.AddComponent<AudioSource>()),
-                ("sfxPlayerBackup1", managers.AddComponent<AudioSource>()), ("sfxPlayerBackup2", managers.AddComponent<AudioSource>()));
-            var events = ScriptableObject.CreateInstance<PhysicsEventCache>();
-            Add<PhysicsEventManager>(managers, ("_eventCache", events));
-            var messages = managers.AddComponent<MessageService>();
-            Add<ServicesManager>(managers, ("_messageService", messages));
-            managers.SetActive(true);
-
-            var scene = new Scene { state = ScriptableObject.CreateInstance<GameState>() };
-            Engine.SetField(scene.state, "_playerTransform", ScriptableObject.CreateInstance<TransformVariable>());
-            Resources.Register("ScriptableObjects/GameState", scene.state);
-
-            var boundsCache = ScriptableObject.CreateInstance<AssetBoundsCache>();
-            var inventory = ScriptableObject.CreateInstance<Inventory>();
-            GameObject playerPrefab = PlayerPrefab(ConfigAssets(), boundsCache);
-            var tilePrefabs = ScriptableObject.CreateInstance<GameplayTileConfigPrefabs>();
-            tilePrefabs.terrainGameplayTilePrefabs = new[] { TerrainPrefab() };
-            tilePrefabs.coinGameplayTilePrefabs = new[] { CoinPrefab(inventory) };
-            tilePrefabs.hazardGameplayTilePrefabs = new[] { HazardPrefab(events) };
-            tilePrefabs.OnAfterDeserialize();
-
-            var root = new GameObject("Gameplay");
-            root.SetActive(false);
-            GameObject world = Child(root, "World");
-            GameObject cameraObject = Child(root, "Camera");
-            cameraObject.AddComponent<Camera>();
-            var proCamera = cameraObject.AddComponent<ProCamera2D>();
-            scene.tiles = Add<GameplayTileLoader>(Child(root, "Tiles"),
-                ("loadingTargetTransform", cameraObject.transform), ("tileWrapper", world.transform),
-                ("_tilePrefabs", tilePrefabs), ("_entityTracker", ScriptableObject.CreateInstance<EntityTracker>()),
-                ("_loadBufferSize", 64), ("_unloadBufferSize", 64), ("_tileSpanX", 21), ("_tileSpanY", 15),
-                ("_unloadTileSpanX", 31), ("_unloadTileSpanY", 25), ("_tileUnloadFrameInterval", 10));
-            GameObject hudObject = Child(root, "HUD");
-            scene.coinsText = Child(hudObject, "Coins").AddComponent<TextMeshProUGUI>();
-            var hud = Add<HUD>(hudObject, ("_timer", Add<Timer>(hudObject)), ("_coinsText", scene.coinsText));
-            var bubble = Add<StoryTextDisplay>(Child(root, "Bubble"), ("_textData", ScriptableObject.CreateInstance<StoryTextDisplayData>()));
-            var storyController = Add<StoryTextDisplayController>(Child(root, "Story"),
-                ("_textData", ScriptableObject.CreateInstance<StoryTextDisplayData>()),
-                ("_readButton", ScriptableObject.CreateInstance<ButtonInput>()), ("_readTextInput", ScriptableObject.CreateInstance<ButtonInput>()));
-            scene.gameplay = Add<GameplayController>(root,
-                ("_boundsCache", boundsCache), ("_playerPrefab", playerPrefab), ("_topDownPlayerPrefab", playerPrefab),
-                ("_tempCameraTarget", Child(root, "CameraTarget").transform), ("_hud", hud),
-                ("_endFlagEffectsCamera", Child(root, "EndCamera").AddComponent<Camera>()), ("_endFlagEffectsContainer", Child(root, "EndEffects").transform),
-                ("_inventory", inventory), ("_tileLoader", scene.tiles),
-                ("_backgroundConroller", Add<BackgroundRenderer>(Child(root, "Background"), ("_renderers", new SpriteRenderer[0]), ("_pixelBuffer", Bytes(169 * 169)))),
-                ("_gameplayCamera", proCamera), ("_worldWrapper", world.transform),
-                ("_storyTextBubble", bubble), ("_storyController", storyController),
-                ("_aggroSystem", new CharacterEntityAggroSystem { _fixedUpdateGroup = _fixedGroup }));
-            root.SetActive(true);
-            return scene;
-        }
-
-        /// <summary>
-        /// A game whose hero (one blue frame in every state, default settings, 6 health) starts at
-        /// (4, 6) over a floor of three blocks at y = 2, terrain unless another colour is given.
-        /// </summary>
-        private static Game FloorGame(BlockColor floor = BlockColor.Green)
-        {
-            var states = new Decoration[Character.NUMBER_POSSIBLE_STATES];
-            for (int i = 0; i < states.Length; i++) states[i] = BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Blue);
-            var hero = new Character(ID.Generate(), states, new CharacterConfig());
-            var game = new Game(hero, BloxelsUtilities.CreateSolidBackground(0, 0));
-            game.playerStartCoordinate = new IntPoint2D(4, 6);
-            for (int x = 3; x <= 5; x++)
-            {
-                game.SetBlockAtLocation(x, 2, new Block((byte)floor, BloxelsUtilities.CreateSolidDecoration((byte)floor), null, null));
-            }
-            return game;
-        }
-
         [Fact]
         public void PlayLoadsTheGamesBlocksAndThePlayerFallsOntoTheBlockUnderItsStart()
         {
-            Scene scene = BuildScene();
+            GameplayScene scene = GameplayScene.Build();
 
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), FloorGame()));
+            scene.Play(GameplayScene.FloorGame());
 
-            Assert.Equal(3, scene.tiles.Tiles.Count);
-            Assert.True(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 2)));
-            DynamicEntity player = scene.gameplay.PlayerEntity;
+            Assert.Equal(3, scene.Tiles.Tiles.Count);
+            Assert.True(scene.Tiles.Tiles.ContainsKey(new IntPoint2D(4, 2)));
+            DynamicEntity player = scene.Hero;
             Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)player.transform.localPosition);
 
             Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
@@ -332,20 +57,131 @@ namespace PelvaNix.Tests.Runtime
         }
 
         [Fact]
+        public void PlayBuildsEachBlockColourAsItsEntityAndFarBlocksOnlyWhenTheHeroComesNear()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame(floorEnd: 24);
+            game.SetBlockAtLocation(3, 10, Block(BlockColor.Red));
+            game.SetBlockAtLocation(4, 10, Block(BlockColor.Orange));
+            game.SetBlockAtLocation(5, 10, Block(BlockColor.Yellow));
+            game.SetBlockAtLocation(6, 10, Block(BlockColor.Yellow, new SpecialCollectibleConfig(Inventory.ItemID.KeyA.ToString())));
+            game.SetBlockAtLocation(7, 10, Block(BlockColor.Blue));
+            game.SetBlockAtLocation(8, 10, Block(BlockColor.Purple));
+            game.SetBlockAtLocation(9, 10, Block(BlockColor.Pink, new PowerupJetpack()));
+            game.SetBlockAtLocation(10, 10, Block(BlockColor.White, new StoryText("Hello")));
+            game.SetMidgroundAtLocation(new IntPoint2D(5, 8), new MidgroundTile(BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Blue)));
+
+            scene.Play(game);
+
+            Assert.IsType<TerrainEntity>(scene.TileAt(4, 2));
+            Assert.IsType<HazardEntity>(scene.TileAt(3, 10));
+            Assert.IsType<ActionEntity>(scene.TileAt(4, 10));
+            Assert.NotNull(scene.TileAt(5, 10).GetComponentInChildren<Coin>());
+            // The key's config choice (1) picks the second item prefab.
+            Assert.NotNull(scene.TileAt(6, 10).GetComponentInChildren<SpecialCollectible>());
+            Assert.IsType<WaterEntity>(scene.TileAt(7, 10));
+            Assert.IsType<EnemyEntity>(scene.TileAt(8, 10));
+            // The jetpack's choice (2) has no prefab of its own: the first power-up prefab takes it.
+            var powerup = Assert.IsType<PowerupEntity>(scene.TileAt(9, 10));
+            Assert.IsType<PowerupJetpack>(powerup.Data.block.configData);
+            Assert.IsType<StoryEntity>(scene.TileAt(10, 10));
+            var midground = Assert.IsType<MidgroundEntity>(scene.Tiles.MidgroundTiles[new IntPoint2D(5, 8)].entity);
+            Assert.Equal(1f, midground.transform.localPosition.z);
+
+            // The floor beyond the load span (x > 13 around the camera at x = 4) waits until the hero
+            // walks towards it.
+            Assert.Null(scene.TileAt(20, 2));
+            Assert.True(scene.RunUntilGrounded());
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => scene.Hero.transform.localPosition.x > 12f, 600));
+            Assert.IsType<TerrainEntity>(scene.TileAt(20, 2));
+        }
+
+        [Fact]
+        public void AHeldJumpRisesHigherThanATapAndAJumpJustOffALedgeStillJumps()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame(hero: HeroAsset(new CharacterConfig { jumpPower = CharacterConfig.JumpPower.Single }));
+            for (int x = 0; x <= 12; x++) game.SetBlockAtLocation(x, -4, Block(BlockColor.Green));
+            scene.Play(game);
+            Assert.True(scene.RunUntilGrounded());
+
+            float Peak(int holdFrames)
+            {
+                float start = scene.Hero.Controller.BoxCollider.bounds.min.y, peak = start;
+                SetButton(JumpButton, true);
+                for (int i = 0; i < 120; i++)
+                {
+                    if (i == holdFrames) SetButton(JumpButton, false);
+                    Engine.Step(1);
+                    peak = Mathf.Max(peak, scene.Hero.Controller.BoxCollider.bounds.min.y);
+                }
+                SetButton(JumpButton, false);
+                return peak - start;
+            }
+            float held = Peak(120), tap = Peak(3);
+            // Held: the jump height of the movement settings (3); released early, the short-jump
+            // gravity cuts it.
+            Assert.InRange(held, 2.8f, 3.05f);
+            Assert.InRange(tap, 0.1f, 1.5f);
+
+            // Walking off the ledge (x = 6), a press in the first steps of the fall still jumps.
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => !scene.Hero.Controller.isGrounded, 120));
+            SetButton(JumpButton, true);
+            Assert.True(Engine.RunUntil(() => scene.Hero.Velocity.y > 0f, 3));
+            SetButton(JumpButton, false);
+            // Later in the fall, with one jump only, a press does nothing.
+            Assert.True(Engine.RunUntil(() => scene.Hero.Velocity.y < -5f, 120));
+            SetButton(JumpButton, true);
+            Engine.Step(5);
+            Assert.True(scene.Hero.Velocity.y < -5f);
+        }
+
+        [Fact]
+        public void InTopDownTheStickMovesTheHeroInEightDirectionsAtOneSpeed()
+        {
+            GameplayScene scene = Build();
+            scene.Play(FloorGame(), GameSettings.Type.TopDown);
+            DynamicEntity hero = scene.Hero;
+            Vector3 start = hero.transform.localPosition;
+
+            scene.Stick.up = scene.Stick.right = true;
+            Engine.Step(60);
+            Vector3 diagonal = hero.transform.localPosition - start;
+            Assert.Equal(Direction.UpRight, hero.CurrentFacingDirection);
+            Assert.Equal(diagonal.x, diagonal.y, 3);
+            // No gravity: it stays where the stick leaves it.
+            scene.Stick.up = scene.Stick.right = false;
+            Engine.Step(30);
+            Vector3 stopped = hero.transform.localPosition;
+            Engine.Step(30);
+            Assert.Equal(stopped, hero.transform.localPosition);
+
+            scene.Stick.left = true;
+            Engine.Step(60);
+            Vector3 straight = hero.transform.localPosition - stopped;
+            Assert.Equal(Direction.Left, hero.CurrentFacingDirection);
+            Assert.Equal(0f, straight.y, 3);
+            // A diagonal is as fast as a straight move (run speed 5).
+            Assert.InRange(straight.magnitude - diagonal.magnitude, -0.05f, 0.05f);
+        }
+
+        [Fact]
         public void HoldingRightWalksThePlayerUpToAWallAndNoFurther()
         {
-            Scene scene = BuildScene();
-            Game game = FloorGame();
+            GameplayScene scene = GameplayScene.Build();
+            Game game = GameplayScene.FloorGame();
             for (int x = 6; x <= 8; x++)
             {
-                game.SetBlockAtLocation(x, 2, new Block((byte)BlockColor.Green, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Green), null, null));
+                game.SetBlockAtLocation(x, 2, GameplayScene.Block(BlockColor.Green));
             }
-            game.SetBlockAtLocation(7, 3, new Block((byte)BlockColor.Green, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Green), null, null));
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
-            DynamicEntity player = scene.gameplay.PlayerEntity;
+            game.SetBlockAtLocation(7, 3, GameplayScene.Block(BlockColor.Green));
+            scene.Play(game);
+            DynamicEntity player = scene.Hero;
             Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
 
-            player.directionalInput.right = true;
+            scene.Stick.right = true;
             Engine.Step(120);
 
             // Stopped flush against the wall block's left side (x = 7), still on the floor.
@@ -356,73 +192,74 @@ namespace PelvaNix.Tests.Runtime
         [Fact]
         public void APlayerFallingThroughACoinCollectsItOnce()
         {
-            Scene scene = BuildScene();
-            Game game = FloorGame();
-            game.SetBlockAtLocation(4, 4, new Block((byte)BlockColor.Yellow, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Yellow), null, null));
+            GameplayScene scene = GameplayScene.Build();
+            Game game = GameplayScene.FloorGame();
+            game.SetBlockAtLocation(4, 4, GameplayScene.Block(BlockColor.Yellow));
 
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
-            Assert.Equal("0/1", scene.coinsText.text);
+            scene.Play(game);
+            Assert.Equal("0/1", scene.CoinsText.text);
 
-            DynamicEntity player = scene.gameplay.PlayerEntity;
+            DynamicEntity player = scene.Hero;
             Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
             Engine.Step(30);
 
             // The coin's trigger counted it, the HUD shows it, the checkpoint keeps where it was and
             // its tile is gone.
-            Assert.Equal("1/1", scene.coinsText.text);
-            Assert.Equal(new[] { new IntPoint2D(4, 4) }, scene.state.CurrentCheckpointData.collectedCoins);
-            Assert.False(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
+            Assert.Equal("1/1", scene.CoinsText.text);
+            Assert.Equal(new[] { new IntPoint2D(4, 4) }, scene.State.CurrentCheckpointData.collectedCoins);
+            Assert.False(scene.Tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
         }
 
         [Fact]
         public void RespawningAtTheCheckpointBringsBackTheCoinsCollectedAfterIt()
         {
-            Scene scene = BuildScene();
-            Game game = FloorGame();
-            game.SetBlockAtLocation(4, 4, new Block((byte)BlockColor.Yellow, BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Yellow), null, null));
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), game));
-            Assert.True(Engine.RunUntil(() => scene.gameplay.PlayerEntity.Controller.isGrounded, 600));
-            Assert.Equal("1/1", scene.coinsText.text);
+            GameplayScene scene = GameplayScene.Build();
+            Game game = GameplayScene.FloorGame();
+            game.SetBlockAtLocation(4, 4, GameplayScene.Block(BlockColor.Yellow));
+            scene.Play(game);
+            Assert.True(Engine.RunUntil(() => scene.Gameplay.PlayerEntity.Controller.isGrounded, 600));
+            Assert.Equal("1/1", scene.CoinsText.text);
 
             // The level start is the only checkpoint, taken before the coin.
-            scene.gameplay.ReplayFromCheckpoint();
+            scene.Gameplay.ReplayFromCheckpoint();
 
-            Assert.Equal("0/1", scene.coinsText.text);
-            Assert.Empty(scene.state.CurrentCheckpointData.collectedCoins);
-            Assert.True(scene.tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
-            Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)scene.gameplay.PlayerEntity.transform.localPosition);
+            Assert.Equal("0/1", scene.CoinsText.text);
+            Assert.Empty(scene.State.CurrentCheckpointData.collectedCoins);
+            Assert.True(scene.Tiles.Tiles.ContainsKey(new IntPoint2D(4, 4)));
+            Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)scene.Gameplay.PlayerEntity.transform.localPosition);
         }
 
         [Fact]
         public void LandingOnAHazardCostsOnePointOfHealth()
         {
-            Scene scene = BuildScene();
+            GameplayScene scene = GameplayScene.Build();
 
-            scene.gameplay.Play(new GameMetaData("tester", new GameSettings(type: GameSettings.Type.Platformer), FloorGame(BlockColor.Red)));
-            Assert.Equal(6, _playerHP.Value);
+            scene.Play(GameplayScene.FloorGame(BlockColor.Red));
+            Assert.Equal(6, scene.PlayerHP.Value);
 
-            DynamicEntity player = scene.gameplay.PlayerEntity;
+            DynamicEntity player = scene.Hero;
             Assert.True(Engine.RunUntil(() => player.Controller.isGrounded, 600));
             Engine.Step(30);
 
             // The hazard is solid (the player stands on it) and its touch is one hit, not one a frame.
             Assert.True(player.Controller.isGrounded);
-            Assert.Equal(5, _playerHP.Value);
+            Assert.Equal(5, scene.PlayerHP.Value);
         }
 
         [Fact]
         public void AScriptEnabledAndDisabledInOneFrameStaysOutOfItsUpdateGroup()
         {
+            var fixedGroup = ScriptableObject.CreateInstance<HashSetIFixedUpdate>();
             var managers = new GameObject("Managers");
             managers.SetActive(false);
-            Add<UpdateManager>(managers, ("_fixedUpdateGroups", new[] { _fixedGroup }));
+            Add<UpdateManager>(managers, ("_fixedUpdateGroups", new[] { fixedGroup }));
             managers.SetActive(true);
             var holder = new GameObject("Launcher");
             holder.SetActive(false);
-            var launcher = Add<ProjectileLaunchController>(holder, ("_fixedUpdateGroup", _fixedGroup));
+            var launcher = Add<ProjectileLaunchController>(holder, ("_fixedUpdateGroup", fixedGroup));
             holder.SetActive(true);
             Engine.Step(2);
-            Assert.Contains(launcher, _fixedGroup.Values);
+            Assert.Contains(launcher, fixedGroup.Values);
 
             // A character without a projectile attack turns the launcher off right after it came on.
             launcher.Disable();
@@ -430,7 +267,7 @@ namespace PelvaNix.Tests.Runtime
             launcher.Disable();
             Engine.Step(2);
 
-            Assert.DoesNotContain(launcher, _fixedGroup.Values);
+            Assert.DoesNotContain(launcher, fixedGroup.Values);
         }
 }
 }
