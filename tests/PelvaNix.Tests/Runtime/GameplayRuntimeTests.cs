@@ -168,6 +168,221 @@ namespace PelvaNix.Tests.Runtime
         }
 
         [Fact]
+        public void AnEnemyPatrolsAndTurnsAtAWallAndAtALedge()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame();
+            // Below the hero's floor: a floor from x = -3 to 9, a wall at x = 10, the enemy at x = 4.
+            for (int x = -3; x <= 10; x++) game.SetBlockAtLocation(x, -1, Block(BlockColor.Green));
+            game.SetBlockAtLocation(10, 0, Block(BlockColor.Green));
+            game.SetBlockAtLocation(4, 0, Block(BlockColor.Purple));
+            scene.Play(game);
+            var enemy = Assert.IsType<EnemyEntity>(scene.TileAt(4, 0));
+            Bounds Body() => enemy.Controller.BoxCollider.bounds;
+
+            Assert.True(enemy.directionalInput.right);
+            Assert.True(Engine.RunUntil(() => enemy.directionalInput.left, 300));
+            Assert.Equal(10f, Body().max.x, 2);
+            float farthestLeft = float.MaxValue;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                farthestLeft = Mathf.Min(farthestLeft, Body().min.x);
+                return enemy.directionalInput.right;
+            }, 300));
+            // It turned back at the floor's edge (x = -3), its body at most half over it, still
+            // standing on it.
+            Assert.InRange(farthestLeft, -3.5f, -2f);
+            Engine.Step(10);
+            Assert.True(enemy.Controller.isGrounded);
+            Assert.True(Body().min.x > farthestLeft);
+        }
+
+        [Fact]
+        public void ATopDownChaserClosesInOnlyOnceTheHeroIsWithinItsReach()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame();
+            game.playerStartCoordinate = new IntPoint2D(7, 6);
+            game.SetBlockAtLocation(12, 6, Block(BlockColor.Purple));
+            for (int y = 3; y <= 9; y++) game.SetBlockAtLocation(14, y, Block(BlockColor.Green));
+            scene.Play(game, GameSettings.Type.TopDown);
+            var enemy = Assert.IsType<EnemyEntity>(scene.TileAt(12, 6));
+
+            // Five blocks away, it wanders off to the right, up to the wall, where it stays until
+            // its wander turns (every 2 s).
+            Engine.Step(30);
+            Assert.True(enemy.transform.localPosition.x > 13f);
+
+            // The hero walks to within three blocks of it and stops: it comes at once and hits the
+            // hero.
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => scene.Hero.transform.localPosition.x > 10f, 60));
+            scene.Stick.right = false;
+            float near = enemy.transform.localPosition.x;
+            Engine.Step(20);
+            Assert.True(enemy.transform.localPosition.x < near - 0.5f);
+            Assert.True(Engine.RunUntil(() => scene.PlayerHP.Value < 6, 60));
+        }
+
+        [Fact]
+        public void HitsInTheInvincibilityWindowCostNothingAndTheLastHitKillsTheHeroForAReplayFromTheCheckpoint()
+        {
+            GameplayScene scene = Build();
+            scene.Play(FloorGame(BlockColor.Red, hero: HeroAsset(new CharacterConfig { health = 3 })));
+            bool died = false;
+            scene.Gameplay.OnPlayerDeath += () => died = true;
+            void Hop()
+            {
+                Tap(JumpButton);
+                Assert.True(scene.RunUntilGrounded());
+                Engine.Step(2);
+            }
+
+            Assert.True(scene.RunUntilGrounded());
+            Engine.Step(2);
+            Assert.Equal(2, scene.PlayerHP.Value);
+            // Landing on the hazard again within a second of the hit costs nothing; after it, a point.
+            Hop();
+            Assert.Equal(2, scene.PlayerHP.Value);
+            Engine.Step(60);
+            Hop();
+            Assert.Equal(1, scene.PlayerHP.Value);
+            Engine.Step(60);
+            Tap(JumpButton);
+            Assert.True(Engine.RunUntil(() => died, 120));
+            Engine.Step(1);
+            Assert.Equal(0, scene.PlayerHP.Value);
+            Assert.True(scene.Gameplay.PlayerEntity == null);
+
+            // The scene's death transition replays from the checkpoint when it covers the screen
+            // (the scene controllers' tests play it): here the level start, with full health.
+            scene.Gameplay.ReplayFromCheckpoint();
+            Assert.Equal(new Vector2(4.5f, 6.5f), (Vector2)scene.Hero.transform.localPosition);
+            Assert.Equal(3, scene.PlayerHP.Value);
+        }
+
+        [Fact]
+        public void AKeyGoesToTheHudAndInventoryAHealthPackHealsAndAJetpackCarriesTheHeroHigher()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame(floorEnd: 8);
+            game.SetBlockAtLocation(4, 2, Block(BlockColor.Red));
+            game.SetBlockAtLocation(4, 4, Block(BlockColor.Yellow, new SpecialCollectibleConfig(Inventory.ItemID.KeyA.ToString())));
+            game.SetBlockAtLocation(6, 3, Block(BlockColor.Pink, new PowerupHealth(2)));
+            game.SetBlockAtLocation(7, 3, Block(BlockColor.Pink, new PowerupJetpack()));
+            scene.Play(game);
+            Assert.False(scene.KeyTexts[0].gameObject.activeSelf);
+
+            // Falling through the key onto the hazard: the key is held, one point is lost.
+            Assert.True(scene.RunUntilGrounded());
+            Engine.Step(2);
+            Assert.Equal(1, scene.Inventory.CheckInventory(Inventory.ItemID.KeyA));
+            Assert.Equal("1", scene.KeyTexts[0].text);
+            Assert.True(scene.KeyTexts[0].gameObject.activeSelf);
+            Assert.Null(scene.TileAt(4, 4));
+            Assert.Equal(5, scene.PlayerHP.Value);
+
+            // Walking through the health pack (back to the 6 of full health) and the jetpack.
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => scene.Hero.transform.localPosition.x > 7.5f, 120));
+            scene.Stick.right = false;
+            Engine.Step(30);
+            Assert.Equal(6, scene.PlayerHP.Value);
+            Assert.NotNull(scene.Hero.GetComponentInChildren<Jetpack>());
+            Assert.IsType<PowerupJetpack>(scene.State.CurrentCheckpointData.jetpackBlock.configData);
+            Assert.Null(scene.TileAt(6, 3));
+            Assert.Null(scene.TileAt(7, 3));
+
+            // A held jump now rises well above the 3 blocks of a plain one.
+            float ground = scene.Hero.transform.localPosition.y, peak = ground;
+            SetButton(JumpButton, true);
+            for (int i = 0; i < 150; i++)
+            {
+                Engine.Step(1);
+                peak = Mathf.Max(peak, scene.Hero.transform.localPosition.y);
+            }
+            SetButton(JumpButton, false);
+            Assert.True(peak - ground > 5f, $"rose {peak - ground}");
+        }
+
+        [Fact]
+        public void AKeyedDoorOpensOnlyWithItsKeyAndMusicAndWeatherTriggersFireUnderfoot()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame(floorEnd: 10);
+            game.SetBlockAtLocation(1, 2, Block(BlockColor.Green));
+            game.SetBlockAtLocation(2, 2, Block(BlockColor.Green));
+            game.SetBlockAtLocation(5, 2, Block(BlockColor.Green, trigger: new ChangeMusicTriggerData(3, isOneTimeUseBool: true)));
+            game.SetBlockAtLocation(6, 2, Block(BlockColor.Green, trigger: new WeatherFxTriggerData((byte)WeatherType.Rain)));
+            game.SetBlockAtLocation(8, 3, Block(BlockColor.Green, trigger: new KeyedDoorTriggerData(Inventory.ItemID.KeyA.ToString(), true, 0)));
+            game.SetBlockAtLocation(2, 3, Block(BlockColor.Yellow, new SpecialCollectibleConfig(Inventory.ItemID.KeyA.ToString())));
+            scene.Play(game);
+            Assert.True(scene.RunUntilGrounded());
+            ParticleSystem rain = scene.Hero.transform.Find("Weather/Rain").GetComponent<ParticleSystem>();
+            Assert.False(scene.Sound.musicPlayer.isPlaying);
+
+            // Over the music and weather blocks to the door, which stays shut without the key.
+            scene.Stick.right = true;
+            Engine.Step(90);
+            Assert.True(scene.Sound.musicPlayer.isPlaying);
+            Assert.True(rain.isPlaying);
+            Assert.Equal(8f, scene.Hero.Controller.BoxCollider.bounds.max.x, 2);
+            Assert.True(scene.TileAt(8, 3).gameObject.activeSelf);
+
+            // Back over the music block (used once: the stopped music stays off) to the key.
+            scene.Sound.StopMusic();
+            scene.Stick.right = false;
+            scene.Stick.left = true;
+            Assert.True(Engine.RunUntil(() => scene.Inventory.CheckInventory(Inventory.ItemID.KeyA) == 1, 180));
+            Assert.False(scene.Sound.musicPlayer.isPlaying);
+
+            // With the key the door opens at a touch, using the key up, and the hero walks on.
+            scene.Stick.left = false;
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => scene.Hero.transform.localPosition.x > 9f, 180));
+            Assert.False(scene.TileAt(8, 3).gameObject.activeSelf);
+            Assert.Equal(0, scene.Inventory.CheckInventory(Inventory.ItemID.KeyA));
+            Assert.Equal("0", scene.KeyTexts[0].text);
+        }
+
+        [Fact]
+        public void AStoryBlockSetsTheCheckpointAndPagesItsTextAndTheEndFlagEndsTheGame()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame(floorEnd: 14);
+            game.SetBlockAtLocation(7, 3, Block(BlockColor.White, new StoryText("Hello there|Go right", checkpoint: StoryText.Checkpoint.ON)));
+            game.SetBlockAtLocation(11, 3, Block(BlockColor.White, new StoryEndFlag(StoryEndFlag.VFX.Balloons)));
+            scene.Play(game);
+            Assert.True(scene.RunUntilGrounded());
+
+            // Walking into the story block takes its checkpoint; the hero stops there and reads.
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => scene.State.LastCheckpointData.checkpointLocation == new IntPoint2D(7, 3), 120));
+            scene.Stick.right = false;
+            Engine.Step(10);
+            Tap(ReadButton);
+            Assert.True(scene.Story.IsDisplayed);
+            Assert.True(scene.Bubble.gameObject.activeSelf);
+            Assert.Equal("Hello there", scene.BubbleText.text);
+            Tap(NextButton);
+            Assert.Equal("Go right", scene.BubbleText.text);
+            Tap(NextButton);
+            Assert.False(scene.Story.IsDisplayed);
+            Assert.False(scene.Bubble.gameObject.activeSelf);
+
+            // On to the end flag: its effect (balloons, the second) on the end camera, the HUD
+            // hidden, the hero stopped.
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => scene.EndFlagCamera.gameObject.activeSelf, 120));
+            Assert.Equal(1, scene.Gameplay.EndFlagEffectsContainer.childCount);
+            Assert.False(scene.Hud.gameObject.activeSelf);
+            Assert.False(scene.Hero.enabled);
+            float stoppedAt = scene.Hero.transform.localPosition.x;
+            Engine.Step(30);
+            Assert.Equal(stoppedAt, scene.Hero.transform.localPosition.x);
+        }
+
+        [Fact]
         public void HoldingRightWalksThePlayerUpToAWallAndNoFurther()
         {
             GameplayScene scene = GameplayScene.Build();

@@ -70,6 +70,7 @@ namespace PelvaNix.Tests.Runtime
         private readonly int _enemy = LayerMask.NameToLayer("Enemy");
         private readonly int _collectible = LayerMask.NameToLayer("Collectible");
         private readonly int _water = LayerMask.NameToLayer("Water");
+        private readonly int _story = LayerMask.NameToLayer("Story");
 
         private GameplayScene()
         {
@@ -167,6 +168,8 @@ namespace PelvaNix.Tests.Runtime
             {
                 Add<SoundManager>(managers, ("musicPlayer", managers.AddComponent<AudioSource>()), ("sfxPlayer", managers.AddComponent<AudioSource>()),
                     ("sfxPlayerBackup1", managers.AddComponent<AudioSource>()), ("sfxPlayerBackup2", managers.AddComponent<AudioSource>()),
+                    ("sfxPlayerProjectiles", managers.AddComponent<AudioSource>()), ("progressBarPlayer", managers.AddComponent<AudioSource>()),
+                    ("loopingSFXPlayer", managers.AddComponent<AudioSource>()),
                     ("DefaultGameplayMusic", AudioClip.Create("Gameplay", 44100 * 600, 1, 44100, false)));
             }
             if (ServicesManager.Instance == null)
@@ -194,10 +197,10 @@ namespace PelvaNix.Tests.Runtime
                 ("_loadBufferSize", 64), ("_unloadBufferSize", 64), ("_tileSpanX", 21), ("_tileSpanY", 15),
                 ("_unloadTileSpanX", 31), ("_unloadTileSpanY", 25), ("_tileUnloadFrameInterval", 10));
 
-            BuildHud();
             var bubble = Child(Root, "Bubble");
             BubbleText = Child(bubble, "Text").AddComponent<TextMeshProUGUI>();
             Bubble = Add<StoryTextDisplay>(bubble, ("_textData", StoryText), ("_text", BubbleText));
+            BuildHud();
             GameObject endCamera = Child(Root, "EndCamera");
             endCamera.SetActive(false);
             EndFlagCamera = endCamera.AddComponent<Camera>();
@@ -205,12 +208,19 @@ namespace PelvaNix.Tests.Runtime
                 ("_boundsCache", BoundsCache), ("_playerPrefab", PlayerPrefab(false)), ("_topDownPlayerPrefab", PlayerPrefab(true)),
                 ("_tempCameraTarget", Child(Root, "CameraTarget").transform), ("_hud", Hud),
                 ("_endFlagEffectsCamera", EndFlagCamera), ("_endFlagEffectsContainer", Child(Root, "EndEffects").transform),
-                ("_endFlagEffectsPrefabs", new[] { EndFlagEffectPrefab(), EndFlagEffectPrefab() }),
+                ("_endFlagEffectsPrefabs", Array.ConvertAll(new int[6], _ => EndFlagEffectPrefab())),
                 ("_inventory", Inventory), ("_tileLoader", Tiles),
                 ("_backgroundConroller", Add<BackgroundRenderer>(Child(Root, "Background"), ("_renderers", new SpriteRenderer[0]), ("_pixelBuffer", Bytes(169 * 169)))),
                 ("_gameplayCamera", proCamera), ("_worldWrapper", world.transform),
                 ("_storyTextBubble", Bubble), ("_storyController", Story),
                 ("_aggroSystem", new CharacterEntityAggroSystem { _fixedUpdateGroup = FixedGroup }));
+            // The touch buttons come last: their companions clear the presses in FixedUpdate after
+            // every other script has read them, as the project's Script Execution Order has it.
+            foreach (var (button, input) in _touchButtons)
+            {
+                // The companion that clears the presses comes with it (RequireComponent).
+                Add<TouchButtonInputController>(button, ("_button", input), ("_updateGroup", UiGroup), ("_buttonName", button.name));
+            }
             Root.SetActive(true);
         }
 
@@ -239,15 +249,16 @@ namespace PelvaNix.Tests.Runtime
             };
             Hud = Add<HUD>(hudObject, ("_elements", elements), ("_timer", Add<Timer>(hudObject)), ("_coinsText", CoinsText), ("_itemCountTexts", KeyTexts));
             Story = Add<StoryTextDisplayController>(Child(Root, "Story"),
-                ("_textData", StoryText), ("_readButton", ReadInput), ("_readTextInput", NextInput),
+                ("_textData", StoryText), ("_readButton", ReadInput), ("_readTextInput", NextInput), ("_bubbleDisplay", Bubble),
                 ("_buttonNext", next.AddComponent<RectTransform>()), ("_controllerButtonsContainer", controls), ("_storyTextButtonsContainer", storyButtons));
         }
+
+        private readonly System.Collections.Generic.List<(GameObject, ButtonInput)> _touchButtons = new System.Collections.Generic.List<(GameObject, ButtonInput)>();
 
         private GameObject TouchButton(GameObject parent, string name, ButtonInput input)
         {
             GameObject button = Child(parent, name);
-            // Its companion that clears the presses comes with it (RequireComponent).
-            Add<TouchButtonInputController>(button, ("_button", input), ("_updateGroup", UiGroup), ("_buttonName", name));
+            _touchButtons.Add((button, input));
             return button;
         }
 
@@ -461,7 +472,7 @@ namespace PelvaNix.Tests.Runtime
         private GameObject StoryPrefab()
         {
             GameObject prefab = Engine.CreatePrefab("Story");
-            GameObject collision = Collision(prefab, _terrain, true);
+            GameObject collision = Collision(prefab, _story, true);
             var box = collision.GetComponent<BoxCollider2D>();
             GameObject bubble = Engine.CreatePrefab("FloatingTextBubble");
             Add<FloatingTextBubble>(bubble, ("_animator", bubble.AddComponent<Animator>()), ("_animationEventDispatcher", bubble.AddComponent<AnimationEventDispatcher>()));
