@@ -693,7 +693,8 @@ namespace UnityEngine
             {
                 if (now.ContainsKey(kv.Key)) continue;
                 Collider2D a = kv.Key.Item1, b = kv.Key.Item2;
-                if (a.m_Destroyed || b.m_Destroyed) continue;
+                // A collider destroyed while touching gives the other its exit, as a disabled one does.
+                if (a.m_Destroyed && b.m_Destroyed) continue;
                 if (!callbacksOnDisable && (!a.IsLive || !b.IsLive)) continue;
                 Notify(a, b, kv.Value, "Exit2D");
             }

@@ -383,6 +383,73 @@ namespace PelvaNix.Tests.Runtime
         }
 
         [Fact]
+        public void TheHeroCarriesAndThrowsAnActionBlockAndInTopDownPushesOne()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame(floorEnd: 16);
+            game.SetBlockAtLocation(6, 3, Block(BlockColor.Orange));
+            scene.Play(game);
+            Assert.True(scene.RunUntilGrounded());
+
+            // Up to the block, then the action button lifts it over the hero's head.
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => scene.Hero.Controller.BoxCollider.bounds.max.x > 5.99f, 120));
+            scene.Stick.right = false;
+            Engine.Step(5);
+            Tap(ActionButton);
+            Assert.NotNull(scene.Hero.transform.Find("ActionBlockCarried"));
+            Assert.Null(scene.TileAt(6, 3));
+            Assert.NotNull(scene.State.CurrentCheckpointData.carryBlock);
+
+            // Walking on, the action button throws it ahead, where it lands and becomes a tile again.
+            scene.Stick.right = true;
+            Tap(ActionButton);
+            scene.Stick.right = false;
+            Assert.Null(scene.Hero.transform.Find("ActionBlockCarried"));
+            Assert.Null(scene.State.CurrentCheckpointData.carryBlock);
+            Assert.True(Engine.RunUntil(() => FindActionTile(scene) != null, 300));
+            var (landed, tile) = FindActionTile(scene).Value;
+            Assert.Equal(3, landed.y);
+            Assert.InRange(landed.x, 8, 16);
+            Assert.IsType<ActionEntity>(tile);
+
+            // In a top-down game, the action button pushes the block a tile the way the hero faces,
+            // but not into a green block.
+            scene.Gameplay.Stop();
+            game = FloorGame();
+            game.SetBlockAtLocation(6, 6, Block(BlockColor.Orange));
+            game.SetBlockAtLocation(8, 6, Block(BlockColor.Green));
+            scene.Play(game, GameSettings.Type.TopDown);
+            void PushRight()
+            {
+                scene.Stick.right = true;
+                Assert.True(Engine.RunUntil(() => scene.Hero.Controller.collision.right, 120));
+                scene.Stick.right = false;
+                Tap(ActionButton);
+                Engine.Step(40);
+            }
+            PushRight();
+            Assert.Equal(new IntPoint2D(7, 6), FindActionTile(scene).Value.Item1);
+            Assert.Null(scene.TileAt(6, 6));
+            PushRight();
+            Assert.Equal(2, scene.Sound.sfxPlayer.oneShots.FindAll(clip => clip == scene.PushSound).Count);
+            Assert.Equal(new IntPoint2D(7, 6), FindActionTile(scene).Value.Item1);
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<DynamicActionEntity>());
+        }
+
+        private static (IntPoint2D, Entity)? FindActionTile(GameplayScene scene)
+        {
+            foreach (var pair in scene.Tiles.Tiles)
+            {
+                foreach (var tile in pair.Value)
+                {
+                    if (tile.entity is ActionEntity) return (pair.Key, tile.entity);
+                }
+            }
+            return null;
+        }
+
+        [Fact]
         public void HoldingRightWalksThePlayerUpToAWallAndNoFurther()
         {
             GameplayScene scene = GameplayScene.Build();

@@ -50,6 +50,8 @@ namespace PelvaNix.Tests.Runtime
         public readonly EntityTracker EntityTracker = ScriptableObject.CreateInstance<EntityTracker>();
         public readonly StoryTextDisplayData StoryText = ScriptableObject.CreateInstance<StoryTextDisplayData>();
         public readonly GameState State = ScriptableObject.CreateInstance<GameState>();
+        /// <summary>The sound of a push, played as the push is tried.</summary>
+        public readonly AudioClip PushSound = AudioClip.Create("Push", 4410, 1, 44100, false);
 
         public GameObject Root { get; private set; }
         public GameplayController Gameplay { get; private set; }
@@ -525,9 +527,8 @@ namespace PelvaNix.Tests.Runtime
         private GameObject MovingBlockPrefab(bool topDown)
         {
             GameObject prefab = Engine.CreatePrefab("MovingBlock");
-            prefab.layer = _terrain;
             Add<Controller2D>(prefab, ("IsTopDown", topDown), ("collisionMask", (LayerMask)(1 << _terrain)));
-            GameObject collision = Collision(prefab, _terrain, false);
+            GameObject collision = Collision(prefab, LayerMask.NameToLayer("ActionBlock"), false);
             GameObject renderer = Child(prefab, "Renderer");
             renderer.AddComponent<Animator>();
             Add<DynamicEntityRenderer>(renderer, ("_animatorComponent", renderer.GetComponent<Animator>()));
@@ -554,7 +555,7 @@ namespace PelvaNix.Tests.Runtime
             GameObject renderer = Child(prefab, "Renderer");
             var data = new BlockEntityData { entityMeshRenderer = MeshRenderer(renderer) };
             var block = Add<CarryBlock>(prefab, ("_thrownBlockPrefab", MovingBlockPrefab(false).GetComponent<DynamicActionEntity>()), ("_fixedUpdateGroup", FixedGroup), ("_data", data),
-                ("_throwForceX", new FloatReference(8f)), ("_throwForceY", new FloatReference(6f)), ("_recoilForceAirX", new FloatReference(0f)),
+                ("_throwForceX", new FloatReference(15f)), ("_throwForceY", new FloatReference(8f)), ("_recoilForceAirX", new FloatReference(0f)),
                 ("_recoilForceGroundedX", new FloatReference(0f)), ("_recoilForceY", new FloatReference(0f)));
             block.transform = prefab.transform;
             return prefab;
@@ -670,7 +671,8 @@ namespace PelvaNix.Tests.Runtime
                 corners[i].gameObject.AddComponent<SpriteRenderer>();
             }
             indicator.SetActive(false);
-            var pickup = Add<EntityPickupController>(reach, ("_actionBlockPrefab", topDown ? MovingBlockPrefab(true) : CarryBlockPrefab()), ("_fixedUpdateGroup", FixedGroup));
+            var pickup = Add<EntityPickupController>(reach, ("_actionBlockPrefab", topDown ? MovingBlockPrefab(true) : CarryBlockPrefab()), ("_fixedUpdateGroup", FixedGroup),
+                ("_pushSfx", PushSound));
             pickup.enabled = false;
             var tracker = Add<ActionEntityTracker>(reach, ("_triggerEnter", true), ("_triggerExit", true), ("_fixedUpdateGroup", FixedGroup),
                 ("contactFilter", actionFilter), ("_boundsCache", BoundsCache), ("_pickupController", pickup),
