@@ -7,6 +7,7 @@ using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Bloxels.Gameplay.Collision;
 using PelvaNix.Bloxels.Gameplay.FX;
 using PelvaNix.Bloxels.Gameplay.Rendering;
+using PelvaNix.Bloxels.Onboarding;
 using PelvaNix.Platformer2D;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Anim;
@@ -14,8 +15,15 @@ using PelvaNix.Utilities.Input;
 using PelvaNix.Utilities.Time;
 using PelvaNix.Utilities.UI;
 using PelvaNix.Utilities.Variables;
+using PelvaNix.Bloxels.PlayAndShare;
+using UIGameCart = PelvaNix.Bloxels.Editor2.UIGameCart;
+using PelvaNix.UI;
+using PelvaNix.Utilities.Tweening;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
 using static PelvaNix.Tests.SceneKit;
 using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 
@@ -49,7 +57,8 @@ namespace PelvaNix.Tests.Runtime
         public readonly AssetBoundsCache BoundsCache = ScriptableObject.CreateInstance<AssetBoundsCache>();
         public readonly EntityTracker EntityTracker = ScriptableObject.CreateInstance<EntityTracker>();
         public readonly StoryTextDisplayData StoryText = ScriptableObject.CreateInstance<StoryTextDisplayData>();
-        public readonly GameState State = ScriptableObject.CreateInstance<GameState>();
+        /// <summary>The game state asset, GameInit's when it is open.</summary>
+        public readonly GameState State;
         /// <summary>The sound of a push, played as the push is tried.</summary>
         public readonly AudioClip PushSound = AudioClip.Create("Push", 4410, 1, 44100, false);
 
@@ -65,6 +74,21 @@ namespace PelvaNix.Tests.Runtime
         public StoryTextDisplayController Story { get; private set; }
         public SoundManager Sound => SoundManager.Instance;
         public Camera EndFlagCamera { get; private set; }
+        /// <summary>The HUD's pause button; its click opens the pause menu.</summary>
+        public Button PauseButton { get; private set; }
+        public PauseMenu PauseMenu { get; private set; }
+        public UIInteractable ResumeButton { get; private set; }
+        public UIInteractable CheckpointButton { get; private set; }
+        public UIInteractable StartOverButton { get; private set; }
+        public UIInteractable QuitButton { get; private set; }
+        /// <summary>The OK buttons of the checkpoint, start-over and quit confirmations.</summary>
+        public Button CheckpointOk { get; private set; }
+        public Button StartOverOk { get; private set; }
+        public Button QuitOk { get; private set; }
+        public GameplayDemoTransition RestartTransition { get; private set; }
+        public MapMenu MapMenu { get; private set; }
+        /// <summary>The map menu's share button.</summary>
+        public UIInteractable ShareButton { get; private set; }
 
         private readonly int _player = LayerMask.NameToLayer("Player");
         private readonly int _terrain = LayerMask.NameToLayer("Terrain");
@@ -76,8 +100,13 @@ namespace PelvaNix.Tests.Runtime
 
         private GameplayScene()
         {
-            Engine.SetField(State, "_playerTransform", ScriptableObject.CreateInstance<TransformVariable>());
-            Resources.Register("ScriptableObjects/GameState", State);
+            State = Resources.Load<GameState>("ScriptableObjects/GameState");
+            if (State == null)
+            {
+                State = ScriptableObject.CreateInstance<GameState>();
+                Engine.SetField(State, "_playerTransform", ScriptableObject.CreateInstance<TransformVariable>());
+                Resources.Register("ScriptableObjects/GameState", State);
+            }
         }
 
         /// <summary>
@@ -97,6 +126,36 @@ namespace PelvaNix.Tests.Runtime
         /// button passes it on at the next frame.
         /// </summary>
         public static void SetButton(string button, bool down) => Input.SetButton(button, down);
+
+        /// <summary>A click on a UI element: pointer down, up, then click, as the event system sends them.</summary>
+        public static void Click(UIInteractable element)
+        {
+            var pointer = new PointerEventData(null);
+            element.OnPointerDown(pointer);
+            element.OnPointerUp(pointer);
+            element.OnPointerClick(pointer);
+        }
+
+        public static void Click(Button button)
+        {
+            var pointer = new PointerEventData(null);
+            button.OnPointerDown(pointer);
+            button.OnPointerUp(pointer);
+            button.OnPointerClick(pointer);
+        }
+
+        /// <summary>
+        /// Plays a transition through: the Animator stand-in runs no clips, so its clip's events
+        /// (start, cover, complete) are made here, as the clip calls them.
+        /// </summary>
+        public static void PlayThrough(GameplayDemoTransition transition)
+        {
+            Assert.True(transition.gameObject.activeSelf, transition.name + " was not played");
+            transition.AnimatorNotifyTransitionStart();
+            transition.AnimatorNotifyCover();
+            transition.AnimatorNotifyTransitionComplete();
+            Engine.Step(1);
+        }
 
         /// <summary>Taps a touch button: down for one frame, then up.</summary>
         public static void Tap(string button)
@@ -206,6 +265,7 @@ namespace PelvaNix.Tests.Runtime
             BubbleText = Child(bubble, "Text").AddComponent<TextMeshProUGUI>();
             Bubble = Add<StoryTextDisplay>(bubble, ("_textData", StoryText), ("_text", BubbleText));
             BuildHud();
+            RestartTransition = Transition("RestartTransition");
             GameObject endCamera = Child(Root, "EndCamera");
             endCamera.SetActive(false);
             EndFlagCamera = endCamera.AddComponent<Camera>();
@@ -219,6 +279,10 @@ namespace PelvaNix.Tests.Runtime
                 ("_gameplayCamera", proCamera), ("_worldWrapper", world.transform),
                 ("_storyTextBubble", Bubble), ("_storyController", Story),
                 ("_aggroSystem", new CharacterEntityAggroSystem { _fixedUpdateGroup = FixedGroup }));
+            BuildPauseMenu();
+            Engine.SetField(Gameplay, "_pauseMenu", PauseMenu);
+            // The pause button's click is a persistent listener of the scene.
+            PauseButton.onClick.AddListener(Gameplay.ShowPauseMenu);
             // The touch buttons come last: their companions clear the presses in FixedUpdate after
             // every other script has read them, as the project's Script Execution Order has it.
             foreach (var (button, input) in _touchButtons)
@@ -243,6 +307,7 @@ namespace PelvaNix.Tests.Runtime
             var action = TouchButton(controls, ActionButton, ActionInput);
             TouchButton(controls, ReadButton, ReadInput);
             var next = TouchButton(storyButtons, NextButton, NextInput);
+            PauseButton = Child(hudObject, "Pause").AddComponent<Button>();
             CoinsText = Child(hudObject, "Coins").AddComponent<TextMeshProUGUI>();
             KeyTexts = new TextMeshProUGUI[4];
             for (int i = 0; i < KeyTexts.Length; i++) KeyTexts[i] = Child(hudObject, "Key" + i).AddComponent<TextMeshProUGUI>();
@@ -250,6 +315,7 @@ namespace PelvaNix.Tests.Runtime
             {
                 new HUD.Element { type = HUD.ElementType.JumpButton, gameObject = jump },
                 new HUD.Element { type = HUD.ElementType.ActionButton, gameObject = action },
+                new HUD.Element { type = HUD.ElementType.PauseButton, gameObject = PauseButton.gameObject },
                 new HUD.Element { type = HUD.ElementType.Coins, gameObject = CoinsText.gameObject },
             };
             Hud = Add<HUD>(hudObject, ("_elements", elements), ("_timer", Add<Timer>(hudObject)), ("_coinsText", CoinsText), ("_itemCountTexts", KeyTexts));
@@ -265,6 +331,118 @@ namespace PelvaNix.Tests.Runtime
             GameObject button = Child(parent, name);
             _touchButtons.Add((button, input));
             return button;
+        }
+
+        private static GameObject UiChild(GameObject parent, string name, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            foreach (Type type in components) go.AddComponent(type);
+            return go;
+        }
+
+        private static T Ui<T>(GameObject parent, string name) where T : Component => UiChild(parent, name).AddComponent<T>();
+
+        private static Sprite BlankSprite() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+
+        /// <summary>
+        /// A full-screen transition: its canvas shows while its clip plays (see PlayThrough).
+        /// </summary>
+        public GameplayDemoTransition Transition(string name)
+        {
+            GameObject transition = Child(Root, name);
+            transition.SetActive(false);
+            GameObject canvas = Child(transition, "Canvas");
+            canvas.SetActive(false);
+            return Add<GameplayDemoTransition>(transition, ("_canvas", canvas.AddComponent<Canvas>()), ("_animator", transition.GetComponent<Animator>() ?? transition.AddComponent<Animator>()),
+                ("_startingClipName", "Transition"));
+        }
+
+        /// <summary>
+        /// The pause menu: the overlay that fades in and pauses, the panel with resume, controls,
+        /// checkpoint, start-over and quit (each but resume opens its confirmation), the
+        /// cartridge and the map with its hero, end-flag and share buttons.
+        /// </summary>
+        private void BuildPauseMenu()
+        {
+            GameObject canvas = UiChild(Root, "PauseCanvas");
+            GameObject container = UiChild(canvas, "Container");
+            container.SetActive(false);
+            GameObject overlay = UiChild(container, "Overlay", typeof(Image));
+            var tapOverlay = overlay.AddComponent<UITapOverlay>();
+            var fader = Add<GraphicFadeTweenComponent>(overlay, ("_targetGraphic", overlay.GetComponent<Image>()), ("fadedInAlpha", 0.6f));
+            GameObject panel = UiChild(container, "Panel");
+            ResumeButton = Ui<UIInteractable>(panel, "Resume");
+            var controlsButton = Ui<UIInteractable>(panel, "Controls");
+            CheckpointButton = Ui<UIInteractable>(panel, "Checkpoint");
+            StartOverButton = Ui<UIInteractable>(panel, "StartOver");
+            QuitButton = Ui<UIInteractable>(panel, "Quit");
+            var covers = new GameObject[4];
+            var subMenus = new PauseSubMenu[4];
+            var oks = new Button[4];
+            string[] names = { "Controls", "Checkpoint", "StartOver", "Quit" };
+            for (int i = 0; i < 4; i++)
+            {
+                covers[i] = UiChild(panel, names[i] + "Cover");
+                covers[i].SetActive(false);
+                GameObject subMenu = UiChild(container, names[i] + "Menu");
+                subMenu.SetActive(false);
+                oks[i] = i == 0 ? null : Ui<Button>(subMenu, "OK");
+                subMenus[i] = Add<PauseSubMenu>(subMenu, ("_cancelButton", Ui<Button>(subMenu, "Cancel")), ("_okButton", oks[i]), ("buttonCover", covers[i]));
+            }
+            CheckpointOk = oks[1];
+            StartOverOk = oks[2];
+            QuitOk = oks[3];
+
+            var cartArts = ScriptableObject.CreateInstance<SpriteArray>();
+            cartArts.Value = Array.ConvertAll(new int[8], _ => BlankSprite());
+            var cartridge = Add<UIGameCart>(UiChild(panel, "Cartridge"), ("_cartridgeArtOptions", cartArts),
+                ("_cartridgeDisplay", Ui<Image>(panel, "CartArt")), ("_labelDisplay", Ui<Image>(panel, "Label")), ("_heroPoseDisplay", Ui<Image>(panel, "Pose")));
+
+            MapMenu = BuildMapMenu(container);
+            PauseMenu = Add<PauseMenu>(UiChild(canvas, "PauseMenu"),
+                ("_gameplayController", Gameplay), ("_restartTransition", RestartTransition), ("_container", container),
+                ("_uiTapOverlay", tapOverlay), ("_overlayFader", fader), ("_resumeButton", ResumeButton), ("_controlsButton", controlsButton),
+                ("_checkpointButton", CheckpointButton), ("_startOverButton", StartOverButton), ("_quitButton", QuitButton), ("_buttonCovers", covers),
+                ("_controlsMenu", subMenus[0]), ("_checkpointMenu", subMenus[1]), ("_startOverMenu", subMenus[2]), ("_quitMenu", subMenus[3]),
+                ("_cartridge", cartridge), ("_mapMenu", MapMenu), ("_pausePanelMovable", Add<AnchoredPositionShowable>(panel)));
+            // The controls and checkpoint confirmations hold their menu in the prefab; the menu
+            // sets the other two itself.
+            subMenus[0].controller = PauseMenu;
+            subMenus[1].controller = PauseMenu;
+        }
+
+        private MapMenu BuildMapMenu(GameObject parent)
+        {
+            GameObject map = UiChild(parent, "Map");
+            GameObject board = UiChild(map, "Board");
+            ((RectTransform)board.transform).sizeDelta = new Vector2(338f, 338f);
+            UIDecorationDisplay HeroDisplay(string name)
+            {
+                GameObject hero = UiChild(board, name, typeof(Image));
+                // Added in the editor, the display keeps its image and starts disabled until it
+                // is given a hero.
+                var display = Add<UIDecorationDisplay>(hero, ("_pixelDataBuffer", Bytes(169)), ("_display", hero.GetComponent<Image>()));
+                display.enabled = false;
+                return display;
+            }
+            GameObject mapImage = UiChild(board, "MapImage", typeof(Image));
+            GameObject indicator = UiChild(board, "ViewIndicator");
+            ((RectTransform)indicator.transform).sizeDelta = new Vector2(20f, 20f);
+            var interactiveMap = Add<InteractiveMap>(board, ("_map", mapImage.GetComponent<Image>()), ("_mapContainer", (RectTransform)mapImage.transform),
+                ("_viewIndicatorTransform", (RectTransform)indicator.transform), ("_minScale", 1f), ("_maxScale", 4f));
+            interactiveMap.enabled = false;
+            GameObject doppler = Engine.CreatePrefab("EndFlagDoppler");
+            doppler.AddComponent<RectTransform>();
+            GameObject endFlag = UiChild(map, "EndFlag", typeof(CanvasGroup));
+            ShareButton = Ui<UIInteractable>(map, "Share");
+            return Add<MapMenu>(map, ("_startPositionHeroImage", HeroDisplay("StartHero")), ("_decorationDisplay", HeroDisplay("Hero")),
+                ("_startPointButton", Ui<UIInteractable>(map, "StartPoint")), ("_endFlagButton", endFlag.AddComponent<UIInteractable>()),
+                ("_shareButton", Add<PlayInfoButton>(ShareButton.gameObject, ("_interactable", ShareButton))),
+                ("_endFlagButtonFader", Add<CanvasGroupFadeTweenComponent>(endFlag, ("_targetCanvasGroup", endFlag.GetComponent<CanvasGroup>()))),
+                ("_negativeFeedback", Add<UINegativeShake>(endFlag, ("_transformToShake", (RectTransform)endFlag.transform))),
+                ("_gameTitle", Ui<TextMeshProUGUI>(map, "Title")), ("_map", interactiveMap),
+                ("_dopplerPrefab", doppler), ("_dopplerContainer", (RectTransform)board.transform));
         }
 
         // ------------------------------------------------------------------ prefabs
