@@ -86,6 +86,9 @@ namespace PelvaNix.Tests.Runtime
         public Button StartOverOk { get; private set; }
         public Button QuitOk { get; private set; }
         public GameplayDemoTransition RestartTransition { get; private set; }
+        /// <summary>The title screen's canvas and its tap panel (see TitleScreen).</summary>
+        public GameObject TitleCanvas { get; private set; }
+        public Button TitleTapPanel { get; private set; }
         public MapMenu MapMenu { get; private set; }
         /// <summary>The map menu's share button.</summary>
         public UIInteractable ShareButton { get; private set; }
@@ -356,6 +359,62 @@ namespace PelvaNix.Tests.Runtime
             canvas.SetActive(false);
             return Add<GameplayDemoTransition>(transition, ("_canvas", canvas.AddComponent<Canvas>()), ("_animator", transition.GetComponent<Animator>() ?? transition.AddComponent<Animator>()),
                 ("_startingClipName", "Transition"));
+        }
+
+        /// <summary>
+        /// The title screen the scene controllers show before a game: the title, the creator, the
+        /// hero and the blinking start text on a panel that a tap starts the game from; the
+        /// start text's sound sets how long the intro lasts.
+        /// </summary>
+        public TitleScreenTransitionController TitleScreen()
+        {
+            TitleCanvas = UiChild(Root, "TitleCanvas", typeof(Canvas), typeof(GraphicRaycaster));
+            TitleCanvas.SetActive(false);
+            var canvas = TitleCanvas.AddComponent<ManagedCanvas>();
+            GameObject panelObject = UiChild(TitleCanvas, "Panel");
+            GameObject main = UiChild(panelObject, "Main");
+            ((RectTransform)main.transform).sizeDelta = new Vector2(800f, 600f);
+            GameObject hero = UiChild(main, "Hero", typeof(Image));
+            ((RectTransform)hero.transform).sizeDelta = new Vector2(100f, 100f);
+            GameObject title = UiChild(main, "Title");
+            GameObject start = UiChild(main, "StartText");
+            var blink = Add<TransformScaleCycler>(start, ("target", start.transform), ("values", new[] { Vector3.one, Vector3.one * 1.1f }));
+            var timer = start.AddComponent<UpdateTimer>();
+            timer.enabled = false;
+            TitleTapPanel = Ui<Button>(panelObject, "TapPanel");
+            var panel = Add<TitleScreenPanel>(panelObject, ("_rectTransform", (RectTransform)panelObject.transform),
+                ("_mainContainer", Add<AnchoredPositionShowable>(main, ("_rectTransform", (RectTransform)main.transform))),
+                ("_titleTextComponent", Add<TitleText>(title, ("_text", Ui<TextMeshProUGUI>(title, "Text")), ("_underlayText", Ui<TextMeshProUGUI>(title, "Underlay")))),
+                ("_startText", Add<StartText>(start, ("_textComponent", Ui<TextMeshProUGUI>(start, "Text")), ("_blinkCycler", blink), ("_timer", timer),
+                    ("_blinkCount", 3), ("_soundEffect", AudioClip.Create("Start", 44100 * 3 / 2, 1, 44100, false)))),
+                ("_characterAnimator", Add<UISimpleSpriteAnimator>(hero, ("_image", hero.GetComponent<Image>()))),
+                ("_frameBuffer", Bytes(169)), ("_developerTextComponent", Ui<TextMeshProUGUI>(main, "Developer")), ("_buttonTapPanel", TitleTapPanel));
+            GameObject holder = Child(Root, "TitleScreen");
+            holder.SetActive(false);
+            var titleScreen = Add<TitleScreenTransitionController>(holder, ("_controller", Gameplay), ("_titleScreenCanvas", canvas),
+                ("_panel", panel), ("_entityFixedUpdateGroups", new[] { FixedGroup }), ("_musicClip", AudioClip.Create("Title", 44100 * 60, 1, 44100, false)));
+            holder.SetActive(true);
+            return titleScreen;
+        }
+
+        /// <summary>
+        /// A scene controller of the gameplay scene, its fields set before it wakes.
+        /// </summary>
+        public T SceneController<T>(params (string field, object value)[] fields) where T : MonoBehaviour
+        {
+            var holder = new GameObject(typeof(T).Name);
+            holder.SetActive(false);
+            T controller = Add<T>(holder, fields);
+            holder.SetActive(true);
+            return controller;
+        }
+
+        /// <summary>Taps the title screen and waits until it has given way to the game.</summary>
+        public void StartFromTitle()
+        {
+            Assert.True(Engine.RunUntil(() => TitleCanvas.activeSelf, 60));
+            Click(TitleTapPanel);
+            Assert.True(Engine.RunUntil(() => !TitleCanvas.activeSelf, 600));
         }
 
         /// <summary>
