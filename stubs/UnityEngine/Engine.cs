@@ -134,6 +134,9 @@ namespace UnityEngine
             s_InFrame = true;
             try
             {
+                // What the host or a test destroyed between frames goes first, as at the end of
+                // the frame before.
+                ProcessDestroyQueue();
                 Time.BeginFrame(FrameDeltaTime);
                 SceneManagement.SceneManager.LoadNextPending();
                 RunStarts();

@@ -4,6 +4,7 @@ using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Bloxels.Kiosk;
 using PelvaNix.Bloxels.Onboarding;
 using PelvaNix.Bloxels.PlayAndShare;
+using PelvaNix.Platformer2D;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Utilities;
 using TMPro;
@@ -224,6 +225,7 @@ namespace PelvaNix.Tests.Runtime
             GameplayScene scene = Build();
             Game game = FloorGame();
             game.SetBlockAtLocation(4, 4, Block(BlockColor.Yellow));
+            game.SetBlockAtLocation(8, 4, Block(BlockColor.Yellow, new SpecialCollectibleConfig(Inventory.ItemID.KeyA.ToString())));
             scene.Play(game);
             Assert.True(scene.RunUntilGrounded());
             Assert.Equal("1/1", scene.CoinsText.text);
@@ -252,6 +254,9 @@ namespace PelvaNix.Tests.Runtime
             PlayThrough(scene.RestartTransition);
             Assert.Equal("0/1", scene.CoinsText.text);
             Assert.NotNull(scene.TileAt(4, 4));
+            Engine.Step(2);
+            Assert.NotNull(scene.TileAt(8, 4));
+            Assert.Equal(0, scene.Inventory.CheckInventory(Inventory.ItemID.KeyA));
             Assert.InRange(Vector2.Distance(new Vector2(4.5f, 6.5f), scene.Hero.transform.localPosition), 0f, 0.1f);
             Assert.True(scene.RunUntilGrounded());
             Assert.Equal("1/1", scene.CoinsText.text);
