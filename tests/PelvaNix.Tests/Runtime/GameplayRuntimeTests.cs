@@ -1,17 +1,9 @@
 using System;
-using Com.LuisPedroFonseca.ProCamera2D;
-using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
-using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.Gameplay;
-using PelvaNix.Bloxels.Gameplay.FX;
-using PelvaNix.Bloxels.Gameplay.Rendering;
 using PelvaNix.Platformer2D;
 using PelvaNix.Utilities;
-using PelvaNix.Utilities.Input;
 using PelvaNix.Utilities.Time;
-using PelvaNix.Utilities.Variables;
-using TMPro;
 using UnityEngine;
 using Xunit;
 using static PelvaNix.Tests.SceneKit;
