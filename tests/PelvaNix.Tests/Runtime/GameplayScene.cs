@@ -125,7 +125,7 @@ namespace PelvaNix.Tests.Runtime
         }
 
         /// <summary>
-        /// Presses or releases a touch button through Unity's Input, as a tap on it does; the
+        /// Presses or releases a touch button through Unity's Input, as a finger on it does; the
         /// button passes it on at the next frame.
         /// </summary>
         public static void SetButton(string button, bool down) => Input.SetButton(button, down);
@@ -169,10 +169,8 @@ namespace PelvaNix.Tests.Runtime
             Engine.Step(1);
         }
 
-        public GameMetaData Meta(Game game, GameSettings.Type engine = GameSettings.Type.Platformer, byte music = 0) =>
-            new GameMetaData("tester", new GameSettings(music: music, type: engine), game);
-
-        public void Play(Game game, GameSettings.Type engine = GameSettings.Type.Platformer) => Gameplay.Play(Meta(game, engine));
+        public void Play(Game game, GameSettings.Type engine = GameSettings.Type.Platformer) =>
+            Gameplay.Play(new GameMetaData("tester", new GameSettings(type: engine), game));
 
         public DynamicEntity Hero => Gameplay.PlayerEntity;
 
@@ -184,8 +182,9 @@ namespace PelvaNix.Tests.Runtime
 
         // ------------------------------------------------------------------ games
 
-        public static Block Block(BlockColor color, ConfigData config = null, TriggerData trigger = null, Asset asset = null) =>
-            new Block((byte)color, asset ?? BloxelsUtilities.CreateSolidDecoration((byte)color), config, trigger);
+        /// <summary>A block of a colour drawn as a solid decoration of that colour.</summary>
+        public static Block Block(BlockColor color, ConfigData config = null, TriggerData trigger = null) =>
+            new Block((byte)color, BloxelsUtilities.CreateSolidDecoration((byte)color), config, trigger);
 
         /// <summary>
         /// A hero of one blue frame in every state, with the given settings (default: 6 health,
@@ -219,9 +218,8 @@ namespace PelvaNix.Tests.Runtime
         {
             var managers = new GameObject("Managers");
             managers.SetActive(false);
-            // Listed first, the managers update before the scene's scripts, as the project's
-            // Script Execution Order has them: the touch buttons clear their presses in their
-            // own FixedUpdate, after the gameplay groups have read them.
+            // Built first, the managers update before the scene's scripts, as the project's
+            // Script Execution Order has them.
             Add<UpdateManager>(managers, ("_updateGroups", new[] { UpdateGroup, UiGroup }), ("_fixedUpdateGroups", new[] { FixedGroup }),
                 ("_gameplayUpdateGroups", new[] { UpdateGroup }), ("_gameplayFixedUpdateGroups", new[] { FixedGroup }),
                 ("_storyTextUpdateGroups", new[] { UpdateGroup }), ("_storyTextFixedUpdateGroups", new[] { FixedGroup }));
@@ -297,8 +295,9 @@ namespace PelvaNix.Tests.Runtime
         }
 
         /// <summary>
-        /// The HUD: the stick, jump, action and story-read buttons in the controls container, the
-        /// next-page button in the story container, the coin and key counters and the timer.
+        /// The HUD: the jump, action and story-read buttons in the controls container, the
+        /// next-page button in the story container, the pause button, the coin and key counters
+        /// and the timer.
         /// </summary>
         private void BuildHud()
         {
