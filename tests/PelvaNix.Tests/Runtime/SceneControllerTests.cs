@@ -1,16 +1,16 @@
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
+using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Bloxels.Kiosk;
 using PelvaNix.Bloxels.Onboarding;
 using PelvaNix.Bloxels.PlayAndShare;
 using PelvaNix.Platformer2D;
-using PelvaNix.Bloxels.EduWebservice;
+using PelvaNix.Tests.Start;
 using PelvaNix.Utilities;
 using TMPro;
-using UnityEngine.UI;
-using PelvaNix.Tests.Start;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static PelvaNix.Tests.Runtime.GameplayScene;
 
