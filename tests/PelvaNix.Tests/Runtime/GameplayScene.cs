@@ -30,7 +30,8 @@ using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 namespace PelvaNix.Tests.Runtime
 {
     /// <summary>
-    /// The gameplay scene as its prefabs would hold it, built in code: GameplayController with its
+    /// The objects of a scene that plays a game (the gameplay scene's, and Home's featured game),
+    /// as its prefabs would hold them, built in code: GameplayController with its
     /// tile loader, camera, HUD (touch buttons, coin and key counters, timer), story bubble and
     /// the tile prefabs of every block colour for both engines, the hero's prefabs and the
     /// managers the scene's scripts use. The app's managers (SoundManager, ServicesManager) come
