@@ -74,7 +74,7 @@ namespace PelvaNix.Bloxels.Gameplay
             {
                 SharedGameMeta shareMeta = AppState.GetMetaForPlay();
                 // shareMeta is fetched now, so sharing uses the meta current at Initialize.
-                _shareButton.Init(() => Notifications.ShareGame(shareMeta.coordinate.ToString(), shareMeta.title, Share.Type.GameplayPause));
+                _shareButton.Init(() => Notifications.ShareGame(shareMeta.CoordinateString, shareMeta.title, Share.Type.GameplayPause));
             }
             else
             {
