@@ -61,8 +61,8 @@ namespace PelvaNix.Bloxels.DataStructures
         }
 
         /// <summary>
-        /// Rebuilds the maps and the configs and triggers of the blocks. The art is linked when
-        /// the asset data is set.
+        /// Rebuilds the maps, the configs and triggers of the blocks and the music triggers' track
+        /// list. The art is linked when the asset data is set.
         /// </summary>
         public Game(JsonGame jsonGame)
             : this()
@@ -83,7 +83,12 @@ namespace PelvaNix.Bloxels.DataStructures
 
             for (int n = 0; n < jsonGame.triggerBlockIndices.Count && n < jsonGame.triggers.Count; n++)
             {
-                jsonGame.TryAddTriggerData(jsonGame.blocks[jsonGame.triggerBlockIndices[n]], jsonGame.triggers[n]);
+                var block = jsonGame.blocks[jsonGame.triggerBlockIndices[n]];
+                jsonGame.TryAddTriggerData(block, jsonGame.triggers[n]);
+                if (block.triggerData is ChangeMusicTriggerData music && !MusicTriggerTrackList.Contains(music.Params.musicChoice))
+                {
+                    MusicTriggerTrackList.Add(music.Params.musicChoice);
+                }
             }
 
             for (int i = 0; i < jsonGame.midgroundPoints.Count && i < jsonGame.midgroundTiles.Count; i++)

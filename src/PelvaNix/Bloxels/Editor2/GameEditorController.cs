@@ -716,10 +716,10 @@ namespace PelvaNix.Bloxels.Editor2
 			switch(button.type)
 			{
 				case GameEditorGlobalSettings.Type.Character:
-					var fakeBlock = new Block((byte)BlockColor.Pink, _state.game.AssetData.character, null, null);
+					var fakeBlock = new Block((byte)BlockColor.Character, _state.game.AssetData.character, null, null);
 					_configPopupController.SetCharacterLabHeaderText(true);
-					// A temporary Pink block wraps the hero so the block config popup can edit it.
-					// Its Asset is read back as the new character on confirm.
+					// A temporary character (Purple) block wraps the hero so the character lab popup
+					// can edit it. Its Asset is read back as the new character on confirm.
 					if(_configPopupController.TryOpenPopupForBlock(_state,
 						new ConfigPopupTransitionData(fakeBlock, _state.game.playerStartCoordinate, _camera),
 						new ConfigTransitionListener(null, _startPosMover.ShowHandle), ()=>
