@@ -1,0 +1,183 @@
+using System.Linq;
+using PelvaNix.Bloxels;
+using PelvaNix.Bloxels.DataStructures;
+using PelvaNix.Bloxels.Editor2;
+using PelvaNix.Bloxels.Gameplay;
+using PelvaNix.Utilities;
+using PelvaNix.UI;
+using PelvaNix.Utilities.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace PelvaNix.Tests.Editors
+{
+    /// <summary>
+    /// The game builder's jobs, each through GameEditorController as the editor screen opens it.
+    /// </summary>
+    public sealed class GameBuilderTests : GameBuilderScene
+    {
+        private Block At(int x, int y) => Game.Blocks.TryGetValue(new IntPoint2D(x, y), out var block) ? block : null;
+
+        [Fact]
+        public void BlocksArePaintedWithEachColourToolAndErased_AGestureIsOneUndoStep()
+        {
+            OpenBuilderWithNewGame();
+            var colors = new[] { BlockColor.Green, BlockColor.Red, BlockColor.Orange, BlockColor.Yellow, BlockColor.Blue, BlockColor.Purple, BlockColor.Pink, BlockColor.White };
+            for (int i = 0; i < colors.Length; i++)
+            {
+                Click(ColorTool(colors[i]));
+                Tap(78 + i, 88);
+            }
+
+            Assert.Equal(colors.Select(c => (byte)c), Enumerable.Range(78, 8).Select(x => At(x, 88).blockColor));
+            // The hot bar's tools give the enemy, power-up and story colours their configs.
+            Assert.IsType<EnemyPatroller>(At(83, 88).configData);
+            Assert.IsType<PowerupHealth>(At(84, 88).configData);
+            Assert.IsType<StoryText>(At(85, 88).configData);
+            Assert.Null(At(81, 88).configData);
+
+            // One stroke of the eraser across the row is one undo step.
+            Click(Part<GameEditorEraserTool>("Eraser"));
+            Stroke(78, 88, 85, 88);
+            Assert.All(Enumerable.Range(78, 8), x => Assert.Null(At(x, 88)));
+
+            Click(Part<SecondaryToolClickSingleUse>("Undo"));
+            Assert.All(Enumerable.Range(78, 8), x => Assert.NotNull(At(x, 88)));
+            Click(Part<SecondaryToolClickSingleUse>("Undo"));
+            Assert.Null(At(85, 88));
+            Assert.NotNull(At(84, 88));
+            Click(Part<SecondaryToolClickSingleUse>("Redo"));
+            Assert.Equal((byte)BlockColor.White, At(85, 88).blockColor);
+        }
+    
+        [Fact]
+        public void AMarqueeSelectionIsMovedStampedAndDropped_EachChangeOneUndoStep()
+        {
+            OpenBuilderWithNewGame();
+            Stroke(78, 86, 80, 86);
+            Click(Part<Button>("MarqueeOn"));
+            Stroke(78, 86, 80, 86);
+            Assert.Equal(3, Builder.GameState.selectedBlocks.Count);
+
+            // Dragged up three cells, stamped there, dragged on and dropped by a tap elsewhere.
+            Press(79, 86);
+            DragTo(79, 89);
+            Release(dragged: true);
+            Click(Part<SecondaryToolClickSingleUse>("Duplicate"));
+            Press(79, 89);
+            DragTo(83, 89);
+            Release(dragged: true);
+            Tap(75, 80);
+
+            Assert.Empty(Builder.GameState.selectedBlocks);
+            Assert.All(new[] { 78, 79, 80, 82, 83, 84 }, x => Assert.Equal((byte)BlockColor.Green, At(x, 89).blockColor));
+            Assert.All(new[] { 78, 79, 80 }, x => Assert.Null(At(x, 86)));
+
+            Click(Part<SecondaryToolClickSingleUse>("Undo"));
+            Assert.All(new[] { 78, 79, 80 }, x => Assert.NotNull(At(x, 86)));
+            Assert.Null(At(84, 89));
+            Assert.NotNull(At(78, 89));
+            Click(Part<SecondaryToolClickSingleUse>("Undo"));
+            Assert.Null(At(78, 89));
+            Assert.NotNull(At(78, 86));
+        }
+    
+        [Fact]
+        public void TheHerosStartIsMovedByItsHandleAndByARoomClickOnTheMap_WhichShowsTheRooms()
+        {
+            OpenBuilderWithNewGame();
+            Stroke(88, 87, 90, 87);
+            Press(84, 84);
+            DragTo(86, 88);
+            Release(dragged: true);
+            Assert.Equal(new IntPoint2D(86, 88), Game.playerStartCoordinate);
+
+            Click(Part<Minimap>("Minimap"));
+            var map = MapContainer.GetComponentInChildren<GameEditorMap>();
+            // One pixel a block: the painted blocks show, an empty cell does not.
+            Texture2D mapTexture = Part<Image>("Map").sprite.texture;
+            Assert.NotEqual(0, mapTexture.GetPixels32()[87 * 169 + 89].a);
+            Assert.Equal(0, mapTexture.GetPixels32()[60 * 169 + 60].a);
+
+            // A tap on room (2, 3) of the map's 13 by 13 rooms puts the hero in its centre cell.
+            var grid = Part<GridInputReceiver>("MapGrid");
+            Rect rect = grid.GridTransform.RectTransformToScreenRect(null);
+            var tap = new PointerEventData(EventSystem.current) { position = rect.min + new Vector2(2.5f, 3.5f) * (rect.size / 13f) };
+            grid.OnPointerDown(tap);
+            grid.OnPointerUp(tap);
+            grid.OnPointerClick(tap);
+            Assert.Equal(new IntPoint2D(32, 45), Game.playerStartCoordinate);
+            Assert.Equal(new Vector2(32.5f, 45.5f), (Vector2)Part<Camera>("BuilderCamera").transform.localPosition);
+            Assert.Equal(new Vector2(20f, 30f), Part<RectTransform>("MapHero").anchoredPosition);
+
+            Click(Part<UITapOverlay>("MapOverlay"));
+            Assert.True(map == null);
+        }
+    
+        [Fact]
+        public void BlockConfigsAreSetInTheirPopups()
+        {
+            OpenBuilderWithNewGame();
+            foreach (var (color, x) in new[] { (BlockColor.Purple, 78), (BlockColor.Pink, 79), (BlockColor.Yellow, 80), (BlockColor.White, 81) })
+            {
+                Click(ColorTool(color));
+                Tap(x, 88);
+            }
+            Tap(82, 88);
+            Click(Part<Button>("ConfigTab"));
+
+            // The enemy: speed, size, health (below 1 is raised to 1), death effect and attack.
+            Tap(78, 88);
+            Part<SliderSimple>("EnemySpeed").value = 2;
+            Part<SliderSimple>("EnemySize").value = 1;
+            Part<SliderSimple>("EnemyHealth").value = 0;
+            Click(Part<CharacterLabRadioButton>("EnemyDeathFX1"));
+            Click(Part<CharacterLabRadioButton>("EnemyAttackStyle1"));
+            Click(Part<Button>("EnemySave"));
+            var enemy = ((Character)At(78, 88).Asset).Config;
+            Assert.Equal((CharacterConfig.Speed.Speed3, CharacterConfig.Size.Double, (byte)1, CharacterConfig.DeathFX.Magic, CharacterConfig.AttackStyle.Projectile),
+                (enemy.speed, enemy.size, enemy.health, enemy.deathFX, enemy.attackStyle));
+
+            // The power-up: health points, then a character swap whose character the lab sets up.
+            Tap(79, 88);
+            Part<SliderSimple>("PowerupHealth").value = 5;
+            Click(Part<Button>("PowerupPopupTapOverlay"));
+            Assert.Equal(5, ((PowerupHealth)At(79, 88).configData).recoveryPoints);
+            Tap(79, 88);
+            Click(Part<CharacterLabRadioButton>("PowerupType0"));
+            Part<SliderSimple>("LabSpeed").value = 2;
+            Click(Part<Button>("PowerupPopupTapOverlay"));
+            Assert.Equal(CharacterConfig.Speed.Speed3, ((PowerupCharacter)At(79, 88).configData).character.Config.speed);
+            Assert.NotEqual(CharacterConfig.Speed.Speed3, Game.AssetData.character.Config.speed);
+
+            // The collectible: a coin (no config) made a key, key C.
+            Tap(80, 88);
+            Click(Part<CharacterLabRadioButton>("CollectibleMode1"));
+            Click(Part<CharacterLabRadioButton>("CollectibleKey2"));
+            Click(Part<Button>("CollectiblePopupTapOverlay"));
+            Engine.Step(10);
+            Assert.Equal("KeyC", ((SpecialCollectibleConfig)At(80, 88).configData).ItemID);
+
+            // The story block: a bubble of text and a checkpoint; the other one an end flag.
+            Tap(81, 88);
+            Click(Part<Button>("StoryAddBubble"));
+            Engine.Step(10);
+            Part<AdvancedInputFieldPlugin.AdvancedInputField>("StoryInputField").Text = "Hello";
+            Click(Part<Button>("StoryPopupTapOverlay"));
+            Engine.Step(10);
+            Click(Part<Toggle>("StoryCheckpoint"));
+            Click(Part<Button>("StoryPopupTapOverlay"));
+            Engine.Step(10);
+            var story = (StoryText)At(81, 88).configData;
+            Assert.Equal(("Hello", StoryText.Checkpoint.ON), (story.text, story.checkpoint));
+            Tap(82, 88);
+            Click(Part<CharacterLabRadioButton>("StoryMode1"));
+            Click(Part<CharacterLabRadioButton>("StoryEndFlag2"));
+            Click(Part<Button>("StoryPopupTapOverlay"));
+            Engine.Step(10);
+            Assert.Equal(StoryEndFlag.VFX.Curtain, ((StoryEndFlag)At(82, 88).configData).vfx);
+        }
+    }
+}
