@@ -497,7 +497,7 @@ namespace PelvaNix.Tests.Editors
         {
             var panel = Ui("PublishingSettings", ui, active: false);
             var picker = Ui("LabelColorPicker", panel.transform);
-            var colorPicker = Add<PaletteColorPicker>(picker, ("_sliderHue", Slider("LabelHue", picker.transform, 0, 7)),
+            var colorPicker = Add<PaletteColorPicker>(picker, ("_sliderHue", Slider("LabelHue", picker.transform, 0, 15)),
                 ("_sliderBrightness", Slider("LabelBrightness", picker.transform, 0, 7)), ("_brightnessBackingImage", picker.AddComponent<Image>()));
             return Add<GameEditorPublishingSettings>(panel,
                 ("_sliderHeroPose", Slider("HeroPose", panel.transform, 0, 1)), ("_sliderCartridgeType", Slider("CartridgeType", panel.transform, 0, 2)),

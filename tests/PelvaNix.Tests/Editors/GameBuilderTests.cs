@@ -6,6 +6,7 @@ using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Utilities;
 using PelvaNix.UI;
 using PelvaNix.Utilities.UI;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -178,6 +179,86 @@ namespace PelvaNix.Tests.Editors
             Click(Part<Button>("StoryPopupTapOverlay"));
             Engine.Step(10);
             Assert.Equal(StoryEndFlag.VFX.Curtain, ((StoryEndFlag)At(82, 88).configData).vfx);
+        }
+    
+        [Fact]
+        public void TriggersAreSetOnBlocksInTheirPopups_ATapOnAnEmptyCellDoesNothing()
+        {
+            OpenBuilderWithNewGame();
+            Stroke(78, 88, 80, 88);
+            Click(Part<Button>("TriggersTab"));
+            Engine.Step(2);
+
+            // The keyed door, the tab's first tool: key B, kept when the door opens.
+            Tap(78, 88);
+            Click(Part<CharacterLabRadioButton>("DoorKey1"));
+            Click(Part<CharacterLabRadioButton>("DoorConsumesKey1"));
+            Click(Part<Button>("KeyedDoorPopupTapOverlay"));
+            var door = (KeyedDoorTriggerData)At(78, 88).triggerData;
+            Assert.Equal(("KeyB", false), (door.Params.keyItemID, door.Params.consumesKey));
+
+            // The music swap: the third track from its library, played once; the game lists it.
+            Click(Part<Button>("Editor Tool - ChangeMusic"));
+            Tap(79, 88);
+            var track = Part<MusicLibrary>("MusicSwapLibrary").GetComponentsInChildren<MusicLibraryItem>().Single(item => item.TrackInfo.choice == 2);
+            Click(track.transform.Find("Select"));
+            Click(Part<Toggle>("MusicOneTimeUse"));
+            Click(Part<Button>("MusicSwapPopupTapOverlay"));
+            var music = (ChangeMusicTriggerData)At(79, 88).triggerData;
+            Assert.Equal((2, true), (music.Params.musicChoice, music.IsOneTimeUse));
+            Assert.Contains((byte)2, Game.MusicTriggerTrackList);
+
+            // The weather, one undo step.
+            Click(Part<Button>("Editor Tool - WeatherFx"));
+            Tap(80, 88);
+            Click(Part<CharacterLabRadioButton>("Weather2"));
+            Click(Part<Button>("WeatherPopupTapOverlay"));
+            Assert.Equal(2, ((WeatherFxTriggerData)At(80, 88).triggerData).Params.weatherType);
+            Click(Part<SecondaryToolClickSingleUse>("Undo"));
+            Assert.Null(At(80, 88).triggerData);
+
+            Engine.Step(10);
+            Tap(83, 89);
+            Assert.Null(At(83, 89));
+            Assert.False(Part<TriggerWeatherPopup>("WeatherPopup").gameObject.activeSelf);
+        }
+    
+        [Fact]
+        public void TheHeroAndMusicAreSetInTheGlobalSettings_TheTitleCartridgeAndEngineInThePublishingSettings()
+        {
+            OpenBuilderWithNewGame();
+
+            // The hero in the character lab, headed as the hero's; its speed and health are kept.
+            Click(Part<Button>("CharacterSettingsButton"));
+            Assert.Equal("Hero Settings", Part<TextMeshProUGUI>("CharacterLabHeader").text);
+            Part<SliderSimple>("EnemySpeed").value = 1;
+            Part<SliderSimple>("EnemyHealth").value = 4;
+            Click(Part<Button>("EnemySave"));
+            Engine.Step(10);
+            Assert.Equal((CharacterConfig.Speed.Speed2, (byte)4), (Game.AssetData.character.Config.speed, Game.AssetData.character.Config.health));
+            Assert.True(Part<Transform>("StartHandle").gameObject.activeSelf);
+
+            // The music: the library lists the bucket's tracks and the one chosen is the game's.
+            Click(Part<Button>("MusicSettingsButton"));
+            var track = Part<MusicLibrary>("BuilderMusicLibrary").GetComponentsInChildren<MusicLibraryItem>().Single(item => item.TrackInfo.choice == 3);
+            Click(track.transform.Find("Select"));
+            Assert.Equal(3, Builder.GameState.gameSettings.GlobalMusic);
+
+            Click(Part<Button>("PublishingSettingsButton"));
+            var title = Part<InputField>("TitleInput");
+            title.text = "Castle";
+            title.onEndEdit.Invoke(title.text);
+            Part<SliderSimple>("HeroPose").value = 1;
+            Part<SliderSimple>("CartridgeType").value = 2;
+            Part<SliderSimple>("LabelHue").value = 3;
+            var shade = Part<SliderSimple>("LabelBrightness");
+            shade.value = shade.MaxValue;
+            Click(Part<Toggle>("EngineToggle"));
+            Click(Part<Button>("PublishingHide"));
+            var settings = Builder.GameState.gameSettings;
+            Assert.Equal(("Castle", (byte)1, (byte)2, (byte)shade.MaxValue, GameSettings.Type.TopDown),
+                (Builder.GameState.gameTitle, settings.CartridgePose, settings.Cartridge, settings.CartridgeFillColor, settings.EngineType));
+            Assert.Equal("Castle", Part<TextMeshProUGUI>("Title").text);
         }
     }
 }
