@@ -183,7 +183,6 @@ namespace PelvaNix.Tests.Editors
             var canvas = Ui("EditorCanvas", null);
             canvas.AddComponent<Canvas>();
             var root = Ui("CanvasRoot", canvas.transform);
-            var header = Ui("Header", root.transform);
             MapContainer = Ui("MapContainer", root.transform).GetComponent<RectTransform>();
             var builderContainer = new GameObject("GameBuilderContainer");
 
@@ -192,9 +191,13 @@ namespace PelvaNix.Tests.Editors
             Engine.SetField(prefabs, "_gameEditorMapPrefab", MapPrefab());
             object containers = new ToolContainers();
             Engine.SetField(containers, "_canvasRoot", root.GetComponent<RectTransform>());
-            Engine.SetField(containers, "_headerContainer", header.GetComponent<RectTransform>());
             Engine.SetField(containers, "_gameEditorMapContainer", MapContainer);
             Engine.SetField(containers, "_gameBuilderContainer", builderContainer.transform);
+            // The other builders' containers, empty here.
+            foreach (var field in typeof(ToolContainers).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            {
+                if (field.FieldType == typeof(RectTransform) && field.GetValue(containers) == null) field.SetValue(containers, Ui(field.Name, root.transform).transform);
+            }
             var scrolling = new EditorModeScrollingBackground();
             Engine.SetField(scrolling, "_container", new GameObject("ScrollingBackground"));
 
@@ -206,6 +209,7 @@ namespace PelvaNix.Tests.Editors
             Master = Add<EditorMasterController>(masterObject, ("_prefabs", prefabs), ("_toolContainers", containers), ("_uiCamera", UiCamera), ("_scrollingBackground", scrolling));
             Master.enabled = false;
             masterObject.SetActive(true);
+            Master.BuildClearableContainerList();
         }
 
         private GameObject MapPrefab()

@@ -260,5 +260,50 @@ namespace PelvaNix.Tests.Editors
                 (Builder.GameState.gameTitle, settings.CartridgePose, settings.Cartridge, settings.CartridgeFillColor, settings.EngineType));
             Assert.Equal("Castle", Part<TextMeshProUGUI>("Title").text);
         }
+    
+        [Fact]
+        public void TheGameIsSavedOnLeavingTheBuilderAndLoadsBackWhole()
+        {
+            OpenBuilderWithNewGame();
+            foreach (var (color, x) in new[] { (BlockColor.Red, 78), (BlockColor.Purple, 79), (BlockColor.Pink, 80), (BlockColor.White, 81) })
+            {
+                Click(ColorTool(color));
+                Tap(x, 88);
+            }
+            Click(Part<Button>("TriggersTab"));
+            Engine.Step(2);
+            Click(Part<Button>("Editor Tool - ChangeMusic"));
+            Tap(78, 88);
+            Click(Part<MusicLibrary>("MusicSwapLibrary").GetComponentsInChildren<MusicLibraryItem>().Single(item => item.TrackInfo.choice == 2).transform.Find("Select"));
+            Click(Part<Button>("MusicSwapPopupTapOverlay"));
+            Click(Part<Button>("MusicSettingsButton"));
+            Click(Part<MusicLibrary>("BuilderMusicLibrary").GetComponentsInChildren<MusicLibraryItem>().Single(item => item.TrackInfo.choice == 1).transform.Find("Select"));
+            Press(84, 84);
+            DragTo(86, 86);
+            Release(dragged: true);
+            string id = Builder.GameState.serverId;
+            int syncVersion = Builder.GameState.syncVersion;
+
+            // Leaving the builder (the editor screen clears its containers) saves the game, which
+            // the asset manager hands to the guest's offline data service a second later.
+            Master.ClearContainers();
+            Engine.Step(Mathf.CeilToInt(1.5f / Engine.FrameDeltaTime));
+            GameMetaData saved = null;
+            SingletonComponent<AssetManager>.Instance.GetGame(id, meta => saved = meta);
+            Assert.True(RunUntil(() => saved != null));
+            Assert.True(saved.SyncVersion > syncVersion);
+
+            // Opened again from the library, as the editor screen opens a game.
+            Master.InitializeGameMode(saved, false);
+            Engine.Step(2);
+            Assert.Equal(new[] { BlockColor.Red, BlockColor.Purple, BlockColor.Pink, BlockColor.White }.Select(c => (byte)c), Enumerable.Range(78, 4).Select(x => At(x, 88).blockColor));
+            Assert.IsType<EnemyPatroller>(At(79, 88).configData);
+            Assert.IsType<PowerupHealth>(At(80, 88).configData);
+            Assert.IsType<StoryText>(At(81, 88).configData);
+            Assert.Equal(2, ((ChangeMusicTriggerData)At(78, 88).triggerData).Params.musicChoice);
+            Assert.Contains((byte)2, Game.MusicTriggerTrackList);
+            Assert.Equal(1, Builder.GameState.gameSettings.GlobalMusic);
+            Assert.Equal(new IntPoint2D(86, 86), Game.playerStartCoordinate);
+        }
     }
 }
