@@ -43,9 +43,9 @@ namespace PelvaNix.Tests.Editors
         /// <summary>
         /// The app opened with the server stand-in up (the health ping passes and the music bucket's
         /// tracks load), then a guest session as the login's guest path leaves it (offline data
-        /// service), the editor screen, and a new platformer game in the builder.
+        /// service), and the editor screen.
         /// </summary>
-        protected void OpenBuilderWithNewGame()
+        protected void OpenEditorScreen()
         {
             StartServer();
             Open();
@@ -59,12 +59,19 @@ namespace PelvaNix.Tests.Editors
             BloxelsSceneManager.Instance.GoTo(SceneName.EditorLayout);
             Require(RunUntilScene(SceneName.EditorLayout));
             BuildEditorScene();
+        }
 
-            // EditorMasterController.OnCreate for a game, once the platformer engine is chosen.
+        /// <summary>
+        /// A new platformer game in the builder, as EditorMasterController.OnCreate makes it once
+        /// the engine is chosen; or the game given, saved first, opened as an existing game.
+        /// </summary>
+        protected void OpenBuilder(Game game = null)
+        {
+            OpenEditorScreen();
             GameMetaData created = null;
-            SingletonComponent<AssetManager>.Instance.Create(BloxelsUtilities.CreateDefaultGame(), GameSettings.Type.PlatformAdventure, meta => created = (GameMetaData)meta);
+            SingletonComponent<AssetManager>.Instance.Create(game ?? BloxelsUtilities.CreateDefaultGame(), GameSettings.Type.PlatformAdventure, meta => created = (GameMetaData)meta);
             Require(RunUntil(() => created != null));
-            Master.InitializeGameMode(created, true);
+            Master.InitializeGameMode(created, game == null);
             Engine.Step(2);
         }
 

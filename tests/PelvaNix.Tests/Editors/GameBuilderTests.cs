@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 
 namespace PelvaNix.Tests.Editors
 {
@@ -24,7 +25,7 @@ namespace PelvaNix.Tests.Editors
         [Fact]
         public void BlocksArePaintedWithEachColourToolAndErased_AGestureIsOneUndoStep()
         {
-            OpenBuilderWithNewGame();
+            OpenBuilder();
             var colors = new[] { BlockColor.Green, BlockColor.Red, BlockColor.Orange, BlockColor.Yellow, BlockColor.Blue, BlockColor.Purple, BlockColor.Pink, BlockColor.White };
             for (int i = 0; i < colors.Length; i++)
             {
@@ -56,7 +57,7 @@ namespace PelvaNix.Tests.Editors
         [Fact]
         public void AMarqueeSelectionIsMovedStampedAndDropped_EachChangeOneUndoStep()
         {
-            OpenBuilderWithNewGame();
+            OpenBuilder();
             Stroke(78, 86, 80, 86);
             Click(Part<Button>("MarqueeOn"));
             Stroke(78, 86, 80, 86);
@@ -88,7 +89,7 @@ namespace PelvaNix.Tests.Editors
         [Fact]
         public void TheHerosStartIsMovedByItsHandleAndByARoomClickOnTheMap_WhichShowsTheRooms()
         {
-            OpenBuilderWithNewGame();
+            OpenBuilder();
             Stroke(88, 87, 90, 87);
             Press(84, 84);
             DragTo(86, 88);
@@ -120,7 +121,7 @@ namespace PelvaNix.Tests.Editors
         [Fact]
         public void BlockConfigsAreSetInTheirPopups()
         {
-            OpenBuilderWithNewGame();
+            OpenBuilder();
             foreach (var (color, x) in new[] { (BlockColor.Purple, 78), (BlockColor.Pink, 79), (BlockColor.Yellow, 80), (BlockColor.White, 81) })
             {
                 Click(ColorTool(color));
@@ -184,7 +185,7 @@ namespace PelvaNix.Tests.Editors
         [Fact]
         public void TriggersAreSetOnBlocksInTheirPopups_ATapOnAnEmptyCellDoesNothing()
         {
-            OpenBuilderWithNewGame();
+            OpenBuilder();
             Stroke(78, 88, 80, 88);
             Click(Part<Button>("TriggersTab"));
             Engine.Step(2);
@@ -226,7 +227,7 @@ namespace PelvaNix.Tests.Editors
         [Fact]
         public void TheHeroAndMusicAreSetInTheGlobalSettings_TheTitleCartridgeAndEngineInThePublishingSettings()
         {
-            OpenBuilderWithNewGame();
+            OpenBuilder();
 
             // The hero in the character lab, headed as the hero's; its speed and health are kept.
             Click(Part<Button>("CharacterSettingsButton"));
@@ -264,7 +265,7 @@ namespace PelvaNix.Tests.Editors
         [Fact]
         public void TheGameIsSavedOnLeavingTheBuilderAndLoadsBackWhole()
         {
-            OpenBuilderWithNewGame();
+            OpenBuilder();
             foreach (var (color, x) in new[] { (BlockColor.Red, 78), (BlockColor.Purple, 79), (BlockColor.Pink, 80), (BlockColor.White, 81) })
             {
                 Click(ColorTool(color));
@@ -304,6 +305,39 @@ namespace PelvaNix.Tests.Editors
             Assert.Contains((byte)2, Game.MusicTriggerTrackList);
             Assert.Equal(1, Builder.GameState.gameSettings.GlobalMusic);
             Assert.Equal(new IntPoint2D(86, 86), Game.playerStartCoordinate);
+        }
+    
+        [Fact]
+        public void ArtFromTheHotBarIsPutOnBlocks_MidgroundArtIsPaintedAndErased()
+        {
+            // A game of the guest's with art at hand: a decoration and a character for blocks, a
+            // decoration for the midground.
+            var game = BloxelsUtilities.CreateDefaultGame();
+            game.AssetData.quickArt.AddAssetAtPosition(BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Blue), 0);
+            game.AssetData.quickArt.AddAssetAtPosition(DefaultAssets.Instance.DefaultCharacter.Clone(), 1);
+            game.AssetData.mgQuickArt.AddAssetAtPosition(BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Orange), 0);
+            OpenBuilder(game);
+            var art = Part<HotBarController>("HotBar").ArtTools;
+
+            // An existing game opens on the art tab with its first art chosen; art goes only on blocks.
+            Stroke(80, 83, 82, 83);
+            Tap(80, 86);
+            Assert.All(new[] { 80, 81, 82 }, x => Assert.Same(art.GetByIndex(0).Asset, At(x, 83).Asset));
+            Assert.Null(At(80, 86));
+            Click(art.GetByIndex(1));
+            Tap(86, 83);
+            Assert.IsType<Character>(At(86, 83).Asset);
+
+            Click(Part<Button>("MidgroundTab"));
+            Stroke(80, 87, 82, 87);
+            Assert.All(new[] { 80, 81, 82 }, x => Assert.Same(art.GetByIndex(0).Asset, Game.Midground[new IntPoint2D(x, 87)].Asset));
+            Click(Part<GameEditorEraserTool>("Eraser"));
+            Tap(81, 87);
+            Assert.False(Game.Midground.ContainsKey(new IntPoint2D(81, 87)));
+            Click(Part<SecondaryToolClickSingleUse>("Undo"));
+            Assert.True(Game.Midground.ContainsKey(new IntPoint2D(81, 87)));
+            Click(Part<SecondaryToolClickSingleUse>("Redo"));
+            Assert.False(Game.Midground.ContainsKey(new IntPoint2D(81, 87)));
         }
     }
 }

@@ -1281,11 +1281,9 @@ namespace PelvaNix.Bloxels.Editor2
 			{
 				if (_state.game.RemoveMidgroundAtLocation(location))
 				{
-					// The undo entry for a removal records a clone of the old tile as its "after"
-					// value, while the game data and tile loader both have the cell cleared.
-					var replacementTile = oldMidground.Clone();
-					
-					_undoRedo.RegisterMidgroundChange(location, oldMidground, replacementTile);
+					// The undo entry for a removal records the cleared cell (null) as its "after"
+					// value, as the game data and tile loader have it.
+					_undoRedo.RegisterMidgroundChange(location, oldMidground, null);
 					_tileLoader.UpdateMidgroundTileDataAtLocation(location, null);
 				}
 			}
