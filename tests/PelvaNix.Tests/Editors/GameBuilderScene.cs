@@ -263,7 +263,8 @@ namespace PelvaNix.Tests.Editors
             cameraObject.transform.localPosition = new Vector3(0f, 0f, -10f);
             var tileWrapper = Go("TileWrapper", world.transform);
             var tileLoader = Add<GameEditorTileLoader>(Go("TileLoader", world.transform),
-                ("loadingTargetTransform", cameraObject.transform), ("tileWrapper", tileWrapper.transform), ("_configOptions", ConfigOptions()));
+                ("loadingTargetTransform", cameraObject.transform), ("tileWrapper", tileWrapper.transform), ("_configOptions", ConfigOptions()),
+                ("_loadBufferSize", 64), ("_unloadBufferSize", 64), ("_tileSpanX", 25), ("_tileSpanY", 15), ("_unloadTileSpanX", 31), ("_unloadTileSpanY", 21), ("_tileUnloadFrameInterval", 10));
 
             var selectionLoader = SelectionLoader(world.transform);
             var startMover = StartMover(world.transform);

@@ -39,11 +39,14 @@ namespace PelvaNix.Tests.Editors
             Assert.IsType<PowerupHealth>(At(84, 88).configData);
             Assert.IsType<StoryText>(At(85, 88).configData);
             Assert.Null(At(81, 88).configData);
+            var tiles = Part<GameEditorTileLoader>("TileLoader").Tiles;
+            Assert.True(tiles.ContainsKey(new IntPoint2D(78, 88)));
 
             // One stroke of the eraser across the row is one undo step.
             Click(Part<GameEditorEraserTool>("Eraser"));
             Stroke(78, 88, 85, 88);
             Assert.All(Enumerable.Range(78, 8), x => Assert.Null(At(x, 88)));
+            Assert.False(tiles.ContainsKey(new IntPoint2D(78, 88)));
 
             Click(Part<SecondaryToolClickSingleUse>("Undo"));
             Assert.All(Enumerable.Range(78, 8), x => Assert.NotNull(At(x, 88)));
