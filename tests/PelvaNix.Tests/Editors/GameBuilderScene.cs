@@ -155,13 +155,9 @@ namespace PelvaNix.Tests.Editors
             Engine.Step(1);
         }
 
-        /// <summary>A named part of the opened builder (or of the editor screen around it).</summary>
-        protected T Part<T>(string name) where T : Component
+        /// <summary>A named part of the opened builder or of the editor screen around it.</summary>
+        protected static T Part<T>(string name) where T : Component
         {
-            foreach (var part in Builder.transform.root.GetComponentsInChildren<T>(true))
-            {
-                if (part.gameObject.name == name) return part;
-            }
             foreach (var part in UnityEngine.Object.FindObjectsOfType<T>(true))
             {
                 if (part.gameObject.name == name) return part;
@@ -317,7 +313,7 @@ namespace PelvaNix.Tests.Editors
                 ("_camera", camera), ("_characterRenderers", new EntityMeshRenderer[0]),
                 ("_configPopupController", Popups(ui)),
                 ("_testGameplayButton", Button("TestGameplayButton", ui)),
-                ("_editorCanvas", editorCanvas), ("_titleText", Text("Title", ui)), ("_cartridge", Cartridge(ui, "Cartridge")),
+                ("_editorCanvas", editorCanvas), ("_titleText", Text("BuilderTitle", ui)), ("_cartridge", Cartridge(ui, "Cartridge")),
                 ("_hudItemContainer", Ui("HudItems", ui).GetComponent<RectTransform>()),
                 ("_musicLibrary", MusicLibrary(ui, "BuilderMusicLibrary")), ("_miniMap", minimap),
                 ("_engineTypeToggle", Ui("EngineTypeToggle", ui).AddComponent<Toggle>()),
@@ -338,6 +334,12 @@ namespace PelvaNix.Tests.Editors
                 prefabs[color] = color == BlockColor.Yellow || color == BlockColor.Purple || color == BlockColor.Pink || color == BlockColor.White ? configurable : plain;
             }
             Engine.SetField(options, "_editorTilePrefabs", prefabs);
+            // One tool sprite a colour, and its icon colour, for the older builder's colour tools.
+            foreach (var field in new[] { "redSprites", "orangeSprites", "yellowSprites", "greenSprites", "blueSprites", "purpleSprites", "pinkSprites", "whiteSprites" })
+            {
+                Engine.SetField(options, field, new[] { BlankSprite() });
+            }
+            options.iconColorLookup = new Color32[9];
             // Unity enables an asset after its serialized fields are read; here they are set first.
             typeof(GameToolConfigOptions).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(options, null);
             return options;
@@ -705,6 +707,225 @@ namespace PelvaNix.Tests.Editors
         {
             var go = Ui(name, parent);
             return Add<UISimpleSpriteAnimator>(go, ("_image", go.AddComponent<Image>()));
+        }
+
+        #endregion
+
+        #region The older builder
+
+        protected GameEditorNavigationController OlderNavigation { get; private set; }
+        protected GridInputReceiver OlderMap { get; private set; }
+        protected EditorState EditorState => EditorState.Instance;
+
+        /// <summary>
+        /// The older game builder (GameEditor with its navigation, tile loader and tools) on the
+        /// editor screen, showing a new game as the editor state opens it.
+        /// </summary>
+        protected void OpenOlderBuilder()
+        {
+            OpenEditorScreen();
+            GameMetaData created = null;
+            SingletonComponent<AssetManager>.Instance.Create<Game>(BloxelsUtilities.CreateDefaultGame(), meta => created = (GameMetaData)meta);
+            Require(RunUntil(() => created != null));
+            EditorState.OpenEditorForAsset(created);
+            // The screen's objects as a saved scene holds them, loaded once the game is open (as
+            // GameBuilderCanvas.Show then shows the game editor).
+            var screen = UnityEngine.Object.Instantiate(OlderBuilderPrefab());
+            OlderNavigation = screen.GetComponentInChildren<GameEditorNavigationController>();
+            OlderMap = Part<GridInputReceiver>("OlderMap");
+            // The colour tools are shown with the game editor.
+            Part<ColorToolsController>("OlderColorTools").Show();
+            Engine.Step(2);
+        }
+
+        /// <summary>A tap on the older builder's map or register cell, in Unity's order.</summary>
+        protected static PointerEventData OnGrid(GridInputReceiver grid, int x, int y)
+        {
+            var corners = new Vector3[4];
+            grid.GridTransform.GetWorldCorners(corners);
+            Vector3 size = corners[2] - corners[0];
+            return new PointerEventData(EventSystem.current) { position = new Vector2(corners[0].x + (x + 0.5f) * size.x / grid.Width, corners[0].y + (y + 0.5f) * size.y / grid.Height) };
+        }
+
+        protected static void TapGrid(GridInputReceiver grid, int x, int y)
+        {
+            var pointer = OnGrid(grid, x, y);
+            grid.OnPointerDown(pointer);
+            Engine.Step(1);
+            grid.OnPointerUp(pointer);
+            grid.OnPointerClick(pointer);
+            Engine.Step(1);
+        }
+
+        /// <summary>Pressed on a map cell, dragged to another a frame at a time, released there.</summary>
+        protected static void DragGrid(GridInputReceiver grid, (int x, int y) from, (int x, int y) to)
+        {
+            var pointer = OnGrid(grid, from.x, from.y);
+            grid.OnPointerDown(pointer);
+            Engine.Step(1);
+            grid.OnBeginDrag(pointer);
+            for (int i = 1; i <= 4; i++)
+            {
+                pointer.position = Vector2.Lerp(OnGrid(grid, from.x, from.y).position, OnGrid(grid, to.x, to.y).position, i / 4f);
+                grid.OnDrag(pointer);
+                Engine.Step(1);
+            }
+            grid.OnPointerUp(pointer);
+            grid.OnEndDrag(pointer);
+            Engine.Step(1);
+        }
+
+        private GameObject OlderBuilderPrefab()
+        {
+            var prefab = Engine.CreatePrefab("OlderEditor");
+            prefab.AddComponent<RectTransform>();
+            var canvas = prefab.AddComponent<Canvas>();
+            canvas.worldCamera = UiCamera;
+            prefab.AddComponent<GraphicRaycaster>();
+            var root = prefab.transform;
+            var configOptions = ConfigOptions();
+
+            // The map: a 13-cell view of 650 units; at the far view the whole 169-cell map fits it.
+            var viewport = Ui("OlderViewport", root);
+            viewport.GetComponent<RectTransform>().sizeDelta = new Vector2(650f, 650f);
+            var zoomObject = Ui("OlderZoom", viewport.transform);
+            var zoom = Add<UIZoomController>(zoomObject, ("transform", zoomObject.transform), ("_initOnAwake", false),
+                ("_transitionDuration", new FloatReference(0.1f)), ("_unitSpanAtUnitScale", new IntReference { UseConstant = true, ConstantValue = 169 }));
+            var mapObject = Ui("OlderMap", zoomObject.transform);
+            var mapRect = mapObject.GetComponent<RectTransform>();
+            mapRect.sizeDelta = new Vector2(650f, 650f);
+            mapRect.pivot = Vector2.one;
+            var mapImage = mapObject.AddComponent<Image>();
+            var grid = Add<GridInputReceiver>(mapObject, ("_outputSpanX", 169), ("_outputSpanY", 169), ("_gridTransform", mapRect));
+            var pan = Add<UIPanController>(mapObject, ("transform", mapRect), ("_initOnAwake", false), ("_transitionDuration", new FloatReference(0.1f)));
+
+            var world = Go("OlderWorld", root);
+            var tileCamera = Go("OlderTileCamera", world.transform);
+            tileCamera.AddComponent<Camera>().orthographic = true;
+            var tileCameraPan = Add<PanController>(tileCamera, ("transform", tileCamera.transform), ("_initOnAwake", false), ("_transitionDuration", new FloatReference(0.1f)));
+            var navigation = Add<GameEditorNavigationController>(Ui("OlderNavigation", root),
+                ("_tileCamera", tileCamera.GetComponent<Camera>()), ("_gameMapTransform", mapRect), ("_inputContainer", viewport.GetComponent<RectTransform>()),
+                ("_viewSpanClose", 13), ("_viewSpanFar", 169), ("_unitSpanAtUnitScale", 169), ("_transitionDuration", 0.1f),
+                ("_zoomController", zoom), ("_uiPanController", pan), ("_tileCamPanController", tileCameraPan));
+            var tileLoader = Add<GameEditorTileLoader>(Go("OlderTileLoader", world.transform),
+                ("loadingTargetTransform", tileCamera.transform), ("tileWrapper", Go("OlderTiles", world.transform).transform), ("_configOptions", configOptions),
+                ("_loadBufferSize", 64), ("_unloadBufferSize", 64), ("_tileSpanX", 17), ("_tileSpanY", 17), ("_unloadTileSpanX", 21), ("_unloadTileSpanY", 21), ("_tileUnloadFrameInterval", 10));
+
+            var settingsObject = Ui("OlderSettings", root);
+            var toolbarObject = Ui("OlderToolbar", settingsObject.transform);
+            var toolbar = Add<GameSettingsToolbar>(toolbarObject, ("_titleTextField", Text("OlderTitle", toolbarObject.transform)), ("_button", toolbarObject.AddComponent<UIInteractable>()));
+            var settings = Add<GameSettingsController>(settingsObject, ("_toolbarEditorContainer", settingsObject.GetComponent<RectTransform>()),
+                ("_toolbarOverlayContainer", settingsObject.GetComponent<RectTransform>()), ("_toolbar", toolbar),
+                ("_textInputRect", Ui("OlderTitleInput", settingsObject.transform).GetComponent<RectTransform>()), ("_musicLibrary", MusicLibrary(settingsObject.transform, "OlderMusicLibrary")));
+            Engine.SetField(toolbar, "_controller", settings);
+
+            var colorTools = OlderColorTools(root, configOptions);
+
+            // The quick art slots: each an art display and, last, its add indicator.
+            var quickArtObject = Ui("OlderQuickArt", root);
+            var views = new QuickArtView[QuickPalette.SIZE];
+            for (int i = 0; i < views.Length; i++)
+            {
+                var view = Ui("OlderQuickArt" + i, quickArtObject.transform);
+                var display = Ui("Display", view.transform);
+                Add<UIDecoration>(display, ("_display", display.AddComponent<Image>()), ("_pixelDataBuffer", Bytes(169)));
+                Ui("Add", view.transform);
+                views[i] = view.AddComponent<QuickArtView>();
+            }
+            var quickArt = Add<GameQuickArtPanel>(quickArtObject, ("_selectionIndicatorImage", Ui("OlderQuickArtSelection", quickArtObject.transform).AddComponent<Image>()),
+                ("_rect", quickArtObject.GetComponent<RectTransform>()), ("views", views));
+            foreach (var view in views)
+            {
+                Engine.SetField(view, "_controller", quickArt);
+                Engine.SetField(view, "_display", view.GetComponentInChildren<UIDecoration>(true));
+                Engine.SetField(view, "_addIndicatorTransform", view.transform.Find("Add"));
+            }
+
+            var toolsObject = Ui("OlderTools", root);
+            var adjustments = new List<AdjustmentTool>();
+            foreach (var (type, interaction) in new[] { (AdjustmentTool.Type.Copy, AdjustmentTool.InteractionType.ClickSingleUse), (AdjustmentTool.Type.Paste, AdjustmentTool.InteractionType.ClickSingleUse),
+                (AdjustmentTool.Type.Undo, AdjustmentTool.InteractionType.ClickSingleUse), (AdjustmentTool.Type.Redo, AdjustmentTool.InteractionType.ClickSingleUse),
+                (AdjustmentTool.Type.MoveTool, AdjustmentTool.InteractionType.ClickToSelect), (AdjustmentTool.Type.Eraser, AdjustmentTool.InteractionType.ClickToSelect) })
+            {
+                var toolObject = Ui("Older" + type, toolsObject.transform);
+                adjustments.Add(Add<AdjustmentTool>(toolObject, ("type", type), ("_interactionType", interaction), ("_iconImage", toolObject.AddComponent<Image>())));
+            }
+            var uiTools = Add<UIGameEditorTools>(toolsObject, ("_tools", adjustments.ToArray()));
+            var movePrefab = Engine.CreatePrefab("BlockMover");
+            movePrefab.AddComponent<RectTransform>();
+            Add<UIDecoration>(movePrefab, ("_display", movePrefab.AddComponent<Image>()), ("_pixelDataBuffer", Bytes(169)));
+            movePrefab.AddComponent<UIBlockMove>();
+            var editorTools = Add<GameEditorTools>(Ui("OlderEditorTools", root), ("_colorTools", colorTools), ("_navController", navigation), ("_tileLoader", tileLoader),
+                ("_configController", colorTools.gameConfigTools), ("_uiController", uiTools), ("_viewportRect", viewport.GetComponent<RectTransform>()), ("_blockMovePrefab", movePrefab));
+
+            var swapObject = Ui("OlderSwap", root);
+            var swap = Add<PlayEditSwapButton>(swapObject, ("_fadeTween", Add<CanvasGroupFadeTweenComponent>(swapObject, ("_targetCanvasGroup", swapObject.AddComponent<CanvasGroup>()))),
+                ("Fill", swapObject.AddComponent<Image>()), ("Icon", Ui("OlderSwapIcon", swapObject.transform).AddComponent<Image>()));
+            var gameplayObject = Go("OlderGameplay", root);
+            gameplayObject.SetActive(false);
+            var background = Go("OlderBackground", world.transform);
+            var backgroundRenderer = Add<BackgroundRenderer>(background,
+                ("_renderers", new[] { background.AddComponent<SpriteRenderer>(), Go("Middle", background.transform).AddComponent<SpriteRenderer>(), Go("Right", background.transform).AddComponent<SpriteRenderer>() }),
+                ("_pixelBuffer", Bytes(169 * 169 * 4)));
+            var gridImage = Ui("OlderGrid", viewport.transform).AddComponent<Image>();
+
+            // The game editor last, once the parts it starts are awake.
+            var editorObject = Ui("OlderGameEditor", root);
+            var gameEditor = Add<GameEditor>(editorObject,
+                ("_inputReceiver", grid), ("_navController", navigation), ("_gridImage", gridImage), ("_gameplayController", gameplayObject.AddComponent<EditorGameplayController>()),
+                ("_tileLoader", tileLoader), ("_mapPixelBuffer", Bytes(169 * 169)), ("_mapDisplay", mapImage), ("_settingsController", settings),
+                ("_configController", colorTools.gameConfigTools), ("_quickArtPanel", quickArt), ("_gameEditorTools", editorTools),
+                ("_uiButtonZoomToggle", Button("OlderZoomToggle", root)), ("_uiButtonTestToggle", Button("OlderTestToggle", root)),
+                ("_uiButtonShiftUp", Button("OlderShiftUp", root)), ("_uiButtonShiftRight", Button("OlderShiftRight", root)),
+                ("_uiButtonShiftDown", Button("OlderShiftDown", root)), ("_uiButtonShiftLeft", Button("OlderShiftLeft", root)),
+                ("_viewportRect", viewport.GetComponent<RectTransform>()), ("_swapButton", swap),
+                ("_editorBackgroundDisplay", background.GetComponent<SpriteRenderer>()), ("_editorBackgroundController", backgroundRenderer),
+                ("_mapFader", Add<GraphicFadeTweenComponent>(mapObject, ("_targetGraphic", mapImage))), ("_gridFader", Add<GraphicFadeTweenComponent>(gridImage.gameObject, ("_targetGraphic", gridImage))),
+                ("_mapToolsFader", Fader(root, "OlderMapTools")), ("_overlayToolsFader", Fader(root, "OlderOverlayTools")), ("_ediorCanvasFader", Fader(root, "OlderCanvasFade")));
+            Engine.SetField(editorTools, "_gameEditor", gameEditor);
+            Engine.SetField(settings, "_gameEditor", gameEditor);
+            Engine.RunEditorValidation(prefab);
+            return prefab;
+        }
+
+        /// <summary>
+        /// The colour register of eight bays (block colours 1 to 8) with the game's colour and
+        /// config tools, built onto the bays by the Editor (their BuildForEditor) and saved hidden.
+        /// </summary>
+        private ColorToolsController OlderColorTools(Transform root, GameToolConfigOptions configOptions)
+        {
+            var toolsObject = Ui("OlderColorTools", root);
+            // The register sits beside the tools, awake before they are first shown.
+            var registerObject = Ui("OlderRegister", root);
+            registerObject.GetComponent<RectTransform>().sizeDelta = new Vector2(60f, 480f);
+            var registerGrid = Add<GridInputReceiver>(registerObject, ("_outputSpanX", 1), ("_outputSpanY", 8), ("_gridTransform", registerObject.GetComponent<RectTransform>()));
+            var indicator = Ui("OlderRegisterIndicator", toolsObject.transform);
+            indicator.AddComponent<Image>();
+            var register = registerObject.AddComponent<ColorRegister>();
+            register.indicator = indicator.GetComponent<RectTransform>();
+            for (int i = 0; i < 8; i++)
+            {
+                var bay = Ui("Bay" + i, registerObject.transform);
+                Add<ColorRegisterBay>(bay, ("_image", bay.AddComponent<Image>()));
+            }
+            // The column picker and palette of the other editors, out of the game's way.
+            var palette = Ui("OlderPalette", toolsObject.transform, active: false);
+            var columnPicker = Add<ColumnColorPicker>(palette, ("_gridSize", new GridSize(1, 8)), ("_cursorRect", palette.GetComponent<RectTransform>()));
+            var tools = Add<ColorToolsController>(toolsObject, ("_pickerRect", Ui("OlderPicker", toolsObject.transform).GetComponent<RectTransform>()),
+                ("_registerRect", registerObject.GetComponent<RectTransform>()), ("_registerIndicatorRect", indicator.GetComponent<RectTransform>()),
+                ("_columnPicker", columnPicker), ("_paletteController", palette.AddComponent<ColumnPaletteController>()), ("register", register));
+            tools.gameColorTools = Add<GameColorTools>(toolsObject, ("_configOptions", configOptions), ("_iconSize", new Vector2(40f, 40f)));
+            tools.gameConfigTools = toolsObject.AddComponent<GameConfigToolController>();
+            tools.gameConfigTools.options = configOptions;
+            tools.gameColorTools.BuildForEditor();
+            tools.gameConfigTools.BuildForEditor();
+            return tools;
+        }
+
+        private static CanvasGroupFadeTweenComponent Fader(Transform parent, string name)
+        {
+            var go = Ui(name, parent);
+            return Add<CanvasGroupFadeTweenComponent>(go, ("_targetCanvasGroup", go.AddComponent<CanvasGroup>()));
         }
 
         #endregion

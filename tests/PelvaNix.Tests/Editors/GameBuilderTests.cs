@@ -2,6 +2,7 @@ using System.Linq;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.Editor2;
+using PelvaNix.Bloxels.EditorTools;
 using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Utilities;
 using PelvaNix.UI;
@@ -262,7 +263,7 @@ namespace PelvaNix.Tests.Editors
             var settings = Builder.GameState.gameSettings;
             Assert.Equal(("Castle", (byte)1, (byte)2, (byte)shade.MaxValue, GameSettings.Type.TopDown),
                 (Builder.GameState.gameTitle, settings.CartridgePose, settings.Cartridge, settings.CartridgeFillColor, settings.EngineType));
-            Assert.Equal("Castle", Part<TextMeshProUGUI>("Title").text);
+            Assert.Equal("Castle", Part<TextMeshProUGUI>("BuilderTitle").text);
         }
     
         [Fact]
@@ -341,6 +342,30 @@ namespace PelvaNix.Tests.Editors
             Assert.True(Game.Midground.ContainsKey(new IntPoint2D(81, 87)));
             Click(Part<SecondaryToolClickSingleUse>("Redo"));
             Assert.False(Game.Midground.ContainsKey(new IntPoint2D(81, 87)));
+        }
+    
+        [Fact]
+        public void TheOlderBuilderPlacesBlocksAndCopiesARoomShiftedOnAndPastedThere()
+        {
+            OpenOlderBuilder();
+            var game = EditorState.CurrentGame;
+            Click(Part<Button>("OlderZoomToggle"));
+            Engine.Step(10);
+            Assert.True(OlderNavigation.ZoomedIn);
+
+            // The register's fourth bay is green (block colour 4).
+            TapGrid(Part<GridInputReceiver>("OlderRegister"), 0, 3);
+            DragGrid(OlderMap, (80, 86), (82, 86));
+            Assert.All(new[] { 80, 81, 82 }, x => Assert.Equal((byte)BlockColor.Green, game.Blocks[new IntPoint2D(x, 86)].blockColor));
+
+            // The room in view copied, the view shifted a room right, the copy pasted there.
+            Click(Part<AdjustmentTool>("OlderCopy"));
+            Click(Part<Button>("OlderShiftRight"));
+            Engine.Step(10);
+            Assert.Equal(new IntPoint2D(97, 84), OlderNavigation.CurrentViewCenterCoordinate);
+            Click(Part<AdjustmentTool>("OlderPaste"));
+            Assert.All(new[] { 93, 94, 95 }, x => Assert.Equal((byte)BlockColor.Green, game.Blocks[new IntPoint2D(x, 86)].blockColor));
+            Assert.True(game.Blocks.ContainsKey(new IntPoint2D(91, 83)));
         }
     }
 }
