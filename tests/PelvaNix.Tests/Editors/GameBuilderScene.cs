@@ -55,6 +55,8 @@ namespace PelvaNix.Tests.Editors
             StartServer();
             Open();
             Require(RunUntilScene(SceneName.Home));
+            // The bucket's tracks, fetched at the start, are in before the guest goes on.
+            Require(RunUntil(() => S3DataService.MusicTracks != null && S3DataService.FullTracks.Count > 0 && S3DataService.FullTracks.TrueForAll(track => track != null)));
             // Login.Controller.TryGuestLogin: offline first, then the guest's session is stored.
             ServicesManager.Instance.GoOffline();
             DefaultAssets.Instance.DefaultCharacter.GetFirstNonemptyFrame(out Frame avatar);
@@ -305,18 +307,20 @@ namespace PelvaNix.Tests.Editors
             var minimapObject = Ui("Minimap", ui);
             var minimap = Add<Minimap>(minimapObject, ("_map", minimapObject.AddComponent<Image>()), ("_cameraMarker", Ui("MinimapMarker", minimapObject.transform).GetComponent<RectTransform>()));
 
+            // The engine toggle of the publishing settings is the one the hot bar's tabs follow.
+            var publishing = PublishingSettings(ui);
             var builder = Add<GameEditorController>(prefab,
                 ("_backgroundRenderer", backgroundRenderer), ("_startPosMover", startMover), ("_selectionMover", selectionMover),
                 ("_input", input), ("_hotBar", hotBar), ("_tileLoader", tileLoader), ("_selectionTileLoader", selectionLoader),
                 ("_secondaryTools", secondary), ("_selectionContextTools", selectionContext), ("_globalSettings", globalSettings),
-                ("_buttonOpenPublishingSettings", Button("PublishingSettingsButton", ui)), ("_publishingSettings", PublishingSettings(ui)),
+                ("_buttonOpenPublishingSettings", Button("PublishingSettingsButton", ui)), ("_publishingSettings", publishing),
                 ("_camera", camera), ("_characterRenderers", new EntityMeshRenderer[0]),
                 ("_configPopupController", Popups(ui)),
                 ("_testGameplayButton", Button("TestGameplayButton", ui)),
                 ("_editorCanvas", editorCanvas), ("_titleText", Text("BuilderTitle", ui)), ("_cartridge", Cartridge(ui, "Cartridge")),
                 ("_hudItemContainer", Ui("HudItems", ui).GetComponent<RectTransform>()),
                 ("_musicLibrary", MusicLibrary(ui, "BuilderMusicLibrary")), ("_miniMap", minimap),
-                ("_engineTypeToggle", Ui("EngineTypeToggle", ui).AddComponent<Toggle>()),
+                ("_engineTypeToggle", publishing.GetComponentInChildren<Toggle>(true)),
                 ("_mapOpenSfx", new AudioClip()), ("_mapCloseSfx", new AudioClip()), ("_mapHeroMoveSfx", new AudioClip()),
                 ("_trackLoadingIndicator", Add<TrackLoadingIndicator>(Ui("TrackLoading", ui), ("_textField", Text("TrackLoadingText", ui)), ("_iconImage", Ui("TrackLoadingIcon", ui).AddComponent<Image>()))));
             Engine.RunEditorValidation(prefab);

@@ -264,6 +264,7 @@ namespace PelvaNix.Tests.Editors
             Assert.Equal(("Castle", (byte)1, (byte)2, (byte)shade.MaxValue, GameSettings.Type.TopDown),
                 (Builder.GameState.gameTitle, settings.CartridgePose, settings.Cartridge, settings.CartridgeFillColor, settings.EngineType));
             Assert.Equal("Castle", Part<TextMeshProUGUI>("BuilderTitle").text);
+            Assert.Equal("Floor", Part<TextMeshProUGUI>("MidgroundTabText").text);
         }
     
         [Fact]
@@ -366,6 +367,29 @@ namespace PelvaNix.Tests.Editors
             Click(Part<AdjustmentTool>("OlderPaste"));
             Assert.All(new[] { 93, 94, 95 }, x => Assert.Equal((byte)BlockColor.Green, game.Blocks[new IntPoint2D(x, 86)].blockColor));
             Assert.True(game.Blocks.ContainsKey(new IntPoint2D(91, 83)));
+        }
+    
+        [Fact]
+        public void ACharacterPutOnACharacterSwapPowerUpIsTheCharacterItSwapsTo()
+        {
+            var game = BloxelsUtilities.CreateDefaultGame();
+            game.AssetData.quickArt.AddAssetAtPosition(BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Blue), 0);
+            game.AssetData.quickArt.AddAssetAtPosition(DefaultAssets.Instance.DefaultCharacter.Clone(), 1);
+            OpenBuilder(game);
+            Click(Part<Button>("ColorTab"));
+            Click(ColorTool(BlockColor.Pink));
+            Tap(80, 86);
+            Click(Part<Button>("ConfigTab"));
+            Tap(80, 86);
+            Click(Part<CharacterLabRadioButton>("PowerupType0"));
+            Click(Part<Button>("PowerupPopupTapOverlay"));
+
+            Click(Part<Button>("ArtTab"));
+            Click(Part<HotBarController>("HotBar").ArtTools.GetByIndex(1));
+            Tap(80, 86);
+
+            Assert.IsType<Character>(At(80, 86).Asset);
+            Assert.Same(At(80, 86).Asset, ((PowerupCharacter)At(80, 86).configData).character);
         }
     }
 }

@@ -1254,10 +1254,10 @@ namespace PelvaNix.Bloxels.Editor2
 					var replacementBlock = existingBlock.Clone();
 					replacementBlock.Asset = _state.artTool.Asset;
 
-					// An Orange block whose config is PowerupCharacter also holds a character
+					// A power-up (Pink) block whose config is PowerupCharacter also holds a character
 					// reference. It is kept pointing at the new art so that the config and the
 					// visuals stay in sync.
-					if (replacementBlock.blockColor == (byte)BlockColor.Orange && replacementBlock.Asset is Character && replacementBlock.configData is PowerupCharacter)
+					if (replacementBlock.blockColor == (byte)BlockColor.Pink && replacementBlock.Asset is Character && replacementBlock.configData is PowerupCharacter)
 					{
 						((PowerupCharacter) replacementBlock.configData).character = replacementBlock.Asset as Character;
 					}
