@@ -180,7 +180,6 @@ namespace PelvaNix.Tests.Editors
             Add<UpdateManager>(managers, ("_updateGroups", new[] { _updateGroup }), ("_fixedUpdateGroups", new[] { _fixedGroup }));
             Add<UnityCacheUpdater>(managers, ("_updateGroup", _updateGroup), ("_fixedUpdateGroup", _fixedGroup));
             Add<MeshCache>(managers, ("_fixedUpdateGroup", _fixedGroup), ("_frameByteBuffer", Bytes(169)));
-            managers.AddComponent<AssetManager>();
             managers.AddComponent<InputBlockingManager>();
             managers.SetActive(true);
 
