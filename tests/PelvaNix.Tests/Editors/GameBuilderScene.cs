@@ -12,6 +12,7 @@ using PelvaNix.Bloxels.EditorTools;
 using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Bloxels.Gameplay.Rendering;
+using PelvaNix.Tests.Arcade;
 using PelvaNix.Tests.Start;
 using PelvaNix.UI;
 using PelvaNix.Utilities;
@@ -35,9 +36,10 @@ namespace PelvaNix.Tests.Editors
         protected Game Game => Builder.GameState.game;
         protected Camera UiCamera { get; private set; }
         protected RectTransform MapContainer { get; private set; }
+        internal LibraryScene Library { get; private set; }
 
-        private readonly HashSetIUpdate _updateGroup = ScriptableObject.CreateInstance<HashSetIUpdate>();
-        private readonly HashSetIFixedUpdate _fixedGroup = ScriptableObject.CreateInstance<HashSetIFixedUpdate>();
+        private HashSetIUpdate _updateGroup;
+        private HashSetIFixedUpdate _fixedGroup;
         private PointerEventData _pointer;
 
         /// <summary>
@@ -80,6 +82,29 @@ namespace PelvaNix.Tests.Editors
             Require(RunUntil(() => created != null));
             Master.InitializeGameMode(created, game == null);
             Engine.Step(2);
+        }
+
+        /// <summary>
+        /// Art the guest made before, kept with the offline data service under these titles, so
+        /// that the library lists it.
+        /// </summary>
+        protected static void SaveTheGuestsArt(params (Asset asset, string title)[] art)
+        {
+            int saved = 0;
+            foreach (var (asset, title) in art)
+            {
+                string owner = UserSessionPrefs.ActiveUser._id;
+                IAssetMetaData meta = asset switch
+                {
+                    Decoration decoration => new DecorationMetaData(owner, decoration) { title = title },
+                    Character character => new CharacterMetaData(owner, character) { title = title },
+                    _ => new BackgroundMetaData(owner, (Background)asset) { title = title },
+                };
+                // A guest's asset is kept under its metadata's id, as AssetManager.Create keeps it.
+                Engine.SetField(meta, "serverId", meta.InternalId.ToString());
+                SingletonComponent<AssetManager>.Instance.Save(meta, _ => saved++);
+            }
+            Require(RunUntil(() => saved == art.Length));
         }
 
         private static void Require(bool condition)
@@ -175,6 +200,8 @@ namespace PelvaNix.Tests.Editors
 
         private void BuildEditorScene()
         {
+            _updateGroup = ScriptableObject.CreateInstance<HashSetIUpdate>();
+            _fixedGroup = ScriptableObject.CreateInstance<HashSetIFixedUpdate>();
             var managers = new GameObject("EditorManagers");
             managers.SetActive(false);
             Add<UpdateManager>(managers, ("_updateGroups", new[] { _updateGroup }), ("_fixedUpdateGroups", new[] { _fixedGroup }));
@@ -213,6 +240,9 @@ namespace PelvaNix.Tests.Editors
             // The editor screen's own start (EditorMasterController.Start: its library, menus and
             // mode buttons) belongs to the other editors; the builder only needs what
             // InitializeGameMode and the builder's listener calls read, so the script stays disabled.
+            // The library overlay EditorMasterController.Initialize puts on the canvas root.
+            Library = LibraryScene.Build(root.transform, _updateGroup);
+
             var masterObject = new GameObject("EditorMaster");
             masterObject.SetActive(false);
             Master = Add<EditorMasterController>(masterObject, ("_prefabs", prefabs), ("_toolContainers", containers), ("_uiCamera", UiCamera), ("_scrollingBackground", scrolling));
@@ -269,7 +299,7 @@ namespace PelvaNix.Tests.Editors
             var background = Go("Background", world.transform);
             var backgroundRenderer = Add<BackgroundRenderer>(background,
                 ("_renderers", new[] { background.AddComponent<SpriteRenderer>(), Go("BackgroundMiddle", background.transform).AddComponent<SpriteRenderer>(), Go("BackgroundRight", background.transform).AddComponent<SpriteRenderer>() }),
-                ("_pixelBuffer", Bytes(169 * 169 * 4)));
+                ("_pixelBuffer", Bytes(169 * 169)));
 
             // The builder's canvas: the map's input area, the hot bar, the tools and the popups.
             var canvasObject = Ui("BuilderCanvas", prefab.transform);
@@ -449,7 +479,7 @@ namespace PelvaNix.Tests.Editors
                 ("_emptyCellContainer", Ui("Empty", artToolPrefab.transform).transform), ("_populatedCellContainer", Ui("Populated", artToolPrefab.transform).transform));
             var artObject = Ui("ArtTools", bar);
             var art = Add<HotBarArtTools>(artObject, ("_selectionIndicator", Ui("ArtSelection", artObject.transform).GetComponent<RectTransform>()),
-                ("_hotBarParentContainer", hotBarObject.GetComponent<RectTransform>()), ("_toolContainer", artObject.transform),
+                ("_hotBarParentContainer", (RectTransform)ui), ("_toolContainer", artObject.transform),
                 ("_toolDecorationsContainer", Ui("ArtDecorations", artObject.transform).transform), ("_toolPrefab", artToolPrefab), ("_toolCount", 8));
 
             var triggerToolPrefab = Engine.CreatePrefab("TriggerTool");
@@ -869,7 +899,7 @@ namespace PelvaNix.Tests.Editors
             var background = Go("OlderBackground", world.transform);
             var backgroundRenderer = Add<BackgroundRenderer>(background,
                 ("_renderers", new[] { background.AddComponent<SpriteRenderer>(), Go("Middle", background.transform).AddComponent<SpriteRenderer>(), Go("Right", background.transform).AddComponent<SpriteRenderer>() }),
-                ("_pixelBuffer", Bytes(169 * 169 * 4)));
+                ("_pixelBuffer", Bytes(169 * 169)));
             var gridImage = Ui("OlderGrid", viewport.transform).AddComponent<Image>();
 
             // The game editor last, once the parts it starts are awake.

@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using PelvaNix.Tests.Arcade;
 using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 
 namespace PelvaNix.Tests.Editors
@@ -243,6 +244,16 @@ namespace PelvaNix.Tests.Editors
             Assert.Equal((CharacterConfig.Speed.Speed2, (byte)4), (Game.AssetData.character.Config.speed, Game.AssetData.character.Config.health));
             Assert.True(Part<Transform>("StartHandle").gameObject.activeSelf);
 
+            // The background, from the guest's backgrounds in the library.
+            var hills = BloxelsUtilities.CreateSolidBackground((byte)BlockColor.Green, 20);
+            SaveTheGuestsArt((hills, "Hills"));
+            Click(Part<Button>("BackgroundSettingsButton"));
+            Assert.True(RunUntil(() => Library.Titles(AssetType.Background).Contains("Hills")));
+            Click(Library.Cell("Hills"));
+            Assert.True(RunUntil(() => Game.AssetData.background.InternalId == hills.InternalId));
+            // The builder draws it: one palette index a pixel.
+            Assert.Equal(20, Part<BackgroundRenderer>("Background").Sprite.texture.GetPixels32()[0].a);
+
             // The music: the library lists the bucket's tracks and the one chosen is the game's.
             Click(Part<Button>("MusicSettingsButton"));
             var track = Part<MusicLibrary>("BuilderMusicLibrary").GetComponentsInChildren<MusicLibraryItem>().Single(item => item.TrackInfo.choice == 3);
@@ -315,25 +326,23 @@ namespace PelvaNix.Tests.Editors
         [Fact]
         public void ArtFromTheHotBarIsPutOnBlocks_MidgroundArtIsPaintedAndErased()
         {
-            // A game of the guest's with art at hand: a decoration and a character for blocks, a
-            // decoration for the midground.
-            var game = BloxelsUtilities.CreateDefaultGame();
-            game.AssetData.quickArt.AddAssetAtPosition(BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Blue), 0);
-            game.AssetData.quickArt.AddAssetAtPosition(DefaultAssets.Instance.DefaultCharacter.Clone(), 1);
-            game.AssetData.mgQuickArt.AddAssetAtPosition(BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Orange), 0);
-            OpenBuilder(game);
+            OpenBuilder();
+            SaveTheGuestsArt((BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Blue), "Sky"));
             var art = Part<HotBarController>("HotBar").ArtTools;
 
-            // An existing game opens on the art tab with its first art chosen; art goes only on blocks.
+            // An empty slot opens the library; the art picked there fills it and is the one in use.
+            Click(Part<Button>("ArtTab"));
+            PickFromTheLibrary(art.GetByIndex(0), "Sky");
+            Assert.Equal((byte)BlockColor.Blue, ((Decoration)Game.AssetData.quickArt.Assets[0]).Frames[0].blockColors[0]);
+
+            // Art goes only on blocks.
             Stroke(80, 83, 82, 83);
             Tap(80, 86);
             Assert.All(new[] { 80, 81, 82 }, x => Assert.Same(art.GetByIndex(0).Asset, At(x, 83).Asset));
             Assert.Null(At(80, 86));
-            Click(art.GetByIndex(1));
-            Tap(86, 83);
-            Assert.IsType<Character>(At(86, 83).Asset);
 
             Click(Part<Button>("MidgroundTab"));
+            PickFromTheLibrary(art.GetByIndex(0), "Sky");
             Stroke(80, 87, 82, 87);
             Assert.All(new[] { 80, 81, 82 }, x => Assert.Same(art.GetByIndex(0).Asset, Game.Midground[new IntPoint2D(x, 87)].Asset));
             Click(Part<GameEditorEraserTool>("Eraser"));
@@ -344,7 +353,18 @@ namespace PelvaNix.Tests.Editors
             Click(Part<SecondaryToolClickSingleUse>("Redo"));
             Assert.False(Game.Midground.ContainsKey(new IntPoint2D(81, 87)));
         }
-    
+
+        /// <summary>A tap on an empty art slot, the art of that title tapped in the library, the library closed.</summary>
+        private void PickFromTheLibrary(ArtTool slot, string title)
+        {
+            Click(slot);
+            Assert.True(RunUntil(() => Library.Titles(AssetType.Decoration).Contains(title)));
+            Click(Library.Cell(title));
+            Assert.True(RunUntil(() => slot.Asset != null));
+            Click(Part<Button>("Dismiss"));
+            Engine.Step(20);
+        }
+
         [Fact]
         public void TheOlderBuilderPlacesBlocksAndCopiesARoomShiftedOnAndPastedThere()
         {

@@ -39,7 +39,8 @@ namespace PelvaNix.Bloxels.Gameplay
 
             var texture = Sprite.texture;
 
-            // The buffer must hold Width x Height ARGB32 pixels, or LoadRawTextureData rejects it.
+            // The buffer holds one palette index a pixel (Width x Height), as the Alpha8 texture
+            // takes it.
             background.GetRawTextureData(_pixelBuffer);
             texture.LoadRawTextureData(_pixelBuffer);
             texture.Apply();
@@ -93,7 +94,7 @@ namespace PelvaNix.Bloxels.Gameplay
 
         private void InitializeSprite(Background background)
         {
-            var output = new Texture2D(background.Width, background.Height, TextureFormat.ARGB32, false);
+            var output = new Texture2D(background.Width, background.Height, TextureFormat.Alpha8, false);
             output.filterMode = FilterMode.Point;
             output.wrapMode = TextureWrapMode.Clamp;
 
