@@ -1,7 +1,9 @@
 // The editor screen (EditorLayout) with the game builder as its prefab would hold it, built in code
 // and shared by the builder's tests: the app opened through the host's GameInit scene, a guest at
-// Home, the editor scene's objects, and a new game opened as EditorMasterController.InitializeGameMode
-// opens it. Pointer events go through the builder's real InputReceiver in Unity's order.
+// Home, the editor scene's objects (with the library overlay), and a game opened as
+// EditorMasterController.InitializeGameMode opens it; or the older builder (GameEditor) opened
+// through the editor state. Pointer events go through the builders' real input receivers in Unity's
+// order.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -4,15 +4,15 @@ using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Bloxels.Editor2;
 using PelvaNix.Bloxels.EditorTools;
 using PelvaNix.Bloxels.Gameplay;
-using PelvaNix.Utilities;
 using PelvaNix.UI;
+using PelvaNix.Utilities;
 using PelvaNix.Utilities.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Xunit;
 using PelvaNix.Tests.Arcade;
+using Xunit;
 using BloxelsUtilities = PelvaNix.Bloxels.DataStructures.Utilities;
 
 namespace PelvaNix.Tests.Editors
