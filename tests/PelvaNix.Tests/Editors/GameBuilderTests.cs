@@ -195,13 +195,20 @@ namespace PelvaNix.Tests.Editors
             Click(Part<Button>("TriggersTab"));
             Engine.Step(2);
 
-            // The keyed door, the tab's first tool: key B, kept when the door opens.
+            // The keyed door, the tab's first tool: key B, kept when the door opens, and art of the
+            // guest's from the library on it.
+            SaveTheGuestsArt((BloxelsUtilities.CreateSolidDecoration((byte)BlockColor.Red), "Gate"));
             Tap(78, 88);
             Click(Part<CharacterLabRadioButton>("DoorKey1"));
             Click(Part<CharacterLabRadioButton>("DoorConsumesKey1"));
+            Click(Part<Button>("DoorCover"));
+            Assert.True(RunUntil(() => Library.Titles(AssetType.Decoration).Contains("Gate")));
+            Click(Library.Cell("Gate"));
+            Assert.True(RunUntil(() => !Library.Shown));
             Click(Part<Button>("KeyedDoorPopupTapOverlay"));
             var door = (KeyedDoorTriggerData)At(78, 88).triggerData;
             Assert.Equal(("KeyB", false), (door.Params.keyItemID, door.Params.consumesKey));
+            Assert.True(Game.AssetData.DecorationLookup.Assets.ContainsKey(door.Params.internalId));
 
             // The music swap: the third track from its library, played once; the game lists it.
             Click(Part<Button>("Editor Tool - ChangeMusic"));
