@@ -373,7 +373,7 @@ namespace PelvaNix.Tests.Editors
         }
 
         [Fact]
-        public void TheOlderBuilderPlacesBlocksAndCopiesARoomShiftedOnAndPastedThere()
+        public void TheOlderBuilderPlacesAndMovesBlocksAndCopiesARoomShiftedOnAndPastedThere()
         {
             OpenOlderBuilder();
             var game = EditorState.CurrentGame;
@@ -394,6 +394,12 @@ namespace PelvaNix.Tests.Editors
             Click(Part<AdjustmentTool>("OlderPaste"));
             Assert.All(new[] { 93, 94, 95 }, x => Assert.Equal((byte)BlockColor.Green, game.Blocks[new IntPoint2D(x, 86)].blockColor));
             Assert.True(game.Blocks.ContainsKey(new IntPoint2D(91, 83)));
+
+            // The move tool: a block picked up and dropped on an empty cell.
+            Click(Part<AdjustmentTool>("OlderMoveTool"));
+            DragGrid(OlderMap, (93, 86), (95, 89));
+            Assert.False(game.Blocks.ContainsKey(new IntPoint2D(93, 86)));
+            Assert.Equal((byte)BlockColor.Green, game.Blocks[new IntPoint2D(95, 89)].blockColor);
         }
     
         [Fact]
