@@ -68,8 +68,10 @@ namespace UnityEngine
         public static void Reset()
         {
             InstallContext();
-            foreach (GameObject go in s_GameObjects.ToArray())
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+            // What a script makes while the others are torn down (an OnDisable that starts a tween) goes too.
+            while (s_GameObjects.Exists(go => !go.m_Destroyed && go.m_Transform.m_Parent == null))
+                foreach (GameObject go in s_GameObjects.ToArray())
+                    if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
             foreach (ScriptableObject so in s_ScriptableObjects.ToArray()) DestroyNow(so);
             s_GameObjects.Clear();
             s_ScriptableObjects.Clear();

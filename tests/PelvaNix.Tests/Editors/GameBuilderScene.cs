@@ -15,6 +15,7 @@ using PelvaNix.Bloxels.EduWebservice;
 using PelvaNix.Bloxels.Gameplay;
 using PelvaNix.Bloxels.Gameplay.Rendering;
 using PelvaNix.Tests.Arcade;
+using PelvaNix.Tests.Runtime;
 using PelvaNix.Tests.Start;
 using PelvaNix.UI;
 using PelvaNix.Utilities;
@@ -40,8 +41,10 @@ namespace PelvaNix.Tests.Editors
         protected RectTransform MapContainer { get; private set; }
         internal LibraryScene Library { get; private set; }
 
+        internal GameplayScene Gameplay { get; private set; }
         private HashSetIUpdate _updateGroup;
         private HashSetIFixedUpdate _fixedGroup;
+        private EditorGameplayController _editorGameplay;
         private PointerEventData _pointer;
 
         /// <summary>
@@ -202,15 +205,17 @@ namespace PelvaNix.Tests.Editors
 
         private void BuildEditorScene()
         {
-            _updateGroup = ScriptableObject.CreateInstance<HashSetIUpdate>();
-            _fixedGroup = ScriptableObject.CreateInstance<HashSetIFixedUpdate>();
-            var managers = new GameObject("EditorManagers");
-            managers.SetActive(false);
-            Add<UpdateManager>(managers, ("_updateGroups", new[] { _updateGroup }), ("_fixedUpdateGroups", new[] { _fixedGroup }));
-            Add<UnityCacheUpdater>(managers, ("_updateGroup", _updateGroup), ("_fixedUpdateGroup", _fixedGroup));
-            Add<MeshCache>(managers, ("_fixedUpdateGroup", _fixedGroup), ("_frameByteBuffer", Bytes(169)));
-            managers.AddComponent<InputBlockingManager>();
-            managers.SetActive(true);
+            // The gameplay the builder tests a game in, with the scene's managers (update loop, mesh
+            // cache) that the builder's scripts join too; hidden until a test starts.
+            Gameplay = GameplayScene.Build();
+            Gameplay.Root.SetActive(false);
+            _updateGroup = Gameplay.UiGroup;
+            _fixedGroup = Gameplay.FixedGroup;
+            var editorGameplayObject = new GameObject("EditorGameplay");
+            editorGameplayObject.SetActive(false);
+            _editorGameplay = Add<EditorGameplayController>(editorGameplayObject, ("_gameplay", Gameplay.Gameplay), ("_deathTransition", Gameplay.Transition("DeathTransition")));
+            editorGameplayObject.SetActive(true);
+            new GameObject("InputBlocking").AddComponent<InputBlockingManager>();
 
             var uiCameraObject = new GameObject("UICamera");
             UiCamera = uiCameraObject.AddComponent<Camera>();
@@ -298,7 +303,7 @@ namespace PelvaNix.Tests.Editors
             var selectionLoader = SelectionLoader(world.transform);
             var startMover = StartMover(world.transform);
             var selectionMover = SelectionMover(world.transform);
-            var background = Go("Background", world.transform);
+            var background = Go("BuilderBackground", world.transform);
             var backgroundRenderer = Add<BackgroundRenderer>(background,
                 ("_renderers", new[] { background.AddComponent<SpriteRenderer>(), Go("BackgroundMiddle", background.transform).AddComponent<SpriteRenderer>(), Go("BackgroundRight", background.transform).AddComponent<SpriteRenderer>() }),
                 ("_pixelBuffer", Bytes(169 * 169)));
@@ -348,6 +353,8 @@ namespace PelvaNix.Tests.Editors
                 ("_camera", camera), ("_characterRenderers", new EntityMeshRenderer[0]),
                 ("_configPopupController", Popups(ui)),
                 ("_testGameplayButton", Button("TestGameplayButton", ui)),
+                // The builder's own gameplay (its prefab holds one): the editor screen's, built once.
+                ("_gameplayController", _editorGameplay), ("_pauseMenu", Gameplay.PauseMenu), ("_endTestPrefab", EndTestPrefab()),
                 ("_editorCanvas", editorCanvas), ("_titleText", Text("BuilderTitle", ui)), ("_cartridge", Cartridge(ui, "Cartridge")),
                 ("_hudItemContainer", Ui("HudItems", ui).GetComponent<RectTransform>()),
                 ("_musicLibrary", MusicLibrary(ui, "BuilderMusicLibrary")), ("_miniMap", minimap),
@@ -355,6 +362,14 @@ namespace PelvaNix.Tests.Editors
                 ("_mapOpenSfx", new AudioClip()), ("_mapCloseSfx", new AudioClip()), ("_mapHeroMoveSfx", new AudioClip()),
                 ("_trackLoadingIndicator", Add<TrackLoadingIndicator>(Ui("TrackLoading", ui), ("_textField", Text("TrackLoadingText", ui)), ("_iconImage", Ui("TrackLoadingIcon", ui).AddComponent<Image>()))));
             Engine.RunEditorValidation(prefab);
+            return prefab;
+        }
+
+        private static GameObject EndTestPrefab()
+        {
+            var prefab = Engine.CreatePrefab("EndTest");
+            prefab.AddComponent<RectTransform>();
+            prefab.AddComponent<UIInteractable>();
             return prefab;
         }
 

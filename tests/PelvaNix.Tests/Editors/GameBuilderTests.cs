@@ -259,7 +259,7 @@ namespace PelvaNix.Tests.Editors
             Click(Library.Cell("Hills"));
             Assert.True(RunUntil(() => Game.AssetData.background.InternalId == hills.InternalId));
             // The builder draws it: one palette index a pixel.
-            Assert.Equal(20, Part<BackgroundRenderer>("Background").Sprite.texture.GetPixels32()[0].a);
+            Assert.Equal(20, Part<BackgroundRenderer>("BuilderBackground").Sprite.texture.GetPixels32()[0].a);
 
             // The music: the library lists the bucket's tracks and the one chosen is the game's.
             Click(Part<Button>("MusicSettingsButton"));
