@@ -424,5 +424,32 @@ namespace PelvaNix.Tests.Editors
             Assert.IsType<Character>(At(80, 86).Asset);
             Assert.Same(At(80, 86).Asset, ((PowerupCharacter)At(80, 86).configData).character);
         }
+    
+        [Fact]
+        public void TheGameIsTestPlayedFromTheBuilderAndTheEditorComesBackWhereTheHeroStopped()
+        {
+            OpenBuilder();
+            Click(Part<Button>("TestGameplayButton"));
+
+            // The editor's canvas and tiles give way to the game, played from the camera's cell.
+            Assert.True(Builder.IsTesting);
+            Assert.False(Part<GameEditorTileLoader>("TileLoader").gameObject.activeSelf);
+            Assert.False(Part<RectTransform>("_headerContainer").gameObject.activeSelf);
+            Assert.True(Gameplay.RunUntilGrounded());
+            Gameplay.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => Gameplay.Hero.transform.localPosition.x > 87f, 600));
+            Gameplay.Stick.right = false;
+            Engine.Step(30);
+            var stopped = ((Vector2)Gameplay.Hero.transform.localPosition).FloorToPoint();
+
+            // The end-test button in the game's HUD: the editor is back, its hero's start where the
+            // hero stood.
+            Click(Part<UIInteractable>("EndTest(Clone)"));
+            Assert.False(Builder.IsTesting);
+            Assert.True(Part<GameEditorTileLoader>("TileLoader").gameObject.activeSelf);
+            Assert.True(Part<RectTransform>("_headerContainer").gameObject.activeSelf);
+            Assert.False(Gameplay.Root.activeSelf);
+            Assert.Equal(stopped, Game.playerStartCoordinate);
+        }
     }
 }
