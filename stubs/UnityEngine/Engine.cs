@@ -794,7 +794,8 @@ namespace UnityEngine
 
             public void WaitForWork(int milliseconds)
             {
-                if (m_Signal.Wait(milliseconds)) m_Signal.Release();
+                // A signal left without its work (a post raced a drain) is used up, so waits wait again.
+                if (m_Signal.Wait(milliseconds) && !m_Queue.IsEmpty) m_Signal.Release();
             }
 
             /// <summary>Runs the work posted before this call; work posted meanwhile waits for the next frame.</summary>
