@@ -263,13 +263,13 @@ namespace PelvaNix.Tests.Editors
             var prefab = Engine.CreatePrefab("GameEditorMap");
             prefab.AddComponent<RectTransform>();
             prefab.AddComponent<Canvas>();
-            var overlay = Ui("MapOverlay", prefab.transform).AddComponent<UITapOverlay>();
-            var map = Ui("Map", prefab.transform).AddComponent<Image>();
-            var gridObject = Ui("MapGrid", prefab.transform);
+            var overlay = Ui("EditorMapOverlay", prefab.transform).AddComponent<UITapOverlay>();
+            var map = Ui("EditorMap", prefab.transform).AddComponent<Image>();
+            var gridObject = Ui("EditorMapGrid", prefab.transform);
             var grid = gridObject.AddComponent<GridInputReceiver>();
             Engine.SetField(grid, "_gridTransform", gridObject.GetComponent<RectTransform>());
             gridObject.GetComponent<RectTransform>().sizeDelta = new Vector2(130f, 130f);
-            var heroObject = Ui("MapHero", prefab.transform);
+            var heroObject = Ui("EditorMapHero", prefab.transform);
             heroObject.GetComponent<RectTransform>().sizeDelta = new Vector2(10f, 10f);
             var hero = Add<GameEditorMapHeroMover>(heroObject,
                 ("_animator", Add<UISimpleSpriteAnimator>(heroObject, ("_image", heroObject.AddComponent<Image>()))),

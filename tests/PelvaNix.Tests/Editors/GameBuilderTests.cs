@@ -58,7 +58,7 @@ namespace PelvaNix.Tests.Editors
             Click(Part<SecondaryToolClickSingleUse>("Redo"));
             Assert.Equal((byte)BlockColor.White, At(85, 88).blockColor);
         }
-    
+
         [Fact]
         public void AMarqueeSelectionIsMovedStampedAndDropped_EachChangeOneUndoStep()
         {
@@ -90,7 +90,7 @@ namespace PelvaNix.Tests.Editors
             Assert.Null(At(78, 89));
             Assert.NotNull(At(78, 86));
         }
-    
+
         [Fact]
         public void TheHerosStartIsMovedByItsHandleAndByARoomClickOnTheMap_WhichShowsTheRooms()
         {
@@ -104,12 +104,12 @@ namespace PelvaNix.Tests.Editors
             Click(Part<Minimap>("Minimap"));
             var map = MapContainer.GetComponentInChildren<GameEditorMap>();
             // One pixel a block: the painted blocks show, an empty cell does not.
-            Texture2D mapTexture = Part<Image>("Map").sprite.texture;
+            Texture2D mapTexture = Part<Image>("EditorMap").sprite.texture;
             Assert.NotEqual(0, mapTexture.GetPixels32()[87 * 169 + 89].a);
             Assert.Equal(0, mapTexture.GetPixels32()[60 * 169 + 60].a);
 
             // A tap on room (2, 3) of the map's 13 by 13 rooms puts the hero in its centre cell.
-            var grid = Part<GridInputReceiver>("MapGrid");
+            var grid = Part<GridInputReceiver>("EditorMapGrid");
             Rect rect = grid.GridTransform.RectTransformToScreenRect(null);
             var tap = new PointerEventData(EventSystem.current) { position = rect.min + new Vector2(2.5f, 3.5f) * (rect.size / 13f) };
             grid.OnPointerDown(tap);
@@ -117,12 +117,12 @@ namespace PelvaNix.Tests.Editors
             grid.OnPointerClick(tap);
             Assert.Equal(new IntPoint2D(32, 45), Game.playerStartCoordinate);
             Assert.Equal(new Vector2(32.5f, 45.5f), (Vector2)Part<Camera>("BuilderCamera").transform.localPosition);
-            Assert.Equal(new Vector2(20f, 30f), Part<RectTransform>("MapHero").anchoredPosition);
+            Assert.Equal(new Vector2(20f, 30f), Part<RectTransform>("EditorMapHero").anchoredPosition);
 
-            Click(Part<UITapOverlay>("MapOverlay"));
+            Click(Part<UITapOverlay>("EditorMapOverlay"));
             Assert.True(map == null);
         }
-    
+
         [Fact]
         public void BlockConfigsAreSetInTheirPopups()
         {
@@ -186,7 +186,7 @@ namespace PelvaNix.Tests.Editors
             Engine.Step(10);
             Assert.Equal(StoryEndFlag.VFX.Curtain, ((StoryEndFlag)At(82, 88).configData).vfx);
         }
-    
+
         [Fact]
         public void TriggersAreSetOnBlocksInTheirPopups_ATapOnAnEmptyCellDoesNothing()
         {
@@ -235,7 +235,7 @@ namespace PelvaNix.Tests.Editors
             Assert.Null(At(83, 89));
             Assert.False(Part<TriggerWeatherPopup>("WeatherPopup").gameObject.activeSelf);
         }
-    
+
         [Fact]
         public void TheHeroAndMusicAreSetInTheGlobalSettings_TheTitleCartridgeAndEngineInThePublishingSettings()
         {
@@ -284,7 +284,7 @@ namespace PelvaNix.Tests.Editors
             Assert.Equal("Castle", Part<TextMeshProUGUI>("BuilderTitle").text);
             Assert.Equal("Floor", Part<TextMeshProUGUI>("MidgroundTabText").text);
         }
-    
+
         [Fact]
         public void TheGameIsSavedOnLeavingTheBuilderAndLoadsBackWhole()
         {
@@ -329,7 +329,7 @@ namespace PelvaNix.Tests.Editors
             Assert.Equal(1, Builder.GameState.gameSettings.GlobalMusic);
             Assert.Equal(new IntPoint2D(86, 86), Game.playerStartCoordinate);
         }
-    
+
         [Fact]
         public void ArtFromTheHotBarIsPutOnBlocks_MidgroundArtIsPaintedAndErased()
         {
@@ -401,7 +401,7 @@ namespace PelvaNix.Tests.Editors
             Assert.False(game.Blocks.ContainsKey(new IntPoint2D(93, 86)));
             Assert.Equal((byte)BlockColor.Green, game.Blocks[new IntPoint2D(95, 89)].blockColor);
         }
-    
+
         [Fact]
         public void ACharacterPutOnACharacterSwapPowerUpIsTheCharacterItSwapsTo()
         {
@@ -424,7 +424,7 @@ namespace PelvaNix.Tests.Editors
             Assert.IsType<Character>(At(80, 86).Asset);
             Assert.Same(At(80, 86).Asset, ((PowerupCharacter)At(80, 86).configData).character);
         }
-    
+
         [Fact]
         public void TheGameIsTestPlayedFromTheBuilderAndTheEditorComesBackWhereTheHeroStopped()
         {
