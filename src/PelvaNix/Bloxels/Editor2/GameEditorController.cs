@@ -716,10 +716,10 @@ namespace PelvaNix.Bloxels.Editor2
 			switch(button.type)
 			{
 				case GameEditorGlobalSettings.Type.Character:
-					var fakeBlock = new Block((byte)BlockColor.Pink, _state.game.AssetData.character, null, null);
+					var fakeBlock = new Block((byte)BlockColor.Character, _state.game.AssetData.character, null, null);
 					_configPopupController.SetCharacterLabHeaderText(true);
-					// A temporary Pink block wraps the hero so the block config popup can edit it.
-					// Its Asset is read back as the new character on confirm.
+					// A temporary character (Purple) block wraps the hero so the character lab popup
+					// can edit it. Its Asset is read back as the new character on confirm.
 					if(_configPopupController.TryOpenPopupForBlock(_state,
 						new ConfigPopupTransitionData(fakeBlock, _state.game.playerStartCoordinate, _camera),
 						new ConfigTransitionListener(null, _startPosMover.ShowHandle), ()=>
@@ -1254,10 +1254,10 @@ namespace PelvaNix.Bloxels.Editor2
 					var replacementBlock = existingBlock.Clone();
 					replacementBlock.Asset = _state.artTool.Asset;
 
-					// An Orange block whose config is PowerupCharacter also holds a character
+					// A power-up (Pink) block whose config is PowerupCharacter also holds a character
 					// reference. It is kept pointing at the new art so that the config and the
 					// visuals stay in sync.
-					if (replacementBlock.blockColor == (byte)BlockColor.Orange && replacementBlock.Asset is Character && replacementBlock.configData is PowerupCharacter)
+					if (replacementBlock.blockColor == (byte)BlockColor.Pink && replacementBlock.Asset is Character && replacementBlock.configData is PowerupCharacter)
 					{
 						((PowerupCharacter) replacementBlock.configData).character = replacementBlock.Asset as Character;
 					}
@@ -1281,11 +1281,9 @@ namespace PelvaNix.Bloxels.Editor2
 			{
 				if (_state.game.RemoveMidgroundAtLocation(location))
 				{
-					// The undo entry for a removal records a clone of the old tile as its "after"
-					// value, while the game data and tile loader both have the cell cleared.
-					var replacementTile = oldMidground.Clone();
-					
-					_undoRedo.RegisterMidgroundChange(location, oldMidground, replacementTile);
+					// The undo entry for a removal records the cleared cell (null) as its "after"
+					// value, as the game data and tile loader have it.
+					_undoRedo.RegisterMidgroundChange(location, oldMidground, null);
 					_tileLoader.UpdateMidgroundTileDataAtLocation(location, null);
 				}
 			}
