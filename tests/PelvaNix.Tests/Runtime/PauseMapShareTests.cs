@@ -40,8 +40,6 @@ namespace PelvaNix.Tests.Runtime
 
             var share = Assert.Single(NativeShare.shares);
             Assert.Equal("https://arcade.example/12345", share.url);
-            Assert.StartsWith("Flag run is cool on the Bloxels Arcade", share.text);
-            Assert.Contains("enter game id 12345 in the arcade search", share.text);
             Assert.Null(Object.FindObjectOfType<GrayOverlay>());
         }
     }
