@@ -3,7 +3,6 @@ using PelvaNix.Utilities.Time;
 using PelvaNix.Utilities.Variables;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 
 namespace PelvaNix.Tests.Arcade
 {
@@ -53,13 +52,6 @@ namespace PelvaNix.Tests.Arcade
         }
 
 
-        public static ByteArray Bytes(int length)
-        {
-            var buffer = ScriptableObject.CreateInstance<ByteArray>();
-            buffer.Value = new byte[length];
-            return buffer;
-        }
-
         public static Sprite Sprite() => UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 
         /// <summary>
@@ -68,17 +60,8 @@ namespace PelvaNix.Tests.Arcade
         /// </summary>
         public static void Tap(Component target)
         {
-            var pointer = new PointerEventData(null);
             var graphic = target.GetComponent<UnityEngine.UI.Graphic>();
-            void Send<T>(Action<T> handle)
-            {
-                if (!target.gameObject.activeInHierarchy || (graphic != null && !graphic.raycastTarget)) return;
-                foreach (var handler in target.GetComponents<T>())
-                    if (!(handler is Behaviour behaviour) || behaviour.isActiveAndEnabled) handle(handler);
-            }
-            Send<IPointerDownHandler>(h => h.OnPointerDown(pointer));
-            Send<IPointerUpHandler>(h => h.OnPointerUp(pointer));
-            Send<IPointerClickHandler>(h => h.OnPointerClick(pointer));
+            if (graphic == null || graphic.raycastTarget) SceneKit.Tap(target);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace PelvaNix.Tests.Arcade
                 ("_navButton", Ui<UIButtonNav>("NavButton", t, ("_interactable", Ui<UIInteractable>("NavTap", t)))),
                 ("_searchField", SceneKit.Add<UISearchField>(search.gameObject, ("_inputField", search), ("_timer", Timer<FixedUpdateTimer>(search.gameObject)))),
                 ("_userAvatar", Ui<UIUserAvatar>("Avatar", t, ("_interactable", Ui<UIInteractable>("AvatarTap", t)), ("_uiImage", Ui<Image>("AvatarImage", t)),
-                    ("_defaultSprite", Sprite()), ("_bytes", Bytes(13 * 13)))));
+                    ("_defaultSprite", Sprite()), ("_bytes", SceneKit.Bytes(13 * 13)))));
 
             var radio = Ui("Filters", t).AddComponent<RadioButtonController>();
             var filters = new List<RadioButton>();
@@ -163,7 +163,7 @@ namespace PelvaNix.Tests.Arcade
             var background = Ui<RawImage>("Background", t);
             var fader = SceneKit.Add<GraphicFadeTweenComponent>(background.gameObject, ("_targetGraphic", background), ("fadedInAlpha", 1f));
             var container = Ui<PlayInfoContentContainer>("Container", t, ("_bgInteractable", Ui<UIInteractable>("BackgroundTap", t)), ("_bgFader", fader),
-                ("_bgRenderer", background), ("_bgByteBuffer", Bytes(169 * 169)));
+                ("_bgRenderer", background), ("_bgByteBuffer", SceneKit.Bytes(169 * 169)));
             container.gameObject.SetActive(false);
             InfoContainer = container.gameObject;
 
@@ -182,14 +182,14 @@ namespace PelvaNix.Tests.Arcade
                 ("_gameIDCopyButton", Ui<UIInteractable>("CopyCode", t)), ("_gameURLCopyButton", Ui<UIInteractable>("CopyURL", t)));
             var console = Ui<PlayConsole>("Console", t, ("_powerButton", Ui<UIInteractable>("Power", t)), ("_resetButton", Ui<UIInteractable>("Reset", t)), ("_backingConsole", Ui("AnimatedConsole", t)));
             var cartridge = Ui<Cartridge>("Cartridge", t, ("_cartridgeArtOptions", new[] { Sprite(), Sprite(), Sprite() }), ("_cartridgeRenderer", Ui<SpriteRenderer>("Cart", t)),
-                ("_colorRenderer", Ui<SpriteRenderer>("Fill", t)), ("_characterRenderer", Ui<SpriteRenderer>("Hero", t)), ("_buffer", Bytes(13 * 13)));
+                ("_colorRenderer", Ui<SpriteRenderer>("Fill", t)), ("_characterRenderer", Ui<SpriteRenderer>("Hero", t)), ("_buffer", SceneKit.Bytes(13 * 13)));
             CartAnimation = Ui<PlayInfoCartAnimation>("CartAnimation", t, ("_animator", Ui<Animator>("CartAnimator", t)), ("_cartridgeVisualizer", cartridge));
 
             var crt = Engine.CreatePrefab("CRT");
             SceneKit.Add<ScreenshotCrtRenderer>(crt, ("_filterController", crt.AddComponent<OLDTVFilter3>()), ("_tvFilterPreset", ScriptableObject.CreateInstance<OLDTVPreset>()),
                 ("_animator", crt.AddComponent<Animator>()), ("_screenshotSpriteRenderer", crt.AddComponent<SpriteRenderer>()));
             var screenshot = Ui<UIInteractable>("Screenshot", t);
-            var screenshots = Ui<PlayInfoScreenshots>("Screenshots", t, ("_crtPrefab", crt), ("_screenshotBuffer", Bytes(169 * 169)),
+            var screenshots = Ui<PlayInfoScreenshots>("Screenshots", t, ("_crtPrefab", crt), ("_screenshotBuffer", SceneKit.Bytes(169 * 169)),
                 ("_screenshot", SceneKit.Add<Screenshot>(screenshot.gameObject, ("_interactable", screenshot))), ("_timer", Timer<UpdateTimer>(Ui("Timer", t), 4f)));
 
             var fields = new List<(string, object)>

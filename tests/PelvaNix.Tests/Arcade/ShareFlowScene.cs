@@ -46,7 +46,7 @@ namespace PelvaNix.Tests.Arcade
             root.SetActive(false);
             var t = root.transform;
             Managers(t, out var fixedUpdates);
-            SceneKit.Add<MeshCache>(Ui("MeshCache", t), ("_fixedUpdateGroup", fixedUpdates), ("_frameByteBuffer", Bytes(13 * 13)));
+            SceneKit.Add<MeshCache>(Ui("MeshCache", t), ("_fixedUpdateGroup", fixedUpdates), ("_frameByteBuffer", SceneKit.Bytes(13 * 13)));
             Ui<Camera>("Main Camera", t).tag = "MainCamera";
 
             scene.Menus = Ui<StepMenuController>("Menus", t);
@@ -98,7 +98,7 @@ namespace PelvaNix.Tests.Arcade
 
             scene.Controller = Ui<ShareFlowController>("Controller", t, ("_stepTitleTab", Ui<StepTitleTab>("TitleTab", t, ("_label", Ui<TextMeshProUGUI>("Step", t)), ("_backgroundFill", Ui<Image>("StepFill", t)))),
                 ("_stepMenuController", m), ("_footer", footer), ("_homeButton", Ui<UIInteractable>("Home", t)), ("_navButton", Ui<UIInteractable>("Nav", t)),
-                ("_navMenuParent", Ui("NavParent", t).transform), ("_navMenuPrefab", NavMenuPrefab()), ("_screenshotBuffer", Bytes(13 * 13)), ("_musicLibrary", scene.MusicLibrary(t)),
+                ("_navMenuParent", Ui("NavParent", t).transform), ("_navMenuPrefab", NavMenuPrefab()), ("_screenshotBuffer", SceneKit.Bytes(13 * 13)), ("_musicLibrary", scene.MusicLibrary(t)),
                 ("_preLaunchUI", Ui("PreLaunch", t)), ("_postLaunchUI", Ui("PostLaunchUI", t)));
             root.SetActive(true);
             return scene;
@@ -149,7 +149,7 @@ namespace PelvaNix.Tests.Arcade
             Engine.RunEditorValidation(input.gameObject);
             return Ui<StartPositionMovementController>("StartMarker", parent, ("_inputReceiver", input), ("_tileLoader", tiles),
                 ("_characterRenderer", SceneKit.Add<EntityMeshRenderer>(hero, ("_stateRenderers", states))),
-                ("_backgroundRenderer", Ui<Bloxels.Gameplay.BackgroundRenderer>("BackgroundRenderer", parent, ("_renderers", new[] { Ui<SpriteRenderer>("BG", parent) }), ("_pixelBuffer", Bytes(169 * 169)))),
+                ("_backgroundRenderer", Ui<Bloxels.Gameplay.BackgroundRenderer>("BackgroundRenderer", parent, ("_renderers", new[] { Ui<SpriteRenderer>("BG", parent) }), ("_pixelBuffer", SceneKit.Bytes(169 * 169)))),
                 ("_tileCamera", Ui<Camera>("TileCamera", parent)), ("_tileWrapper", wrapper), ("_startPositionContainer", Ui("Start", parent).transform),
                 ("_startPositionDropIndicator", Ui("Drop", parent).transform), ("_startIconContainer", Ui("StartIcon", parent)), ("_innerArrowContainer", Ui("Inner", parent)),
                 ("_outerArrowContainer", Ui("Outer", parent)), ("_boundingBoxHeight", 13f));
@@ -165,7 +165,7 @@ namespace PelvaNix.Tests.Arcade
                 ("_titleTextComponent", Ui<TitleText>("TitleText", parent, ("_text", Ui<TextMeshProUGUI>("Text", parent)), ("_underlayText", Ui<TextMeshProUGUI>("Underlay", parent)))),
                 ("_startText", Ui<StartText>("StartText", parent, ("_textComponent", Ui<TextMeshProUGUI>("Start", parent)), ("_blinkCycler", Ui<TransformScaleCycler>("Blink", parent)), ("_timer", timer))),
                 ("_characterAnimator", Ui<UISimpleSpriteAnimator>("HeroAnimator", parent, ("_image", Ui<Image>("HeroImage", parent)))),
-                ("_frameBuffer", Bytes(13 * 13)), ("_developerTextComponent", Ui<TextMeshProUGUI>("Maker", parent)), ("_buttonTapPanel", Ui<Button>("TapPanel", parent)));
+                ("_frameBuffer", SceneKit.Bytes(13 * 13)), ("_developerTextComponent", Ui<TextMeshProUGUI>("Maker", parent)), ("_buttonTapPanel", Ui<Button>("TapPanel", parent)));
         }
 
         /// <summary>The test play's gameplay, waiting inactive until a test play starts.</summary>

@@ -190,10 +190,7 @@ namespace PelvaNix.Tests.Editors
 
         protected static void Click(Component button)
         {
-            var pointer = new PointerEventData(null);
-            foreach (var handler in button.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(pointer);
-            foreach (var handler in button.GetComponents<IPointerUpHandler>()) handler.OnPointerUp(pointer);
-            foreach (var handler in button.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(pointer);
+            SceneKit.Tap(button);
         }
 
         // ---- The older pixel art editor ----

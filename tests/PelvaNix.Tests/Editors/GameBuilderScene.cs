@@ -180,10 +180,7 @@ namespace PelvaNix.Tests.Editors
         /// </summary>
         protected static void Click(Component target)
         {
-            var data = new PointerEventData(EventSystem.current);
-            foreach (var handler in target.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(data);
-            foreach (var handler in target.GetComponents<IPointerUpHandler>()) handler.OnPointerUp(data);
-            foreach (var handler in target.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
+            SceneKit.Tap(target);
             Engine.Step(1);
         }
 
@@ -995,13 +992,6 @@ namespace PelvaNix.Tests.Editors
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
             return go;
-        }
-
-        protected static ByteArray Bytes(int length)
-        {
-            var bytes = ScriptableObject.CreateInstance<ByteArray>();
-            bytes.Value = new byte[length];
-            return bytes;
         }
 
         protected static Button Button(string name, Transform parent)

@@ -21,7 +21,6 @@ using PelvaNix.UI;
 using PelvaNix.Utilities.Tweening;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static PelvaNix.Tests.SceneKit;
@@ -132,21 +131,7 @@ namespace PelvaNix.Tests.Runtime
         public static void SetButton(string button, bool down) => Input.SetButton(button, down);
 
         /// <summary>A click on a UI element: pointer down, up, then click, as the event system sends them.</summary>
-        public static void Click(UIInteractable element)
-        {
-            var pointer = new PointerEventData(null);
-            element.OnPointerDown(pointer);
-            element.OnPointerUp(pointer);
-            element.OnPointerClick(pointer);
-        }
-
-        public static void Click(Button button)
-        {
-            var pointer = new PointerEventData(null);
-            button.OnPointerDown(pointer);
-            button.OnPointerUp(pointer);
-            button.OnPointerClick(pointer);
-        }
+        public static void Click(Component element) => SceneKit.Tap(element);
 
         /// <summary>
         /// Plays a transition through: the Animator stand-in runs no clips, so its clip's events
@@ -525,13 +510,6 @@ namespace PelvaNix.Tests.Runtime
             prefabs.storyGameplayTilePrefabs = new[] { StoryPrefab() };
             prefabs.OnAfterDeserialize();
             return prefabs;
-        }
-
-        private static ByteArray Bytes(int length)
-        {
-            var bytes = ScriptableObject.CreateInstance<ByteArray>();
-            bytes.Value = new byte[length];
-            return bytes;
         }
 
         private static GameObject Child(GameObject parent, string name)
