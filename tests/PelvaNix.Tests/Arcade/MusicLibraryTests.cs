@@ -12,14 +12,6 @@ namespace PelvaNix.Tests.Arcade
 {
     public sealed class MusicLibraryTests : ArcadeFixture
     {
-        public MusicLibraryTests()
-        {
-            // The bucket's tracks are static, loaded once in the app's run: each test's app loads them anew.
-            S3DataService.MusicTracks = null;
-            S3DataService.FullTracks.Clear();
-            S3DataService.CoverArt.Clear();
-        }
-
         [Fact]
         public void TheLibraryListsTheBucketsTracksPreviewsOneAndGivesTheChosenOneToTheShareFlow()
         {

@@ -54,11 +54,6 @@ namespace PelvaNix.Tests.Editors
         /// </summary>
         protected void OpenEditorScreen()
         {
-            // The bucket's tracks are kept in statics, which outlive Engine.Reset: a fresh start of
-            // the app has none yet.
-            S3DataService.MusicTracks = null;
-            S3DataService.FullTracks.Clear();
-            S3DataService.CoverArt.Clear();
             StartServer();
             Open();
             Require(RunUntilScene(SceneName.Home));

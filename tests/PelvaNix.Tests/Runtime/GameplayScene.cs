@@ -214,9 +214,7 @@ namespace PelvaNix.Tests.Runtime
             Add<PhysicsEventManager>(managers, ("_eventCache", Events));
             if (SoundManager.Instance == null)
             {
-                // Without GameInit no music bucket is loaded (a test that opened it may have left
-                // its tracks): every music choice plays the default track.
-                S3DataService.FullTracks.Clear();
+                // Without GameInit no music bucket is loaded: every music choice plays the default track.
                 Add<SoundManager>(managers, ("musicPlayer", managers.AddComponent<AudioSource>()), ("sfxPlayer", managers.AddComponent<AudioSource>()),
                     ("sfxPlayerBackup1", managers.AddComponent<AudioSource>()), ("sfxPlayerBackup2", managers.AddComponent<AudioSource>()),
                     ("sfxPlayerProjectiles", managers.AddComponent<AudioSource>()), ("progressBarPlayer", managers.AddComponent<AudioSource>()),

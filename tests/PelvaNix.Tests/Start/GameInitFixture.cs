@@ -38,6 +38,11 @@ namespace PelvaNix.Tests.Start
         public void Dispose()
         {
             Engine.Reset();
+            // The music bucket's tracks are statics, which outlive Engine.Reset as they outlive a
+            // scene: the next app run (or a test without the app) starts with none, as a fresh start has.
+            S3DataService.MusicTracks = null;
+            S3DataService.FullTracks.Clear();
+            S3DataService.CoverArt.Clear();
             UnityWebRequest.urlRedirects.Clear();
             Server?.Dispose();
             Application.persistentDataPath = _persistentDataPath;
