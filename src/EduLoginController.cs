@@ -296,18 +296,21 @@ public class EduLoginController : MonoBehaviour
         bloxelsLogoSmall.SetActive(false);
         bloxelsLogoLarge.SetActive(false);
 
-        // The class list comes from a fresh fetch of the saved user. If it fails the error is only
-        // logged, and no panel is left showing.
+        // The class list comes from a fresh fetch of the saved user. If it fails the error is
+        // logged and the teacher login is shown again.
         ServicesManager.Instance.DataService.GetUserById(UserSessionPrefs.ActiveUser._id,
             teacher => {
                 _classSelectController.Initialize(teacher);
                 _classSelectController.Show();
             },
-            handleServerError);
+            error => {
+                handleServerError(error);
+                ShowTeacherLogin();
+            });
     }
 
     /// <summary>
-    /// Only writes to the log; nothing on screen changes, so the teacher stays on an empty screen.
+    /// Only writes to the log; nothing on screen changes here.
     /// </summary>
     private void handleServerError(ServerError error) {
         switch (error.error.type) {
