@@ -250,6 +250,8 @@ public class EduPasswordEntryController : MonoBehaviour, IHandleServerError, ISt
                 ResetAllPasswordSlots();
                 nextButton.OnClick += HandleNextButtonPressed;
             }
+        } else {
+            nextButton.OnClick += HandleNextButtonPressed;
         }
     }
     public void HandleServerErrorWithMessage(ServerError error, string message) {
