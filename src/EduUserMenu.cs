@@ -353,7 +353,7 @@ public sealed class EduUserMenu : SingletonComponent<EduUserMenu>, IHandleServer
 	#region Avatar Grid View
 	private void PopulateAvatarScroller() {
 		// Input stays blocked until the library query returns or HandleServerError runs. The
-		// no-session return below skips the unregister, leaving the block in place.
+		// no-session return below unregisters the block before returning.
 		InputBlockingManager.Instance.RegisterBlock(this);
 		SelectableAvatar.CurrentSelectionOutline = null;
 
@@ -369,6 +369,7 @@ public sealed class EduUserMenu : SingletonComponent<EduUserMenu>, IHandleServer
 		}
 
 		if (!UserSessionPrefs.HasActiveSession()) {
+			InputBlockingManager.Instance.UnregisterBlock(this);
 			_noAvatarResults.SetActive(true);
 			return;
 		}
