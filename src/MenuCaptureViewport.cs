@@ -64,8 +64,6 @@ public class MenuCaptureViewport : UIMenuPanel {
 		uiButtonDismiss.OnClick += Dismiss;
 		uiButtonHelp.OnClick += HandleHelpOverlay;
 		_helpOverlay.OnClick += HandleHelpOverlay;
-		UnityCaptureEventManager.instance.StartListening(CaptureEvent.ProcessPass, HandleProcessPass);
-		UnityCaptureEventManager.instance.StartListening(CaptureEvent.ClassificationComplete, HandleProcessComplete);
 		_uiFlipToggle.OnToggle += HandleCaptureFlipToggle;
 		StartCoroutine("HelpTimer");
 	}
@@ -83,6 +81,11 @@ void Update() {
 		retardDerpDerp.SetActive(false);
 	}
 }
+
+	void OnEnable() {
+		UnityCaptureEventManager.instance.StartListening(CaptureEvent.ProcessPass, HandleProcessPass);
+		UnityCaptureEventManager.instance.StartListening(CaptureEvent.ClassificationComplete, HandleProcessComplete);
+	}
 
 	void OnDisable() {
 		UnityCaptureEventManager.instance.StopListening(CaptureEvent.ProcessPass, HandleProcessPass);
