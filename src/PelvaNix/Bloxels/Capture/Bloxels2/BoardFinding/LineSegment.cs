@@ -169,7 +169,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
             q.y -= p.y;
             r.y -= p.y;
 
-            LineSegment qp = new LineSegment(p, q);
+            LineSegment qp = new LineSegment(new Point(0, 0), q);
             r.x -= q.x;
             r.y -= q.y;
 
