@@ -166,7 +166,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.Classification.Algorithms
 
 			for (int i = 0; i < sizeMatImg; i++)
             {
-				int index = i + 1;
+				int index = i % img.channels() + 1;
 				
 				//decide currentMixToRGB, apply mix and then update arrRGB
                 if (index % 3 == 0)
