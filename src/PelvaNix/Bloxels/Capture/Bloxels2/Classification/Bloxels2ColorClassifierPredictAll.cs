@@ -61,7 +61,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.Classification
 
                     lastBlockColor = (BlockColor)mode;
                     _blockColors[col, row] = lastBlockColor;
-                    _colorResults[col, convertedRow][0] = mode;
+                    _colorResults[col, row][0] = mode;
 
                     classifiedColors[col, convertedRow] = _blockColors[col, row];
                     colorResults[col, convertedRow] = _colorResults[col, row];
