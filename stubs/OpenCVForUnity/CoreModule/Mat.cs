@@ -46,6 +46,7 @@ namespace OpenCVForUnity.CoreModule
         public int type() => (int)m.Type();
         public Size size() => new Size(m.Cols, m.Rows);
         public string dump() => m.Dump();
+        public void Dispose() => m.Dispose();
 
         public Mat submat(int rowStart, int rowEnd, int colStart, int colEnd)
         {

@@ -202,6 +202,10 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.Classification
             // Both threshold mats start as copies of the Lab L (lightness) channel.
             labChannels[0].copyTo(_gridThreshLowsMat);
             labChannels[0].copyTo(_gridThreshHighsMat);
+            foreach (Mat channel in labChannels)
+            {
+                channel.Dispose();
+            }
         }
 
         protected void ThresholdGridMat()
