@@ -28,12 +28,11 @@ namespace PelvaNix.Bloxels.DataStructures
 		}
 
 		/// <summary>
-		/// Hashes by internal id while equality compares server ids, so two tags that are equal but
-		/// carry different internal ids land in different hash buckets.
+		/// Hashes by server id, the same field that equality compares.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return packInternalId;
+			return packServerId == null ? 0 : packServerId.GetHashCode();
 		}
 
 		public override bool Equals(object obj)
