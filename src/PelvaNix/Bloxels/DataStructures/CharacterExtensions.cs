@@ -275,9 +275,9 @@ namespace PelvaNix.Bloxels.DataStructures
 			int len1 = allDecorationStates.Length;
 			int framecount = allDecorationStates[stateArrayIndex].Frames.Length;
 
-			// The clamp uses only the first state's frame count, so an index past it is cut to
+			// The clamp uses the frame count across all states, so an index past it is cut to
 			// that count before the walk starts.
-			index = (byte)Mathf.Clamp(index, 0, framecount);
+			index = (byte)Mathf.Clamp(index, 0, character.GetFrameCount());
 
 			// Walks the flat pose index across states; with a first state of 3 frames, index 4
 			// lands on the next state's frame 0.
