@@ -54,7 +54,7 @@ namespace PelvaNix.Bloxels.DataStructures.Serialization
 
         public void Test169x169BinarySerializeAndDeserialize10x()
         {
-            Decoration toSerialize = Utilities.CreateRandomDecoration(13, 13, 1);
+            Decoration toSerialize = Utilities.CreateRandomDecoration(169, 169, 1);
             // The dimensions passed here appear only in the log text. The object that is timed is
             // the one built on the line above.
             TestSerializationAndDeserialization(toSerialize, 10, 169, 169, 1, (byte)0);
@@ -62,13 +62,13 @@ namespace PelvaNix.Bloxels.DataStructures.Serialization
 
         public void Test169x169BinarySerializeAndDeserialize100x()
         {
-            Decoration toSerialize = Utilities.CreateRandomDecoration(13, 13, 1);
+            Decoration toSerialize = Utilities.CreateRandomDecoration(169, 169, 1);
             TestSerializationAndDeserialization(toSerialize, 100, 169, 169, 1, (byte)0);
         }
 
         public void Test169x169BinarySerializeAndDeserialize1000x()
         {
-            Decoration toSerialize = Utilities.CreateRandomDecoration(13, 13, 1);
+            Decoration toSerialize = Utilities.CreateRandomDecoration(169, 169, 1);
             TestSerializationAndDeserialization(toSerialize, 1000, 169, 169, 1, (byte)0);
         }
         #endregion
