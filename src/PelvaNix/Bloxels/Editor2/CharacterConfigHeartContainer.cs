@@ -59,14 +59,16 @@ namespace PelvaNix.Bloxels.Editor2
 
             for (int i = 0; i < numFilled; i++)
             {
-                _images[i].sprite = _filledSprite;
+                if (_images[i] != null)
+                    _images[i].sprite = _filledSprite;
             }
 
             // Stops at the length from before the resize, so hearts added by the resize are not
             // reset here.
-            for (int i = numFilled; i < currentLength; i++)
+            for (int i = numFilled; i < Mathf.Min(currentLength, _images.Length); i++)
             {
-                _images[i].sprite = _emptySprite;
+                if (_images[i] != null)
+                    _images[i].sprite = _emptySprite;
             }
         }
     }
