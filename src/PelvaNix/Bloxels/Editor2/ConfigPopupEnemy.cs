@@ -66,9 +66,9 @@ namespace PelvaNix.Bloxels.Editor2
             _panelJump.SetActive(gameType != GameSettings.Type.TopDown);
             _stompButton.SetController(_gameEditorState);
 
-            // Only BubbleGame gets the full panel size; every other engine gets the size without
-            // the jump panel.
-            _rectPanelConfigOptions.sizeDelta = gameType == GameSettings.Type.BubbleGame ? _fullSize : _sizeWithoutJumpPanel;
+            // Only TopDown gets the size without the jump panel; every other engine gets the full
+            // panel size.
+            _rectPanelConfigOptions.sizeDelta = gameType != GameSettings.Type.TopDown ? _fullSize : _sizeWithoutJumpPanel;
 
             //get character
             Character character = null;
