@@ -117,8 +117,8 @@ namespace PelvaNix.Bloxels.Editor2
 	{
 		private UndoRedo _undoRedo = new UndoRedo();
 		/// <summary>
-		/// A later change at the same cell replaces the earlier buffer entry, so only the last
-		/// before/after pair per cell is kept.
+		/// A later change at the same cell replaces the earlier buffer entry's after value, so each
+		/// cell keeps its first before and its last after.
 		/// </summary>
 		private Dictionary<IntPoint2D, BlockChangeData> _blockChangeBuffer = new Dictionary<IntPoint2D, BlockChangeData>(169);
 		private Dictionary<IntPoint2D, MidgroundChangeData> _midgroundChangeBuffer = new Dictionary<IntPoint2D, MidgroundChangeData>(169);
@@ -151,6 +151,8 @@ namespace PelvaNix.Bloxels.Editor2
 			{
 				return;
 			}
+			BlockChangeData existingBlockChange;
+			if (_blockChangeBuffer.TryGetValue(coordinate, out existingBlockChange)) before = existingBlockChange.before;
 			_blockChangeBuffer[coordinate] = new BlockChangeData(before, after);
 		}
 
@@ -161,6 +163,8 @@ namespace PelvaNix.Bloxels.Editor2
 			{
 				return;
 			}
+			MidgroundChangeData existingMidgroundChange;
+			if (_midgroundChangeBuffer.TryGetValue(coordinate, out existingMidgroundChange)) before = existingMidgroundChange.before;
 			_midgroundChangeBuffer[coordinate] = new MidgroundChangeData(before, after);
 		}
 
