@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.Utilities.UI;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace PelvaNix.Bloxels.Editor2
@@ -30,12 +31,24 @@ namespace PelvaNix.Bloxels.Editor2
         [SerializeField] private SettingsButton[] _buttons = default;
 
         private Dictionary<Type, SettingsButton> _buttonLookup;
+        private UnityAction[] _clickActions;
+
+        private void RemoveClickListeners()
+        {
+            if (_clickActions == null)
+                return;
+            for (int i = 0; i < _clickActions.Length; i++)
+                _buttons[i].button.onClick.RemoveListener(_clickActions[i]);
+            _clickActions = null;
+        }
 
         public void Initialize(IGlobalSettingsButtonListener controller)
         {
+            RemoveClickListeners();
             _controller = controller;
 
             // inject interactions
+            _clickActions = new UnityAction[_buttons.Length];
             _buttonLookup = new Dictionary<Type, SettingsButton>(_buttons.Length);
             for (int i = 0; i < _buttons.Length; i++)
             {
@@ -45,7 +58,8 @@ namespace PelvaNix.Bloxels.Editor2
                 _buttonLookup.Add(button.type, button);
                 // The lambda captures this iteration's copy of the struct, so each button reports
                 // its own entry.
-                button.button.onClick.AddListener(() => _controller.NotifyGlobalSettingsButtonClicked(button));
+                _clickActions[i] = () => _controller.NotifyGlobalSettingsButtonClicked(button);
+                button.button.onClick.AddListener(_clickActions[i]);
             }
         }
 
@@ -85,11 +99,11 @@ namespace PelvaNix.Bloxels.Editor2
         }
 
         /// <summary>
-        /// Releases the spawned sprites, but the click listeners added in Initialize stay attached
-        /// to the buttons.
+        /// Releases the spawned sprites and removes the click listeners added in Initialize.
         /// </summary>
         public void Uninitialize()
         {
+            RemoveClickListeners();
             _controller = null;
             var provider = SpriteProvider.Instance;
             provider.DespawnFrame(_buttonLookup[Type.Character].displayImage);
