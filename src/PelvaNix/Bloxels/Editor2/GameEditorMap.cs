@@ -30,8 +30,7 @@ namespace PelvaNix.Bloxels.Editor2
             // The map sprite is spawned here and must be released with DespawnGameMapSprite, as
             // Rebuild and OnDestroy do.
             _map.sprite = _spriteCreator.SpawnGameMapSprite(game);
-            // Interactions are wired only here, while OnDisable unwires them, so a re-enable
-            // without another Initialize leaves the map without input.
+            // Interactions are wired here and again in OnEnable, while OnDisable unwires them.
             SetupInteractions();
             // The grid input is fixed at 13 by 13 cells.
             _gridInput.SetGridSize(13, 13);
@@ -51,6 +50,15 @@ namespace PelvaNix.Bloxels.Editor2
         private void OnDestroy()
         {
             _spriteCreator.DespawnGameMapSprite(_map);
+        }
+
+        private void OnEnable()
+        {
+            if (_controller != null)
+            {
+                DisableInteractions();
+                SetupInteractions();
+            }
         }
 
         private void OnDisable()
