@@ -21,6 +21,7 @@ namespace PelvaNix.Bloxels.Editor2
 		};
 
 		UnityEngine.UI.Toggle _toggle;
+		UnityEngine.Events.UnityAction<bool> _onToggle;
 
 		/// <summary>
 		/// The label is set from the saved engine type, then follows the toggle: on selects
@@ -31,18 +32,30 @@ namespace PelvaNix.Bloxels.Editor2
 			_toggle = engineTypeToggle;
 			// Indexing throws KeyNotFoundException for any engine type missing from MidBgText.
 			Set(MidBgText[state.gameSettings.EngineType]);
-			_toggle.onValueChanged.AddListener((isOn) =>
+			_onToggle = (isOn) =>
 			{
 				Set(MidBgText[isOn ? GameSettings.Type.TopDown : GameSettings.Type.Platformer]);
-			});
+			};
+			_toggle.onValueChanged.AddListener(_onToggle);
 		}
 
 		/// <summary>
-		/// Removes every listener on the shared toggle, including ones added elsewhere, and
-		/// Initialize does not add them back on re-enable.
+		/// Removes only this component's listener from the shared toggle; it is added back on re-enable.
 		/// </summary>
 		void OnDisable ()
-			=> _toggle.onValueChanged.RemoveAllListeners();
+		{
+			if (_toggle != null)
+				_toggle.onValueChanged.RemoveListener(_onToggle);
+		}
+
+		void OnEnable ()
+		{
+			if (_toggle != null)
+			{
+				_toggle.onValueChanged.RemoveListener(_onToggle);
+				_toggle.onValueChanged.AddListener(_onToggle);
+			}
+		}
 
 		public void Set(string text)
 		{
