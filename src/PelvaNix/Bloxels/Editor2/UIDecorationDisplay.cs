@@ -87,6 +87,7 @@ namespace PelvaNix.Bloxels.Editor2
             _display.enabled = false;
             _dataModel = null;
             _display.sprite = null;
+            ReturnSpritesToPool();
             _frameSprites = null;
         }
 
