@@ -157,8 +157,8 @@ namespace PelvaNix.Bloxels.EditorTools
         /// </summary>
         public void Paste( Background background )
         {
-            _editorState.CurrentBackground.BlockColors       = background.BlockColors;
-            _editorState.CurrentBackground.PaletteLookup     = background.PaletteLookup;
+            _editorState.CurrentBackground.BlockColors       = (byte[])background.BlockColors.Clone();
+            _editorState.CurrentBackground.PaletteLookup     = (byte[])background.PaletteLookup.Clone();
             _editorState.CurrentBackground.quickArt          = background.quickArt;
             _editorState.CurrentBackground.Width             = background.Width;
             _editorState.CurrentBackground.Height            = background.Height;
