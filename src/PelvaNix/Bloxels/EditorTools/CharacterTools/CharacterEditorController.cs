@@ -721,7 +721,7 @@ namespace PelvaNix.Bloxels.EditorTools.CharacterTools
             {
                 CurrentDecoration.Frames[index].Clear();
                 SetupForFrame(CurrentDecoration.Frames[index]);
-                Timeline.UpdateActiveFrame(CurrentDecoration.Frames[index].blockColors);
+                Timeline.UpdateActiveFrame((byte[]) FrameTextureBuffer);
                 Timeline.ActivateView(index);
                 Timeline.UpdateAllIndexLabels();
                 FpsController.SetData(Timeline.GetActiveSprites(), CurrentDecoration.FPS);
