@@ -32,7 +32,8 @@ namespace PelvaNix.Bloxels.EditorTools
                 float angle = (((i *  (360f / divisions)) + initialAngle) * -1);
                 Quaternion rotation = Quaternion.Euler(new Vector3(0, 0, angle));
                 
-                GameObject g = Instantiate(new GameObject("Slice", typeof(ColorSlice)), sliceContainer);
+                GameObject g = new GameObject("Slice", typeof(ColorSlice));
+                g.transform.SetParent(sliceContainer, false);
                 
                 g.transform.localRotation = rotation;
                 RectTransform rect = g.transform as RectTransform;
