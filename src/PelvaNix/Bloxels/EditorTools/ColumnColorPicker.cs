@@ -36,7 +36,10 @@ namespace PelvaNix.Bloxels.EditorTools
             // Grid input must be sized before the first pointer event arrives, and that is why it
             // is done in Awake and not in Start.
             _input.SetGridSize(_gridSize.x, _gridSize.y, false, false);
-            InitTexture();
+            if (_spectrum == null)
+            {
+                InitTexture();
+            }
         }
 
         private void Start()
@@ -70,6 +73,7 @@ namespace PelvaNix.Bloxels.EditorTools
             // run, so the texture is created lazily here.
             if (_spectrum == null)
             {
+                _rawImage = GetComponent<RawImage>();
                 InitTexture();
             }
 
