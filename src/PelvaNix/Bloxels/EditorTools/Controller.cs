@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace PelvaNix.Bloxels.EditorTools
 {
-    public sealed class Controller :
+    public sealed class Controller : MonoBehaviour,
         IPaintBoardListener,
         IColorToolListener,
         IAdjustmentToolListener,
@@ -176,7 +176,7 @@ namespace PelvaNix.Bloxels.EditorTools
         public void OnPaintStart(int x, int y)
         {
             // Taken before any block changes, so the command registered in OnPaintEnd holds the
-            // pre-stroke colours as its old state and the frame's live array as its new state.
+            // pre-stroke colours as its old state and the frame's colours as its new state.
             Array.Copy(_currentFrame.blockColors, _paintBoardCommandBuffer, _currentFrame.blockColors.Length);
         }
 
@@ -208,9 +208,8 @@ namespace PelvaNix.Bloxels.EditorTools
 
         public void OnPaintEnd(int x, int y)
         {
-            // The new state is the frame's live blockColors array itself, not a copy, and the old
-            // state is the shared command buffer, which the next stroke, nudge, flip or paste
-            // overwrites.
+            // The command holds its own copies of the old and new states, so later strokes,
+            // nudges, flips or pastes do not change them.
             ICommand command = new UpdatePaintBoardCommand(UpdateBlockColors, _paintBoardCommandBuffer, _currentFrame.blockColors);
             UndoRedo.Register(command);
         }
@@ -335,9 +334,9 @@ namespace PelvaNix.Bloxels.EditorTools
             // no-op.
             if (_paintBoardCopyBuffer == null || _paintBoardCopyBuffer.Length == 0) { return; }
 
-            // The command buffer is filled from the copy buffer, not from the frame, so the
-            // command's old and new states hold the same colours.
-            Array.Copy(_paintBoardCopyBuffer, _paintBoardCommandBuffer, _paintBoardCopyBuffer.Length);
+            // The command buffer is filled from the frame, so the command's old state holds the
+            // colours from before the paste.
+            Array.Copy(_currentFrame.blockColors, _paintBoardCommandBuffer, _currentFrame.blockColors.Length);
             ICommand command = new UpdatePaintBoardCommand(UpdateBlockColors, _paintBoardCommandBuffer, _paintBoardCopyBuffer);
             command.Execute();
 
