@@ -122,17 +122,17 @@ IEditorCaptureListener, IHandleCaptureStation
     void OnDisable() { UnBindButtonActions(); }
 
     /// <summary>
-    /// Saves when the app regains focus, and does nothing on focus loss.
+    /// Saves when the app loses focus, and does nothing when it regains focus.
     /// </summary>
     void OnApplicationFocus(bool hasFocus) {
-        if (hasFocus) { TrySaveInCurrentMode(); }
+        if (!hasFocus) { TrySaveInCurrentMode(); }
     }
 
     /// <summary>
-    /// Saves on resume, not on pause.
+    /// Saves on pause, not on resume.
     /// </summary>
     void OnApplicationPause(bool isPaused) {
-        if (!isPaused) { TrySaveInCurrentMode(); }
+        if (isPaused) { TrySaveInCurrentMode(); }
     }
 
     /// <summary>
