@@ -147,9 +147,10 @@ namespace PelvaNix.Bloxels.EditorTools
         {
             // Leaves the tween in place while still in Game mode; outside it, a later register tap
             // would reach a null punch.
-            if (_editorState.CurrentMode != EditorState.Mode.Game)
+            if (_editorState.CurrentMode != EditorState.Mode.Game && _dummyTweenTransform != null)
             {
                 Destroy(_dummyTweenTransform.gameObject);
+                _dummyTweenTransform = null;
                 punch = null;
             }
         }
