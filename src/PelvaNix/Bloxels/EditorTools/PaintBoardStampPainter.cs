@@ -23,7 +23,7 @@ namespace PelvaNix.Bloxels.EditorTools {
             _width = width;
             _height = height;
             _blockColors = blockColors;
-            _currentStamp = activeStamp ?? null;
+            SetStamp(activeStamp);
         }
 
         public void SetActiveBlockColor(byte b) { }
