@@ -137,6 +137,8 @@ namespace DG.Tweening
             t.Kill();
         }
 
+        public static bool IsActive(this Tween t) => t.active;
+
         public static bool IsPlaying(this Tween t) => t.active && t.isPlaying;
 
         public static float Duration(this Tween t, bool includeLoops = true) =>

@@ -21,6 +21,7 @@ namespace PelvaNix.Bloxels.EditorTools
 		[SerializeField] private RectTransform _rect = null;
 
 		private Tweener _scaleTween;
+		private Vector3 _originalScale;
 
 		#region Lifecycle
 		private void OnValidate()
@@ -65,14 +66,18 @@ namespace PelvaNix.Bloxels.EditorTools
 
 		public void UpdateForPaletteChange()
 		{
-			if (_scaleTween != null)
+			if (_scaleTween != null && _scaleTween.IsActive())
 			{
-				// Killing the running tween first keeps a half-shrunk scale from being captured as
-				// the original.
+				// A running tween is killed and the scale captured before it is reused, so a
+				// half-shrunk scale is never taken as the original.
 				_scaleTween.Kill();
 			}
+			else
+			{
+				_originalScale = _rect.localScale;
+			}
 
-			var originalScale = _rect.localScale;
+			var originalScale = _originalScale;
 
 			// Shrinks to zero over 0.5s, redraws at the smallest point, then grows back over 0.3s
 			// to the scale captured before the shrink.
