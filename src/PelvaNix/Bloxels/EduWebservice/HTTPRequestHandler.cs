@@ -162,7 +162,7 @@ public class HttpRequestHandler {
 	}
 
 	/// <summary>
-	/// Network failures throw first; otherwise a parsable error body throws either on a non-200
+	/// Network failures throw first; otherwise a parsable error body throws either on a non-2xx
 	/// code or when its own status code is positive, so a 200 with an error payload still counts as
 	/// failure.
 	/// </summary>
@@ -170,7 +170,18 @@ public class HttpRequestHandler {
 		CheckForNetworkError(request);
 		var err = CheckForServerError(request);
 
-		if (err != null && request.responseCode != 200) {
+		// an HTTP error code whose body is empty or an array still fails the call
+		if (err == null && request.result == UnityWebRequest.Result.ProtocolError) {
+			Debug.LogError($"got an error on call: {request.method} {request.url} ({request.responseCode})");
+			throw new ServerError {
+				message = request.error,
+				error = new ServerError.ErrorDetails {
+					httpStatusCode = (int)request.responseCode
+				}
+			};
+		}
+
+		if (err != null && (request.responseCode < 200 || request.responseCode >= 300)) {
 			// throw on HTTP error codes
 			Debug.LogError($"got an error on call: {request.method} {request.url} ({request.responseCode})");
 			Debug.LogError(err);
