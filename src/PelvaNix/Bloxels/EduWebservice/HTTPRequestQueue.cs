@@ -240,10 +240,13 @@ public class HttpRequestQueue : MonoBehaviour {
 
 					if (!_canceled) {
 						// An empty-callback job never looks at the body; for the others an empty
-						// response would throw on the index, which the ServerError catch does not
-						// handle.
+						// response passes a default value or an empty array to the callback.
 						if (_emptySuccessCallback != null) {
 							_emptySuccessCallback();
+						}
+						else if (string.IsNullOrEmpty(responseText)) {
+							_successCallback?.Invoke(default(T));
+							_arraySuccessCallback?.Invoke(new T[0]);
 						}
 						else if (responseText[0] == '[') {
 							if (_arraySuccessCallback != null) {
@@ -297,6 +300,10 @@ public class HttpRequestQueue : MonoBehaviour {
 
 				if (_emptySuccessCallback != null) {
 					_emptySuccessCallback();
+				}
+				else if (string.IsNullOrEmpty(responseText)) {
+					_successCallback?.Invoke(default(T));
+					_arraySuccessCallback?.Invoke(new T[0]);
 				}
 				else if (responseText[0] == '[') {
 					if (_arraySuccessCallback != null) {
