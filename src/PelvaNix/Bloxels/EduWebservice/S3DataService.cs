@@ -132,6 +132,7 @@ namespace PelvaNix.Bloxels.EduWebservice
 
             for (int i = 0; i < MusicTracks.Length; i++)
             {
+                int index = i;
                 yield return StartCoroutine(LoadMusicBundle(MusicTracks[i], (info, error) =>
                 {
 
@@ -145,7 +146,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                     {
                         if (!string.IsNullOrEmpty(info.title))
                         {
-                            tracks[i] = info;
+                            tracks[index] = info;
                         }
 
                     }
@@ -161,6 +162,8 @@ namespace PelvaNix.Bloxels.EduWebservice
                     queue.Dequeue()?.Invoke(tracks[waitingCallbacksForId.Key], null);
                 }
             }
+
+            callback?.Invoke(errors.Count == 0, errors.Count > 0 ? errors[errors.Count - 1] : null);
         }
 
         void EnqueueCallback(int id, Action<TrackInfo, ServerError> callback)
@@ -193,7 +196,7 @@ namespace PelvaNix.Bloxels.EduWebservice
 
             using (UnityWebRequest webRequest = UnityWebRequestAssetBundle.GetAssetBundle(assetBundleUrl, bundleHash, 0))
             {
-                yield return webRequest.Send();
+                yield return webRequest.SendWebRequest();
                 if (webRequest.result != UnityWebRequest.Result.Success)
                 {
                     track.loading = false;
@@ -292,6 +295,11 @@ namespace PelvaNix.Bloxels.EduWebservice
 
                 }
 
+            }
+
+            if (counter == trackList.Count)
+            {
+                callback?.Invoke(clips, lastError);
             }
 
         }
