@@ -20,8 +20,7 @@ namespace PelvaNix.Bloxels.EduWebservice {
         public NotificationCenter Notifications { get { return SingletonComponent<NotificationCenter>.Instance; } }
 
         private void OnEnable() {
-            // Each enable fetches the first 20 again and appends them, so re-enabling duplicates
-            // entries.
+            // Each enable fetches the first 20 again; a first page replaces the loaded games.
             Fetch(20, 0);
         }
 
@@ -31,6 +30,9 @@ namespace PelvaNix.Bloxels.EduWebservice {
         /// </summary>
         public void Fetch(int limit, int skip) {
             SingletonComponent<ServicesManager>.Instance.DataService.GetGamesPaged(limit, skip, games => {
+                if (skip == 0) {
+                    _availableGames.Clear();
+                }
                 _availableGames.AddRange(games);
                 if (OnGamesLoaded != null) {
                     OnGamesLoaded(_availableGames);
