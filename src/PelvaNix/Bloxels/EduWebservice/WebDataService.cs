@@ -857,12 +857,11 @@ namespace PelvaNix.Bloxels.EduWebservice
         }
 
         /// <summary>
-        /// The search string goes into the URL without escaping, so spaces or &amp; change the
-        /// query.
+        /// The search string is escaped before it goes into the URL.
         /// </summary>
         public async Task<ServerResponse<SharedGameMeta[]>> SearchTitles(string searchString, string fromId = "", int limit = 20)
         {
-            var endpoint = $"playandshare/games/search?title={searchString}&from={fromId}&limit={limit}";
+            var endpoint = $"playandshare/games/search?title={Uri.EscapeDataString(searchString ?? string.Empty)}&from={fromId}&limit={limit}";
             return await GetGames(endpoint);
         }
 
@@ -874,7 +873,7 @@ namespace PelvaNix.Bloxels.EduWebservice
 
         public async Task<ServerResponse<SharedGameMeta[]>> SearchTerm(string searchString, string fromId = "", int limit = 20)
         {
-            var endpoint = $"playandshare/games/search?term={searchString}&from={fromId}&limit={limit}";
+            var endpoint = $"playandshare/games/search?term={Uri.EscapeDataString(searchString ?? string.Empty)}&from={fromId}&limit={limit}";
             return await GetGames(endpoint);
         }
 
