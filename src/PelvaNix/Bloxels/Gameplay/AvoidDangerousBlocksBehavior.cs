@@ -91,7 +91,7 @@ namespace PelvaNix.Bloxels.Gameplay
 			// The tiny addend keeps the division below from dividing by exactly zero when the
 			// entity stands still.
 			var adjustFactor = Mathf.Abs(entity.Velocity.x) + _velocityErrorRange;
-			return _inputDelayInterval * (1 / adjustFactor);
+			return Mathf.Min(_inputDelayInterval, _inputDelayInterval * (1 / adjustFactor));
 		}
 	}
 }
