@@ -53,6 +53,7 @@ namespace PelvaNix.Bloxels.Gameplay
 			// to 0.
 			if (_staticFrameCount >= _staticFrameThreshold)
 			{
+				enabled = false;
 				Destroy(_attachedEntity.gameObject);
 				LoadStaticEntity();
 				return;
