@@ -22,6 +22,8 @@ namespace PelvaNix.Bloxels.Gameplay
 
         [SerializeField] private AudioClip _pickupSfx;
 
+        private Tween _pushTween;
+
         public HashSetIFixedUpdate FixedUpdateGroup => _fixedUpdateGroup;
 
         private void OnEnable()
@@ -37,8 +39,8 @@ namespace PelvaNix.Bloxels.Gameplay
         public void ManagedFixedUpdate()
         {
             if (_carrier.alternateInput.pressedThisFrame) {
-                // A child named like the push prefab blocks another push until it is gone.
-                if (_carrier.transform.Find(_pushBlockPrefab.name) == null) {
+                // A child named like the push prefab, or a push still tweening, blocks another push until it is gone.
+                if (_carrier.transform.Find(_pushBlockPrefab.name) == null && (_pushTween == null || !_pushTween.IsActive())) {
                     _carrier.alternateInput.pressedThisFrame = false;
                     Push(_tracker.ClosestEntity);
                 }
@@ -74,7 +76,7 @@ namespace PelvaNix.Bloxels.Gameplay
             // moves it visually over 0.3 seconds.
             IntPoint2D adjustedPoint = new IntPoint2D(Mathf.FloorToInt(movingBlockLocation.x), Mathf.FloorToInt(movingBlockLocation.y));
             movingBlock.Load(adjustedPoint);
-            movingBlock.transform.DOLocalMove(movingBlockLocation, 0.3f).SetEase(Ease.InOutExpo);
+            _pushTween = movingBlock.transform.DOLocalMove(movingBlockLocation, 0.3f).SetEase(Ease.InOutExpo);
             existingActionBlock.Unload(true);
         }
     }
