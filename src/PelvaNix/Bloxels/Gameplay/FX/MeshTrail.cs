@@ -57,7 +57,9 @@ namespace PelvaNix.Bloxels.Gameplay.FX
 				//Immediately destroy and clearout any remaining trails and unsuscribe from updates.
 				while (_emittedMeshTransforms.Count > 0)
 				{
-					UnityEngine.Object.Destroy(_emittedMeshTransforms.Dequeue().Item1.gameObject);
+					var t = _emittedMeshTransforms.Dequeue().Item1;
+					if (t != null)
+						UnityEngine.Object.Destroy(t.gameObject);
 				}
 
 				_emittedMeshTransforms.Clear();
