@@ -100,11 +100,11 @@ namespace PelvaNix.Bloxels.Gameplay
             }
 
             SoundManager.Instance.PlaySound(_sfxRefreeze);
-            // Bumps the current scale by 15% and tweens back to one, which gives a pulse; any
+            // Bumps the current scale by 15% and tweens back to the size scale, which gives a pulse; any
             // running scale tween is killed first so they don't fight.
             transform.localScale *= 1.15f;
             transform.DOKill();
-            transform.DOScale(Vector3.one, 0.2f);
+            transform.DOScale(_originalScale, 0.2f);
 
             _animator.Play(_FREEZE_ANIM_STATE_NAME, 0, 0);
         }
@@ -125,10 +125,10 @@ namespace PelvaNix.Bloxels.Gameplay
             // scale.
             _meshFilter.transform.localScale = new Vector3(currScale.x * Mathf.Sign(Entity.transform.localScale.x), currScale.y, currScale.z);
 
-            // Starts 15% above the size scale, e.g. 2 becomes 2.3, then settles to one.
+            // Starts 15% above the size scale, e.g. 2 becomes 2.3, then settles back to the size scale.
             transform.localScale = _originalScale * 1.15f;
             transform.DOKill();
-            transform.DOScale(Vector3.one, 0.2f);
+            transform.DOScale(_originalScale, 0.2f);
 
             // The character is deactivated last, after its renderer and scale have been read.
             Entity.gameObject.SetActive(false);
@@ -141,7 +141,7 @@ namespace PelvaNix.Bloxels.Gameplay
         }
 
         /// <summary>
-        /// Called from an animation event; grows back to the size scale before breaking out.
+        /// Called from an animation event; returns to the size scale before breaking out.
         /// </summary>
         public void AnimatorNotifyScale()
         {
