@@ -10,7 +10,7 @@ namespace PelvaNix.Bloxels.Gameplay
         private Camera _camera = null;
         private ProCamera2D _cameraController = null;
         /// <summary>
-        /// Captured on each zoom-in, so zoom-out returns to the size in use before the
+        /// Captured on a zoom-in from rest, so zoom-out returns to the size in use before the
         /// conversation.
         /// </summary>
         private float _originalOrthoSize = 0;
@@ -20,6 +20,7 @@ namespace PelvaNix.Bloxels.Gameplay
         private Ease _zoomOutEase = Ease.Unset;
         private Tweener _zoomInTween = null;
         private Tweener _zoomOutTween = null;
+        private bool _isZoomedIn = false;
 
         public Camera Camera => _camera;
 
@@ -46,12 +47,17 @@ namespace PelvaNix.Bloxels.Gameplay
             // so they don't shift the framing.
             _cameraController.AddCameraTarget(entityTransform, 1f, 1f, 0, new Vector2(0, 0));
             _cameraController.ResetExtensions();
-            // Any running zoom is stopped before the size is read, so a half-finished tween isn't
-            // taken as the original.
+            // Any running zoom is stopped, and the size is only read when no zoom is in place or
+            // running, so a half-finished tween isn't taken as the original.
+            bool zoomOutRunning = _zoomOutTween != null && _zoomOutTween.IsActive();
             KillActiveTweens();
             // A second zoom-in before a zoom-out would record the zoomed size and lose the earlier
             // one.
-            _originalOrthoSize = _camera.orthographicSize;
+            if (!_isZoomedIn && !zoomOutRunning)
+            {
+                _originalOrthoSize = _camera.orthographicSize;
+            }
+            _isZoomedIn = true;
             _zoomInTween = _camera.DOOrthoSize(_zoomedInAmmount, _zoomSpeed).SetEase(_zoomInEase);
             DOTween.Play(_zoomInTween);
         }
@@ -60,6 +66,7 @@ namespace PelvaNix.Bloxels.Gameplay
         {
             _cameraController.RemoveCameraTarget(entityTransform, 0f);
             KillActiveTweens();
+            _isZoomedIn = false;
             // Zooms out to the size saved at the last zoom-in, over the same duration.
             _zoomOutTween = _camera.DOOrthoSize(_originalOrthoSize, _zoomSpeed).SetEase(_zoomOutEase);
             DOTween.Play(_zoomOutTween);
@@ -72,11 +79,11 @@ namespace PelvaNix.Bloxels.Gameplay
         {
             if(_zoomInTween != null)
             {
-                DOTween.Kill(_zoomInTween);
+                _zoomInTween.Kill();
             }
             if (_zoomOutTween != null)
             {
-                DOTween.Kill(_zoomOutTween);
+                _zoomOutTween.Kill();
             }
         }
     }
