@@ -453,8 +453,8 @@ namespace PelvaNix.Bloxels.Gameplay
             if (_playerEntity != null)
             {
                 // Returns whichever of the current position and the last grounded position is
-                // lower in y. While the player is airborne above solid ground this yields the
-                // ground spot; after a fall below it, the current spot.
+                // higher in y. While the player is airborne above solid ground this yields the
+                // current spot; after a fall below it, the ground spot.
                 bestPosition = _playerEntity.transform.localPosition.y < _playerEntity.LastGroundedPosition.y
                     ? _playerEntity.LastGroundedPosition
                     : _playerEntity.transform.localPosition;
