@@ -116,6 +116,11 @@ namespace PelvaNix.Bloxels.Gameplay
                 }
             }
 
+            // Projectiles can die out of order, so skip slots still held by a live projectile.
+            for (int i = 0; i < _maxSimultenousProjectiles && _bulletStream[_currentProjectileIndex] != null; i++) {
+                _currentProjectileIndex = (_currentProjectileIndex + 1) % _maxSimultenousProjectiles;
+            }
+
             _lastTimeFired = _unityTime.time;
 
             _currentProjectileCount++;
