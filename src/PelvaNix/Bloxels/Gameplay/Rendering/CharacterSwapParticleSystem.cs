@@ -27,7 +27,7 @@ namespace PelvaNix.Bloxels.Gameplay.Rendering
 					particles[p].position = Vector3.Lerp(particles[p].position, _startPositions[p], i / (float)numFrames);
 				}
 
-				_particleSystem.SetParticles(particles, particles.Length);
+				_particleSystem.SetParticles(particles, particleCount);
 				yield return new WaitForFixedUpdate();
 			}
 
@@ -36,7 +36,7 @@ namespace PelvaNix.Bloxels.Gameplay.Rendering
 			{
 				particles[p].position = _startPositions[p];
 			}
-			_particleSystem.SetParticles(particles, particles.Length);
+			_particleSystem.SetParticles(particles, particleCount);
 		}
 
 		public IEnumerator UpdateParticleColors(byte[] colorData, int batchSize = 0)
