@@ -49,8 +49,8 @@ namespace PelvaNix.Bloxels.Gameplay.Rendering
 
             // -- Plays the particle system and emits one particle per byte
             _particleSystem.Play(true); 
-            // Emits one particle per byte even when blanks are skipped, so the count passed on
-            // below is the byte count, not the coloured-pixel count.
+            // Emits one particle per byte even when blanks are skipped; when they are, the count
+            // passed on below is reduced to the coloured-pixel count.
             _particleSystem.Emit(count);
 
             // -- Copies the emitted particles into the buffer
@@ -82,7 +82,8 @@ namespace PelvaNix.Bloxels.Gameplay.Rendering
                 // -- y is the height, or the rows of pixels
                 // -- byteIndex is incremented checking every byte of the colorData array
                 // -- p is taken using an index that only increments when a non-zero color data is found
-                for(int y = 0, byteIndex = 0, i = 0; y < height && i < count; y++)
+                int i = 0;
+                for(int y = 0, byteIndex = 0; y < height && i < count; y++)
                 {
                     // -- x is the width, or the columns of pixels
                     for(int x = 0; x < width && i < count; x++)
@@ -99,6 +100,7 @@ namespace PelvaNix.Bloxels.Gameplay.Rendering
                         byteIndex++;
                     }
                 }
+                count = i;
             }
 
             // -- subclasses override function to initialize particle variables with current particle system variables
