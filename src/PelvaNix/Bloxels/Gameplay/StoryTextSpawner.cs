@@ -106,10 +106,15 @@ namespace PelvaNix.Bloxels.Gameplay
         }
         
         /// <summary>
-        /// Runs for every collider that leaves, with no tag check, unlike the enter handler.
+        /// Runs only for the player leaving, like the enter handler.
         /// </summary>
         private void StoryTextSpawner_HandleTriggerExit(Collider2D other)
         {
+            if (other.CompareTag("Player") == false)
+            {
+                return;
+            }
+
             GameState.Instance.UnregisterStoryBlock(attachedEntity as StoryEntity);
             HandleLeaveNPC();
         }
