@@ -110,9 +110,9 @@ namespace PelvaNix.Bloxels.Gameplay
 		private float AdjustRayFireBasedOnVelocity()
 		{
 			// Only horizontal speed shortens the wait. An entity moving purely vertically gets a
-			// very long delay before the next check.
+			// delay of at most the base interval before the next check.
 			var adjustFactor = Mathf.Abs(entity.Velocity.x) + _velocityErrorRange;
-			return _inputDelayInterval * (1 / adjustFactor);
+			return Mathf.Min(_inputDelayInterval, _inputDelayInterval * (1 / adjustFactor));
 		}
 	}
 }
