@@ -266,9 +266,10 @@ namespace PelvaNix.Bloxels.Gameplay
                     _attachedHazard.SetCanDamage(true);
                     _attachedHazard.SetCollisionLayer(LayerMask.NameToLayer("Hazard"));
 
-                    // Hazard and action block take the cached collision, the others the cached
-                    // trigger collider; each cache is only filled by its own kind of contact.
-                    if (_activateBaseIteractionsOnOpen) _attachedHazard.ForceInteraction(_cachedCollision2d.collider);
+                    // Hazard and action block take the cached collision (the hazard falls back to the
+                    // cached trigger collider), the others the cached trigger collider; each cache is
+                    // only filled by its own kind of contact.
+                    if (_activateBaseIteractionsOnOpen) _attachedHazard.ForceInteraction(_cachedCollision2d != null ? _cachedCollision2d.collider : _cachedCollider2d);
                 }
                 if (_attachedEnemy) _attachedEnemy.SetAwake(true);
 
@@ -304,7 +305,7 @@ namespace PelvaNix.Bloxels.Gameplay
                 {
                     _attachedStaticActionBlock.SetInteractable(true);
 
-                    if (_activateBaseIteractionsOnOpen) _attachedStaticActionBlock.ForceInteraction(_cachedCollision2d);
+                    if (_activateBaseIteractionsOnOpen && _cachedCollision2d != null) _attachedStaticActionBlock.ForceInteraction(_cachedCollision2d);
                 }
             }
             else
