@@ -49,6 +49,7 @@ namespace PelvaNix.Bloxels.Library
         private Camera _renderCamera = null;
         private int _fetchIdsRoutine = 0;
         private int _fetchVisibleRoutine = 0;
+        private int _reloadCount = 0;
 
         private bool _firstLoad = true;
         private float _contentTop;
@@ -115,6 +116,12 @@ namespace PelvaNix.Bloxels.Library
         public void Reload()
         {
             StopTracking();
+            _reloadCount++;
+            if( _fetchVisibleRoutine > 0 )
+            {
+                SingletonComponent<ServicesManager>.Instance.DataService.CancelJob( _fetchVisibleRoutine );
+                _fetchVisibleRoutine = 0;
+            }
             ClearAllPlaceholders();
             ActivateContainersForCurrentTypes();
             AdjustContainerSizes();
@@ -257,10 +264,14 @@ namespace PelvaNix.Bloxels.Library
             }
 
             _timeOfLastRequest = Time.time;
+            int reloadCount = _reloadCount;
             // The request object is passed as is and read again in the callback; ids added
             // meanwhile are handled from the same instance.
             _fetchVisibleRoutine = SingletonComponent<ServicesManager>.Instance.DataService.GetLibraryDisplayMetaForIds( _visibleIdsMetaRequest, response => 
             {
+                // A response to a request sent before the last reload is for the old ids.
+                if( reloadCount != _reloadCount )
+                    return;
                 TrySetViewsFromServer( _visibleIdsMetaRequest, response );
                 // Atlases are refreshed at end of frame so views set this frame are drawn before
                 // the cover is hidden.
@@ -270,7 +281,11 @@ namespace PelvaNix.Bloxels.Library
                         _controller.ShowLoadingCover(false);
                     }));
                 
-            }, HandleServerError );
+            }, error =>
+            {
+                _fetchVisibleRoutine = 0;
+                HandleServerError( error );
+            } );
         }
         
         IEnumerator Wait(float time, Action action, bool waitForEndOfFrame, Action callback)
