@@ -67,6 +67,13 @@ namespace PelvaNix.Bloxels.Library
 
         protected virtual void OnDisable() => _button.onClick.RemoveListener(HandleSelect);
 
+        protected virtual void OnEnable()
+        {
+            _button.onClick.RemoveListener(HandleSelect);
+            if (_onSelectAction != null)
+                _button.onClick.AddListener(HandleSelect);
+        }
+
         public void SetSelectAction(Action<ILibraryView> onSelect)
         {
             _onSelectAction = onSelect;
