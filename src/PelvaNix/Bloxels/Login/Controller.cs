@@ -207,13 +207,10 @@ namespace PelvaNix.Bloxels.Login
 		{
 			if(Input.GetKeyDown(KeyCode.Escape))
 			{
-				// Escape closes the panel without destroying it, only forgetting it, and releases
-				// the login lock and pause.
+				// Escape destroys the panel and releases the login lock and pause.
 				if(_currentPanel != null) //backout of any open panel, especially to get out of an accidental Buy screen
 				{
-					UnpauseGamePlay();
-					_currentPanel = null;
-					_blockLogin = false;
+					TryDestroyCurrentPanel();
 				}
 			}
 
@@ -473,8 +470,16 @@ namespace PelvaNix.Bloxels.Login
 							
 					_soundManager.StopLoopingSound();
 					// Reuses the list fetched at startup; if that fetch failed or came back empty,
-					// _featuredGames is null or empty here and the random index cannot pick a
-					// game.
+					// the bundled test game plays instead.
+					if(_featuredGames == null || _featuredGames.Length == 0)
+					{
+						_gameplayController.Stop();
+						GameMeta = DefaultAssets.GetNextTestGame();
+						CurrentAuthor = "Bloxels";
+						GameMeta.title = "Lobby";
+						InitializeGameplay(GameMeta, "Bloxels", GameMeta.title);
+						return;
+					}
 					LoadRandomFeaturedGame(_featuredGames);
 					_gameplayController.Stop();
 				}
@@ -997,6 +1002,12 @@ namespace PelvaNix.Bloxels.Login
 					var guestUser = User.CreateGuest(userId, "Guest", "guest@studio.example", defaultCharacterFrame);
 
 					SetGuestSession(guestUser);
+				}
+				else
+				{
+					_blockLogin = false;
+					UserSessionPrefs.Logout();
+					_currentPanel.GetComponent<EmailLoginPanel>().DisplayError("This account type cannot log in here");
 				}
 			}
 			else
