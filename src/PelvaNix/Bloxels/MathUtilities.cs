@@ -20,7 +20,7 @@ namespace PelvaNix.Bloxels
 			// true.
 			if ( f == other ) { return true; }
 
-			if ( f == 0f || other == 0f || absA < float.MinValue ) { return absA < float.Epsilon * float.MinValue; }
+			if ( f == 0f || other == 0f || absA < 1.17549435E-38f ) { return absA < 1.17549435E-38f; }
 
 			return absA / ( Mathf.Abs( f ) + Mathf.Abs( other ) ) < float.Epsilon;
 		}
