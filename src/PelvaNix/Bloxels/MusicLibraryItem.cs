@@ -68,12 +68,14 @@ namespace PelvaNix.Bloxels
 
         public void EnablePreview()
         {
+            _isPreviewing = true;
             SwapPreviewIcons(_stopIcon, _activeColor);
             _previewIconRect.anchoredPosition = _stopIconXPosition;
         }
 
         public void DisablePreview()
         {
+            _isPreviewing = false;
             SwapPreviewIcons(_playIcon, _inActiveColor);
             _previewIconRect.anchoredPosition = _initialPreviewIconXPosition;
         }
@@ -91,14 +93,14 @@ namespace PelvaNix.Bloxels
 
         private void HandlePreview()
         {
-            // _isPreviewing is only changed here, so it can fall out of step with the icon when
-            // another item's preview replaces this one or the library closes.
-            if (_isPreviewing)
+            // _isPreviewing is also set by EnablePreview and DisablePreview, so it follows the icon
+            // when another item's preview replaces this one or the library closes.
+            _isPreviewing = !_isPreviewing;
+
+            if (!_isPreviewing)
                 _controller.OnStopPreview();
             else
                 _controller.OnTrackPreview(this);
-
-            _isPreviewing = !_isPreviewing;
         }
     }
 }
