@@ -38,6 +38,8 @@ namespace PelvaNix.Bloxels.Onboarding
 
         AudioClip _menuMusic;
 
+        Tween _endFlagTween;
+
         void OnEnable()
         {
             _gameplayTransition.OnTransitionStart.AddListener(HandleGameplayTransitionStart);
@@ -131,6 +133,8 @@ namespace PelvaNix.Bloxels.Onboarding
 
         public void ExitGame()
         {
+            _endFlagTween?.Kill();
+            _endFlagTween = null;
             _storyTextDisplayController.Hide();
             _gameplayTransition.Play();
         }
@@ -181,7 +185,8 @@ namespace PelvaNix.Bloxels.Onboarding
         void HandleGameEndFlag(byte choice)
         {
             float tweenProgress = 0;
-            DOTween.To(()=> tweenProgress, x=> tweenProgress = x, 1, 3.5f).OnComplete(()=> {
+            _endFlagTween = DOTween.To(()=> tweenProgress, x=> tweenProgress = x, 1, 3.5f).OnComplete(()=> {
+                _endFlagTween = null;
                 AudioSource[] endFlagSources = _gameplayController.EndFlagEffectsContainer.GetComponentsInChildren<AudioSource>(true);
                 float volume = 1;
                 DOTween.To(() => volume, x => volume = x, 0, 0.5f).OnUpdate(() => {
