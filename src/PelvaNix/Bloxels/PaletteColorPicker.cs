@@ -56,11 +56,12 @@ namespace PelvaNix.Bloxels
 
 		public void SetPaletteChoice(byte paletteChoice)
 		{
-			// The hue slider is set directly and HandleHueChanged is called by hand; the computed
-			// shadeIndex is not applied here.
+			// The hue slider is set directly and HandleHueChanged is called by hand; the brightness
+			// slider is then set to the column's first index plus the computed shadeIndex.
 			ColorUtilities.GetHueAndShadeIndices(paletteChoice, out byte hueIndex, out byte shadeIndex);
 			_sliderHue.value = hueIndex;
 			HandleHueChanged(hueIndex);
+			_sliderBrightness.value = _sliderBrightness.MinValue + shadeIndex;
 		}
 
 		/// <summary>Re-renders the second slider image to show the shades of the newly selected hue.</summary>
