@@ -407,7 +407,8 @@ public sealed class Controller : SceneController
 
         ServerResponse<SharedGameMeta[]> response = await _playAndShareServices.Games.SearchByCoordinate(id, "", 20);
 
-        if (response.data.Length == 0)   _contentContainer.NoResults();
+        if (response == null || response.error != null || response.data == null
+            || response.data.Length == 0)   _contentContainer.NoResults();
         else                             _contentContainer.BuildFromPayload(response.data);
     }
 
