@@ -62,6 +62,11 @@ namespace PelvaNix.Bloxels.PlayAndShare
             {
                 _crtObject = Instantiate(_crtPrefab);
                 _crt = _crtObject.GetComponentInChildren<ScreenshotCrtRenderer>();
+
+                if (isActiveAndEnabled)
+                {
+                    _crt?.OnChannelChanged.AddListener(HandleChannelChange);
+                }
             }
 
             _crt.Enable();
@@ -118,6 +123,8 @@ namespace PelvaNix.Bloxels.PlayAndShare
         /// </summary>
         private void CreateScreenshots(GameMetaData gameMetaData)
         {
+            _pngs.Clear();
+
             foreach (var screenshotCenter in _coordinateList)
             {
                 var png = gameMetaData.asset.CreatePlayAndShareScreenshot(_screenshotBuffer, new IntPoint2D(13, 13), screenshotCenter, null);
