@@ -63,10 +63,10 @@ namespace PelvaNix.Bloxels.PlayAndShare
         /// </summary>
         public void MarkAsDeselected()
         {
+            _isSelected = false;
             _controller.HandleTagDeselected();
             _fill.color = UIColorBank.playSharePurpleDark;
             _label.color = UIColorBank.whiteLight;
-            _isSelected = false;
         }
     }
 }

@@ -98,12 +98,11 @@ namespace PelvaNix.Bloxels.PlayAndShare {
     }
 
     /// <summary>
-    /// The loop has no effect. Deselecting any tag always returns to the initial UI, even while
-    /// other tags are still selected.
+    /// Returns to the initial UI only when no other tag is still selected.
     /// </summary>
     public void HandleTagDeselected() {
       foreach (SearchTag searchTag in _allTags) {
-        if (searchTag.IsSelected) break;
+        if (searchTag.IsSelected) return;
       }
 
       ShowInitialUI();
