@@ -74,5 +74,10 @@ namespace PelvaNix.Bloxels.PlayAndShare
         {
             _backgroundFill.raycastTarget = false;
         }
+
+        public void Enable()
+        {
+            _backgroundFill.raycastTarget = true;
+        }
     }
 }

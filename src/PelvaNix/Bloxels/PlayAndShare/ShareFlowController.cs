@@ -392,12 +392,19 @@ namespace PelvaNix.Bloxels.PlayAndShare
         #region ReadyToLaunchMenu / LaunchedMenu
 
         /// <summary>
-        /// If the share response has no data, the OnComplete callback fails when it reads the
-        /// coordinate, after the footer has already been hidden.
+        /// If the share response has an error, it is reported and the flow stays ready to share
+        /// again, before anything is hidden.
         /// </summary>
         private async System.Threading.Tasks.Task LaunchGame()
         {
             var sharedGame = await ShareGameToServer(_currentGameMetaData);
+            if (sharedGame.error != null)
+            {
+                _hasShared = false;
+                _footer.shareButton.Enable();
+                HandleServerError(sharedGame.error);
+                return;
+            }
             _stepTitleTab.Hide();
 
             // User cannot go Back after this, but let's hide it anyways
