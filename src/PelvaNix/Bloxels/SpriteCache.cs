@@ -124,8 +124,9 @@ namespace PelvaNix.Bloxels
       // file.
       ValidateTextureData(rawTextureData);
       _stampTexture.LoadRawTextureData(rawTextureData);
-      // Copies the stamp into the sprite's cell on the GPU; the atlas's CPU-side copy is not
-      // changed.
+      _stampTexture.Apply();
+      // Copies the stamp into the sprite's cell on the GPU and into the atlas's CPU-side copy, so
+      // a later Apply keeps the new pixels.
       Graphics.CopyTexture(_stampTexture, 
                            0, 0, 
                            0, 0,
@@ -133,6 +134,9 @@ namespace PelvaNix.Bloxels
                            sprite.texture,
                            0, 0,
                            (int)sprite.rect.xMin, (int)sprite.rect.yMin);
+      sprite.texture.SetPixels((int)sprite.rect.xMin, (int)sprite.rect.yMin,
+                               _spriteSize.x, _spriteSize.y,
+                               _stampTexture.GetPixels());
 
       // Marks the atlas so UpdateDirtyAtlases applies it.
       _dirtyAtlasIDs.Add(sprite.texture.GetInstanceID());
