@@ -172,6 +172,11 @@ namespace PelvaNix.Bloxels
                 _frameIndex = 0;
             }
 
+            if (_frameSprites[_frameIndex] == null)
+            {
+                _frameSprites[_frameIndex] = CreateSprite(_dataModel.Frames[_frameIndex]);
+            }
+
             _display.sprite = _frameSprites[_frameIndex];
         }
 
