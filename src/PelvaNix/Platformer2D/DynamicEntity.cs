@@ -538,9 +538,9 @@ namespace PelvaNix.Platformer2D
         protected virtual void CoyoteJump()
         {
             // Adds the height already dropped below the ledge so the peak matches a normal jump.
-            // For example, 0.3 below with height 2 uses 2.3. Note this mixes lastGroundedPosition,
-            // which is local, with the world y of the current position.
-            velocity.y = Mathf.Sqrt(2 * (currentMovement.jumpHeight + lastGroundedPosition.y - transform.position.y) * -currentMovement.jumpGravity); /* Equation explainable with calculus */
+            // For example, 0.3 below with height 2 uses 2.3. Both lastGroundedPosition and the
+            // current position are local.
+            velocity.y = Mathf.Sqrt(2 * (currentMovement.jumpHeight + lastGroundedPosition.y - transform.localPosition.y) * -currentMovement.jumpGravity); /* Equation explainable with calculus */
             isJumping = jumpedThisFrame = true;
             rendererComponent.PlayAnimation("Jump", 1);
         }
