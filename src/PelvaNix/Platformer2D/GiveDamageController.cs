@@ -91,8 +91,7 @@ namespace PelvaNix.Platformer2D
             }
             else if (damage < 0)
             {
-                // we need to heal the thing that we've collided with, and mirror it so that it doesn't get healed all up in here
-                damage = Mathf.Abs(damage); // apply heal as neg
+                // we need to heal the thing that we've collided with; the damage stays negative, which applies as a heal
                 // Healing goes to a projectile it hits. Any other contact heals the attached
                 // entity, which must then be a CharacterEntity or the cast throws.
                 if (other.gameObject.layer == __ProjectileLayer || other.gameObject.layer == __EnemyProjectileLayer)
