@@ -89,10 +89,13 @@ namespace PelvaNix.Platformer2D
             overrideInvincibility |= alwaysOverrideInvincibility;
             
             // Knockback comes before the invincibility check, so force still applies while
-            // invincible. It is skipped only when both components are zero.
+            // invincible. It is skipped when both components are zero or the entity is not dynamic.
             if(xForce != default || yForce != default)
             {
-                (collisionController.entity as DynamicEntity).ApplyForce(new Vector2(xForce, yForce));
+                if (collisionController.entity is DynamicEntity dynamicEntity)
+                {
+                    dynamicEntity.ApplyForce(new Vector2(xForce, yForce));
+                }
             }
 
             // Damage applies when the entity is not invincible, or when the override is set.
