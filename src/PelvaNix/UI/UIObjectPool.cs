@@ -45,8 +45,12 @@ namespace PelvaNix.UI
             _spawnAction = Activate;
             _deSpawnAction = DeActivate;
 
-            // Objects are instantiated in the active container but not deactivated here.
+            // Objects are instantiated in the active container and deactivated here.
             CreateObjects(_activeContainer);
+            foreach (GameObject go in _stack)
+            {
+                DeActivate(go);
+            }
         }
 
         public virtual void Initialize(GameObject prefab, Transform dormantContainer, Transform activeContainer)
@@ -93,10 +97,14 @@ namespace PelvaNix.UI
         {
             for (int i = 0; i < objectsToAddToExistingPool; i++)
             {
-                // New objects go to the dormant container and are not deactivated, even in
+                // New objects go to the dormant container, and are deactivated in
                 // ObjectActivation mode.
                 GameObject go = Instantiate(_prefab, _dormantContainer);
                 go.transform.localScale = Vector3.one;
+                if (_type == Type.ObjectActivation)
+                {
+                    DeActivate(go);
+                }
 
                 _stack.Push(go);
             }
