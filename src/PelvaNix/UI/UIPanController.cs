@@ -110,9 +110,6 @@ namespace PelvaNix.UI
             if (immediate)
             {
                 _panTween.Complete();
-                // Complete may not fire OnComplete on a paused tween, so the callback is invoked
-                // directly, which could raise the event twice.
-                _panTween.onComplete?.Invoke();
             }
 
             return true;
