@@ -90,6 +90,10 @@ namespace PelvaNix.UI
 			CurrentFrameRate = fps;
 			// fps of 0 freezes the current frame.
 			_frameDuration = 1f / fps;
+			if (float.IsPositiveInfinity(_endTime) && _unityTime != null)
+			{
+				_endTime = _unityTime.time + _frameDuration;
+			}
 		}
 
 		private void Update()
