@@ -105,7 +105,6 @@ namespace PelvaNix.Utilities
             if (immediate)
             {
                 _panTween.Complete();
-                _panTween.onComplete?.Invoke();
             }
             return true;
         }
