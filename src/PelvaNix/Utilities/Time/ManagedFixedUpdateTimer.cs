@@ -12,7 +12,7 @@ namespace PelvaNix.Utilities.Time
     {
         public delegate void HandleTimerEnded();
 
-        HashSetIFixedUpdate _updateGroup;
+        [SerializeField] HashSetIFixedUpdate _updateGroup;
         UnityTimeCache _time;
 
         [SerializeField] FloatReference _duration;
