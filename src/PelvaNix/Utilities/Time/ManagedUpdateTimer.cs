@@ -11,7 +11,7 @@ namespace PelvaNix.Utilities.Time
     {
         public delegate void HandleTimerEnded();
 
-        HashSetIUpdate _updateGroup;
+        [SerializeField] HashSetIUpdate _updateGroup;
         UnityTimeCache _time;
 
         [SerializeField] FloatReference _duration;
