@@ -41,6 +41,11 @@ namespace PelvaNix.Bloxels.EditorTools
             _editorState.OnRedo -= HandlePunch;
         }
 
+        private void OnDestroy()
+        {
+            _punch?.Kill();
+        }
+
         private void HandlePunch()
         {
             _punch.Replay(0.3f);

@@ -17,7 +17,8 @@ namespace PelvaNix.Utilities.Tweening
 
         public PunchScaleSingle(Transform tweenTransform, Vector3 punch, float duration = 1, int vibrato = 5, float elasticity = 0) : base(true)
         {
-            // The dummy is a new scene GameObject created for each instance.
+            // The dummy is a new scene GameObject created for each instance and destroyed when its
+            // owner kills the tween.
             _dummy = new GameObject().transform;
             _dummy.localScale = tweenTransform.localScale;
 
@@ -28,10 +29,13 @@ namespace PelvaNix.Utilities.Tweening
             tween = _dummy
                 .DOPunchScale(punch, duration, vibrato, elasticity)
                 .OnUpdate(_handleUpdate)
+                .OnKill(() => { if (_dummy != null) Object.Destroy(_dummy.gameObject); })
                 .Pause();
 
             FinishTweenInitialization();
         }
+
+        public void Kill() => tween.Kill();
 
         void UpdateTransform()
         {
