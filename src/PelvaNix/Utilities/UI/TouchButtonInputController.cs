@@ -65,6 +65,7 @@ namespace PelvaNix.Utilities.UI
             _button.pressedThisFrame = false;
             _button.releasedThisFrame = false;
             _button.held = false;
+            _held = false;
         }
 
         void IPointerDownHandler.OnPointerDown(PointerEventData eventData)
