@@ -20,8 +20,11 @@ namespace PelvaNix.Utilities.UI
 
         public void OnPointerDown(PointerEventData eventData)
         {
+            if (_pressed)
+                return;
+
             _pressed = true;
-            // The delta is added once per press; the _pressed flag ensures it is subtracted only
+            // The _pressed flag ensures the delta is added only once and subtracted only
             // once.
             _targetRect.anchoredPosition += _anchoredPositionDelta;
         }
