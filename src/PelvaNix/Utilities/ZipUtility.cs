@@ -335,7 +335,7 @@ namespace PelvaNix.Utilities
 
         /// <summary>
         /// Errors are logged and swallowed, so the caller cannot tell a partial extraction from a
-        /// full one. With shouldCheckForIsFile false, non-file entries are not skipped here.
+        /// full one. With shouldCheckForIsFile false, non-file entries other than directories are not skipped here.
         /// </summary>
         public static void ExtractFromStream(byte[] data, string outFolder, bool shouldCheckForIsFile = true)
         {
@@ -347,7 +347,7 @@ namespace PelvaNix.Utilities
 
                 foreach (ZipEntry zipEntry in zf)
                 {
-                    if (shouldCheckForIsFile && !zipEntry.IsFile)
+                    if ((shouldCheckForIsFile && !zipEntry.IsFile) || zipEntry.IsDirectory)
                     {
                         UnityEngine.Debug.LogError(zipEntry.Name + " is NOT A FILE");
                         continue;           // Ignore directories
