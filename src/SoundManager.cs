@@ -277,6 +277,7 @@ public class SoundManager : SingletonComponent<SoundManager>
 
     public static void PlayProjectileSound(AudioClip clip)
     {
+        if (SoundManager.Instance == null) return;
         // PlayOneShot layers over anything already playing on this source.
         Instance.sfxPlayerProjectiles.PlayOneShot(clip);
     }
@@ -538,6 +539,7 @@ public class SoundManager : SingletonComponent<SoundManager>
     private static SoundClip GetSoundClipForEvent(SoundEvent soundEvent)
     {
         SoundClip soundClip = SoundClip.none;
+        if (SoundManager.Instance == null) return soundClip;
 
         switch(soundEvent)
         {
