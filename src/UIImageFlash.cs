@@ -25,6 +25,18 @@ public class UIImageFlash : MonoBehaviour
             _flashRoutine = StartCoroutine(flash());
     }
 
+    private void OnDisable()
+    {
+        // Deactivation stops the running routine (and disabling alone does not), so stop it,
+        // hide the image and clear the handle here.
+        if (_flashRoutine != null)
+        {
+            StopCoroutine(_flashRoutine);
+            _flashRoutine = null;
+            _image.enabled = false;
+        }
+    }
+
     IEnumerator flash()
     {
         // The image appears one frame after Flash is called.
