@@ -78,6 +78,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.Classification
                 // Predict the color at the current submat location
                 currentColor = _machineLearningAlgorithm.Predict(means);
             }
+            gridSubLabThreshHighsFiltered.Dispose();
 
             // The raw vote goes into this frame's slot. The reported label is the mode over all
             // slots.

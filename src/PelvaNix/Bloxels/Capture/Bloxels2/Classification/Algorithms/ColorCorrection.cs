@@ -124,6 +124,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.Classification.Algorithms
         private static void AvgColorFromMat(Mat img, Mat mask, double[] result)
         {
             // Convert img to LAB color space and utilize mask to get averages.
+            _ImgLab?.Dispose();
             _ImgLab = new Mat(img.size(), img.type());
 
             Imgproc.cvtColor(img, _ImgLab, Imgproc.COLOR_RGB2Lab);
