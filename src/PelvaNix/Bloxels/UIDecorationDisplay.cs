@@ -83,6 +83,7 @@ namespace PelvaNix.Bloxels
             enabled = false;
             _dataModel = null;
             _display.sprite = null;
+            ReturnSpritesToPool();
             _frameSprites = null;
         }
 
