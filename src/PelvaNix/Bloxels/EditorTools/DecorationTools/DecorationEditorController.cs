@@ -557,6 +557,7 @@ namespace PelvaNix.Bloxels.EditorTools.DecorationTools
             if(index == 0 && this.CurrentDecoration.Frames.Length <= 1) {
                 this.CurrentDecoration.Frames[index].Clear();
                 this.SetupForFrame(this.CurrentDecoration.Frames[index]);
+                this.Timeline.UpdateActiveFrame(this.FrameTextureBuffer);
 
                 this.FpsController.SetData(this.Timeline.GetActiveSprites(), this.CurrentDecoration.FPS);
                 this.AnimationTab.SetData(this.CurrentDecoration);
