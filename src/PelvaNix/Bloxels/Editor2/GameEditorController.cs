@@ -280,7 +280,7 @@ namespace PelvaNix.Bloxels.Editor2
 				return;
 			}
 			
-			if(hasFocus)
+			if(!hasFocus)
 			{
 				SaveGame();
 			}
@@ -293,7 +293,7 @@ namespace PelvaNix.Bloxels.Editor2
 				return;
 			}
 			
-			if(!isPaused)
+			if(isPaused)
 			{
 				SaveGame();
 			}
@@ -1506,8 +1506,8 @@ namespace PelvaNix.Bloxels.Editor2
 			}
 			
 			Debug.Log("<color=orange>SAVE GAME</color>");
-			// Every save increments syncVersion, even if nothing changed. Autosaves on focus,
-			// resume and disable all advance it.
+			// Every save increments syncVersion, even if nothing changed. Autosaves on focus
+			// loss, pause and disable all advance it.
 			var metaToSave = new GameMetaData(_state.gameTitle, UserSessionPrefs.ActiveUser._id, _state.serverId, ++_state.syncVersion, "active", _state.gameSettings, _state.packTag, _state.game);
 			metaToSave.asset.builtWithVersion = _state.game.builtWithVersion = Application.version;
 
