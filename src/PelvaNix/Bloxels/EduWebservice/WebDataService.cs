@@ -265,7 +265,7 @@ namespace PelvaNix.Bloxels.EduWebservice
             // The address is lowercased and put inside a JSON query string as is, so a quote in
             // the input changes the query shape.
             var json = "{\"email\":\"" + email.ToLower() + "\"}";
-            return _httpRequestQueue.Enqueue(_handler.Get("user?q=" + json), onSuccess, onError);
+            return _httpRequestQueue.Enqueue(_handler.Get("user?q=" + Uri.EscapeDataString(json)), onSuccess, onError);
         }
 
         public int FindUserByUsername(string username, Action<User[]> onSuccess, Action<ServerError> onError)
@@ -273,7 +273,7 @@ namespace PelvaNix.Bloxels.EduWebservice
             // Matched against username_lower, so the lookup ignores case only because the input is
             // lowercased too.
             var json = "{\"username_lower\":\"" + username.ToLower() + "\"}";
-            return _httpRequestQueue.Enqueue(_handler.Get("user?q=" + json), onSuccess, onError);
+            return _httpRequestQueue.Enqueue(_handler.Get("user?q=" + Uri.EscapeDataString(json)), onSuccess, onError);
         }
 
         public int RegisterUser(string username, string email, string password, string activationCode, Action<User> onSuccess, Action<ServerError> onError)
@@ -867,7 +867,7 @@ namespace PelvaNix.Bloxels.EduWebservice
 
         public async Task<ServerResponse<SharedGameMeta[]>> SearchTags(string searchString, string fromId = "", int limit = 20)
         {
-            var endpoint = $"playandshare/games/search?tags={searchString}&from={fromId}&limit={limit}";
+            var endpoint = $"playandshare/games/search?tags={Uri.EscapeDataString(searchString ?? string.Empty)}&from={fromId}&limit={limit}";
             return await GetGames(endpoint);
         }
 
