@@ -34,7 +34,7 @@ namespace DG.Tweening
 
         public static Sequence Sequence() => TweenManager.Add(new Sequence());
 
-        /// <summary>Kills the tweens whose target is targetOrId (or targetOrId itself, when it is a tween).</summary>
+        /// <summary>Kills the tweens whose target is targetOrId; a tween passed here is no one's target.</summary>
         public static int Kill(object targetOrId, bool complete = false) => targetOrId == null ? 0 : KillMatching(targetOrId, complete);
 
         private static int KillMatching(object targetOrId, bool complete)
@@ -81,13 +81,13 @@ namespace DG.Tweening
 
         internal static void Remove(Tween tween) => _tweens.Remove(tween);
 
-        /// <summary>Top-level tweens matching: all for null, else by target, id or the tween itself.</summary>
+        /// <summary>Top-level tweens matching: all for null, else by target.</summary>
         internal static List<Tween> Matching(object targetOrId)
         {
             var found = new List<Tween>();
             foreach (Tween tween in _tweens)
             {
-                if (targetOrId == null || ReferenceEquals(tween, targetOrId) || Equals(tween.target, targetOrId))
+                if (targetOrId == null || Equals(tween.target, targetOrId))
                     found.Add(tween);
             }
             return found;
