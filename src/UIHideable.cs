@@ -31,7 +31,7 @@ public class UIHideable : MonoBehaviour
         // Stops a running show tween so the two tweens never drive anchoredPosition at once.
         if (_showTweener != null)
         {
-            DOTween.Kill(_showTweener);
+            _showTweener.Kill();
         }
         _hideTweener = rect.DOAnchorPos(_hiddenPosition, UIAnimationManager.speedSlow);
     }
@@ -40,7 +40,7 @@ public class UIHideable : MonoBehaviour
     {
         if (_hideTweener != null)
         {
-            DOTween.Kill(_hideTweener);
+            _hideTweener.Kill();
         }
         _showTweener = rect.DOAnchorPos(_visiblePosition, UIAnimationManager.speedSlow);
     }
