@@ -980,6 +980,7 @@ namespace PelvaNix.Bloxels.Login
 						}, 
 						(error) =>
 						{
+							_blockLogin = false;
 							_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
 						});
 				}
@@ -992,6 +993,7 @@ namespace PelvaNix.Bloxels.Login
 						}, 
 						(error) =>
 						{
+							_blockLogin = false;
 							_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
 						});
 				}
@@ -1022,6 +1024,7 @@ namespace PelvaNix.Bloxels.Login
 			// classroom; the session is cleared and the panel stays open with the message.
 			if(teacher.classrooms.Length < 1)
 			{
+				_blockLogin = false;
 				_currentPanel.GetComponent<EmailLoginPanel>().DisplayError("Create a class in the EDU Hub before you log in");
 				UserSessionPrefs.Logout();
 				return;
@@ -1090,7 +1093,11 @@ namespace PelvaNix.Bloxels.Login
 					_blockLogin = false;
 					InstantiateClassroomSelectPanel(ClassroomSelectPanelPrefab, OverlayContainer, educator);
 				},
-				_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError);
+				(error) =>
+				{
+					_blockLogin = false;
+					_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
+				});
 		}
 
 		private void SetConsumerSession(User consumer)
