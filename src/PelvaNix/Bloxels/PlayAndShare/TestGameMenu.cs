@@ -26,6 +26,7 @@ namespace PelvaNix.Bloxels.PlayAndShare
 
     private SoundManager _soundManager;
     private AudioClip _shareSceneMusic;
+    private Tween _endFlagTween;
 
     private void Awake()
     {
@@ -125,6 +126,7 @@ namespace PelvaNix.Bloxels.PlayAndShare
       }
       else
       {
+        _endFlagTween?.Kill();
         _gameplayController.Stop();
         _gameplayController.HideHUD();
         _shareFlowCanvas.enabled = true;
@@ -139,7 +141,7 @@ namespace PelvaNix.Bloxels.PlayAndShare
     private void HandleGameEndFlag(byte choice)
     {
       float tweenProgress = 0;
-      DOTween.To(() => tweenProgress, x => tweenProgress = x, 1, 3.5f).OnComplete(() =>
+      _endFlagTween = DOTween.To(() => tweenProgress, x => tweenProgress = x, 1, 3.5f).OnComplete(() =>
       {
         // Includes inactive children so sources not yet enabled are silenced too.
         AudioSource[] endFlagSources =
