@@ -91,6 +91,10 @@ namespace PelvaNix.UI
 			// fps of 0 gives an infinite duration, which freezes the frame; for example 12 fps
 			// gives about 0.083 s per frame.
 			_frameDuration = 1f / fps;
+			if (float.IsPositiveInfinity(_endTime) && _unityTime != null)
+			{
+				_endTime = _unityTime.time + _frameDuration;
+			}
 		}
 
 		private void Update()
