@@ -5,6 +5,7 @@ using PelvaNix.Platformer2D;
 using PelvaNix.Utilities;
 using PelvaNix.Utilities.Time;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using static PelvaNix.Tests.SceneKit;
 using static PelvaNix.Tests.Runtime.GameplayScene;
@@ -128,6 +129,30 @@ namespace PelvaNix.Tests.Runtime
             SetButton(JumpButton, true);
             Engine.Step(5);
             Assert.True(scene.Hero.Velocity.y < -5f);
+        }
+
+        [Fact]
+        public void AJumpHeldAsAStoryOpensIsLetGoWhenTheStoryCloses()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame();
+            game.SetBlockAtLocation(4, 3, Block(BlockColor.White, new StoryText("Hello")));
+            scene.Play(game);
+            Assert.True(scene.RunUntilGrounded());
+
+            // A finger down on the jump button: the hero hops and lands back in the story block,
+            // where the other thumb taps read with the jump still held.
+            var finger = new PointerEventData(EventSystem.current);
+            ExecuteEvents.Execute<IPointerDownHandler>(scene.Hud.transform.Find("Controls/Jump").gameObject, finger, (handler, _) => handler.OnPointerDown(finger));
+            Engine.Step(5);
+            Assert.True(scene.RunUntilGrounded());
+            Tap(ReadButton);
+            Assert.True(scene.Story.IsDisplayed);
+            // The finger lifts while the story hides the button, so no pointer up reaches it.
+            Tap(NextButton);
+            Assert.False(scene.Story.IsDisplayed);
+            Engine.Step(2);
+            Assert.False(scene.JumpInput.held);
         }
 
         [Fact]
@@ -372,6 +397,35 @@ namespace PelvaNix.Tests.Runtime
             float stoppedAt = scene.Hero.transform.localPosition.x;
             Engine.Step(30);
             Assert.Equal(stoppedAt, scene.Hero.transform.localPosition.x);
+        }
+
+        [Fact]
+        public void ReadingAStoryBlockWhileTheCameraZoomsBackOutReturnsItToItsSizeBeforeTheFirstStory()
+        {
+            GameplayScene scene = Build();
+            Game game = FloorGame(floorEnd: 12);
+            game.SetBlockAtLocation(7, 3, Block(BlockColor.White, new StoryText("Hello")));
+            game.SetBlockAtLocation(9, 3, Block(BlockColor.White, new StoryText("Bye")));
+            scene.Play(game);
+            Assert.True(scene.RunUntilGrounded());
+            Camera camera = GameplayCameraController.Instance.Camera;
+            float size = camera.orthographicSize;
+
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => scene.Hero.Controller.BoxCollider.bounds.max.x > 7.2f, 120));
+            scene.Stick.right = false;
+            Tap(ReadButton);
+            Tap(NextButton);
+            Assert.False(scene.Story.IsDisplayed);
+            // On to the next block, read while the camera still zooms back out (0.75 s).
+            scene.Stick.right = true;
+            Assert.True(Engine.RunUntil(() => scene.Hero.Controller.BoxCollider.bounds.max.x > 9.2f, 40));
+            scene.Stick.right = false;
+            Tap(ReadButton);
+            Assert.True(scene.Story.IsDisplayed);
+            Tap(NextButton);
+            Engine.Step(60);
+            Assert.Equal(size, camera.orthographicSize);
         }
 
         [Fact]
