@@ -2,6 +2,7 @@
 // and its builders' Initialize joins: grid pointer events, button clicks, sliders and radio choices.
 using System;
 using System.Linq;
+using System.Reflection;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.Capture.Bloxels2;
 using PelvaNix.Bloxels.Capture.Events;
@@ -284,6 +285,33 @@ namespace PelvaNix.Tests.Editors
             Assert.Equal(2, reopened.asset.Frames.Length);
             Assert.All(reopened.asset.Frames, frame => Assert.Equal(new[] { At(4, 8) }, Painted(frame)));
             Assert.Equal("Rocket", Builder<DecorationEditorController>("_decorationEditor").EditorTitle.GetComponentInChildren<InputField>().text);
+        }
+
+        [Fact]
+        public void TheArtIsSavedWhenTheAppIsPausedAndWhenItLosesFocus()
+        {
+            var editor = Create<DecorationEditorController>(EditorState.Mode.Art, "_decorationEditor");
+            var board = Tool<PaintBoard>(Containers.PaintBoardContainer).GetComponent<GridInputReceiver>();
+            // The user reaches the art builder by its mode button (OnModeChange), which needs the
+            // title screen and mode buttons this scene leaves out, so the mode it sets is set here.
+            typeof(EditorMasterController).GetProperty(nameof(EditorMasterController.CurrentMode)).SetValue(Master, EditorState.Mode.Art);
+
+            // When the OS sends the app to the background, Unity sends its scripts these messages,
+            // which the stand-in engine never raises: the test sends them. The asset manager sends
+            // the save a second later.
+            Frame SavedFrameAfter(string message, bool value)
+            {
+                typeof(EditorMasterController).GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Master, new object[] { value });
+                Engine.Step(Mathf.CeilToInt(1.1f / Engine.FrameDeltaTime));
+                DecorationMetaData saved = null;
+                AssetManager.Download(editor.CurrentAssetMetaData.ServerId, AssetType.Decoration, meta => saved = (DecorationMetaData)meta);
+                return saved.asset.Frames[0];
+            }
+
+            Tap(board, 4, 8);
+            Assert.Equal(new[] { At(4, 8) }, Painted(SavedFrameAfter("OnApplicationPause", true)));
+            Tap(board, 5, 8);
+            Assert.Equal(new[] { At(4, 8), At(5, 8) }, Painted(SavedFrameAfter("OnApplicationFocus", false)));
         }
 
         [Fact]

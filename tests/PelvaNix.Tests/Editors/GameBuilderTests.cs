@@ -307,6 +307,9 @@ namespace PelvaNix.Tests.Editors
             Release(dragged: true);
             string id = Builder.GameState.serverId;
             int syncVersion = Builder.GameState.syncVersion;
+            // Unity sends the app's pause when the OS backgrounds it; the stand-in engine does not.
+            Builder.OnApplicationPause(true);
+            Assert.Equal(syncVersion + 1, Builder.GameState.syncVersion);
 
             // Leaving the builder (the editor screen clears its containers) saves the game, which
             // the asset manager hands to the guest's offline data service a second later.
