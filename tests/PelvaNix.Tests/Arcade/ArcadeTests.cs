@@ -56,6 +56,10 @@ namespace PelvaNix.Tests.Arcade
             Assert.True(Shows(Games(25, 6)));
             Tap(Arcade.Previous);
             Assert.True(Shows(Games(45, 26)));
+
+            ShareGame("C++ Quest");
+            Arcade.Search.text = "C++";
+            Assert.True(Shows("C++ Quest"));
         }
 
         [Fact]

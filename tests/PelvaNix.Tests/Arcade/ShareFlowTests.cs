@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using PelvaNix.Bloxels;
 using PelvaNix.Bloxels.PlayAndShare;
 using UnityEngine;
@@ -29,6 +30,11 @@ namespace PelvaNix.Tests.Arcade
             Tap(Flow.CompleteButton);
             Assert.True(Flow.Menus.readyToLaunchMenu.gameObject.activeSelf);
             Assert.NotEqual("Update", Flow.ShareLabel.text);
+            JsonObject game;
+            lock (Server.Store) Server.Store.All("game").Remove(game = Server.Store.Find("game", quest));
+            Tap(Flow.Share);
+            Assert.Contains(AlertTexts(), text => text.Contains("No such game"));
+            lock (Server.Store) Server.Store.All("game").Add(game);
             Tap(Flow.Share);
 
             Assert.True(RunUntil(() => Flow.GameCode.text != ""));
@@ -67,6 +73,15 @@ namespace PelvaNix.Tests.Arcade
             Tap(Flow.AddTag);
             Assert.Equal("Tag already exists", Flow.TagError.text);
             Assert.Equal(new[] { "moon" }, Flow.Menus.tagsMenu.GetTags());
+            Flow.NewTag.text = "star";
+            Tap(Flow.AddTag);
+            var tags = Flow.Menus.GetComponentsInChildren<SearchTag>();
+            Tap(tags[0]);
+            Tap(tags[1]);
+            Tap(tags[0]);
+            Assert.False(Flow.CompleteButton.gameObject.activeSelf);
+            Tap(tags[1]);
+            Assert.True(Flow.CompleteButton.gameObject.activeSelf);
             Engine.Step(60);
             lock (Server.Store) Assert.Empty(Server.Store.All("sharedgame"));
         }
