@@ -25,10 +25,15 @@ namespace PelvaNix.Tests.Accounts
                     server.Store.Classroom(server.AddClassroom("ABC123", "Art")).DeepClone(),
                     server.Store.Classroom(server.AddClassroom("XYZ789", "Maths")).DeepClone());
             }
+            server.AddUser("staff", "staff@example.com", "staff-pass", "admin");
             var home = OpenHome();
 
             home.ChooseLogin("_educatorLoginButton");
-            var panel = home.SubmitEmailLogin("teacher@example.com", "wrong-pass");
+            var panel = home.SubmitEmailLogin("staff@example.com", "staff-pass");
+            Assert.True(RunUntil(() => Get<TextMeshProUGUI>(panel, "_errorMessage").text != ""));
+            Assert.Equal("This account type cannot log in here", Get<TextMeshProUGUI>(panel, "_errorMessage").text);
+
+            home.SubmitEmailLogin("teacher@example.com", "wrong-pass");
             Assert.True(RunUntil(() => Get<TextMeshProUGUI>(panel, "_errorMessage").text != ""));
             Assert.Equal("Wrong login or password", Get<TextMeshProUGUI>(panel, "_errorMessage").text);
 
