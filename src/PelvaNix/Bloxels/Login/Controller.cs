@@ -207,13 +207,10 @@ namespace PelvaNix.Bloxels.Login
 		{
 			if(Input.GetKeyDown(KeyCode.Escape))
 			{
-				// Escape closes the panel without destroying it, only forgetting it, and releases
-				// the login lock and pause.
+				// Escape destroys the panel and releases the login lock and pause.
 				if(_currentPanel != null) //backout of any open panel, especially to get out of an accidental Buy screen
 				{
-					UnpauseGamePlay();
-					_currentPanel = null;
-					_blockLogin = false;
+					TryDestroyCurrentPanel();
 				}
 			}
 
@@ -473,8 +470,16 @@ namespace PelvaNix.Bloxels.Login
 							
 					_soundManager.StopLoopingSound();
 					// Reuses the list fetched at startup; if that fetch failed or came back empty,
-					// _featuredGames is null or empty here and the random index cannot pick a
-					// game.
+					// the bundled test game plays instead.
+					if(_featuredGames == null || _featuredGames.Length == 0)
+					{
+						_gameplayController.Stop();
+						GameMeta = DefaultAssets.GetNextTestGame();
+						CurrentAuthor = "Bloxels";
+						GameMeta.title = "Lobby";
+						InitializeGameplay(GameMeta, "Bloxels", GameMeta.title);
+						return;
+					}
 					LoadRandomFeaturedGame(_featuredGames);
 					_gameplayController.Stop();
 				}
@@ -975,6 +980,7 @@ namespace PelvaNix.Bloxels.Login
 						}, 
 						(error) =>
 						{
+							_blockLogin = false;
 							_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
 						});
 				}
@@ -987,6 +993,7 @@ namespace PelvaNix.Bloxels.Login
 						}, 
 						(error) =>
 						{
+							_blockLogin = false;
 							_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
 						});
 				}
@@ -997,6 +1004,12 @@ namespace PelvaNix.Bloxels.Login
 					var guestUser = User.CreateGuest(userId, "Guest", "guest@studio.example", defaultCharacterFrame);
 
 					SetGuestSession(guestUser);
+				}
+				else
+				{
+					_blockLogin = false;
+					UserSessionPrefs.Logout();
+					_currentPanel.GetComponent<EmailLoginPanel>().DisplayError("This account type cannot log in here");
 				}
 			}
 			else
@@ -1011,6 +1024,7 @@ namespace PelvaNix.Bloxels.Login
 			// classroom; the session is cleared and the panel stays open with the message.
 			if(teacher.classrooms.Length < 1)
 			{
+				_blockLogin = false;
 				_currentPanel.GetComponent<EmailLoginPanel>().DisplayError("Create a class in the EDU Hub before you log in");
 				UserSessionPrefs.Logout();
 				return;
@@ -1079,7 +1093,11 @@ namespace PelvaNix.Bloxels.Login
 					_blockLogin = false;
 					InstantiateClassroomSelectPanel(ClassroomSelectPanelPrefab, OverlayContainer, educator);
 				},
-				_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError);
+				(error) =>
+				{
+					_blockLogin = false;
+					_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
+				});
 		}
 
 		private void SetConsumerSession(User consumer)

@@ -124,6 +124,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.Classification.Algorithms
         private static void AvgColorFromMat(Mat img, Mat mask, double[] result)
         {
             // Convert img to LAB color space and utilize mask to get averages.
+            _ImgLab?.Dispose();
             _ImgLab = new Mat(img.size(), img.type());
 
             Imgproc.cvtColor(img, _ImgLab, Imgproc.COLOR_RGB2Lab);
@@ -166,7 +167,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.Classification.Algorithms
 
 			for (int i = 0; i < sizeMatImg; i++)
             {
-				int index = i + 1;
+				int index = i % img.channels() + 1;
 				
 				//decide currentMixToRGB, apply mix and then update arrRGB
                 if (index % 3 == 0)
