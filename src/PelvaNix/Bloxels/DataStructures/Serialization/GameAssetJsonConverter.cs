@@ -101,9 +101,9 @@ namespace PelvaNix.Bloxels.DataStructures.Serialization
                 return null;
             }
 
-            using (StreamReader streamWriter = new StreamReader(fullPath))
+            using (StreamReader streamReader = new StreamReader(fullPath))
             {
-                string jsonData = streamWriter.ReadToEnd();
+                string jsonData = streamReader.ReadToEnd();
                 return new GameAssetData(UnityEngine.JsonUtility.FromJson<JsonAssetData>(jsonData));
             }
         }

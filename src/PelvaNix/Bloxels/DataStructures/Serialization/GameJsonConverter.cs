@@ -94,9 +94,9 @@ namespace PelvaNix.Bloxels.DataStructures.Serialization
                 return null;
             }
 
-            using (StreamReader streamWriter = new StreamReader(fullPath))
+            using (StreamReader streamReader = new StreamReader(fullPath))
             {
-                string jsonData = streamWriter.ReadToEnd();
+                string jsonData = streamReader.ReadToEnd();
                 return new Game(UnityEngine.JsonUtility.FromJson<JsonGame>(jsonData));
             }
         }

@@ -102,9 +102,9 @@ namespace PelvaNix.Bloxels.DataStructures.Serialization
                 return default (T);
             }
 
-            using (StreamReader streamWriter = new StreamReader(fullPath))
+            using (StreamReader streamReader = new StreamReader(fullPath))
             {
-                string jsonData = streamWriter.ReadToEnd();
+                string jsonData = streamReader.ReadToEnd();
                 return UnityEngine.JsonUtility.FromJson<T>(jsonData);
             }
         }
