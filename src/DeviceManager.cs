@@ -10,22 +10,22 @@ public class DeviceManager : SingletonComponent<DeviceManager>
         SixteenTen,
         SixteenNine
     }
-	public static bool isPoopDevice;
+	public static bool isLowMemoryDevice;
 	public static bool isChromebook;
 
     protected override void AwakeInit()
     {
-        CheckPoop();
+        CheckIfDeviceIsLowMemory();
         CheckIfDeviceIsChromebook();
     }
 
-    private void CheckPoop()
+    private void CheckIfDeviceIsLowMemory()
 	{
 		// systemMemorySize is in megabytes, so devices reporting under 750 MB set the flag;
 		// nothing here clears it.
 		if (SystemInfo.systemMemorySize < 750)
 		{
-			isPoopDevice = true;
+			isLowMemoryDevice = true;
 		}
 	}
     

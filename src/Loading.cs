@@ -18,7 +18,7 @@ public class Loading : MonoBehaviour
 	// Use this for initialization
 	void Start()
 	{
-		if (DeviceManager.isPoopDevice)
+		if (DeviceManager.isLowMemoryDevice)
 		{
 			if(Application.systemLanguage.ToString().Equals("English"))
 			{
