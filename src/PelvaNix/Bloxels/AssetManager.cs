@@ -94,7 +94,7 @@ namespace PelvaNix.Bloxels
 		public void CopyToUser(IAssetMetaData metaData, string userId, Action<IAssetMetaData> callback)
 		{
 			// Copies start at sync version 1, and Save increments it to 2 before the upload.
-			var sincSync = 1;
+			var syncVersion = 1;
 	
 			// A null or empty user id closes the loading panel and shows a permanent error instead
 			// of queueing anything.
@@ -128,27 +128,27 @@ namespace PelvaNix.Bloxels
 				var copyDecoration = new Decoration(randomId, decorationMetaData.asset.Frames.Clone() as Frame[], fps);
 				// The copy gets a fresh random id and no server id, so its upload goes through the
 				// create path.
-				copy = new DecorationMetaData(decorationMetaData.title, userId, "",  sincSync, "active", title, copyDecoration);
+				copy = new DecorationMetaData(decorationMetaData.title, userId, "",  syncVersion, "active", title, copyDecoration);
 			}
 			else if (metaData is CharacterMetaData)
 			{
 				var characterMetaData = metaData as CharacterMetaData;
 				var copyCharacter = new Character(randomId, characterMetaData.asset.States.Clone() as Decoration[], characterMetaData.asset.Config);
-				copy = new CharacterMetaData(characterMetaData.title, userId, "", sincSync, "active", title, copyCharacter);
+				copy = new CharacterMetaData(characterMetaData.title, userId, "", syncVersion, "active", title, copyCharacter);
 			}
 			else if (metaData is BackgroundMetaData)
 			{
 				var backgroundMetaData = metaData as BackgroundMetaData;
 				var background = backgroundMetaData.asset;
 				var copyBackground = new Background(background.Width, background.Height, background.BlockColors, background.PaletteLookup, background.quickArt, randomId);
-				copy = new BackgroundMetaData(backgroundMetaData.title, userId, "", sincSync, "active", title, copyBackground);
+				copy = new BackgroundMetaData(backgroundMetaData.title, userId, "", syncVersion, "active", title, copyBackground);
 			}
 			else if (metaData is GameMetaData)
 			{
 				// A game copy is the cloned metadata with only the owner and sync version changed.
 				var gameMetaData = (metaData as GameMetaData).Clone();
 				(gameMetaData as GameMetaData).owner = userId;
-				(gameMetaData as GameMetaData).SyncVersion = sincSync;
+				(gameMetaData as GameMetaData).SyncVersion = syncVersion;
 				copy = gameMetaData;
 			}
 			else
