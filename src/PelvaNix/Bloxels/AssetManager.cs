@@ -107,7 +107,7 @@ namespace PelvaNix.Bloxels
 			}
 
 			var randomId = ID.Generate();
-			var title = default(AssetMetaPackTag);
+			var packTag = default(AssetMetaPackTag);
 			var copy = default(IAssetMetaData);
 
 			if (metaData is DecorationMetaData)
@@ -128,20 +128,20 @@ namespace PelvaNix.Bloxels
 				var copyDecoration = new Decoration(randomId, decorationMetaData.asset.Frames.Clone() as Frame[], fps);
 				// The copy gets a fresh random id and no server id, so its upload goes through the
 				// create path.
-				copy = new DecorationMetaData(decorationMetaData.title, userId, "",  syncVersion, "active", title, copyDecoration);
+				copy = new DecorationMetaData(decorationMetaData.title, userId, "",  syncVersion, "active", packTag, copyDecoration);
 			}
 			else if (metaData is CharacterMetaData)
 			{
 				var characterMetaData = metaData as CharacterMetaData;
 				var copyCharacter = new Character(randomId, characterMetaData.asset.States.Clone() as Decoration[], characterMetaData.asset.Config);
-				copy = new CharacterMetaData(characterMetaData.title, userId, "", syncVersion, "active", title, copyCharacter);
+				copy = new CharacterMetaData(characterMetaData.title, userId, "", syncVersion, "active", packTag, copyCharacter);
 			}
 			else if (metaData is BackgroundMetaData)
 			{
 				var backgroundMetaData = metaData as BackgroundMetaData;
 				var background = backgroundMetaData.asset;
 				var copyBackground = new Background(background.Width, background.Height, background.BlockColors, background.PaletteLookup, background.quickArt, randomId);
-				copy = new BackgroundMetaData(backgroundMetaData.title, userId, "", syncVersion, "active", title, copyBackground);
+				copy = new BackgroundMetaData(backgroundMetaData.title, userId, "", syncVersion, "active", packTag, copyBackground);
 			}
 			else if (metaData is GameMetaData)
 			{
