@@ -76,7 +76,7 @@ namespace PelvaNix.Bloxels
 		{
 			var loggedInUser = UserSessionPrefs.ActiveUser?._id;
 			var metaData = SetupMetaData(asset,	loggedInUser);
-			Save((IAssetMetaData)metaData, callback);
+			Save(metaData, callback);
 		}
 
 		public void Create(Game game, GameSettings.Type type, Action<IAssetMetaData> callback)
@@ -87,7 +87,7 @@ namespace PelvaNix.Bloxels
 			// create gameMetaData 
 			var gameMetaData = new GameMetaData(loggedInUser, gameSettings, game);
 			if(UserSessionPrefs.IsGuest)gameMetaData.serverId = gameMetaData.InternalId.ToString();
-			Save((IAssetMetaData)gameMetaData, callback);
+			Save(gameMetaData, callback);
 		}
 
 		// Adds to Queue
