@@ -120,7 +120,7 @@ namespace PelvaNix.Bloxels
 				// rate.
 				if (fps == 0)
 				{
-					fps = 6;
+					fps = Decoration.DEFAULT_FPS;
 				}
 
 				// Clone on the frame array is shallow, so the copy shares the same Frame objects

@@ -126,7 +126,7 @@ namespace PelvaNix.Bloxels.DataStructures
 				// at indexes 2 and 3.
 				for (int j = (originalLength > 0 ? originalLength : 0); j < NUMBER_POSSIBLE_STATES; j++)
 				{
-					states[j] = Utilities.CreateBlankDecoration(13, 13, 1, 6);
+					states[j] = Utilities.CreateBlankDecoration(13, 13, 1, Decoration.DEFAULT_FPS);
 				}
 			}
 		}
