@@ -80,9 +80,9 @@ namespace PelvaNix.Bloxels.Editor2
             {
                 character = new Character(decoration);
             }
-            else if (block.Asset is Character letter)
+            else if (block.Asset is Character existingCharacter)
             {
-                character = new Character(letter);
+                character = new Character(existingCharacter);
             }
 
             block.Asset = character; //update the ref
