@@ -171,11 +171,11 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
 			Point p3 = corners[2];
 			Point p4 = corners[3];
 
-			// Lengths of the top edge (diag1) and bottom edge (diag2), despite the names.
-			float diag1 = Mathf.Sqrt(Mathf.Pow((float)(p1.x - p2.x), 2) + Mathf.Pow((float)(p1.y - p2.y), 2));
-			float diag2 = Mathf.Sqrt(Mathf.Pow((float)(p4.x - p3.x), 2) + Mathf.Pow((float)(p4.y - p3.y), 2));
+			// Lengths of the top edge and the bottom edge.
+			float topEdgeLength = Mathf.Sqrt(Mathf.Pow((float)(p1.x - p2.x), 2) + Mathf.Pow((float)(p1.y - p2.y), 2));
+			float bottomEdgeLength = Mathf.Sqrt(Mathf.Pow((float)(p4.x - p3.x), 2) + Mathf.Pow((float)(p4.y - p3.y), 2));
 			// Example: top 90, bottom 100, blockHeight 20 gives (1 - 0.9) * 20 = 2.
-			float tiltRatio = 1 - diag1 / diag2; //the tilt done in the image appears to make the top appear smaller than the bottom, so this is what we get
+			float tiltRatio = 1 - topEdgeLength / bottomEdgeLength; //the tilt done in the image appears to make the top appear smaller than the bottom, so this is what we get
 			return tiltRatio * blockHeight; // blockHeight needed because roi scaling must mirror grid size
 		}
 
