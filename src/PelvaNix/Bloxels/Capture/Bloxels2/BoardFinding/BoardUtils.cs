@@ -200,17 +200,17 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
 
 		public static Point[] ExtendCorners(Point[] sortedCorners, float boardCenterToExtendedCorner, float boardCenterToGridCorner)
 		{
-			_A[0] = sortedCorners[0].x;
-			_A[1] = sortedCorners[0].y;
-			_A[2] = sortedCorners[2].x;
-			_A[3] = sortedCorners[2].y;
-			_B[0] = sortedCorners[1].x;
-			_B[1] = sortedCorners[1].y;
-			_B[2] = sortedCorners[3].x;
-			_B[3] = sortedCorners[3].y;
+			_diagonal02[0] = sortedCorners[0].x;
+			_diagonal02[1] = sortedCorners[0].y;
+			_diagonal02[2] = sortedCorners[2].x;
+			_diagonal02[3] = sortedCorners[2].y;
+			_diagonal13[0] = sortedCorners[1].x;
+			_diagonal13[1] = sortedCorners[1].y;
+			_diagonal13[2] = sortedCorners[3].x;
+			_diagonal13[3] = sortedCorners[3].y;
 			// The center is the crossing of the diagonals top left to bottom right and top right
 			// to bottom left.
-			ComputeIntersectNonAlloc(_A, _B, _Center);
+			ComputeIntersectNonAlloc(_diagonal02, _diagonal13, _Center);
 
 			var extendedBoardCorners = new List<Point>(4);
 			int h = 0;
@@ -261,8 +261,8 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
 		}		
 	
 
-		private static double[] _A = new double[4];
-		private static double[] _B = new double[4];
+		private static double[] _diagonal02 = new double[4];
+		private static double[] _diagonal13 = new double[4];
 		 private static Point _Center = new Point(0, 0);
 
 		/// <summary>
