@@ -175,7 +175,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
             int realNumRows = _displayX.rows();
             int checkNumRows = 12;
             int[] checkRows = new int[checkNumRows];
-            bool hasWhite = false;
+            bool hasGap = false;
             int lineIndex = 0;
 
             for (int i = 0; i < checkNumRows; i++)
@@ -196,11 +196,11 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
                     // up only of line pixels lies on a grid line.
                     if (_warpedPixelsY[(row * realNumCols) + pixel] == 0)
                     {
-                        hasWhite = true;
+                        hasGap = true;
                     }
                 }
 
-                if (!hasWhite)
+                if (!hasGap)
                 {
                     // A full line row before the next expected position jumps the scan to just
                     // before that position and counts one line. A full line row found at or after
@@ -220,7 +220,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
                         return false;
                     }
                 }
-                hasWhite = false;
+                hasGap = false;
             }
 
             // All 12 expected lines must be matched. Fewer means the grid is incomplete.
@@ -229,7 +229,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
                 return false;
             }
 
-            hasWhite = false;
+            hasGap = false;
             lineIndex = 0;
             //Look in each column of the processed image for a gap in the grid
             for (int col = (int)_pixelBuffer; col < realNumCols - _pixelBuffer; col++)
@@ -241,11 +241,11 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
                     // positions, which assumes the image is square.
                     if (_warpedPixelsX[pixel * realNumCols + col] == 0)
                     {
-                        hasWhite = true;
+                        hasGap = true;
                     }
                 }
 
-                if (!hasWhite)
+                if (!hasGap)
                 {
                     if (col < checkRows[lineIndex])
                     {
@@ -262,7 +262,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
                         return false;
                     }
                 }                    
-                hasWhite = false;
+                hasGap = false;
             }
 
             if (lineIndex != checkNumRows)
