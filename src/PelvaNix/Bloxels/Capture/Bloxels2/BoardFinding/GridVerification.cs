@@ -187,10 +187,10 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
             }
 
             //Look in each row of the processed image for a gap in the grid
-            for (int row = (int)_pixelBuffer; row < realNumRows - _pixelBuffer; row++)
+            for (int row = _pixelBuffer; row < realNumRows - _pixelBuffer; row++)
             {
                 //Each row contains the width number of pixels, so it is isolated and then checked
-                for (int pixel = (int)_pixelBuffer; pixel < realNumCols - _pixelBuffer; pixel++)
+                for (int pixel = _pixelBuffer; pixel < realNumCols - _pixelBuffer; pixel++)
                 {
                     // A zero pixel means this row has at least one spot with no line. A row made
                     // up only of line pixels lies on a grid line.
@@ -232,10 +232,10 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
             hasGap = false;
             lineIndex = 0;
             //Look in each column of the processed image for a gap in the grid
-            for (int col = (int)_pixelBuffer; col < realNumCols - _pixelBuffer; col++)
+            for (int col = _pixelBuffer; col < realNumCols - _pixelBuffer; col++)
             {
                 //Each column contains the height number of pixels, so it is isolated and then checked
-                for (int pixel = (int)_pixelBuffer; pixel < realNumRows - _pixelBuffer; pixel++)
+                for (int pixel = _pixelBuffer; pixel < realNumRows - _pixelBuffer; pixel++)
                 {
                     // This scan uses the x-derivative image indexed by column, and reuses the row
                     // positions, which assumes the image is square.
