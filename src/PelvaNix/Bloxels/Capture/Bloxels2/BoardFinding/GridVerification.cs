@@ -22,7 +22,7 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
         byte[] _warpedPixelsY = new byte[1];
         double[] _srcPointArray, _dstPointArray;
         float _threshold = 65;
-        int _dDepth = 3;
+        int _dDepth = CvType.CV_16S;
         float _extendCornerAmount = 5;
         int _extendCornerAmountCorrection = 30;
         Size _warpedSize;
