@@ -359,13 +359,13 @@ public sealed class EduUserMenu : SingletonComponent<EduUserMenu>, IHandleServer
 
 		// Children are copied to an array before Destroy. Destroy takes effect at frame end, so
 		// the content's childCount stays the same during the loop.
-		GameObject[] schedules = new GameObject[_avatarScroller.content.transform.childCount];
+		GameObject[] avatarViews = new GameObject[_avatarScroller.content.transform.childCount];
 		for (int i = 0; i < _avatarScroller.content.transform.childCount; ++i) {
-			schedules[i] = _avatarScroller.content.transform.GetChild(i).gameObject;
+			avatarViews[i] = _avatarScroller.content.transform.GetChild(i).gameObject;
 		}
 
-		foreach (GameObject schedule in schedules) {
-			Destroy(schedule);
+		foreach (GameObject avatarView in avatarViews) {
+			Destroy(avatarView);
 		}
 
 		if (!UserSessionPrefs.HasActiveSession()) {
@@ -387,10 +387,10 @@ public sealed class EduUserMenu : SingletonComponent<EduUserMenu>, IHandleServer
 				}
 
 				for (int i = 0; i < characters.Length; ++i) {
-					GameObject scheduleDayView = Instantiate(_avatarGridViewPrefab, _avatarScroller.content, false);
+					GameObject avatarView = Instantiate(_avatarGridViewPrefab, _avatarScroller.content, false);
 					// Each avatar is wrapped as a one-frame decoration. int.MinValue is passed as
 					// its first argument.
-					scheduleDayView.GetComponent<SelectableAvatar>().SetAvatar(new Decoration(int.MinValue, new Frame[] { characters[i].frame }, 1));
+					avatarView.GetComponent<SelectableAvatar>().SetAvatar(new Decoration(int.MinValue, new Frame[] { characters[i].frame }, 1));
 				}
 			}, HandleServerError);
 		}, HandleServerError);
