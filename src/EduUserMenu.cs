@@ -325,7 +325,7 @@ public sealed class EduUserMenu : SingletonComponent<EduUserMenu>, IHandleServer
 	}
 
 	public void UpdateAvatar(Image avatar, Frame frame) {
-		avatarImage.texture = (Texture)avatar.sprite.texture;
+		avatarImage.texture = avatar.sprite.texture;
 		_controller.OnUpdateAvatar(avatarImage.texture, frame);
 	}
 	#endregion
