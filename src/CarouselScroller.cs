@@ -70,7 +70,7 @@ public class CarouselScroller : MonoBehaviour
 
     public void InitCarousel(List<CarouselScrollItem> items)
     {
-        float _ratio = (float)Camera.main.aspect / 2.25f + 0.41f;
+        float _ratio = Camera.main.aspect / 2.25f + 0.41f;
         _spaceBetweenItems *= _ratio;
 
         for (int i = 0; i < items.Count; i++)
