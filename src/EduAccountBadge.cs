@@ -35,8 +35,7 @@ public struct AccountBadge : IEquatable<AccountBadge>
 
     public override string ToString()
     {
-        string str = $"<color=orange>{username}</color> as part of the <color=orange>{classname}</color> class using an avatar of <color=orange>{userAvatar.blockColors.Length}</color> bytes";
-        return str;
+        return $"<color=orange>{username}</color> as part of the <color=orange>{classname}</color> class using an avatar of <color=orange>{userAvatar.blockColors.Length}</color> bytes";
     }
     public static AccountBadge InvalidAccountBadge = new AccountBadge(null, null, null);
 }
