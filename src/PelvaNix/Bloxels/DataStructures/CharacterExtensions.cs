@@ -230,8 +230,7 @@ namespace PelvaNix.Bloxels.DataStructures
 		/// <param name="updatedPaletteLookup"></param>
 		public static void RemapBlockColorsWithNewPaltte(this Character character, byte[] updatedPaletteLookup)
 		{
-			var decorationstatesArray = character.States;
-			foreach (var state in decorationstatesArray)
+			foreach (var state in character.States)
 			{
 				if (state == null)
 				{
