@@ -32,9 +32,9 @@ namespace PelvaNix.Bloxels.DataStructures
 			{
 				if (decorationSet[i] != null)
 				{
-					decorationSet[i].GetBounds(out IntPoint2D m, out IntPoint2D x);
-					min = IntPoint2D.Min(min, m);
-					max = IntPoint2D.Max(max, x);
+					decorationSet[i].GetBounds(out IntPoint2D stateMin, out IntPoint2D stateMax);
+					min = IntPoint2D.Min(min, stateMin);
+					max = IntPoint2D.Max(max, stateMax);
 				}
 			}
 		}
