@@ -90,7 +90,7 @@ namespace PelvaNix.Bloxels.DataStructures
         public static bool operator ==(RoomWireframe x, RoomWireframe y) { return x.Equals(y); }
         public static bool operator !=(RoomWireframe x, RoomWireframe y) { return !x.Equals(y); }
 
-        public RoomWireframe(byte span = 13)
+        public RoomWireframe(byte span = SPAN)
         {
             // Always 169 cells. A default-initialised struct keeps a null array, and the indexers
             // then throw.
@@ -108,8 +108,8 @@ namespace PelvaNix.Bloxels.DataStructures
             {
                 for (int x = 0; x < SPAN; x++)
                 {
-                    stringBuilder.Append(blockColors[y * 13 + x]);
-                    if (x != 12) { stringBuilder.Append(", "); }
+                    stringBuilder.Append(blockColors[y * SPAN + x]);
+                    if (x != SPAN - 1) { stringBuilder.Append(", "); }
                 }
                 if (y == 0) { stringBuilder.Append("]"); }
                 stringBuilder.Append("\n");
