@@ -91,7 +91,7 @@ public class CapturePreviewDisplay : MonoBehaviour {
 	}
 
 	public void MarkAllUnclassified() {
-		for (int i = 0; i < (169); i++) {
+		for (int i = 0; i < numberOfBlocks; i++) {
 			displayBlocks[i].MarkTransparent();
 		}
 	}
