@@ -106,8 +106,8 @@ namespace PelvaNix.Bloxels
                 // topmost matching cell.
                 ++row;
 
-                bool isRowAHit = false;
-                bool isRowADraw = false;
+                bool leftSpanQueued = false;
+                bool rightSpanQueued = false;
 
                 // Paints one vertical run and seeds at most one point for each contiguous stretch
                 // of matching neighbours on the left and on the right.
@@ -115,22 +115,22 @@ namespace PelvaNix.Bloxels
                 {
                     colorBuffer[intPoint.x, row] = color;
 
-                    if (isRowAHit == false && intPoint.x > 0 && colorBuffer[intPoint.x - 1, row] == fillTarget) {
+                    if (leftSpanQueued == false && intPoint.x > 0 && colorBuffer[intPoint.x - 1, row] == fillTarget) {
                         pointStack.Push(new IntPoint2D(intPoint.x - 1, row));
-                        isRowAHit = true;
+                        leftSpanQueued = true;
                     }
-                    else if (isRowAHit) {
+                    else if (leftSpanQueued) {
                         if (intPoint.x - 1 == 0 || colorBuffer[intPoint.x - 1, row] != fillTarget) {
-                            isRowAHit = false;
+                            leftSpanQueued = false;
                         }
                     }
 
-                    if (isRowADraw == false && intPoint.x < width - 1 && colorBuffer[intPoint.x + 1, row] == fillTarget) {
+                    if (rightSpanQueued == false && intPoint.x < width - 1 && colorBuffer[intPoint.x + 1, row] == fillTarget) {
                         pointStack.Push(new IntPoint2D(intPoint.x + 1, row));
-                        isRowADraw = true;
+                        rightSpanQueued = true;
                     }
-                    else if (isRowADraw && intPoint.x < width - 1 && colorBuffer[intPoint.x + 1, row] != fillTarget) {
-                        isRowADraw = false;
+                    else if (rightSpanQueued && intPoint.x < width - 1 && colorBuffer[intPoint.x + 1, row] != fillTarget) {
+                        rightSpanQueued = false;
                     }
                 }
             }
