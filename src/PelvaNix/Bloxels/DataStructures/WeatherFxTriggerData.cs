@@ -28,9 +28,9 @@ namespace PelvaNix.Bloxels.DataStructures
         }
 
         public WeatherFxTriggerData
-            (byte musicChoice) : base(TriggerType.WeatherFx, string.Empty) {
+            (byte weatherType) : base(TriggerType.WeatherFx, string.Empty) {
             Params = new Parameters {
-                weatherType = musicChoice
+                weatherType = weatherType
             };
 
             triggerMeta = JsonUtility.ToJson(Params);
