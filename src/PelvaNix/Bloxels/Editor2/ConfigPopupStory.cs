@@ -227,18 +227,18 @@ namespace PelvaNix.Bloxels.Editor2
 
             // Below four bubbles the add button is shown; at exactly four it is hidden; more than
             // four is rejected with an exception.
-            if (bubbleCount < 4)
+            if (bubbleCount < StoryText.MAX_BUBBLES)
             {
                 _addButtonFader.FadeIn(0, 0);
             }
-            else if (bubbleCount == 4)
+            else if (bubbleCount == StoryText.MAX_BUBBLES)
             {
                 _addButtonFader.FadeOut(0, 0);
             }
             else
             {
-                Debug.LogError($"Cannot have more than {4} text bubbles.", gameObject);
-                throw new ArgumentException($"Cannot have more than {4} text bubbles.");
+                Debug.LogError($"Cannot have more than {StoryText.MAX_BUBBLES} text bubbles.", gameObject);
+                throw new ArgumentException($"Cannot have more than {StoryText.MAX_BUBBLES} text bubbles.");
             }
 
             _bubbleContainer.Resize(new Vector2(_bubbleContainer.rectTransform.rect.size.x, bubbleContainerHeight), transitionDuration);
@@ -254,7 +254,7 @@ namespace PelvaNix.Bloxels.Editor2
             // 10 = 140 before the add button is added.
             float newHeight = (bubbleCount * _bubbleHeight) + verticalPadding + bubbleGroupPadding;
 
-            if (bubbleCount < 4)
+            if (bubbleCount < StoryText.MAX_BUBBLES)
             {
                 var addButtonTransform = ((RectTransform)_addButtonFader.transform);
                 // Forces the layout so the button height read below is current.
@@ -340,7 +340,7 @@ namespace PelvaNix.Bloxels.Editor2
                     {
                         UIStoryTextConfigBubble bubble = _bubbles[i];
                         _bubbleTextBuffer.Append(bubble.Text);
-                        _bubbleTextBuffer.Append('|');
+                        _bubbleTextBuffer.Append(StoryText.BUBBLE_DELIMITER);
                     }
                     _bubbleTextBuffer.Append(_bubbles[bubbleCount - 1].Text);
                     _currentStoryTextData.SetText(_bubbleTextBuffer.ToString());
@@ -390,7 +390,7 @@ namespace PelvaNix.Bloxels.Editor2
 
             // Only going from four bubbles down to three brings the add button back, since it is
             // hidden only at four.
-            if (oldNumBubbles == 4)
+            if (oldNumBubbles == StoryText.MAX_BUBBLES)
             {
                 _addButtonFader.FadeIn(_addBubbleTransitionDuration, 0);
             }
