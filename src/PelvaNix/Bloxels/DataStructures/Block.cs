@@ -52,16 +52,16 @@ namespace PelvaNix.Bloxels.DataStructures
 			}
 		}
 		/// <summary>
-		/// Colors 3, 6, 7 and 8 are exactly the ones ConfigData.Create builds config for.
+		/// Enemy, power-up, story and item blocks are exactly the ones ConfigData.Create builds config for.
 		/// </summary>
 		public bool IsConfigurable
 		{
 			get
 			{
-				return blockColor == 6 ||
-					blockColor == 7 ||
-					blockColor == 8 ||
-					blockColor == 3;
+				return blockColor == (byte)BlockType.Enemy ||
+					blockColor == (byte)BlockType.Powerup ||
+					blockColor == (byte)BlockType.Story ||
+					blockColor == (byte)BlockType.Item;
 			}
 		}
         #endregion

@@ -33,15 +33,15 @@ namespace PelvaNix.Bloxels.DataStructures
 
 		public static ConfigData Create(byte blockColor, byte option, Character character = null)
 		{
-			if(blockColor != 7 && blockColor != 6 &&
-				blockColor != 8 && blockColor != 3)
+			if(blockColor != (byte)BlockType.Powerup && blockColor != (byte)BlockType.Enemy &&
+				blockColor != (byte)BlockType.Story && blockColor != (byte)BlockType.Item)
 			{
 				return null;
 			}
 			ConfigData configData = null;
 
 			// Power-up block: unknown options fall back to health.
-			if (blockColor == 7)
+			if (blockColor == (byte)BlockType.Powerup)
 			{
 				switch (option)
 				{
@@ -60,7 +60,7 @@ namespace PelvaNix.Bloxels.DataStructures
 			}
 
 			// Enemy block: anything but Patroller becomes a flyer.
-			if (blockColor == 6)
+			if (blockColor == (byte)BlockType.Enemy)
 			{
 				switch (option)
 				{
@@ -75,7 +75,7 @@ namespace PelvaNix.Bloxels.DataStructures
 			}
 
 			// Story block: anything but EndFlag becomes plain text.
-			if (blockColor == 8)
+			if (blockColor == (byte)BlockType.Story)
 			{
                 if (option == (byte)ConfigData.Type.EndFlag)
 				{
@@ -87,9 +87,9 @@ namespace PelvaNix.Bloxels.DataStructures
 				}
 			}
 
-			// Color 3 gets config only for the special-collectible option; other options return
+			// Item block: config only for the special-collectible option; other options return
 			// null.
-			if(blockColor == 3 && option == (byte)ConfigData.Type.SpecialCollectible)
+			if(blockColor == (byte)BlockType.Item && option == (byte)ConfigData.Type.SpecialCollectible)
 			{
 				configData = new SpecialCollectibleConfig();
 			}
