@@ -165,7 +165,7 @@ namespace PelvaNix.Bloxels.Editor2
             if (_cachedHealthPowerup == null)
             {
                 // A new health powerup recovers 2 points.
-                _cachedHealthPowerup = new PowerupHealth(2);
+                _cachedHealthPowerup = new PowerupHealth(PowerupHealth.DEFAULT_RECOVERY_POINTS);
             }
 
             _blockData.block.configData = _cachedHealthPowerup; //Reset the config data
