@@ -152,7 +152,7 @@ namespace PelvaNix.Bloxels.Editor2
             if (_dispatchEvents)
             {
                 // Health is cast to a byte before validation and kept within 1 to 9.
-                _controller.OnLabHealthAdjusted(Validate((byte)val, (byte)1, (byte)9));
+                _controller.OnLabHealthAdjusted(Validate((byte)val, CharacterConfig.MIN_HEALTH, CharacterConfig.MAX_HEALTH));
             }
         }
 

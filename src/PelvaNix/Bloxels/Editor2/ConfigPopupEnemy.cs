@@ -292,9 +292,9 @@ namespace PelvaNix.Bloxels.Editor2
         {
             // The cast drops the fraction, so 4.7 becomes 4; the value is then clamped to 1..9.
             byte health = (byte)value; //6 segment slider, handles all value guarding
-            if(health < 1 || health > 9)
+            if(health < CharacterConfig.MIN_HEALTH || health > CharacterConfig.MAX_HEALTH)
             {
-                health = (byte)Mathf.Clamp(health, 1, 9);//make sure our value will work with ConfigHudSingle and round to the nearest int
+                health = (byte)Mathf.Clamp(health, CharacterConfig.MIN_HEALTH, CharacterConfig.MAX_HEALTH);//make sure our value will work with ConfigHudSingle and round to the nearest int
             }
                 
             _configData.health = health;
