@@ -36,7 +36,7 @@ namespace PelvaNix.Bloxels.DataStructures
 
         public KeyedDoorTriggerData
             (string itemID, bool consumesKey, int internalId) : base(TriggerType.KeyedDoor, "") {
-            // Mended: the type was None, so JsonGame skipped a door made here and it was lost on save.
+            // The base gets the KeyedDoor type, so JsonGame keeps a door made here when it saves.
             Params = new Parameters {
                 keyItemID = itemID,
                 consumesKey = consumesKey,

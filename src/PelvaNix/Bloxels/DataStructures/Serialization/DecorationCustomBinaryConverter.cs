@@ -73,7 +73,7 @@ namespace PelvaNix.Bloxels.DataStructures.Serialization
         public Decoration Deserialize(byte[] data)
         {
             Decoration decoration = new Decoration();
-            // Mended: the serializer's refusal was ignored and a decoration without frames came back.
+            // Returns null when the serializer refuses the data, rather than a decoration without frames.
             return DecorationSerializer.Deserialize(data, ref decoration) ? decoration : null;
         }
         
