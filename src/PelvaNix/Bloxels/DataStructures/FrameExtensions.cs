@@ -47,12 +47,12 @@ namespace PelvaNix.Bloxels.DataStructures
 			for (i = 0; i < width && val == 0; i++)
 			{
 				j = yMin;
-				var tempMAdd = yMin * width + i;
+				var blockIndex = yMin * width + i;
 				while (j < height && val == 0)
 				{
-					val = blocks[tempMAdd];
+					val = blocks[blockIndex];
 					j++;
-					tempMAdd += width;
+					blockIndex += width;
 				}
 
 				xMin = i;
@@ -74,12 +74,12 @@ namespace PelvaNix.Bloxels.DataStructures
 			{
 				j = xMin;
 				m = i * width;
-				var tempMAdd = m + xMin;
+				var blockIndex = m + xMin;
 				while (j < width && val == 0)
 				{
-					val = blocks[tempMAdd];
+					val = blocks[blockIndex];
 					j++;
-					tempMAdd++;
+					blockIndex++;
 				}
 
 				yMax = i;
@@ -101,12 +101,12 @@ namespace PelvaNix.Bloxels.DataStructures
 			for (i = width - 1; i > xMin && val == 0; i--)
 			{
 				j = 0;
-				var tempMAdd = i;
+				var blockIndex = i;
 				while (j < height && val == 0)
 				{
-					val = blocks[tempMAdd];
+					val = blocks[blockIndex];
 					j++;
-					tempMAdd += width;
+					blockIndex += width;
 				}
 
 				xMax = i;
