@@ -83,8 +83,8 @@ namespace PelvaNix.Bloxels.Capture.Bloxels2.BoardFinding
                 return false;
             }
 
-            Mat grayScaleMat = gridPreProcessor.Process(webcamMat);
-            Mat binaryImage = centerMassProcessor.Process(claheProcessor, grayScaleMat);
+            Mat edgeMap = gridPreProcessor.Process(webcamMat);
+            Mat binaryImage = centerMassProcessor.Process(claheProcessor, edgeMap);
             MatOfPoint2f approxPolyCurve = polygonHullProcessor.Process(binaryImage);
             // Any failure before a quad is found clears _boardFound and reports no board.
             if (!(approxPolyCurve != null && BoardUtils.VerifyQuadAndSortCorners(_previewSize, ref approxPolyCurve, ref _gridCorners)))
