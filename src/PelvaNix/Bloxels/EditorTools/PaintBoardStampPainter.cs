@@ -11,7 +11,7 @@ namespace PelvaNix.Bloxels.EditorTools {
         private int _width;
         private int _height;
         private Asset _currentStamp= null;
-        private Decoration _d = null;
+        private Decoration _decoration = null;
         private byte[] _blockColors;
 
         private float _startPaintTime = 0f;
@@ -36,10 +36,10 @@ namespace PelvaNix.Bloxels.EditorTools {
             _currentStamp = a;
             switch (_currentStamp) {
                 case Decoration d:
-                    _d = d;
+                    _decoration = d;
                     break;
                 case Character c:
-                    c.GetFirstNonemptyState(out _d, out _);
+                    c.GetFirstNonemptyState(out _decoration, out _);
                     break;
                 default:
                     return;
@@ -60,14 +60,14 @@ namespace PelvaNix.Bloxels.EditorTools {
         /// frame timer has elapsed, so dragging does not repaint every update.
         /// </summary>
         public void PaintAtLocation(int x, int y) {
-            if(_d == null) {
+            if(_decoration == null) {
                 return;
             }
             
-            int numFrames = _d.Frames.Length;
+            int numFrames = _decoration.Frames.Length;
 
             if (numFrames == 1) {
-                StampFrameAtLocation(_d.Frames[0], x, y);
+                StampFrameAtLocation(_decoration.Frames[0], x, y);
                 return;
             }
 
@@ -76,10 +76,10 @@ namespace PelvaNix.Bloxels.EditorTools {
             if (Mathf.Approximately(_startPaintTime, Time.time)) {
                 // At 8 FPS each frame lasts 0.125 seconds, so the next stamp is due 0.125 seconds
                 // after the first.
-                _frameDuration = 1f / _d.FPS;
+                _frameDuration = 1f / _decoration.FPS;
                 _nextStampTime = Time.time + _frameDuration;
                 _currentFrame = 0;
-                StampFrameAtLocation(_d.Frames[0], x, y);
+                StampFrameAtLocation(_decoration.Frames[0], x, y);
                 return;
             }
 
@@ -89,7 +89,7 @@ namespace PelvaNix.Bloxels.EditorTools {
                 _nextStampTime += _frameDuration;
                 // move to next frame and loop around if at end
                 _currentFrame = (_currentFrame + 1) % numFrames;
-                StampFrameAtLocation(_d.Frames[_currentFrame], x, y);
+                StampFrameAtLocation(_decoration.Frames[_currentFrame], x, y);
             }
         }
 
