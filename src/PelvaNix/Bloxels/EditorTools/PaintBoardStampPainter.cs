@@ -109,16 +109,16 @@ namespace PelvaNix.Bloxels.EditorTools {
             int topEdge = offsetY + stamp.height;
 
             // Clip against left/bottom boundaries:
-            int startRow = (offsetX < 0) ? -offsetX : 0;
-            int startCol = (offsetY < 0) ? -offsetY : 0;
+            int startCol = (offsetX < 0) ? -offsetX : 0;
+            int startRow = (offsetY < 0) ? -offsetY : 0;
 
             // and then against right/top:
-            int endRow = (rightEdge >= _width) ? (_width - offsetX) : stamp.width;
-            int endCol = (topEdge >= _height) ? (_height - offsetY) : stamp.height;
+            int endCol = (rightEdge >= _width) ? (_width - offsetX) : stamp.width;
+            int endRow = (topEdge >= _height) ? (_height - offsetY) : stamp.height;
 
             // now walk only in that clipped rectangle
-            for (int i = startCol, bi = offsetY + startCol; i < endCol; i++, bi++) {
-                for (int j = startRow, bj = offsetX + startRow; j < endRow; j++, bj++) {
+            for (int i = startRow, bi = offsetY + startRow; i < endRow; i++, bi++) {
+                for (int j = startCol, bj = offsetX + startCol; j < endCol; j++, bj++) {
                     byte color = stamp.blockColors[i * stamp.width + j];
                     if (color != 0) {
                         int bytesIndex = bi * _width + bj;
