@@ -52,8 +52,8 @@ namespace PelvaNix.Bloxels.EditorTools
 
                 // The width is the chord of the slice angle at the sprite's native height:
                 // 2·sin(θ/2)·h. For 16 divisions and h = 100 it comes to about 39.
-                float pieSliceHalfWidth = Mathf.Sin(0.017453292f * (360f / divisions) / 2f) * rect.sizeDelta.y * 2f;
-                rect.sizeDelta = new Vector2(pieSliceHalfWidth, rect.sizeDelta.y);
+                float pieSliceWidth = Mathf.Sin(Mathf.Deg2Rad * (360f / divisions) / 2f) * rect.sizeDelta.y * 2f;
+                rect.sizeDelta = new Vector2(pieSliceWidth, rect.sizeDelta.y);
 
                 Shadow shadow = g.GetComponent<Shadow>();
                 shadow.effectDistance = new Vector2(10, -10);
