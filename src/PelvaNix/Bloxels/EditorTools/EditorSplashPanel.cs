@@ -193,8 +193,7 @@ namespace PelvaNix.Bloxels.EditorTools {
         /// existing count.
         /// </summary>
         private void SetupAspectRatio() {
-            var wat = DeviceManager.Instance.GetAspectRatio();
-            switch (wat)
+            switch (DeviceManager.Instance.GetAspectRatio())
             {
                 case DeviceManager.AspectRatio.FourThree:
                     _splashLibraryController.SetColumnCount(3);
