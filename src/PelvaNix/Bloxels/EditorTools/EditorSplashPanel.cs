@@ -295,20 +295,16 @@ namespace PelvaNix.Bloxels.EditorTools {
         /// </summary>
         public void OpenAssetForLibraryView(ILibraryView view) {
             switch (view) {
-                case GameContentView _:
-                    var gameContentView = view as GameContentView;
+                case GameContentView gameContentView:
                     gameContentView.DownloadAsset(_editorState.OpenEditorForAsset);
                     break;
-                case CharacterContentView _:
-                    var characterContentView = view as CharacterContentView;
+                case CharacterContentView characterContentView:
                     characterContentView.DownloadAsset(_editorState.OpenEditorForAsset);
                     break;
-                case ArtContentView _:
-                    var decorationContentView = view as ArtContentView;
+                case ArtContentView decorationContentView:
                     decorationContentView.DownloadAsset(_editorState.OpenEditorForAsset);
                     break;
-                case BackgroundContentView _:
-                    var backgroundContentView = view as BackgroundContentView;
+                case BackgroundContentView backgroundContentView:
                     backgroundContentView.DownloadAsset(_editorState.OpenEditorForAsset);
                     break;
                 default:
