@@ -83,14 +83,14 @@ namespace PelvaNix.Bloxels.EditorTools
 
             Decoration[] decos = character.States;
             int decosLength = decos.Length;
-            int decoar = 0;
+            int stateIndex = 0;
             int currentFrame = 0;
 
             // The option counts frames across the states in order. For example, with states of 4
             // and 3 frames, option 5 is frame 1 of the second state.
-            for (; decoar < decosLength; decoar++)
+            for (; stateIndex < decosLength; stateIndex++)
             {
-                Decoration deco = decos[decoar];
+                Decoration deco = decos[stateIndex];
                 int decoFrameCount = deco.Frames.Length;
                 if (option < (currentFrame + decoFrameCount))
                 {
