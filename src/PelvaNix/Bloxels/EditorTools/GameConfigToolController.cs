@@ -167,13 +167,13 @@ namespace PelvaNix.Bloxels.EditorTools {
 
     private bool TryFlyout() {
       bool hasFlyout = false;
-      byte currentBayId = _baseController.register.activeBay.blockColorId;
+      byte currentBlockColor = _baseController.register.activeBay.blockColorId;
       // A flyout only appears when a colour has more than one option; with zero or one there is
       // nothing to choose. A null options array for that colour throws here.
-      if (options.optionLookup[currentBayId].Length > 1) {
+      if (options.optionLookup[currentBlockColor].Length > 1) {
         _gameConfigFlyout.gameObject.SetActive(true);
-        _gameConfigFlyout.Initialize(currentBayId);
-        _gameConfigFlyout.Move(currentBayId);
+        _gameConfigFlyout.Initialize(currentBlockColor);
+        _gameConfigFlyout.Move(currentBlockColor);
         _baseController.ShowIndicator();
         hasFlyout = true;
       } else {
@@ -187,9 +187,9 @@ namespace PelvaNix.Bloxels.EditorTools {
     public void SetConfigOption(byte option) {
       // option indexes that colour's sprite array directly, so it must be below that array's
       // length.
-      byte currentBayId = (byte)_baseController.GetCurrentBayIdAsBlockColor();
-      configOptions[currentBayId] = option;
-      _baseController.gameColorTools.SetSpriteForTool(currentBayId, options.spriteLookup[currentBayId][option]);
+      byte currentBlockColor = (byte)_baseController.GetCurrentBayIdAsBlockColor();
+      configOptions[currentBlockColor] = option;
+      _baseController.gameColorTools.SetSpriteForTool(currentBlockColor, options.spriteLookup[currentBlockColor][option]);
     }
 
     public void HideFlyout() {
