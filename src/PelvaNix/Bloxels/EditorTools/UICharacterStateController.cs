@@ -21,14 +21,14 @@ namespace PelvaNix.Bloxels.EditorTools
 
     void OnEnable()
     {
-      foreach (var character in _states)
-        character.OnSelect += HandleSelect;
+      foreach (var stateSelect in _states)
+        stateSelect.OnSelect += HandleSelect;
     }
 
     void OnDisable()
     {
-      foreach (var character in _states)
-        character.OnSelect -= HandleSelect;
+      foreach (var stateSelect in _states)
+        stateSelect.OnSelect -= HandleSelect;
     }
 
 
