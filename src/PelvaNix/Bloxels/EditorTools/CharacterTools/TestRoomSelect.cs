@@ -19,10 +19,9 @@ namespace PelvaNix.Bloxels.EditorTools.CharacterTools
         public void Initialize(Action<GameMetaData> onSelect)
         {
             OnSelect = onSelect;
-            var dat = DefaultAssets.Instance.TestGameInfos;
-            foreach(var i in dat)
+            foreach(var gameInfo in DefaultAssets.Instance.TestGameInfos)
             {
-                GameObject.Instantiate(_prefab, _contentContainer).Init(i, this);
+                GameObject.Instantiate(_prefab, _contentContainer).Init(gameInfo, this);
             }
         }
     }
