@@ -410,14 +410,14 @@ namespace PelvaNix.Bloxels.EduWebservice
             var dec = System.IO.Directory.GetFiles(_disk.DecorationPath, "*.json");
             var chr = System.IO.Directory.GetFiles(_disk.CharacterPath, "*.json");
             var bck = System.IO.Directory.GetFiles(_disk.BackgroundPath, "*.json");
-            var f = System.IO.Directory.GetFiles(_disk.GamePath, "*.json");
+            var gam = System.IO.Directory.GetFiles(_disk.GamePath, "*.json");
 
             // Each list is created at the file count, assigned to the response, and then filled
             // from the file paths in a single step.
             _disk.PopulateListFromFilePath(dec, response.decorations = new List<string>(dec.Length));
             _disk.PopulateListFromFilePath(chr, response.characters = new List<string>(chr.Length));
             _disk.PopulateListFromFilePath(bck, response.backgrounds = new List<string>(bck.Length));
-            _disk.PopulateListFromFilePath(f, response.games = new List<string>(f.Length));
+            _disk.PopulateListFromFilePath(gam, response.games = new List<string>(gam.Length));
 
 
             onSuccess(response);
