@@ -78,14 +78,14 @@ namespace PelvaNix.Bloxels.EduWebservice {
         /// throws.
         /// </summary>
         public static U Merge<U>(T asset, AssetMetaData<T> metaData) where U : ServerAsset<T> {
-            var aT = typeof(T);
-            if (aT == typeof(Decoration)) {
+            var assetType = typeof(T);
+            if (assetType == typeof(Decoration)) {
                 return new ServerDecoration(metaData as DecorationMetaData, asset as Decoration) as U;
-            } else if (aT == typeof(Character)) {
+            } else if (assetType == typeof(Character)) {
                 return new ServerCharacter(metaData as CharacterMetaData, asset as Character) as U;
-            } else if (aT == typeof(Background)) {
+            } else if (assetType == typeof(Background)) {
                 return new ServerBackground(metaData as BackgroundMetaData, asset as Background) as U;
-            } else if (aT == typeof(Game)) {
+            } else if (assetType == typeof(Game)) {
                 return new ServerGame(metaData as GameMetaData, asset as Game) as U;
             } else {
                 throw new NotImplementedException("Merge not implemented for type of T.");
