@@ -91,9 +91,7 @@ namespace PelvaNix.Bloxels
                 var coordinate = kvp.Key;
                 var tile = kvp.Value;
 
-                var tileDataList = CreateTileDataFromMidgroundTile(coordinate, tile);
-
-                tileData.Add(coordinate, tileDataList);
+                tileData.Add(coordinate, CreateTileDataFromMidgroundTile(coordinate, tile));
             }
 
             SetMidgroundReference(tileData);
