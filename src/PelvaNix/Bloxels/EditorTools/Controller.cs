@@ -438,14 +438,12 @@ namespace PelvaNix.Bloxels.EditorTools
 
         public void OnInsertFrameLeft()
         {
-            int indexAfter = _timeline.ActiveViewIndex - 1;
-            InsertFrameAtIndex(indexAfter);
+            InsertFrameAtIndex(_timeline.ActiveViewIndex - 1);
         }
 
         public void OnInsertFrameRight()
         {
-            int indexAfter = _timeline.ActiveViewIndex + 1;
-            InsertFrameAtIndex(indexAfter);
+            InsertFrameAtIndex(_timeline.ActiveViewIndex + 1);
         }
 
         private void InsertFrameAtIndex(int index)
