@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Base64 = System.Convert;
 using PelvaNix.Utilities;
 
 namespace PelvaNix.Bloxels.ErrorReporting
@@ -56,7 +55,7 @@ namespace PelvaNix.Bloxels.ErrorReporting
 
             byte[] png = screenshot.EncodeToPNG();
             // The PNG is kept as base64 text so it can sit in a text payload.
-            screenshotText = Base64.ToBase64String(png);
+            screenshotText = Convert.ToBase64String(png);
         }
     }
 }
