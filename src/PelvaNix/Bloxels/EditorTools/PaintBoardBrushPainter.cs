@@ -38,7 +38,7 @@ namespace PelvaNix.Bloxels.EditorTools
             _currentBrush = b;
         }
 
-        public void SetBrush(Asset a)
+        public void SetStamp(Asset a)
         { UnityEngine.Debug.LogWarning("Brush Painter does not support stamps!"); }
 
         public void StartPaintAtLocation(int x, int y)

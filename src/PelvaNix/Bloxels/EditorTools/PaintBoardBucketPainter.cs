@@ -40,7 +40,7 @@ namespace PelvaNix.Bloxels.EditorTools
         public void SetBrush(Brush b)
         { UnityEngine.Debug.LogWarning("Bucket Painter does not support brushes!"); }
 
-        public void SetBrush(Asset a)
+        public void SetStamp(Asset a)
         { UnityEngine.Debug.LogWarning("Bucket Painter does not support stamps!"); }
 
         /// <summary>
