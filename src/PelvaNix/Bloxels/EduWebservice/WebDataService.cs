@@ -734,8 +734,7 @@ namespace PelvaNix.Bloxels.EduWebservice
             var request = _handler.Get("health");
             string responseText = await _handler.HandleRequest(request);
 
-            var healthResponse = (HealthResponse)(JsonUtility.FromJson<HealthResponse>(responseText));
-            return healthResponse;
+            return JsonUtility.FromJson<HealthResponse>(responseText);
         }
 
         /// <summary>
@@ -767,7 +766,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 var responseAndHeaders = await _handler.HandleRequestWithHeaders(request);
                 var responseString = responseAndHeaders.Item1;
                 var headers = responseAndHeaders.Item2;
-                var serverGame = (ServerGame)(JsonUtility.FromJson<ServerGame>(responseString));
+                var serverGame = JsonUtility.FromJson<ServerGame>(responseString);
                 return new ServerResponse<ServerGame>(null, serverGame, headers);
             }
             catch (ServerError error)
@@ -909,7 +908,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 var responseAndHeaders = await _handler.HandleRequestWithHeaders(request);
                 var responseString = responseAndHeaders.Item1;
                 var headers = responseAndHeaders.Item2;
-                var sharedGameMeta = (SharedGameMeta)(JsonUtility.FromJson<SharedGameMeta>(responseString));
+                var sharedGameMeta = JsonUtility.FromJson<SharedGameMeta>(responseString);
                 return new ServerResponse<SharedGameMeta>(null, sharedGameMeta, headers);
             }
             catch (ServerError error)
@@ -941,7 +940,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 var responseAndHeaders = await _handler.HandleRequestWithHeaders(request);
                 var responseString = responseAndHeaders.Item1;
                 var headers = responseAndHeaders.Item2;
-                var sharedGameMeta = (SharedGameMeta)(JsonUtility.FromJson<SharedGameMeta>(responseString));
+                var sharedGameMeta = JsonUtility.FromJson<SharedGameMeta>(responseString);
                 return new ServerResponse<SharedGameMeta>(null, sharedGameMeta, headers);
             }
             catch (ServerError error)
@@ -958,7 +957,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 var responseAndHeaders = await _handler.HandleRequestWithHeaders(request);
                 var responseString = responseAndHeaders.Item1;
                 var headers = responseAndHeaders.Item2;
-                var response = (PlayCountResponse)(JsonUtility.FromJson<PlayCountResponse>(responseString));
+                var response = JsonUtility.FromJson<PlayCountResponse>(responseString);
                 return new ServerResponse<PlayCountResponse>(null, response, headers);
             }
             catch (ServerError error)
@@ -993,7 +992,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 var responseAndHeaders = await _handler.HandleRequestWithHeaders(request);
                 var responseString = responseAndHeaders.Item1;
                 var headers = responseAndHeaders.Item2;
-                var response = (UpdateFavoritesResponse)(JsonUtility.FromJson<UpdateFavoritesResponse>(responseString));
+                var response = JsonUtility.FromJson<UpdateFavoritesResponse>(responseString);
                 return new ServerResponse<UpdateFavoritesResponse>(null, response, headers);
             }
             catch (ServerError error)
