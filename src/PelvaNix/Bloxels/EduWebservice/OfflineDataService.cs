@@ -474,8 +474,7 @@ namespace PelvaNix.Bloxels.EduWebservice
         public Task<HealthResponse> HealthPing()
         {
             Debug.LogWarning("OfflineDataService::HealthPing()");
-            var task = Task.FromResult<HealthResponse>(new HealthResponse());
-            return task;
+            return Task.FromResult<HealthResponse>(new HealthResponse());
         }
 
         public int FindUserByEmail(string email, Action<User[]> onSuccess, Action<ServerError> onError)

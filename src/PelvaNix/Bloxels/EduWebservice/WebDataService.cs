@@ -648,18 +648,16 @@ namespace PelvaNix.Bloxels.EduWebservice
 
         public int PutGame(ServerGame game, Action<ServerGame> onSuccess, Action<ServerError> onError)
         {
-            var str = JsonUtility.ToJson(game);
             return _httpRequestQueue.Enqueue(
-                _handler.Put("game", str),
+                _handler.Put("game", JsonUtility.ToJson(game)),
                 onSuccess,
                 onError);
         }
 
         public int SimplePutGame(ServerGame game, Action<ServerGame> onSuccess, Action<ServerError> onError)
         {
-            var str = JsonUtility.ToJson(game);
             return _httpRequestQueue.Enqueue(
-                _handler.Put("sop/game", str),
+                _handler.Put("sop/game", JsonUtility.ToJson(game)),
                 onSuccess,
                 onError);
         }
