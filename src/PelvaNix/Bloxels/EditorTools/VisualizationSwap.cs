@@ -29,8 +29,7 @@ namespace PelvaNix.Bloxels.EditorTools
             {
                 case DecorationMetaData data:
                     _uiDecoration.gameObject.SetActive(true);
-                    var da = assetMetaData as DecorationMetaData;
-                    Decoration decoration = da.asset as Decoration;
+                    Decoration decoration = data.asset;
                     _uiDecoration.Initialize(decoration.GetDecorationView(), true);
                     return;
 
@@ -38,22 +37,19 @@ namespace PelvaNix.Bloxels.EditorTools
                 // view.
                 case CharacterMetaData data:
                     _uiDecoration.gameObject.SetActive(true);
-                    var ca = assetMetaData as CharacterMetaData;
-                    Character character = ca.asset as Character;
+                    Character character = data.asset;
                     _uiDecoration.Initialize(character.GetDecorationView(), true);
                     return;
 
                 case BackgroundMetaData data:
                     _uiBackground.gameObject.SetActive(true);
-                    var ba = assetMetaData as BackgroundMetaData;
-                    _uiBackground.Initialize(ba.asset);
+                    _uiBackground.Initialize(data.asset);
                     return;
 
                 // Games are previewed as a cartridge built from the metadata.
                 case GameMetaData data:
                     _uiCartridge.gameObject.SetActive(true);
-                    var ga = assetMetaData as GameMetaData;
-                    CartridgeOptions options = new CartridgeOptions(ga);
+                    CartridgeOptions options = new CartridgeOptions(data);
                     _uiCartridge.Initialize(options);
                     return;
 
