@@ -30,22 +30,22 @@ namespace PelvaNix.Bloxels {
 
 			Decoration decoration = asset as Decoration;
 			if (decoration != null) {
-				InitForDecoration(asset as Decoration);
+				InitForDecoration(decoration);
 				return;
 			}
 			Character character = asset as Character;
 			if (character != null) {
-				InitForCharacter(asset as Character);
+				InitForCharacter(character);
 				return;
 			}
 			Background background = asset as Background;
 			if (background != null) {
-				InitForBackground(asset as Background);
+				InitForBackground(background);
 				return;
 			}
 			Game game = asset as Game;
 			if (game != null) {
-				InitForGame(asset as Game);
+				InitForGame(game);
 				return;
 			}
 
