@@ -55,7 +55,7 @@ namespace PelvaNix.Bloxels.EditorTools
         	// along z.
         	transform.localPosition =  new Vector3(coordinate.x + X_POSITION_OFFSET, coordinate.y + Y_POSITION_OFFSET, isMidground ? MG_Z_POSITION_OFFSET : Z_POSITION_OFFSET);
 
-            var backingColor = (Color32)ColorUtilities.AllPaletteColors[block.blockColor];
+            var backingColor = ColorUtilities.AllPaletteColors[block.blockColor];
             backingColor.a = isMidground ? MG_BACKING_TILE_OPACITY : BACKING_TILE_OPACITY;
             _backingTileRenderer.color = backingColor;
 
