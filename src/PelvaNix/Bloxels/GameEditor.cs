@@ -885,7 +885,7 @@ namespace PelvaNix.Bloxels
 				if (_editorState.CurrentGame.playerStartCoordinate == worldCoordinate)
 					return false;
 
-				IntPoint2D playerPosSnapped = worldCoordinate.SnapToGridBottomLeft((int)_navController.CurrentViewSpan);
+				IntPoint2D playerPosSnapped = worldCoordinate.SnapToGridBottomLeft(_navController.CurrentViewSpan);
 				viewCoordinate = worldCoordinate - playerPosSnapped;
 				_editorState.CurrentGame.playerStartCoordinate = worldCoordinate;
 			}
