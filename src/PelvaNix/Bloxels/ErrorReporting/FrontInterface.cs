@@ -74,7 +74,7 @@ namespace PelvaNix.Bloxels.ErrorReporting
             UnityWebRequest www = new UnityWebRequest(url, "POST");
 
             byte[] jsonToSend = new System.Text.UTF8Encoding().GetBytes(bodyJsonString);
-            www.uploadHandler = (UploadHandler)new UploadHandlerRaw(jsonToSend);
+            www.uploadHandler = new UploadHandlerRaw(jsonToSend);
             www.downloadHandler = new DownloadHandlerBuffer();
             www.SetRequestHeader("Content-Type", "application/json");
             www.SetRequestHeader("Authorization", "Bearer " + front_key);
