@@ -196,13 +196,13 @@ public class HttpRequestHandler {
 	}
 
 	private void CheckForNetworkError(UnityWebRequest request) {
-		// Tagged "NetworkUnreachable" so the queue can tell connection loss apart from server-side
-		// errors and retry it.
+		// Tagged ServerError.NETWORK_UNREACHABLE so the queue can tell connection loss apart from
+		// server-side errors and retry it.
 		if (request.result == UnityWebRequest.Result.ConnectionError) {
 			throw new ServerError {
 				message = request.error,
 				error = new ServerError.ErrorDetails {
-					type = "NetworkUnreachable",
+					type = ServerError.NETWORK_UNREACHABLE,
 					httpStatusCode = (int)HttpStatusCode.ServiceUnavailable
 				}
 			};
@@ -230,7 +230,7 @@ public class HttpRequestHandler {
 				message = request.downloadHandler.text,
 				error = new ServerError.ErrorDetails
 				{
-					type = "FirewallError",
+					type = ServerError.FIREWALL,
 					httpStatusCode = (int)HttpStatusCode.ServiceUnavailable
 				}
 			};

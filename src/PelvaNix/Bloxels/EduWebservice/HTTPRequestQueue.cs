@@ -266,7 +266,7 @@ public class HttpRequestQueue : MonoBehaviour {
 				}
 				catch (ServerError err) {
 					Error = err;
-					if (Error.error.type == "NetworkUnreachable") {
+					if (Error.error.type == ServerError.NETWORK_UNREACHABLE) {
 						return RequestJobResultStatus.Connection;
 					}
 					else {
@@ -320,7 +320,7 @@ public class HttpRequestQueue : MonoBehaviour {
 			}
 			catch (ServerError err) {
 				Error = err;
-				if (Error.error.type == "NetworkUnreachable") {
+				if (Error.error.type == ServerError.NETWORK_UNREACHABLE) {
 					return RequestJobResultStatus.Connection;
 				}
 				else {

@@ -168,7 +168,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 error = new ServerError.ErrorDetails()
                 {
                     httpStatusCode = 503,
-                    type = "NetworkUnreachable"
+                    type = ServerError.NETWORK_UNREACHABLE
                 }
             });
 
@@ -219,7 +219,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 error = new ServerError.ErrorDetails()
                 {
                     httpStatusCode = 404,
-                    type = "NotFoundError"
+                    type = ServerError.NOT_FOUND
                 }
             };
         }
@@ -232,7 +232,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 error = new ServerError.ErrorDetails()
                 {
                     httpStatusCode = 404,
-                    type = "NotFoundError"
+                    type = ServerError.NOT_FOUND
                 }
             };
         }
@@ -460,7 +460,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                     error = new ServerError.ErrorDetails()
                     {
                         httpStatusCode = 500,
-                        type = "NetworkUnreachable"
+                        type = ServerError.NETWORK_UNREACHABLE
                     }
                 });
 
@@ -560,7 +560,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                 error = new ServerError.ErrorDetails
                 {
                     httpStatusCode = 101,
-                    type = "AuthenticationErrorGuest"
+                    type = ServerError.INVALID_GUEST
                 }
             });
 
@@ -693,7 +693,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                     error = new ServerError.ErrorDetails
                     {
                         httpStatusCode = 101,
-                        type = "AuthenticationErrorGuest"
+                        type = ServerError.INVALID_GUEST
                     }
                 });
             }
@@ -759,7 +759,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                     error = new ServerError.ErrorDetails
                     {
                         httpStatusCode = 101,
-                        type = "AuthenticationErrorGuest"
+                        type = ServerError.INVALID_GUEST
                     }
                 });
             }

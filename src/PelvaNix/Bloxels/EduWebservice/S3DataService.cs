@@ -84,7 +84,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                             error = new ServerError.ErrorDetails()
                             {
                                 httpStatusCode = (int)webRequest.responseCode,
-                                type = "NetworkUnreachable",
+                                type = ServerError.NETWORK_UNREACHABLE,
                             }
                         };
                         Debug.LogError(ext[i] + ": Error: " + webRequest.error);
@@ -98,7 +98,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                             error = new ServerError.ErrorDetails()
                             {
                                 httpStatusCode = (int)webRequest.responseCode,
-                                type = "ServerFailure",
+                                type = ServerError.SERVER_FAILURE,
                             }
                         };
                         Debug.LogError(ext[i] + ": HTTP Error: " + webRequest.error);
@@ -250,7 +250,7 @@ namespace PelvaNix.Bloxels.EduWebservice
                     error = new ServerError.ErrorDetails()
                     {
                         httpStatusCode = responseCode,
-                        type = "ServerFailure"
+                        type = ServerError.SERVER_FAILURE
                     }
                 });
             }
