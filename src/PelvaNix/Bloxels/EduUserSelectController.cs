@@ -178,9 +178,9 @@ namespace PelvaNix.Bloxels
                 {
                     if (securityStatusResponse != null)
                     {
-                        // An "outdated" app status is passed on as educatorForced to the password
+                        // An outdated app status is passed on as educatorForced to the password
                         // screen.
-                        var educatorForced = securityStatusResponse.status.app == "outdated";
+                        var educatorForced = securityStatusResponse.status.app == SecurityStatus.OUTDATED;
                         controller.ShowEduPasswordEntry(educatorForced);
                     }
                     // A null response neither opens password entry nor reports an error.
