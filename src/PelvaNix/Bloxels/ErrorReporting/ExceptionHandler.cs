@@ -70,7 +70,7 @@ namespace PelvaNix.Bloxels.ErrorReporting
             if (logString.Contains(INVALID_HEADER_STRING))
             {
                 NotificationCenter.Instance.ShowFirewallMessage(string.Empty, () => {
-                    Application.OpenURL("http://firewall-help.example/school-firewall-issues");
+                    Application.OpenURL(ServicesManager.FIREWALL_WEBPAGE_URL);
                     BloxelsSceneManager.Instance.KickUser();
                 });
             }
