@@ -681,7 +681,7 @@ namespace PelvaNix.Bloxels.EditorTools.CharacterTools
         public void OnInsertFrameLeft()
         {
             // Frames per state are capped at 50; an insert beyond that is ignored.
-            if (CurrentDecoration.Frames.Length >= 50) return;
+            if (CurrentDecoration.Frames.Length >= Decoration.MAX_FRAMES) return;
             int index = Timeline.ActiveViewIndex; 
             // Inserting before the active frame gives the new frame the active index, so the view
             // goes to index; inserting after uses index + 1.
@@ -691,7 +691,7 @@ namespace PelvaNix.Bloxels.EditorTools.CharacterTools
 
         public void OnInsertFrameRight()
         {
-            if (CurrentDecoration.Frames.Length >= 50) return;
+            if (CurrentDecoration.Frames.Length >= Decoration.MAX_FRAMES) return;
             int index = Timeline.ActiveViewIndex;
             var newFrame = CurrentDecoration.InsertFrameAfterIndex(index);
             OnInsertFrame(newFrame, index + 1);

@@ -502,7 +502,7 @@ namespace PelvaNix.Bloxels.EditorTools.DecorationTools
         public void OnInsertFrameLeft()
         {
             // Inserting is capped at 50 frames, and at the cap the press is ignored.
-            if(this.CurrentDecoration.Frames.Length >= 50) {
+            if(this.CurrentDecoration.Frames.Length >= Decoration.MAX_FRAMES) {
                 return;
             }
 
@@ -513,7 +513,7 @@ namespace PelvaNix.Bloxels.EditorTools.DecorationTools
 
         public void OnInsertFrameRight()
         {
-            if(this.CurrentDecoration.Frames.Length >= 50) {
+            if(this.CurrentDecoration.Frames.Length >= Decoration.MAX_FRAMES) {
                 return;
             }
 

@@ -49,7 +49,7 @@ namespace PelvaNix.Bloxels.EditorTools.TimelineTools {
             _controller = listener;
             _spriteProvider = spriteProvider;
             // The cap of 50 matches the limit checked in AddView.
-            _framePool.TrySetMaxObjects(50);
+            _framePool.TrySetMaxObjects(Decoration.MAX_FRAMES);
             _framePool.Initialize(_framePrefab, _dormantFramesContainer, _activeFramesContainer);
 
             _isForArt = isForArt;
@@ -78,7 +78,7 @@ namespace PelvaNix.Bloxels.EditorTools.TimelineTools {
 
         public void AddView(int index, byte[] colorIndices) {
             // Inserts past 50 views are dropped silently.
-            if (_activeFramesContainer.childCount >= 50) {
+            if (_activeFramesContainer.childCount >= Decoration.MAX_FRAMES) {
                 return;
             }
             
