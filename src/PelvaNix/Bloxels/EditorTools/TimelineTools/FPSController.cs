@@ -1,3 +1,4 @@
+using PelvaNix.Bloxels.DataStructures;
 using PelvaNix.UI;
 using TMPro;
 using UnityEngine;
@@ -61,7 +62,7 @@ namespace PelvaNix.Bloxels.EditorTools.TimelineTools
             // Keeps the rate between 1 and 30 in steps of 1, so minus is ignored at 1 and plus at
             // 30. The check reads the animator, so new rates must arrive through UpdateDisplay for
             // the limits to follow.
-            if (_animator.CurrentFrameRate - 1f < 1f) {
+            if (_animator.CurrentFrameRate - 1f < Decoration.MIN_FPS) {
                 return;
             }
 
@@ -69,7 +70,7 @@ namespace PelvaNix.Bloxels.EditorTools.TimelineTools
         }
 
         private void HandlePlusClick() {
-            if (_animator.CurrentFrameRate + 1f > 30f) {
+            if (_animator.CurrentFrameRate + 1f > Decoration.MAX_FPS) {
                 return;
             }
             
