@@ -177,7 +177,7 @@ namespace PelvaNix.Bloxels.Gameplay
             // Messages are paused for the whole session and only unpaused again in Quit.
             ServicesManager.Instance.MessageService.Pause();
             var assetData = gameMetaData.asset;
-            var engineType = (GameSettings.Type)gameMetaData.settings.EngineType;
+            var engineType = gameMetaData.settings.EngineType;
 
             _tileLoader.Initialize(this);
 
@@ -305,7 +305,7 @@ namespace PelvaNix.Bloxels.Gameplay
 
             var playerStartCoordinate = _gameState.CurrentCheckpointData.checkpointLocation;
 
-            var engineType = (GameSettings.Type)_gameState.CurrentMetaData.settings.EngineType;
+            var engineType = _gameState.CurrentMetaData.settings.EngineType;
             InstantiatePlayer(_gameState.CurrentCheckpointData.character, playerStartCoordinate,
                 engineType == GameSettings.Type.Platformer2D ? _playerPrefab : _topDownPlayerPrefab);
 
