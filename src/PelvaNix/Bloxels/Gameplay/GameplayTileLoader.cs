@@ -254,7 +254,7 @@ namespace PelvaNix.Bloxels.Gameplay
       {
         // A character decal is shown with its first non-empty state as a still decoration.
         character.GetFirstNonemptyState(out Decoration decoration, out var animState);
-        newBlock = new Block((byte) BlockColor.Midground, (Asset) decoration, null, null);
+        newBlock = new Block((byte) BlockColor.Midground, decoration, null, null);
       }
       else
       {
