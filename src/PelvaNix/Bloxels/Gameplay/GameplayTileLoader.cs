@@ -160,10 +160,9 @@ namespace PelvaNix.Bloxels.Gameplay
       BlockColor blockColor = (BlockColor)block.blockColor;
       byte configChoice = 0;
 
-      //Theme 0=Platformer Theme 1=Top Down Theme
       int platformerMaxChoice = _tilePrefabs.gameplayTilePrefabs[(int) blockColor].Length -1;
       int topDownMaxChoice = _topDownPrefabs != null ? _topDownPrefabs.gameplayTilePrefabs[(int) blockColor].Length -1 : 0;
-      int maxChoice = (byte) _loadedGameMeta.settings.EngineType == 0 ? platformerMaxChoice : topDownMaxChoice;
+      int maxChoice = CurrentEngineType == GameSettings.Type.Platformer ? platformerMaxChoice : topDownMaxChoice;
 
       if (block.configData != null)
       {
@@ -218,7 +217,7 @@ namespace PelvaNix.Bloxels.Gameplay
         configChoice = 0;
       }
 
-      return new GameplayTileData((byte)_loadedGameMeta.settings.EngineType == 0 ? _tilePrefabs.gameplayTilePrefabs[(int)blockColor][configChoice] : _topDownPrefabs.gameplayTilePrefabs[(int)blockColor][configChoice], _controller, tileWrapper, coordinate, block);
+      return new GameplayTileData(CurrentEngineType == GameSettings.Type.Platformer ? _tilePrefabs.gameplayTilePrefabs[(int)blockColor][configChoice] : _topDownPrefabs.gameplayTilePrefabs[(int)blockColor][configChoice], _controller, tileWrapper, coordinate, block);
     }
 
     private void InitializeMidgroundData(System.Collections.Generic.Dictionary<IntPoint2D, MidgroundTile> midground)
@@ -247,7 +246,7 @@ namespace PelvaNix.Bloxels.Gameplay
     private GameplayTileData CreateMidground(IntPoint2D coordinate, MidgroundTile midGround)
     {
       // Midground decals always use prefab index 1 of the midground color.
-      GameObject midGroundDecalPrefab = (byte)_loadedGameMeta.settings.EngineType == 0 ? _tilePrefabs.gameplayTilePrefabs[(int)BlockColor.Midground][1] : _topDownPrefabs.gameplayTilePrefabs[(int)BlockColor.Midground][1];
+      GameObject midGroundDecalPrefab = CurrentEngineType == GameSettings.Type.Platformer ? _tilePrefabs.gameplayTilePrefabs[(int)BlockColor.Midground][1] : _topDownPrefabs.gameplayTilePrefabs[(int)BlockColor.Midground][1];
       Block newBlock;
       Character character = midGround.Asset as Character;
       if (character != null)
