@@ -80,8 +80,7 @@ namespace PelvaNix.Bloxels.PlayAndShare
 
 		private void SetPlayCount(int playCount)
 		{
-			// The PLAYS constant is unused here; the suffix is written inline.
-			_playCount.SetText(playCount.ToString() + " Plays");
+			_playCount.SetText(playCount.ToString() + " " + PLAYS);
 			// Each setter clears the loading state, so the play count shows once any field is set.
 			SetLoading(false);
 		}
