@@ -420,9 +420,9 @@ public sealed class Controller : SceneController
         _contentHeader.Initialize(_customSearchTerm);
         _contentContainer.ResetToLoading();
 
-        // Selects choice index 9, which re-enters OnFilter and runs the search using the stored
-        // term.
-        _sidebar.HandleChoiceSelected(9);
+        // Selects the custom search choice, which re-enters OnFilter and runs the search using
+        // the stored term.
+        _sidebar.HandleChoiceSelected((int)GameCategoryFilters.Type.CustomSearch);
     }
     #endregion // ISIDEBARLISTENER
 
