@@ -501,10 +501,10 @@ namespace PelvaNix.Bloxels.Library
             float placeholderTopPosition = Mathf.Abs( cachedScrollSpacePosition.y + localScrollHeight * rectTransform.pivot.y );
             // A cell counts as visible if its top or bottom edge lies strictly inside the viewport
             // band.
-            bool topEdgeVisible = ( placeholderTopPosition + localScrollHeight > _contentTop && placeholderTopPosition + localScrollHeight < _contentBottom );
-            bool centerVisible = ( placeholderTopPosition > _contentTop && placeholderTopPosition < _contentBottom );
+            bool bottomEdgeVisible = ( placeholderTopPosition + localScrollHeight > _contentTop && placeholderTopPosition + localScrollHeight < _contentBottom );
+            bool topEdgeVisible = ( placeholderTopPosition > _contentTop && placeholderTopPosition < _contentBottom );
 
-            return topEdgeVisible || centerVisible;
+            return bottomEdgeVisible || topEdgeVisible;
         }
 
         private static void CalculateScrollContentBounds(ScrollRect scrollRect, out float contentTop, out float contentBottom)
