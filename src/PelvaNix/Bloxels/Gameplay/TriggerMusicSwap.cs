@@ -44,7 +44,7 @@ namespace PelvaNix.Bloxels.Gameplay
             GameState state = GameState.Instance;
             // Local position is used as the key for one-time use, so each trigger block is tracked
             // by where it sits.
-            Vector3 worldPos = attachedEntity.transform.localPosition;
+            Vector3 localPos = attachedEntity.transform.localPosition;
 
             IBlockEntity blockEntitiy = attachedEntity as IBlockEntity;
             if (blockEntitiy == null) return;
@@ -56,10 +56,10 @@ namespace PelvaNix.Bloxels.Gameplay
             // on every touch.
             if (trigger.IsOneTimeUse)
             {
-                if (!state.HasUsedOneTimeMusicTriggerAtLocation(worldPos))
+                if (!state.HasUsedOneTimeMusicTriggerAtLocation(localPos))
                 {
                     SoundManager.Instance.PlayMusic(trigger.Params.musicChoice);
-                    state.SetUsedOneTimeMusicTrigger(worldPos);
+                    state.SetUsedOneTimeMusicTrigger(localPos);
                 }
             }
             else
