@@ -99,11 +99,11 @@ namespace PelvaNix.Bloxels
 
         private void UpdateMapScaleAndPosition(bool immediate = false)
         {
-            float deltaTime = immediate ? 1f : (Time.deltaTime * _scaleInterpolationSpeed);
+            float lerpFactor = immediate ? 1f : (Time.deltaTime * _scaleInterpolationSpeed);
 
             //Interpolate to the target scale;
             Vector3 currentScale = _mapContainer.localScale;
-            _mapContainer.localScale = Vector3.Lerp(currentScale, new Vector3(_targetMapScale, _targetMapScale, _targetMapScale), deltaTime);
+            _mapContainer.localScale = Vector3.Lerp(currentScale, new Vector3(_targetMapScale, _targetMapScale, _targetMapScale), lerpFactor);
 
             //Interpolate the anchored position
             Vector2 mapExtents= _map.rectTransform.rect.size * 0.5f;
@@ -129,7 +129,7 @@ namespace PelvaNix.Bloxels
             viewExtentsAdjustment *= magnitude;
 
             currentTargetOffset += viewExtentsAdjustment;
-            _map.rectTransform.anchoredPosition = Vector2.Lerp(_map.rectTransform.anchoredPosition, currentTargetOffset, deltaTime);
+            _map.rectTransform.anchoredPosition = Vector2.Lerp(_map.rectTransform.anchoredPosition, currentTargetOffset, lerpFactor);
         }
     }
 }
