@@ -684,8 +684,8 @@ namespace PelvaNix.Bloxels {
             }
 
             //Do not show the Alert if the device already knows it's seen it before.  It's important to add information per alert rather than per plan, as a plan may have a temp alert for a single user.
-            string plan = "alert_" + alert._id;
-            if(PlayerPrefs.HasKey(plan))
+            string seenAlertKey = "alert_" + alert._id;
+            if(PlayerPrefs.HasKey(seenAlertKey))
                 return;
 
             // An open global notification is reused and reinitialized with the new alert rather
@@ -698,7 +698,7 @@ namespace PelvaNix.Bloxels {
 
             _existingGlobalNotification.Initialize(alert);
 
-            PlayerPrefs.SetString(plan, alert.ToString());
+            PlayerPrefs.SetString(seenAlertKey, alert.ToString());
 
             // The handler is added on every call, including reuse; HandleNotificationDestroy
             // removes only one instance of it.
