@@ -112,7 +112,7 @@ namespace PelvaNix.Bloxels.Gameplay
             }
             
             var currentIndex = 0;
-            var currentPageLength = text.Length;
+            var textLength = text.Length;
             _pageCount = 0;
             var maxPageCount = _pages.Length;
             while (true)
@@ -122,7 +122,7 @@ namespace PelvaNix.Bloxels.Gameplay
                 var index = text.IndexOf(delimeter, currentIndex);
                 if (index < 0)
                 {
-                    index = currentPageLength;
+                    index = textLength;
                 }
 
                 // Skips zero-length segments, such as a leading delimiter or two delimiters in a
@@ -136,7 +136,7 @@ namespace PelvaNix.Bloxels.Gameplay
                 currentIndex = index + 1;
                 // Stops at the end of the text or once all 4 pages are filled; any text after that
                 // is dropped.
-                if (currentIndex >= currentPageLength || _pageCount >= maxPageCount) break;
+                if (currentIndex >= textLength || _pageCount >= maxPageCount) break;
             }
             
 
