@@ -14,15 +14,15 @@ namespace PelvaNix.Bloxels
 
 		public static bool NearlyEqual( this float f, float other )
 		{
-			float absA = Mathf.Abs( f - other );
+			float absDiff = Mathf.Abs( f - other );
 
 			// Exact equality is checked first so identical values, including infinities, return
 			// true.
 			if ( f == other ) { return true; }
 
-			if ( f == 0f || other == 0f || absA < 1.17549435E-38f ) { return absA < 1.17549435E-38f; }
+			if ( f == 0f || other == 0f || absDiff < 1.17549435E-38f ) { return absDiff < 1.17549435E-38f; }
 
-			return absA / ( Mathf.Abs( f ) + Mathf.Abs( other ) ) < float.Epsilon;
+			return absDiff / ( Mathf.Abs( f ) + Mathf.Abs( other ) ) < float.Epsilon;
 		}
 
 		/// <summary>
