@@ -190,9 +190,9 @@ namespace PelvaNix.Bloxels.Onboarding
                 AudioSource[] endFlagSources = _gameplayController.EndFlagEffectsContainer.GetComponentsInChildren<AudioSource>(true);
                 float volume = 1;
                 DOTween.To(() => volume, x => volume = x, 0, 0.5f).OnUpdate(() => {
-                    foreach (AudioSource container in endFlagSources)
+                    foreach (AudioSource source in endFlagSources)
                     {
-                        container.volume = volume;
+                        source.volume = volume;
                     }
                 });
                 ExitGame();
