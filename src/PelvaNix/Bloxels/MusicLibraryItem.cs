@@ -28,8 +28,8 @@ namespace PelvaNix.Bloxels
         private Sprite _stopIcon;
         private RectTransform _previewIconRect;
 
-        private Vector2 _initialPreviewIconXPosition;
-        private Vector2 _stopIconXPosition;
+        private Vector2 _initialPreviewIconPosition;
+        private Vector2 _stopIconPosition;
 
         private TrackInfo _trackInfo;
         private IMusicLibraryListener _controller;
@@ -61,23 +61,23 @@ namespace PelvaNix.Bloxels
             _title.SetText(_trackInfo.title);
 
             _previewIconRect = _previewIcon.GetComponent<RectTransform>();
-            _initialPreviewIconXPosition = new Vector2(_previewIconRect.anchoredPosition.x, _previewIconRect.anchoredPosition.y);
+            _initialPreviewIconPosition = _previewIconRect.anchoredPosition;
             // The stop icon sits 2 units to the left of where the play icon rests.
-            _stopIconXPosition = new Vector2(_previewIconRect.anchoredPosition.x - 2, _previewIconRect.anchoredPosition.y);
+            _stopIconPosition = new Vector2(_previewIconRect.anchoredPosition.x - 2, _previewIconRect.anchoredPosition.y);
         }
 
         public void EnablePreview()
         {
             _isPreviewing = true;
             SwapPreviewIcons(_stopIcon, _activeColor);
-            _previewIconRect.anchoredPosition = _stopIconXPosition;
+            _previewIconRect.anchoredPosition = _stopIconPosition;
         }
 
         public void DisablePreview()
         {
             _isPreviewing = false;
             SwapPreviewIcons(_playIcon, _inActiveColor);
-            _previewIconRect.anchoredPosition = _initialPreviewIconXPosition;
+            _previewIconRect.anchoredPosition = _initialPreviewIconPosition;
         }
 
         private void SwapPreviewIcons(Sprite sprite, Color color)

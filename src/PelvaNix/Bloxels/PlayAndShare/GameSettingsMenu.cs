@@ -31,8 +31,8 @@ namespace PelvaNix.Bloxels.PlayAndShare {
     [SerializeField]
     private Sprite _stopSprite;
     private RectTransform _previewIconRect;
-    private Vector2 _initialPreviewIconXPosition;
-    private Vector2 _stopIconXPosition;
+    private Vector2 _initialPreviewIconPosition;
+    private Vector2 _stopIconPosition;
     private bool _isTestingMusic;
 
     protected override void OnEnable() {
@@ -73,8 +73,8 @@ namespace PelvaNix.Bloxels.PlayAndShare {
       DisplayCurrentMusicArt();
 
       _previewIconRect = _playIcon.GetComponent<RectTransform>();
-      _initialPreviewIconXPosition = new Vector2(_previewIconRect.anchoredPosition.x, _previewIconRect.anchoredPosition.y);
-      _stopIconXPosition = new Vector2(_previewIconRect.anchoredPosition.x - 2f, _previewIconRect.anchoredPosition.y);
+      _initialPreviewIconPosition = _previewIconRect.anchoredPosition;
+      _stopIconPosition = new Vector2(_previewIconRect.anchoredPosition.x - 2f, _previewIconRect.anchoredPosition.y);
     }
 
     private void HandleEditHeroButtonPressed() {
@@ -95,7 +95,7 @@ namespace PelvaNix.Bloxels.PlayAndShare {
         _isTestingMusic = false;
         _playIcon.sprite = _playSprite;
         SingletonComponent<SoundManager>.Instance.PlayEditorMusic();
-        _previewIconRect.anchoredPosition = _initialPreviewIconXPosition;
+        _previewIconRect.anchoredPosition = _initialPreviewIconPosition;
       }
     }
 
@@ -108,12 +108,12 @@ namespace PelvaNix.Bloxels.PlayAndShare {
         _isTestingMusic = true;
         _playIcon.sprite = _stopSprite;
         SingletonComponent<SoundManager>.Instance.PlayMusic(controller.GetMusicChoice());
-        _previewIconRect.anchoredPosition = _stopIconXPosition;
+        _previewIconRect.anchoredPosition = _stopIconPosition;
       } else {
         _isTestingMusic = false;
         _playIcon.sprite = _playSprite;
         SingletonComponent<SoundManager>.Instance.PlayEditorMusic();
-        _previewIconRect.anchoredPosition = _initialPreviewIconXPosition;
+        _previewIconRect.anchoredPosition = _initialPreviewIconPosition;
       }
     }
 
