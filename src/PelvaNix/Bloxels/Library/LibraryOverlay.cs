@@ -382,9 +382,7 @@ namespace PelvaNix.Bloxels.Library
 					break;
 			}
 			
-			LibraryOverlay instance = Instance;
-
-            instance.HideContainer(hideDirection);
+			Instance.HideContainer(hideDirection);
 		}
 
 		private void OnEnable()
