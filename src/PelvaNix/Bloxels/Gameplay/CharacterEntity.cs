@@ -148,18 +148,18 @@ namespace PelvaNix.Bloxels.Gameplay
 
 			_takeDamageController.SetStartingHP(Config.health);
 
-			MovementFilter _filter = Filter;
+			MovementFilter filter = Filter;
 			// The filter is taken out while it is rebuilt and added back at the end, so it is
 			// never registered twice.
-			MovementFilters.RemoveFilter(_filter);
+			MovementFilters.RemoveFilter(filter);
 			// Resets every scale to 1 so values left by a previous config do not carry over.
-			_filter.SetAll(1f);
+			filter.SetAll(1f);
 
 			// Config.speed must be a key present in SpeedScalars or this lookup fails.
 			CharacterConfigAssets.SpeedScalarGroup _scalarGroup = _configAssets.SpeedScalars[Config.speed];
-			_filter._runSpeedScale = _scalarGroup.runSpeedScale;
-			_filter._groundDampingScale = _scalarGroup.groundDampingScale;
-			_filter._inAirDampingScale = _scalarGroup.airDampingScale;
+			filter._runSpeedScale = _scalarGroup.runSpeedScale;
+			filter._groundDampingScale = _scalarGroup.groundDampingScale;
+			filter._inAirDampingScale = _scalarGroup.airDampingScale;
 
 			// Sizes map to a scale of 1, 2 or 3; any other value leaves the size unchanged.
 			switch (Config.size)
@@ -268,7 +268,7 @@ namespace PelvaNix.Bloxels.Gameplay
 					break;
 			}
 
-			MovementFilters.AddFilter(_filter);
+			MovementFilters.AddFilter(filter);
 		}
 
 		/// <summary>
