@@ -403,7 +403,7 @@ namespace PelvaNix.Bloxels.Gameplay
             PlayerEntityMeshRenderer.SetAsset(characterAsset);
             ((IBloxelsEntity) _playerEntity).InitializeEntity(this);
 
-            (_playerEntity.RendererComponent as DynamicEntityRenderer).Initialize(!characterAsset.States[3].IsEmpty());
+            (_playerEntity.RendererComponent as DynamicEntityRenderer).Initialize(!characterAsset.States[(int)CharacterConfig.ActionState.DOUBLE_JUMP].IsEmpty());
 
             // Death and hit handlers are attached to each new entity; the old entity is destroyed
             // rather than unsubscribed.

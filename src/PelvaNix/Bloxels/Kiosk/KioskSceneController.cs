@@ -174,7 +174,7 @@ namespace PelvaNix.Bloxels.Kiosk
             var renderer = player.GetComponentInChildren<EntityMeshRenderer>();
             Frame oldFrame = renderer.CurrentFrame;
             renderer.SetAsset(newCharacter);
-            (player.RendererComponent as DynamicEntityRenderer).Initialize(!newCharacter.States[3].IsEmpty());
+            (player.RendererComponent as DynamicEntityRenderer).Initialize(!newCharacter.States[(int)CharacterConfig.ActionState.DOUBLE_JUMP].IsEmpty());
             Frame newFrame = renderer.CurrentFrame;
 
             CharacterSwapAnimationController swapController = Instantiate(characterSwapPrefab, player.transform.parent);
