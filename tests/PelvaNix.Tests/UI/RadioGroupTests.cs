@@ -11,7 +11,7 @@ using static PelvaNix.Tests.UI.UiTestKit;
 namespace PelvaNix.Tests.UI
 {
     /// <summary>
-    /// The radio-button group through the first commit's tabs and icon swap: one choice selected,
+    /// The radio-button group through the game's tabs and icon swap: one choice selected,
     /// its event raised, and the group's edge rules.
     /// </summary>
     public sealed class RadioGroupTests
