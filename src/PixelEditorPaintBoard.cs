@@ -608,7 +608,7 @@ public class PixelEditorPaintBoard : UIMoveable
         else
         {
             SoundManager.PlayEventSound(SoundEvent.Erase);
-            tile.ChangeColor(ColorUtilities.blockRGB[(BlockColor)0]);
+            tile.ChangeColor(ColorUtilities.blockRGB[BlockColor.Blank]);
         }
 
         // Edits the live array directly; the undo record is built only when the pointer comes up.

@@ -56,7 +56,7 @@ public class PixelEditorTile : MonoBehaviour,
     private void OnEnable()
     {
         // Every enable shows the tile as blank again, whatever currentColor holds.
-        ChangeColor(ColorUtilities.blockRGB[(BlockColor)0]);
+        ChangeColor(ColorUtilities.blockRGB[BlockColor.Blank]);
     }
 
     public void ChangeColor(Color color)
