@@ -65,9 +65,9 @@ namespace PelvaNix.Bloxels.PlayAndShare
         Color32[] colors = _textureBuffer32.GetPixels32();
         _textureBuffer8.SetPixels32(colors);
 
-        Rect min = sprite.rect;
+        Rect spriteRect = sprite.rect;
         Graphics.CopyTexture(_textureBuffer8, 0, 0, 0, 0, _spriteSize.x, _spriteSize.y, sprite.texture, 0, 0,
-          (int) min.min.x, (int) min.min.y);
+          (int) spriteRect.min.x, (int) spriteRect.min.y);
         atlasSet.Add(sprite.texture);
       }
 
