@@ -112,8 +112,8 @@ namespace PelvaNix.Bloxels
             }
 
             // For example, 1 gives "message" and 3 gives "messages".
-            string messageCount = string.Format("You have <color=red>{0}</color> new message{1}!", totalNewMessages, totalNewMessages > 1 ? "s" : "");
-            _splashMessageBody.SetText(messageCount);
+            string splashText = string.Format("You have <color=red>{0}</color> new message{1}!", totalNewMessages, totalNewMessages > 1 ? "s" : "");
+            _splashMessageBody.SetText(splashText);
         }
 
         private void GoToMessagesPanelImmediate()
