@@ -61,8 +61,8 @@ namespace PelvaNix.Bloxels
 
             // The base size is the panel with the placeholder text height taken off, so each
             // message adds its own height.
-            Vector2 textHeight = _messageBody.GetPreferredValues(_messageBody.text);
-            _messagePanelBaseSize = new Vector2(_messagePanelTransform.rect.width, _messagePanelTransform.rect.height - textHeight.y);
+            Vector2 preferredTextSize = _messageBody.GetPreferredValues(_messageBody.text);
+            _messagePanelBaseSize = new Vector2(_messagePanelTransform.rect.width, _messagePanelTransform.rect.height - preferredTextSize.y);
         }
 
         private void OnEnable()
