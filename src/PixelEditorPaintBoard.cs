@@ -178,7 +178,7 @@ public class PixelEditorPaintBoard : UIMoveable
 
                 GameObject tileObj = Instantiate(tilePrefab);
 
-                RectTransform textRect = tileObj.GetComponent<RectTransform>();
+                RectTransform tileRect = tileObj.GetComponent<RectTransform>();
                 PixelEditorTile tile = tileObj.GetComponent<PixelEditorTile>();
 
                 tileObj.transform.SetParent(tileOutput.transform);
@@ -186,8 +186,8 @@ public class PixelEditorPaintBoard : UIMoveable
                 // SetParent keeps the world transform, so scale and position are reset to sit in
                 // tileOutput's space.
                 tileObj.transform.localPosition = Vector3.zero;
-                textRect.sizeDelta = new Vector2(_tileSize, _tileSize);
-                textRect.anchoredPosition = new Vector2(xPos, yPos);
+                tileRect.sizeDelta = new Vector2(_tileSize, _tileSize);
+                tileRect.anchoredPosition = new Vector2(xPos, yPos);
 
                 tile.locationIndex = count;
                 tiles[count] = tile;
