@@ -164,17 +164,16 @@ public class PixelEditorPaintBoard : UIMoveable
     {
         int count = 0;
 
-        // The outer loop walks rows and the inner loop walks columns, so x sets the vertical
-        // position and y the horizontal one. The count therefore rises along a row first: cell
-        // (col 2, row 1) gets index 1*13+2 = 15 on a 13x13 grid.
-        for (int x = 0; x < _size.x; x++)
+        // The outer loop walks rows and the inner loop walks columns, so the count rises along
+        // a row first: cell (col 2, row 1) gets index 1*13+2 = 15 on a 13x13 grid.
+        for (int row = 0; row < _size.x; row++)
         {
-            for (int y = 0; y < _size.y; y++)
+            for (int column = 0; column < _size.y; column++)
             {
                 // With a 64.75 tile, a zero gutter and a 10 board margin, column 3 sits at
                 // 3*64.75+10 = 204.25.
-                float xPos = y * (_tileSize + _tileGutter) + _boardGutter;
-                float yPos = x * (_tileSize + _tileGutter) + _boardGutter;
+                float xPos = column * (_tileSize + _tileGutter) + _boardGutter;
+                float yPos = row * (_tileSize + _tileGutter) + _boardGutter;
 
                 GameObject tileObj = Instantiate(tilePrefab);
 
