@@ -20,9 +20,9 @@ namespace PelvaNix.UI
             // with the second copy.
             _width = _uiText.GetPreferredValues(_uiText.text + "\t").x;
             _startPosition = _rectTransform.anchoredPosition;
-            string someString = _uiText.text + "\t" + _uiText.text;
+            string doubledText = _uiText.text + "\t" + _uiText.text;
             // Doubling the text fills the gap as the first copy scrolls out.
-            _uiText.SetText(someString, true);
+            _uiText.SetText(doubledText, true);
         }
 
         void Update()
