@@ -74,9 +74,10 @@ namespace PelvaNix.Bloxels
       _validator.OnSizeLimitReached += HandleSizeLimitReached;
       _validator.OnInvalidCharacter += HandleInvalidCharacterTyped;
 
-      // Up to four newlines are allowed in story text.
-      int newlinesLimit = 4;
-      _validator.Initialize(_textComponent, _font, _inputField, newlinesLimit);
+      // The starting capacity of the validator's text buffer; the buffer grows as needed, so this
+      // limits nothing (the validator itself keeps story text to three lines).
+      int maxCharacters = 4;
+      _validator.Initialize(_textComponent, _font, _inputField, maxCharacters);
 
       _inputField.OnValueChanged.AddListener((s) =>
       {
