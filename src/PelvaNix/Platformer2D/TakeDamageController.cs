@@ -105,11 +105,11 @@ namespace PelvaNix.Platformer2D
                 
                 if (AttachedEntity.gameObject.layer != LayerMask.NameToLayer("Player"))
                 {
-                    collisionController.entity.RendererComponent.PlayAnimation("SquishAndBounce", 3);
+                    collisionController.entity.RendererComponent.PlayAnimation("SquishAndBounce", EntityRenderer.SQUISH_LAYER);
                 }
                 
-                collisionController.entity.RendererComponent.PlayAnimation("BlinkZPosition", 2);
-                collisionController.entity.RendererComponent.PlayAnimation("Shake", 1);
+                collisionController.entity.RendererComponent.PlayAnimation("BlinkZPosition", EntityRenderer.DAMAGE_FX_LAYER);
+                collisionController.entity.RendererComponent.PlayAnimation("Shake", EntityRenderer.EFFECTS_LAYER);
 
                 // Each landed hit restarts the full window rather than extending the current one.
                 _isTemporarilyInvincible = true;
