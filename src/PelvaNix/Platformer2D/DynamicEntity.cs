@@ -462,7 +462,7 @@ namespace PelvaNix.Platformer2D
             var localOffset = new Vector2(0.0f, unitColliderSize.y / 2.0f - 0.5f);
             var localSize = unitColliderSize * scaleFactor;
             var offset = localOffset * scaleFactor;
-            rendererComponent.SetMeshScale(scaleFactor, 0.07692308f);
+            rendererComponent.SetMeshScale(scaleFactor, EntityRenderer.DEFAULT_MESH_SCALE);
             controller.SetColliderSize(localSize, offset, raysPerUnitSize);
         }
 
