@@ -360,8 +360,8 @@ namespace PelvaNix.Platformer2D
             // Adds the half*g*dt² term so the displacement matches constant acceleration across
             // the step, not just v*dt.
             var deltaMovement = new Vector2(0, 0.5f * frameGravity * unityTime.fixedDeltaTime * unityTime.fixedDeltaTime);
-            var theoreticalVelocity = velocity * unityTime.fixedDeltaTime + deltaMovement;
-            var actualVelocity = controller.Move(theoreticalVelocity, unityTime.fixedDeltaTime);
+            var theoreticalDeltaMovement = velocity * unityTime.fixedDeltaTime + deltaMovement;
+            var actualVelocity = controller.Move(theoreticalDeltaMovement, unityTime.fixedDeltaTime);
 
             // Hitting a ceiling while rising zeroes the upward speed and skips gravity for this
             // step.
