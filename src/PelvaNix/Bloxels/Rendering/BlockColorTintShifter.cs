@@ -52,9 +52,7 @@ namespace PelvaNix.Bloxels.Rendering
 
 		private void SetupActions()
 		{
-			var instance = _instance;
-
-			var actions = new Dictionary<Mode, Action<float>>
+			_instance._actions = new Dictionary<Mode, Action<float>>
 			{
 				{ Mode.Block, _instance.ActivateXRay },
 				{ Mode.Normal, _instance.ActivateNormal },
@@ -62,8 +60,6 @@ namespace PelvaNix.Bloxels.Rendering
 				{ Mode.Midground, _instance.ActivateMidground },
 				{ Mode.Triggers, _instance.ActivateTriggers }
 			};
-
-			instance._actions = actions;
 		}
 
 		private Color32[] _normalColors;
