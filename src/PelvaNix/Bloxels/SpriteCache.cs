@@ -111,9 +111,7 @@ namespace PelvaNix.Bloxels
         ExpandPool();
       }
 
-      var sprite = _pool.Pop();
-
-      return sprite;
+      return _pool.Pop();
     }
 
     public Sprite Spawn(byte[] rawTextureData)
