@@ -35,7 +35,7 @@ namespace PelvaNix.UI
         /// <summary>
         /// Rounds both axes of a vector to ints, using the method chosen by SetRoundingMode.
         /// </summary>
-        private delegate void HandleVector2Rounding(Vector2 input, out int a, out int b);
+        private delegate void HandleVector2Rounding(Vector2 input, out int x, out int y);
 
         [SerializeField]
         private RoundingMode _roundingMode;
