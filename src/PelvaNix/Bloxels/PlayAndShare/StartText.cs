@@ -57,11 +57,7 @@ namespace PelvaNix.Bloxels.PlayAndShare
 
         public void Show()
         {
-            string displayText = string.Empty;
-
-            displayText = "Click to Start";
-
-            _textComponent.SetText(displayText);
+            _textComponent.SetText("Click to Start");
             _textComponent.enabled = true;
             _blinkCycler.enabled = true;
             _blinkCycler.Restart(true);
