@@ -160,10 +160,10 @@ namespace PelvaNix.Bloxels
                 return;
             }
 
-            var frame = _frameSprites[index];
+            var sprite = _frameSprites[index];
             _dataModel.Frames[index].GetRawTextureData(_pixelDataBuffer);
-            frame.texture.LoadRawTextureData(_pixelDataBuffer);
-            frame.texture.Apply();;
+            sprite.texture.LoadRawTextureData(_pixelDataBuffer);
+            sprite.texture.Apply();
         }
 
         private void UpdateDisplay()
