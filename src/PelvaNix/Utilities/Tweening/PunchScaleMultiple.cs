@@ -10,8 +10,7 @@ namespace PelvaNix.Utilities.Tweening
     /// </summary>
     public sealed class PunchScaleMultiple : RecyclableTween
     {
-        float _currentAlpha;
-        Vector3 _endScale;
+        Vector3 _punch;
 
         Transform _dummyTransform;
 
@@ -19,18 +18,18 @@ namespace PelvaNix.Utilities.Tweening
 
         List<Transform> _transforms;
 
-        public PunchScaleMultiple(Transform dummyTransform, Vector3 endvalue, List<Transform> _tweenTransforms) : base(true)
+        public PunchScaleMultiple(Transform dummyTransform, Vector3 endvalue, List<Transform> tweenTransforms) : base(true)
         {
-            _endScale = endvalue;
+            _punch = endvalue;
 
             _dummyTransform = dummyTransform;
-            _transforms = _tweenTransforms;
+            _transforms = tweenTransforms;
 
             _handleUpdate = UpdateAllTransforms;
 
             // Fixed to a 1 second base duration, vibrato 5 and elasticity 0.
             tween = dummyTransform
-                .DOPunchScale(_endScale, 1, 5, 0)
+                .DOPunchScale(_punch, 1, 5, 0)
                 .OnUpdate(_handleUpdate)
                 .Pause();
 
