@@ -128,10 +128,10 @@ namespace PelvaNix.Bloxels
 
       float duration = 1.0f;
 
-      var startAlpha = _deleteBubbleTransitionImage.color.a;
+      var startTime = _deleteBubbleTransitionImage.color.a;
       // Resumes from the current alpha instead of restarting: with a duration of 1, an alpha of
       // 0.4 maps to 0.4 seconds into the fade.
-      startAlpha *= duration;
+      startTime *= duration;
 
       _deleteBubbleTransitionImage.SetAlpha(0);
       
@@ -140,7 +140,7 @@ namespace PelvaNix.Bloxels
       
       // Jumps into the fade at that time, so releasing early and pressing again keeps the progress
       // already made.
-      _deleteBubbleCoverTween.Goto(startAlpha, true);
+      _deleteBubbleCoverTween.Goto(startTime, true);
     }
 
     private void CancelDelete()
