@@ -68,8 +68,7 @@ namespace PelvaNix.Bloxels
                 sprite.texture.LoadRawTextureData(_byteBuffer);
                 sprite.texture.Apply();
 
-                var data = new TMP_Dropdown.OptionData(info.title, sprite);
-                options.Add(data);
+                options.Add(new TMP_Dropdown.OptionData(info.title, sprite));
             }
 
             _dropdown.AddOptions(options);
