@@ -99,11 +99,6 @@ namespace PelvaNix.Bloxels.PlayAndShare
         _shareSceneMusic = _soundManager.currentActiveMusic;
       }
 
-      if (_shareFlowCanvas.enabled)
-      {
-        _shareSceneMusic = _soundManager.currentActiveMusic;
-      }
-
       _soundManager.FadeOutMusic(1f);
     }
 
