@@ -98,6 +98,6 @@ public class UIMoveable : MonoBehaviour
         {
             _isVisible = false;
             VisiblityChange();
-        }).OnComplete(() => gameObject.SetActive(false)); ;
+        }).OnComplete(() => gameObject.SetActive(false));
     }
 }

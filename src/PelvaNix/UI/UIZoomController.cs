@@ -68,7 +68,7 @@ namespace PelvaNix.UI
                 .OnPlay(_handleZoomStart)
                 .OnComplete(_handleZoomComplete)
                 .SetAutoKill(false)
-                .Pause(); ;
+                .Pause();
 
             _tweensInitialized = true;
         }
