@@ -978,11 +978,7 @@ namespace PelvaNix.Bloxels.Login
 						{
 							OnTeacherFetched(user);
 						}, 
-						(error) =>
-						{
-							_blockLogin = false;
-							_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
-						});
+						HandleEmailLoginFetchError);
 				}
 				else if(UserSessionPrefs.Role == UserSessionPrefs.UserRole.Consumer)
 				{
@@ -991,11 +987,7 @@ namespace PelvaNix.Bloxels.Login
 						{
 							OnConsumerFetched(user);
 						}, 
-						(error) =>
-						{
-							_blockLogin = false;
-							_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
-						});
+						HandleEmailLoginFetchError);
 				}
 				else if(response.securityInfo.role == "guest")
 				{
@@ -1093,11 +1085,17 @@ namespace PelvaNix.Bloxels.Login
 					_blockLogin = false;
 					InstantiateClassroomSelectPanel(ClassroomSelectPanelPrefab, OverlayContainer, educator);
 				},
-				(error) =>
-				{
-					_blockLogin = false;
-					_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
-				});
+				HandleEmailLoginFetchError);
+		}
+
+		/// <summary>
+		/// A user fetch after a successful email login failed: the lock is released so the panel
+		/// takes the next submit, and the panel shows the error.
+		/// </summary>
+		private void HandleEmailLoginFetchError(ServerError error)
+		{
+			_blockLogin = false;
+			_currentPanel.GetComponent<EmailLoginPanel>().HandleServerError(error);
 		}
 
 		private void SetConsumerSession(User consumer)
