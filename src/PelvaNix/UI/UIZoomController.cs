@@ -109,9 +109,6 @@ namespace PelvaNix.UI
             if (immediate)
             {
                 _zoomTween.Complete();
-                // The completion callback is invoked by hand, as in the pan controller, to force
-                // OnZoomComplete.
-                _zoomTween.onComplete?.Invoke();
             }
         }
     }

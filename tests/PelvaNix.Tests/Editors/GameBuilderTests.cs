@@ -403,6 +403,12 @@ namespace PelvaNix.Tests.Editors
             DragGrid(OlderMap, (93, 86), (95, 89));
             Assert.False(game.Blocks.ContainsKey(new IntPoint2D(93, 86)));
             Assert.Equal((byte)BlockColor.Green, game.Blocks[new IntPoint2D(95, 89)].blockColor);
+
+            // An immediate zoom out, as the editor's navigation reset makes one, ends once.
+            int zoomedOut = 0;
+            OlderNavigation.OnZoomOutComplete += () => zoomedOut++;
+            OlderNavigation.GoToCoordinate(new IntPoint2D(84, 84), OlderNavigation.ViewSpanFar, true, true);
+            Assert.Equal(1, zoomedOut);
         }
 
         [Fact]
