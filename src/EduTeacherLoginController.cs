@@ -54,12 +54,6 @@ public class EduTeacherLoginController : MonoBehaviour {
 		emailInput.onValueChanged.AddListener(VerifyCredentials);
 		passwordInput.onValueChanged.AddListener(VerifyCredentials);
 		
-		// On Chromebook the submit handler is added twice, once here and once below, so a single
-		// submit there starts two logins. Removal in OnDisable mirrors this.
-		if (DeviceManager.isChromebook) {
-			passwordInput.onSubmit.AddListener(HandleNextButtonPressed);
-		}
-		
 		passwordInput.onSubmit.AddListener(HandleNextButtonPressed);
 	}
 
@@ -67,10 +61,6 @@ public class EduTeacherLoginController : MonoBehaviour {
 		nextButton.onClick.RemoveListener(HandleNextButtonPressed);
 		emailInput.onValueChanged.RemoveListener(VerifyCredentials);
 		passwordInput.onValueChanged.RemoveListener(VerifyCredentials);
-		
-		if (DeviceManager.isChromebook) {
-			passwordInput.onSubmit.RemoveListener(HandleNextButtonPressed);
-		}
 		
 		passwordInput.onSubmit.RemoveListener(HandleNextButtonPressed);
 	}
@@ -140,7 +130,7 @@ public class EduTeacherLoginController : MonoBehaviour {
 			string userId = response.securityInfo.user;
 
 			// The branch is picked from the role just saved, but the guest branch compares the raw
-			// string. An unknown role is saved as Guest yet matches no branch, so nothing follows.
+			// string, so a student or an unknown role (saved as Guest) is logged out again.
 			if (UserSessionPrefs.Role == UserSessionPrefs.UserRole.Educator) {
 				SingletonComponent<ServicesManager>.Instance.DataService.GetUserById(userId, onTeacherFetched, handleServerError);
 			}
@@ -155,6 +145,10 @@ public class EduTeacherLoginController : MonoBehaviour {
 				// nothing is fetched from the server.
 				User guest = User.CreateGuest(userId, "Guest", "guest@school.example", frame);
 				Complete(guest, controller.SetGuestSession);
+			}
+			else {
+				UserSessionPrefs.Logout();
+				errorText.text = "This account type cannot log in here";
 			}
 		}
 		else {

@@ -63,17 +63,30 @@ namespace PelvaNix.Tests.Accounts
             {
                 server.Store.Find("user", teacherId)["classrooms"] = new JsonArray(server.Store.Classroom(server.AddClassroom("ABC123", "Art")).DeepClone());
             }
+            server.AddUser("staff", "staff@example.com", "staff-pass", "admin");
+            DeviceManager.isChromebook = true;
             var home = OpenHome(older: true);
 
             Click(home.EduLogin, "_educatorLoginButton");
             var login = home.EduLogin.eduTeacherLoginController;
+            login.emailInput.text = "staff@example.com";
+            login.passwordInput.text = "staff-pass";
+            Click(login.nextButton);
+            Assert.True(RunUntil(() => login.errorText.text != ""));
+            Assert.Equal("This account type cannot log in here", login.errorText.text);
+            Assert.Equal(UserSessionPrefs.UserRole.None, UserSessionPrefs.Role);
+            Assert.False(PlayerPrefs.HasKey(UserSessionPrefs.KEY_SECRET));
+
             login.emailInput.text = "teacher@example.com";
             login.passwordInput.text = "wrong-pass";
             Click(login.nextButton);
-            Assert.True(RunUntil(() => login.errorText.text != ""));
-            Assert.Equal("Wrong login or password", login.errorText.text);
+            Assert.True(RunUntil(() => login.errorText.text == "Wrong login or password"));
+            // On a Chromebook, Enter in the password field sends one login.
             login.passwordInput.text = "right-pass";
-            Click(login.nextButton);
+            var requests = Object.FindObjectOfType<PelvaNix.Bloxels.EduWebservice.HttpRequestQueue>();
+            int queued = requests.Count;
+            login.passwordInput.onSubmit.Invoke(login.passwordInput.text);
+            Assert.Equal(queued + 1, requests.Count);
             UIClassroomView art = null;
             Assert.True(RunUntil(() => (art = Object.FindObjectOfType<UIClassroomView>()) != null));
             Click(art);

@@ -44,6 +44,7 @@ namespace PelvaNix.Tests.Start
             S3DataService.FullTracks.Clear();
             S3DataService.CoverArt.Clear();
             UnityWebRequest.urlRedirects.Clear();
+            DeviceManager.isChromebook = false;
             Server?.Dispose();
             Application.persistentDataPath = _persistentDataPath;
             Application.temporaryCachePath = _temporaryCachePath;
