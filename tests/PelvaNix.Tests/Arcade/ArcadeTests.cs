@@ -135,6 +135,24 @@ namespace PelvaNix.Tests.Arcade
         }
 
         [Fact]
+        public void UnpublishingAGameTheServerNoLongerHasShowsTheError()
+        {
+            string me = SignIn();
+            string mine = ShareGame("Mine", ownerId: me, gameId: Put("Mine", me, BlankGame()));
+            Server.AddToList("featuredgames", mine);
+            OpenArcade();
+            Assert.True(Shows("Mine"));
+
+            Tap(Arcade.View("Mine"));
+            Assert.True(RunUntil(() => Arcade.InfoContainer.activeSelf));
+            // Unpublished meanwhile from another device.
+            lock (Server.Store) { Server.Store.All("sharedgame").Clear(); }
+            Tap(Arcade.UnpublishButton);
+            Tap(Arcade.UnpublishConfirm);
+            Assert.Contains(AlertTexts(), text => text.Contains("No such shared game"));
+        }
+
+        [Fact]
         public void SearchesThatCanMatchNothingShowNoResults()
         {
             SignIn();

@@ -287,7 +287,11 @@ namespace PelvaNix.Bloxels.PlayAndShare
 			try
 			{
 				// A server error is shown to the player, but the dialog is closed either way.
-				await _controller.OnGameReported(_currentSharedGameMeta._id, reportText);
+				ServerResponse<bool> response = await _controller.OnGameReported(_currentSharedGameMeta._id, reportText);
+				if (response.error != null)
+				{
+					HandleServerError(response.error);
+				}
 			}
 			catch (ServerError error)
 			{
@@ -308,8 +312,13 @@ namespace PelvaNix.Bloxels.PlayAndShare
 		{
 			try
 			{
-				// Whatever the result, the panel is dismissed and the main content restored.
-				await _controller.OnGameUnpublished(_currentSharedGameMeta._id);
+				// Whatever the result, the panel is dismissed and the main content restored; a
+				// server error is shown to the player.
+				ServerResponse<bool> response = await _controller.OnGameUnpublished(_currentSharedGameMeta._id);
+				if (response.error != null)
+				{
+					HandleServerError(response.error);
+				}
 			}
 			catch (ServerError error)
 			{
