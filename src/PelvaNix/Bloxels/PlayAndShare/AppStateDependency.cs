@@ -34,14 +34,15 @@ namespace PelvaNix.Bloxels.PlayAndShare
 
         void Awake()
         {
-            // Graphics and both actions are set only when a requirement fails here; if every
-            // requirement is met at Awake, they stay unassigned.
+            // Graphics and both actions are set even when every requirement is met, for a later
+            // TryAdjustForLogin; the deactivate action runs only when a requirement fails here.
+            // Passing true includes inactive children, so graphics that are enabled later are
+            // also faded and blocked.
+            _graphics = GetComponentsInChildren<Graphic>(true);
+            Init();
             if((_requiresLogin && !UserSessionPrefs.HasActiveSession()) || _requiresEduLogin && !UserSessionPrefs.HasActiveEduSession() || (_requiresDeviceBuild && Application.platform == RuntimePlatform.WebGLPlayer))
             {
-                // Passing true includes inactive children, so graphics that are enabled later are
-                // also faded and blocked.
-                _graphics = GetComponentsInChildren<Graphic>(true);
-                Init();
+                _deactivateAction();
             }
         }
 
@@ -62,7 +63,6 @@ namespace PelvaNix.Bloxels.PlayAndShare
                     _activateAction = UnFadeAndEnable;
                     break;
             }
-            _deactivateAction();
         }
 
         /// <summary>
