@@ -23,10 +23,10 @@ namespace PelvaNix.Bloxels.Editor2
         private float _walkFps;
         private SpriteProvider _spriteProvider;
 
-        private void OnDisable()
+        private void OnDestroy()
         {
-            // Returns every sprite spawned in Initialize to the provider; this relies on
-            // Initialize having run before the object is disabled.
+            // Returns every sprite spawned in Initialize to the provider, once the marker is gone
+            // (a disabled marker keeps showing them); this relies on Initialize having run.
             foreach (Sprite sprite in _idleSprites)
             {
                 _spriteProvider.DespawnFrame(sprite);
