@@ -22,8 +22,8 @@ public class AppStateManager : SingletonComponent<AppStateManager>
     public static string Version { get { return Application.version; } }
 
     /// <summary>
-    /// The version with its dots stripped, read as one number: "2.3.1" gives 231, as the server's
-    /// HealthResponse.Version reads its own. Unparsable text gives 0.
+    /// The version with its dots stripped, read as one number: "2.3.1" gives 231, the key of the
+    /// version's changelog popup. Unparsable text gives 0.
     /// </summary>
     public static int VersionAsNumber
     {

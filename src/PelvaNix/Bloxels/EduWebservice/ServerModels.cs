@@ -235,10 +235,10 @@ public class HealthResponse {
 
 	public int Version {
 		get {
-			// Dots are stripped and the digits read as one number, so "1.2.3" gives 123; a null
-			// version throws, and unparsable text gives 0.
-			if (int.TryParse(version.Replace(".", ""), out int value)) {
-				return value;
+			// Each part takes three digits, so "1.2.3" gives 1002003 and "1.10.0" stays above
+			// "1.9.9"; a missing build counts as 0, and a null or unparsable version gives 0.
+			if (System.Version.TryParse(version, out System.Version value)) {
+				return (value.Major * 1000 + value.Minor) * 1000 + Math.Max(value.Build, 0);
 			}
 			return 0;
 		}
