@@ -22,7 +22,9 @@ namespace PelvaNix.Bloxels
 
 			if ( f == 0f || other == 0f || absDiff < 1.17549435E-38f ) { return absDiff < 1.17549435E-38f; }
 
-			return absDiff / ( Mathf.Abs( f ) + Mathf.Abs( other ) ) < float.Epsilon;
+			// The relative tolerance is float's machine epsilon (float.Epsilon is the smallest
+			// denormal, which would demand exact equality).
+			return absDiff / ( Mathf.Abs( f ) + Mathf.Abs( other ) ) < 1.1920929E-07f;
 		}
 
 		/// <summary>
