@@ -438,7 +438,7 @@ namespace PelvaNix.Bloxels.EditorTools
 
         public void OnInsertFrameLeft()
         {
-            InsertFrameAtIndex(_timeline.ActiveViewIndex - 1);
+            InsertFrameAtIndex(_timeline.ActiveViewIndex);
         }
 
         public void OnInsertFrameRight()
@@ -448,10 +448,11 @@ namespace PelvaNix.Bloxels.EditorTools
 
         private void InsertFrameAtIndex(int index)
         {
-            // The data frame is always inserted after the active frame, while the view index is
-            // active minus one for left and active plus one for right, so the data order and the
-            // view order can differ on a left insert.
-            Frame frame = _currentDecoration.InsertFrameAfterIndex(_timeline.ActiveViewIndex);
+            // A left insert puts the copy in front of the active frame, at the active index; a
+            // right insert puts it behind, at active plus one, in the data as in the views.
+            Frame frame = index == _timeline.ActiveViewIndex
+                ? _currentDecoration.InsertFrameBeforeIndex(index)
+                : _currentDecoration.InsertFrameAfterIndex(_timeline.ActiveViewIndex);
             frame.GetRawTextureData(_frameTextureBuffer);
             _timeline.AddView(index, _frameTextureBuffer);
             _timeline.ActivateView(index);
